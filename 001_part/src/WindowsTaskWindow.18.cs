@@ -1,0 +1,547 @@
+using Microsoft.Web.WebView2.Core;
+using Microsoft.Web.WebView2.WinForms;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Printing;
+using System.IO.Compression;
+using System.Linq;
+using System.Web.Script.Serialization;
+using System.Windows.Forms;
+
+internal sealed partial class WindowsTaskWindow : Form
+{
+    private sealed partial class dn
+    {
+        public void ayp()
+        {
+            Clear(body);
+            // Back works only on stages 1 to 4. ayr does no bounds check, so this rule is what
+            // keeps the stage from going below 0 or back from the finish page.
+            back.Enabled = stage > 0 && stage < 5;
+            next.Text = stage == 5 ? "完成" : "下一步(&N)";
+            next.AccessibleName = stage == 5 ? "完成" : "下一步";
+            next.Enabled = true;
+            if (stage == 0)
+            {
+                ayn.PrinterWizardHeading(body, "按其他选项查找打印机");
+                string[] ok = new[] { "我的打印机有点老。请帮我找到它。 (R)", "按名称选择共享打印机(S)", "使用 TCP/IP 地址或主机名添加打印机(I)", "添加可检测到蓝牙、无线或网络的打印机(L)", "通过手动设置添加本地打印机或网络打印机(O)" };
+                // These are the vertical positions of the options, in the same order as the texts.
+                // The gap between 114 and 226 leaves room for the disabled path box and the two
+                // example lines at 143 to 200.
+                int[] ay0 = new[] { 82, 114, 226, 258, 290 };
+                next.Enabled = manual;
+                for (int i = 0; i < ok.Length; i++)
+                {
+                    var choice = new PrinterLocateOption();
+                    choice.wizard = this;
+                    choice.context = aym;
+                    choice.isManual = i == ok.Length - 1;
+                    // When the stage is rebuilt, the manual option is checked if it was chosen
+                    // before. Otherwise the first option is checked.
+                    choice.option = new RadioButton { Text = ok[i], AutoSize = true, Location = new Point(34, ay0[i]), Checked = choice.isManual ? manual : i == 0 && !manual };
+                    choice.option.CheckedChanged += choice.OnOptionChanged;
+                    body.Controls.Add(choice.option);
+                }
+                body.Controls.Add(new TextBox { Bounds = new Rectangle(70, 143, 426, 31), Enabled = false, BorderStyle = BorderStyle.FixedSingle });
+                body.Controls.Add(new PracticeMailbox.ClassicMailButton { Text = "浏览(R)...", Bounds = new Rectangle(506, 143, 84, 31), Enabled = false });
+                WindowsTaskWindow.TextAt(body, "示例\\\\computername\\printername或", 70, 182);
+                WindowsTaskWindow.TextAt(body, "http://computername/printers/printername/.printer", 70, 200);
+            }
+            else if (stage == 1)
+            {
+                var p = new PortSelection();
+                p.wizard = this;
+                p.context = aym;
+                ayn.PrinterWizardHeading(body, "选择打印机端口");
+                WindowsTaskWindow.TextAt(body, "打印机端口是一种允许你的计算机与打印机交换信息的连接类型。", 34, 50);
+                p.existing = new RadioButton { Text = "使用现有的端口(U):", AutoSize = true, Checked = !creatingPort, Location = new Point(34, 96) };
+                createPort = new RadioButton { Text = "创建新端口(C):", AutoSize = true, AccessibleName = "创建新端口", Location = new Point(34, 132), Checked = creatingPort };
+                p.typeLabel = WindowsTaskWindow.TextAt(body, "端口类型:", 70, 166);
+                portType = new QualemexDateComboBox(true, true) { AccessibleName = "端口类型", Bounds = new Rectangle(207, 161, 380, 25) };
+                portType.Items.AddRange(new[] { "Local Port", "Standard TCP/IP Port" });
+                portType.SelectedItem = newPortType;
+                ports = new QualemexDateComboBox(true, true) { AccessibleName = "端口", Bounds = new Rectangle(207, 94, 380, 25) };
+                ports.Items.AddRange(PrinterPortCaptions);
+                ports.SelectedItem = existingPort;
+                p.portFields = p.UpdatePortFields;
+                p.existing.CheckedChanged += p.OnExistingChanged;
+                createPort.CheckedChanged += p.OnCreateChanged;
+                body.Controls.AddRange(new Control[] { p.existing, createPort, portType, ports });
+                // CheckedChanged fires only on a change, so this call sets the field states for
+                // the initial radio selection.
+                p.portFields();
+            }
+            else if (stage == 2)
+            {
+                var driver = new DriverSelection();
+                driver.wizard = this;
+                driver.context = aym;
+                ayn.PrinterWizardHeading(body, "安装打印机驱动程序");
+                driver.printerIcon = new Panel { Bounds = new Rectangle(34, 48, 32, 32) };
+                driver.printerIcon.Paint += driver.OnIconPaint;
+                body.Controls.Add(driver.printerIcon);
+                WindowsTaskWindow.TextAt(body, "从列表中选择打印机。单击 Windows 更新以查看更多型号。", 86, 48);
+                WindowsTaskWindow.TextAt(body, "若要从安装 CD 安装驱动程序，请单击“从磁盘安装”。", 86, 82);
+                makers = ayn.PrinterDriverList(body, "厂商", "厂商", new Rectangle(34, 158, 200, 128));
+                models = ayn.PrinterDriverList(body, "打印机", "型号", new Rectangle(239, 158, 352, 128));
+                // The "qualemex-devices" environment leaves out Canon. Every maker listed must be a
+                // key in PrinterModels, or the lookup throws when it is selected.
+                makers.Items.AddRange(ayn.question.environment == "qualemex-devices" ? new[] { "Generic", "Microsoft", "ThinPrint" } : new[] { "Generic", "Microsoft", "ThinPrint", "Canon" });
+                makers.SelectedIndexChanged += (_, __) =>
+                {
+                    models.Items.Clear();
+                    if (makers.SelectedIndex >= 0)
+                        models.Items.AddRange(WindowsTaskWindow.PrinterModels[makers.Text]);
+                    // The saved model is selected again only when the maker it came from is
+                    // chosen. Models from other makers start with no selection.
+                    if (makers.Text == maker && model != null)
+                        models.SelectedItem = model;
+                    next.Enabled = models.SelectedIndex >= 0;
+                };
+                models.SelectedIndexChanged += (_, __) => next.Enabled = models.SelectedIndex >= 0;
+                // This is set after the handler is attached on purpose. The change event then
+                // fills the model list and restores the saved model, the same as a user click
+                // would.
+                makers.SelectedItem = maker;
+                WindowsTaskWindow.TextAt(body, "这个驱动程序已经过数字签名。", 61, 299);
+                ayn.DisplayLink(body, "告诉我为什么驱动程序签名很重要", 61, 321, null);
+                body.Controls.Add(new PracticeMailbox.ClassicMailButton { Text = "Windows 更新(W)", Bounds = new Rectangle(304, 295, 137, 28) });
+                body.Controls.Add(new PracticeMailbox.ClassicMailButton { Text = "从磁盘安装(H)...", Bounds = new Rectangle(451, 295, 137, 28) });
+            }
+            else if (stage == 3)
+            {
+                ayn.PrinterWizardHeading(body, "键入打印机名称");
+                WindowsTaskWindow.TextAt(body, "打印机名称(P):", 34, 54);
+                printerName = WindowsTaskWindow.PrinterWizardInput(body, "打印机名称", displayName, new Rectangle(160, 45, 421, 28));
+                WindowsTaskWindow.TextAt(body, $"该打印机将安装 {model} 驱动程序。", 34, 109);
+                printerName.TextChanged += (_, __) => next.Enabled = !string.IsNullOrWhiteSpace(printerName.Text);
+                // TextChanged does not fire for the initial value, so Next is set here from the
+                // name already filled in.
+                next.Enabled = !string.IsNullOrWhiteSpace(printerName.Text);
+            }
+            else if (stage == 4)
+            {
+                var sharing = new SharingOptions();
+                sharing.wizard = this;
+                sharing.context = aym;
+                ayn.PrinterWizardHeading(body, "打印机共享");
+                ayn.DisplayCaption(body, "如果要共享这台打印机，你必须提供共享名。你可以使用建议的名称或键入一个新名称。其他网络用户可以看见该共享名。", 34, 48, false, 555, false);
+                var dontShare = new RadioButton { Text = "不共享这台打印机", AutoSize = true, Location = new Point(34, 128), Checked = !share };
+                sharePrinter = new RadioButton { Text = "共享这台打印机，以便网络中的其他用户可以找到并使用它", AutoSize = true, Location = new Point(34, 162), Checked = share };
+                body.Controls.AddRange(new Control[] { dontShare, sharePrinter });
+                sharing.parameters = new Panel { Bounds = new Rectangle(70, 192, 520, 108) };
+                body.Controls.Add(sharing.parameters);
+                WindowsTaskWindow.TextAt(sharing.parameters, "共享名称(H):", 0, 7);
+                WindowsTaskWindow.TextAt(sharing.parameters, "位置(L):", 0, 46);
+                WindowsTaskWindow.TextAt(sharing.parameters, "注释(C):", 0, 84);
+                // If no share name was saved, the display name is offered as the share name.
+                sharedName = WindowsTaskWindow.PrinterWizardInput(sharing.parameters, "共享名称", shareName.Length == 0 ? displayName : shareName, new Rectangle(131, 0, 388, 28));
+                sharedLocation = WindowsTaskWindow.PrinterWizardInput(sharing.parameters, "位置", location, new Rectangle(131, 39, 388, 28));
+                sharedComment = WindowsTaskWindow.PrinterWizardInput(sharing.parameters, "注释", comment, new Rectangle(131, 77, 388, 28));
+                EventHandler preset = (_, __) =>
+                {
+                    sharing.parameters.Enabled = sharePrinter.Checked;
+                    next.Enabled = !sharePrinter.Checked || !string.IsNullOrWhiteSpace(sharedName.Text);
+                };
+                sharedName.TextChanged += preset;
+                sharePrinter.CheckedChanged += preset;
+                // This runs once so the initial share choice enables or disables the panel and
+                // Next.
+                preset(body, EventArgs.Empty);
+            }
+            else
+            {
+                ayn.PrinterWizardHeading(body, $"你已经成功添加 {displayName}");
+                WindowsTaskWindow.TextAt(body, "若要检查打印机是否正常工作，或者要查看打印机的疑难解答信息，请打印一张测试页。", 34, 83);
+                // The default-printer checkbox is not offered in "qualemex-devices". In that case
+                // the "默认打印机" answer stays at the "否" written at stage 4.
+                if (ayn.question.environment != "qualemex-devices")
+                {
+                    var finish = new CompletionOptions();
+                    finish.wizard = this;
+                    finish.context = aym;
+                    finish.byDefault = new CheckBox { AccessibleName = "设为默认打印机", Text = "设置为默认打印机", AutoSize = true, Location = new Point(34, 154) };
+                    body.Controls.Add(finish.byDefault);
+                    finish.byDefault.CheckedChanged += finish.OnDefaultChanged;
+                }
+                var testPage = new PracticeMailbox.ClassicMailButton { Text = "打印测试页(P)", AccessibleName = "打印测试页", Bounds = new Rectangle(34, 127, 137, 28) };
+                testPage.Click += (_, __) => ayn.TestPage(aym.form);
+                body.Controls.Add(testPage);
+            }
+        }
+        public void ayq(object param0, EventArgs param1)
+        {
+            // On the finish page, Next closes the host form with OK instead of advancing.
+            if (stage == 5) { aym.form.DialogResult = DialogResult.OK; return; }
+            // From stage 0, the wizard moves on only when the manual-setup option is chosen. The
+            // other options lead nowhere.
+            if (stage == 0 && !manual) return;
+            if (stage == 1)
+            {
+                creatingPort = createPort.Checked;
+                existingPort = ports.Text;
+                newPortType = portType.Text;
+                // For an existing port, only the caption text before the first '(' is recorded,
+                // including any space before it. Every caption chosen here must contain '('.
+                if (creatingPort)
+                {
+                    // When ReadNewPrinterPort returns false, the wizard stays on stage 1. Host and
+                    // port name are updated by reference, so the values from the previous visit
+                    // are passed back in.
+                    if (!ayn.ReadNewPrinterPort(aym.form, newPortType, ref host, ref portName)) return;
+                    port = portName;
+                }
+                else port = existingPort.Substring(0, existingPort.IndexOf('('));
+            }
+            if (stage == 2)
+            {
+                // Stage 2 begins with Next enabled, and it stays enabled if the saved maker
+                // matches no list item, because then no selection event fires. This check is the
+                // only thing that stops the wizard moving on without a model.
+                if (models.SelectedIndex < 0) return;
+                // The model name becomes the display name only when the model changed or no name
+                // exists yet. A name typed at stage 3 survives going back and forth with the same
+                // model.
+                if (model != models.Text || displayName.Length == 0) displayName = models.Text;
+                model = models.Text; maker = makers.Text;
+            }
+            if (stage == 3) displayName = printerName.Text.Trim();
+            if (stage == 4)
+            {
+                // If the printer is not shared, the share name, location and comment are all
+                // cleared. On a later visit, stage 4 then suggests the display name again.
+                share = sharePrinter.Checked; shareName = share ? sharedName.Text.Trim() : ""; location = share ? sharedLocation.Text.Trim() : ""; comment = share ? sharedComment.Text.Trim() : "";
+                if (ayn.question.environment == "qualemex-devices")
+                    ayn.SaveQualemexSettings(new Dictionary<string, string> { { "installMode", ManualPrinterSetup }, { "portAction", creatingPort ? "创建新端口" : "使用现有端口" }, { "existingPort", creatingPort ? "" : existingPort }, { "portType", creatingPort ? newPortType : "" }, { "host", creatingPort && newPortType == "Standard TCP/IP Port" ? host : "" }, { "portName", creatingPort ? portName : "" }, { "maker", maker }, { "driver", model == "TP Output Gateway PS" ? "TP Output Gateway Ps" : model }, { "printerName", displayName }, { "share", share ? "共享这台打印机" : "不共享打印机" }, { "printerShareName", shareName }, { "printerLocation", location }, { "printerComment", comment } });
+                // Each pass through stage 4 resets the default-printer answer to "否" and clears
+                // the test page answer. The checkbox on the last page starts unchecked, which
+                // matches this reset.
+                ayn.Set("printer", "共享打印机", share ? "是" : "否"); ayn.Set("printer", "打印机名称", displayName); ayn.Set("printer", "打印机端口", port); ayn.Set("printer", "打印机型号", model); ayn.Set("printer", "默认打印机", "否"); ayn.Set("printer", "测试页", "");
+            }
+            stage++; show();
+        }
+
+        public void ayr() { stage--; show(); }
+
+        internal sealed class PrinterLocateOption
+        {
+            public WindowsTaskWindow.dn wizard;
+            public WindowsTaskWindow.dm context;
+            public bool isManual;
+            public RadioButton option;
+
+            public void OnOptionChanged(object sender, EventArgs e)
+            {
+                if (option.Checked)
+                {
+                    wizard.manual = isManual;
+                    // Choosing any option other than manual setup disables Next again.
+                    wizard.next.Enabled = wizard.manual;
+                }
+            }
+        }
+
+        internal sealed class PortSelection
+        {
+            public WindowsTaskWindow.dn wizard;
+            public WindowsTaskWindow.dm context;
+            public RadioButton existing;
+            public Label typeLabel;
+            public Action portFields;
+
+            public void UpdatePortFields()
+            {
+                wizard.ports.Enabled = existing.Checked;
+                // The port-type label and combo box are enabled together, and only while "create
+                // new port" is checked.
+                typeLabel.Enabled = wizard.portType.Enabled = wizard.createPort.Checked;
+            }
+
+            public void OnExistingChanged(object sender, EventArgs e) { portFields(); }
+
+            public void OnCreateChanged(object sender, EventArgs e) { portFields(); }
+        }
+
+        internal sealed class DriverSelection
+        {
+            public WindowsTaskWindow.dn wizard;
+            public WindowsTaskWindow.dm context;
+            public Panel printerIcon;
+
+            public void OnIconPaint(object sender, PaintEventArgs e)
+            {
+                WindowsTaskWindow.DrawQualemexSettingsSymbol(e.Graphics, 41, printerIcon.ClientRectangle);
+            }
+        }
+
+        internal sealed class SharingOptions
+        {
+            public WindowsTaskWindow.dn wizard;
+            public WindowsTaskWindow.dm context;
+            public Panel parameters;
+        }
+
+        internal sealed class CompletionOptions
+        {
+            public WindowsTaskWindow.dn wizard;
+            public WindowsTaskWindow.dm context;
+            public CheckBox byDefault;
+
+            public void OnDefaultChanged(object sender, EventArgs e)
+            {
+                wizard.ayn.Set("printer", "默认打印机", byDefault.Checked ? "是" : "否");
+            }
+        }
+    }
+
+    private sealed class du
+    {
+        public ListBox list;
+        public string accessibleName;
+
+        public void azn(object sender, DrawItemEventArgs e)
+        {
+            // An index of -1 is passed when there is no item to draw.
+            if (e.Index < 0) return;
+            e.DrawBackground();
+            Rectangle textBounds = e.Bounds;
+            // Only the model list draws the small printer glyph. The 13 px glyph starts 2 px in,
+            // so the text is moved right by 18 px.
+            if (accessibleName == "型号")
+            {
+                Rectangle printer = new Rectangle(e.Bounds.X + 2, e.Bounds.Y + 3, 13, 10);
+                e.Graphics.DrawRectangle(Pens.DarkGoldenrod, printer);
+                e.Graphics.DrawLine(Pens.DarkGoldenrod, printer.X + 2, printer.Y + 3, printer.Right - 2, printer.Y + 3);
+                e.Graphics.FillRectangle(Brushes.SteelBlue, printer.Right - 3, printer.Bottom - 3, 5, 5);
+                textBounds.X += 18;
+                textBounds.Width -= 18;
+            }
+            TextRenderer.DrawText(e.Graphics, list.GetItemText(list.Items[e.Index]), list.Font, textBounds, e.ForeColor, TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+            e.DrawFocusRectangle();
+        }
+    }
+
+    private sealed class dv
+    {
+        public TextBox input;
+        public TextBox name;
+        public PracticeMailbox.ClassicMailButton ok;
+
+        /// <summary>
+        /// OK is enabled only when both boxes hold non-blank text.
+        /// </summary>
+        public void azo(object param0, EventArgs param1) { ok.Enabled = !string.IsNullOrWhiteSpace(input.Text) && !string.IsNullOrWhiteSpace(name.Text); }
+    }
+
+    private sealed class dw
+    {
+        public string current;
+        public string savedName;
+        public Panel preview;
+        public WindowsTaskWindow azp;
+        public Panel view;
+        public Action<string> navigate;
+        public Action refresh;
+        public QualemexSettingPage desktop;
+
+        public void azq(object sender, PaintEventArgs e) { WindowsTaskWindow.PaintThemePreview(e.Graphics, preview.ClientRectangle, current, true); }
+
+        public void azr() { navigate("背景"); }
+
+        public void azs() { navigate("颜色"); }
+
+        public void azt() { azp.ShowSystemSettings(view, "声音", refresh, "返回主题"); }
+
+        public void azu() { azp.ShowDeviceMouseProperties("指针"); refresh(); }
+
+        public void azv()
+        {
+            var dialog = azp.EditorDialog("保存主题", new Size(374, 151));
+            try
+            {
+                WindowsTaskWindow.TextAt(dialog, "主题名称", 18, 17);
+                var entry = new TextBox { AccessibleName = "主题名称", Bounds = new Rectangle(18, 43, 336, 26) };
+                dialog.Controls.Add(entry);
+                var ok = WindowsTaskWindow.AddDialogButtons(dialog, "保存", () =>
+                {
+                    string n = entry.Text.Trim();
+                    // Blank names are ignored even though the button is disabled for them, so
+                    // Enter or a direct call cannot save an empty name.
+                    if (n.Length == 0) return;
+                    azp.SaveQualemexSettings(new Dictionary<string, string>
+                    { { "savedThemeName", n }, { "savedThemePreset", current }, { "activeThemeName", n }, { "themeSaved", "已执行" } });
+                    dialog.DialogResult = DialogResult.OK;
+                }, "取消");
+                ok.Enabled = false;
+                entry.TextChanged += (_, __) => ok.Enabled = entry.Text.Trim().Length > 0;
+                // The view is refreshed only when the theme was actually saved.
+                if (dialog.ShowDialog(azp) == DialogResult.OK) refresh();
+            }
+            finally
+            {
+                if (dialog != null) ((IDisposable)dialog).Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Single requires the desktop page to have exactly one field. Any other count throws
+        /// before the dialog opens.
+        /// </summary>
+        public void azw() { azp.ShowDesktopIconsDialog(System.Linq.Enumerable.Single(desktop.fields).options); }
+    }
+
+    private sealed class dz
+    {
+        public dw bab;
+        public string name;
+        public string key;
+
+        public void bac()
+        {
+            bab.azp.SaveQualemexSettings(new Dictionary<string, string> { { "theme", key }, { "activeThemeName", name } });
+            bab.refresh();
+        }
+    }
+
+    private sealed class ea
+    {
+        public dw bad;
+        public string preset;
+
+        public void bae()
+        {
+            // Reapplying the saved theme restores its preset and shows the saved name as the
+            // active theme.
+            bad.azp.SaveQualemexSettings(new Dictionary<string, string> { { "theme", preset }, { "activeThemeName", bad.savedName } });
+            bad.refresh();
+        }
+    }
+
+    private sealed class eb
+    {
+        public WindowsTaskWindow baf;
+        public string caption;
+        public string preset;
+        public int imageCount;
+        public Action apply;
+
+        public void bag(object sender, PaintEventArgs e)
+        {
+            WindowsTaskWindow.PaintThemePreview(e.Graphics, new Rectangle(8, 8, 135, 66), preset, false);
+            TextRenderer.DrawText(e.Graphics, caption, baf.Font, new Rectangle(8, 78, 139, 17), Color.Black, TextFormatFlags.EndEllipsis | TextFormatFlags.SingleLine);
+            TextRenderer.DrawText(e.Graphics, $"{imageCount} 个图像", baf.Font, new Point(8, 95), Color.DimGray);
+        }
+
+        public void bah(object param0, EventArgs param1) { apply(); }
+    }
+
+    private sealed class ec
+    {
+        public Form dialog;
+    }
+
+    private sealed class ee
+    {
+        public ec bai;
+        public string[] existing;
+        public CheckBox[] boxes;
+        public ListView icons;
+        public int[] defaults;
+        public int[] chosen;
+
+        /// <summary>
+        /// Boxes are laid out in two columns 190 px apart and 28 px per row. For example, i = 3
+        /// goes to (202, 49).
+        /// </summary>
+        public CheckBox baj(string name, int i) => new CheckBox { Text = name, AccessibleName = name, Checked = existing.Contains(name), Bounds = new Rectangle(12 + i % 2 * 190, 21 + i / 2 * 28, 177, 24) };
+
+        /// <summary>
+        /// A selection is required here, and the caller's button state enforces it. The item's
+        /// chosen icon goes back to its default.
+        /// </summary>
+        public void bak(object param0, EventArgs param1) { int i = icons.SelectedIndices[0]; icons.Items[i].ImageIndex = chosen[i] = defaults[i]; }
+    }
+
+    private sealed class ef
+    {
+        public ee bal;
+        public ec bam;
+        public ImageList images;
+        public WindowsTaskWindow ban;
+
+        public void bao(object param0, EventArgs param1)
+        {
+            var i = bal.icons.SelectedIndices[0]; var picker = ban.EditorDialog("更改图标", new Size(340, 190));
+            try
+            {
+                var choices = new ListView { AccessibleName = "图标选项", View = View.LargeIcon, MultiSelect = false, LargeImageList = images, Bounds = new Rectangle(12, 12, 316, 112) };
+                foreach (var g in Enumerable.Range(0, DesktopIconGlyphs.Length))
+                    choices.Items.Add(new ListViewItem($"图标 {g + 1}", g));
+                // The current choice is preselected. chosen[i] must be lower than the number of
+                // glyphs.
+                picker.Controls.Add(choices); choices.Items[bal.chosen[i]].Selected = true;
+                // OK with nothing selected leaves the picker open and keeps the old icon.
+                AddDialogButtons(picker, "确定", () => { if (choices.SelectedIndices.Count == 0) return;
+                    bal.icons.Items[i].ImageIndex = bal.chosen[i] = choices.SelectedIndices[0]; picker.DialogResult = DialogResult.OK; }, "取消");
+                picker.ShowDialog(bam.dialog);
+            }
+            finally
+            {
+                if (picker != null) ((IDisposable)picker).Dispose();
+            }
+        }
+    }
+
+    private sealed class ej
+    {
+        public ef baw;
+        public ee bax;
+        public ec bay;
+        public PracticeMailbox.ClassicMailButton change;
+        public PracticeMailbox.ClassicMailButton restore;
+        public CheckBox allow;
+
+        public void bbb(object param0, EventArgs param1) { change.Enabled = restore.Enabled = bax.icons.SelectedIndices.Count > 0; }
+
+        public bool bbc()
+        {
+            // The checked names are joined with '|'; for example, "计算机" and "回收站" give "计算机|回收站".
+            // If none are checked, the value is an empty string.
+            var values = new Dictionary<string, string> { { "desktop", string.Join("|", bax.boxes.Where(box => box.Checked).Select(box => box.Text)) }, { "themeCanChangeIcons", allow.Checked ? "开" : "关" } };
+            // One key is written per icon slot, from desktopIcon0 upward, holding the chosen glyph
+            // index.
+            for (int i = 0; i < bax.chosen.Length; i++) values["desktopIcon" + i] = bax.chosen[i].ToString();
+            baw.ban.SaveQualemexSettings(values);
+            // This always reports success, so the dialog closes after every save.
+            return true;
+        }
+    }
+
+    private sealed class ek
+    {
+        public ej bbf;
+        public ef bbg;
+        public ee bbh;
+        public ec bbi;
+        public Bitmap bmp;
+
+        /// <summary>
+        /// The bitmap is disposed when this event fires. It must not be drawn after that.
+        /// </summary>
+        public void bbj(object param0, EventArgs param1) { bmp.Dispose(); }
+    }
+
+    private sealed class el
+    {
+        public WindowsTaskWindow bbk;
+        public Question question;
+        public JavaScriptSerializer json;
+    }
+
+    private sealed partial class em
+    {
+        public el bbl;
+        public string preferences;
+    }
+}

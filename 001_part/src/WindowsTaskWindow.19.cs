@@ -1,0 +1,621 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Media;
+using System.Net.NetworkInformation;
+using System.Security.Principal;
+using System.Web.Script.Serialization;
+using System.Windows.Forms;
+
+internal sealed partial class WindowsTaskWindow : Form {
+    private sealed partial class fo {
+        /// <summary>
+        /// Rebuilds the connection wizard for one step: 0 picks the connection kind, 1 picks the
+        /// mode, 2 collects the account, and every other value shows the finished page. Choices are
+        /// kept in wizard fields rather than controls, so they survive each rebuild.
+        /// </summary>
+        public void bfh(int step) {
+            Button back; Panel stepIcon, choices; WindowsTaskWindow.fo.ModeStep modeStep; LinkLabel noIsp; WindowsTaskWindow.fo.AccountStep accountStep; Panel diagram; Button connectNow; Action pickInternet = null, pickBroadband = null;
+            WindowsTaskWindow.fo.Step state = new WindowsTaskWindow.fo.Step();
+            state.wizard = this; state.dialogState = bfd; state.hostState = bfe; state.step = step;
+            WindowsTaskWindow.Clear(area);
+            // The Connect button sits in the footer rather than in area, so clearing area leaves
+            // it behind. It is disposed here so it never shows on steps other than 2.
+            if (connect != null) { connect.Dispose(); connect = null; }
+            // Enter must not reach a button disposed just above. Only step 2 sets an accept button
+            // again.
+            bfd.dialog.AcceptButton = null;
+            cancel.Text = state.step == 3 ? "关闭(C)" : "取消"; cancel.AccessibleName = state.step == 3 ? "关闭" : "取消";
+            back = WindowsTaskWindow.ButtonAt(area, "←", new Rectangle(5, 1, 32, 30), Color.White, WindowsTaskWindow.WindowsBlue, new Action(state.Back));
+            // Back works only on steps 1 and 2. Step 0 has nothing before it, and step 3 comes
+            // after the settings have been saved.
+            back.Enabled = state.step == 1 || state.step == 2; back.AccessibleName = "上一步"; back.Padding = Padding.Empty;
+            stepIcon = new Panel { Bounds = new Rectangle(35, 4, 17, 17) };
+            stepIcon.Paint += new PaintEventHandler(state.PaintIcon);
+            area.Controls.Add(stepIcon);
+            WindowsTaskWindow.TextAt(area, state.step == 0 ? DialWizardTitle : DialInternet, 55, 7);
+            if (state.step == 0) {
+                bfe.bey.DialHeading(area, "选择一个连接选项");
+                choices = new Panel { Bounds = new Rectangle(42, 106, 534, 288), BorderStyle = BorderStyle.FixedSingle, BackColor = Color.White };
+                area.Controls.Add(choices);
+                this.bfe.bey.DialRow(choices, DialInternet, "设置宽带或拨号连接，连接到 Internet。", "internet", 0, pickInternet ?? (pickInternet = new Action(state.ChooseInternet)));
+                this.bfe.bey.DialRow(choices, "设置新网络", "设置新的路由器和接入点。", "computer", 60, null);
+                this.bfe.bey.DialRow(choices, "连接到工作区", "设置到你的工作区的拨号或 VPN 连接。", "office", 120, null);
+            } else if (state.step == 1) {
+                modeStep = new WindowsTaskWindow.fo.ModeStep(); modeStep.step = state; modeStep.wizard = this; modeStep.dialogState = bfd; modeStep.hostState = bfe;
+                this.bfe.bey.DialHeading(area, "你希望如何连接？");
+                this.bfe.bey.DialRow(area, DialBroadband, "使用需要用户名和密码的 DSL 或电缆连接。", "modem", 101, pickBroadband ?? (pickBroadband = new Action(state.ChooseBroadband)), new Rectangle(42, 101, 534, 60)).AccessibleName = "宽带（PPPoE）";
+                modeStep.options = WindowsTaskWindow.DialCheck(area, "显示此计算机设置使用的连接选项(S)", DialShowOptions, 65, 366, extraOptions); modeStep.options.CheckedChanged += new EventHandler(modeStep.OptionsChanged);
+            } else if (state.step == 2) {
+                accountStep = new WindowsTaskWindow.fo.AccountStep(); accountStep.step = state; accountStep.wizard = this; accountStep.dialogState = bfd; accountStep.hostState = bfe;
+                this.bfe.bey.DialHeading(area, "键入你的 Internet 服务提供商(ISP)提供的信息");
+                accountStep.account = this.bfe.bey.DialInput(area, "用户名(U):", "用户名", user, 89);
+                // The mask follows the stored reveal flag, so returning to this step restores the
+                // last choice.
+                accountStep.secret = this.bfe.bey.DialInput(area, "密码(P):", "密码", password, 132); accountStep.secret.UseSystemPasswordChar = !reveal;
+                accountStep.readable = WindowsTaskWindow.DialCheck(area, "显示字符(S)", "显示字符", 204, 171, reveal);
+                accountStep.remember = WindowsTaskWindow.DialCheck(area, "记住此密码(R)", "记住此密码", 204, 196, remembered);
+                accountStep.name = this.bfe.bey.DialInput(area, "连接名称(N):", "连接名称", connection, 230); accountStep.shield = new PictureBox { Image = SystemIcons.Shield.ToBitmap(), SizeMode = PictureBoxSizeMode.StretchImage, Bounds = new Rectangle(35, 313, 15, 15) };
+                // ToBitmap returns a new bitmap, and PictureBox does not dispose its Image. The
+                // bitmap is released when the box goes away.
+                accountStep.shield.Disposed += new EventHandler(accountStep.ShieldDisposed);
+                area.Controls.Add(accountStep.shield);
+                accountStep.sharing = WindowsTaskWindow.DialCheck(area, "显示此计算机设置使用的连接选项(S)", DialShowOptions, 62, 307, shared);
+                this.bfe.bey.DisplayCaption(area, "这个选项允许可以访问这台计算机的人使用此连接。", 78, 331, false, 0, false);
+                noIsp = new LinkLabel { Text = "我没有 ISP", AutoSize = true, LinkColor = WindowsTaskWindow.WindowsBlue, Location = new Point(35, 374) }; area.Controls.Add(noIsp);
+                // Handlers are attached only after the fields have been filled from the wizard
+                // state, so filling them writes nothing back.
+                accountStep.account.TextChanged += new EventHandler(accountStep.AccountChanged); accountStep.secret.TextChanged += new EventHandler(accountStep.SecretChanged); accountStep.name.TextChanged += new EventHandler(accountStep.NameChanged); accountStep.readable.CheckedChanged += new EventHandler(accountStep.ReadableChanged); accountStep.remember.CheckedChanged += new EventHandler(accountStep.RememberChanged); accountStep.sharing.CheckedChanged += new EventHandler(accountStep.SharingChanged);
+                this.connect = WindowsTaskWindow.DialClassicButton(footer, "连接", 450, 12, new Action(accountStep.Connect));
+                // Enter on this step runs Connect.
+                this.bfd.dialog.AcceptButton = this.connect;
+            } else {
+                this.bfe.bey.DialHeading(area, "连接已经可用");
+                diagram = new Panel { Bounds = new Rectangle(106, 106, 310, 47) };
+                diagram.Paint += new PaintEventHandler(WindowsTaskWindow.fo.bfi); area.Controls.Add(diagram);
+                connectNow = this.bfe.bey.DisplayLink(area, "→  立即连接(N)", 34, 291, new Action(this.bfd.dialog.Close));
+                connectNow.AccessibleName = "立即连接";
+                connectNow.Font = new Font(this.bfe.bey.Font.FontFamily, 12);
+            }
+        }
+        /// <summary>
+        /// Draws a 46-pixel computer at x 0 and a world at x 263. The joining line runs from 62 to
+        /// 251, leaving a gap of about 12 to 16 pixels at each icon, at y 27 near the middle of the
+        /// 47-pixel panel.
+        /// </summary>
+        private static void bfi(object sender, PaintEventArgs e) {
+            WindowsTaskWindow.DrawDialIcon(e.Graphics, "computer", 0, 0, 46);
+            WindowsTaskWindow.DrawDialIcon(e.Graphics, "world", 263, 0, 46);
+            e.Graphics.DrawLine(Pens.DimGray, 62, 27, 251, 27);
+        }
+        internal sealed class Step {
+            public WindowsTaskWindow.fo wizard;
+            public WindowsTaskWindow.fn dialogState;
+            public WindowsTaskWindow.fm hostState;
+            public int step;
+            public Step() {
+            }
+            public void Back() {
+                // Back is enabled only on steps 1 and 2, so this always lands on step 0 or step 1.
+                wizard.show.Invoke(step - 1);
+            }
+            public void PaintIcon(object sender, PaintEventArgs e) {
+                WindowsTaskWindow.DrawDialIcon(e.Graphics, step == 0 ? "computer" : "internet", 0, 0, 16);
+            }
+            public void ChooseInternet() {
+                wizard.show.Invoke(1);
+            }
+            public void ChooseBroadband() {
+                wizard.show.Invoke(2);
+            }
+        }
+        internal sealed class ModeStep {
+            public WindowsTaskWindow.fo.Step step;
+            public WindowsTaskWindow.fo wizard;
+            public WindowsTaskWindow.fn dialogState;
+            public WindowsTaskWindow.fm hostState;
+            public CheckBox options;
+            public ModeStep() {
+            }
+            public void OptionsChanged(object param0, EventArgs param1) {
+                wizard.extraOptions = options.Checked;
+            }
+        }
+        internal sealed class AccountStep {
+            public WindowsTaskWindow.fo.Step step;
+            public WindowsTaskWindow.fo wizard;
+            public WindowsTaskWindow.fn dialogState;
+            public WindowsTaskWindow.fm hostState;
+            public TextBox account;
+            public TextBox secret;
+            public CheckBox readable;
+            public CheckBox remember;
+            public TextBox name;
+            public PictureBox shield;
+            public CheckBox sharing;
+            public AccountStep() {
+            }
+            public void ShieldDisposed(object param0, EventArgs param1) {
+                shield.Image.Dispose();
+            }
+            public void AccountChanged(object param0, EventArgs param1) {
+                wizard.user = account.Text;
+            }
+            public void SecretChanged(object param0, EventArgs param1) {
+                wizard.password = secret.Text;
+            }
+            public void NameChanged(object param0, EventArgs param1) {
+                wizard.connection = name.Text;
+            }
+            public void ReadableChanged(object param0, EventArgs param1) {
+                wizard.reveal = readable.Checked;
+                secret.UseSystemPasswordChar = !wizard.reveal;
+            }
+            public void RememberChanged(object param0, EventArgs param1) {
+                wizard.remembered = remember.Checked;
+            }
+            public void SharingChanged(object param0, EventArgs param1) {
+                wizard.shared = sharing.Checked;
+            }
+            /// <summary>
+            /// A blank or whitespace-only connection name keeps the wizard on step 2 and focuses
+            /// the name box. Nothing is saved.
+            /// </summary>
+            public void Connect() {
+                if (string.IsNullOrWhiteSpace(wizard.connection)) name.Focus();
+                else {
+                    // The user name and connection name are trimmed, but the password is stored
+                    // exactly as typed, spaces included. dialShow is "开" when either the step 1
+                    // options box or the step 2 sharing box is checked. This path always stores an
+                    // empty dialHost.
+                    hostState.bey.SaveQualemexSettings(new Dictionary<string,string> {{ "dialConnect", DialInternet }, { "dialMode", "宽带（PPPoE）" }, { "dialUser", wizard.user.Trim() }, { "dialPass", wizard.password }, { "dialName", wizard.connection.Trim() }, { "dialHost", "" }, { "dialReveal", wizard.reveal ? "开" : "关" }, { "dialRemember", wizard.remembered ? "开" : "关" }, { "dialShow", wizard.extraOptions || wizard.shared ? "开" : "关" }});
+                    // Settings are saved before moving to step 3, so the finished page only
+                    // appears after a successful save.
+                    hostState.created = true; wizard.show.Invoke(3);
+                }
+            }
+        }
+    }
+    private sealed class fs {
+        public TextBox connection;
+        public TextBox host;
+        public TextBox user;
+        public TextBox password;
+        public CheckBox remember;
+        public WindowsTaskWindow bgh;
+        public Action close;
+        public fs() {
+        }
+        /// <summary>
+        /// Same rule as the wizard: a connection name is required, every field except the password
+        /// is trimmed, and the dialog closes only after the save.
+        /// </summary>
+        public void bgi() {
+            if (string.IsNullOrWhiteSpace(this.connection.Text)) this.connection.Focus();
+            else {
+                this.bgh.SaveQualemexSettings(new Dictionary<string, string> { { "dialName", this.connection.Text.Trim() }, { "dialHost", this.host.Text.Trim() }, { "dialUser", this.user.Text.Trim() }, { "dialPass", this.password.Text }, { "dialRemember", this.remember.Checked ? "开" : "关" } });
+                this.close();
+            }
+        }
+    }
+    private sealed class ft {
+        public QualemexScrollPanel scroll;
+        public Panel fields;
+        public Action align;
+        public ft() {
+        }
+        /// <summary>
+        /// Centres the fields in the spare width, pushed 45 pixels right and clamped to 0..room.
+        /// With a client width of 900 and fields 500 wide, room is 400 and Left becomes 245. When
+        /// the fields are wider than the client, room is negative and Left becomes 0.
+        /// </summary>
+        public void bgj() {
+            int room = this.scroll.ClientSize.Width - this.fields.Width;
+            this.fields.Left = Math.Max(0, Math.Min(room, room / 2 + 45));
+        }
+        public void bgk(object param0, EventArgs param1) {
+            this.align();
+        }
+    }
+    private sealed class fu {
+        public CheckBox remember;
+        public WindowsTaskWindow bgl;
+        public Control fields;
+        public fu() {
+        }
+        /// <summary>
+        /// Paints the whole checkbox by hand. The background is cleared first so an old tick does
+        /// not linger after unchecking. The caption is drawn in white, so it relies on a dark
+        /// fields background.
+        /// </summary>
+        public void bgm(object sender, PaintEventArgs e) {
+            e.Graphics.Clear(this.fields.BackColor);
+            Rectangle box = new Rectangle(0, 2, 20, 20);
+            if (this.remember.Checked) {
+                using (SolidBrush fill = new SolidBrush(WindowsTaskWindow.WindowsBlue)) e.Graphics.FillRectangle(fill, box);
+                using (Pen tick = new Pen(Color.White, 1.6f)) e.Graphics.DrawLines(tick, new[] { new Point(3, 12), new Point(7, 16), new Point(17, 6) });
+            } else {
+                e.Graphics.FillRectangle(Brushes.White, box);
+                ControlPaint.DrawBorder(e.Graphics, box, Color.FromArgb(48, 48, 48), ButtonBorderStyle.Solid);
+            }
+            TextRenderer.DrawText(e.Graphics, "记住我的登录信息", this.bgl.Font, new Rectangle(29, 0, 310, 24), Color.White, TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+            if (this.remember.Focused) ControlPaint.DrawFocusRectangle(e.Graphics, this.remember.ClientRectangle);
+        }
+    }
+    private sealed class fv {
+        public Panel frame;
+        public TextBox input;
+        public Button clear;
+        public int width;
+        public fv() {
+        }
+        public void bgn(object param0, EventArgs param1) {
+            this.frame.Invalidate();
+        }
+        public void bgo(object sender, PaintEventArgs e) {
+            // The border turns blue while anything inside the frame has focus. The focus handlers
+            // only invalidate so this repaint can pick up the change.
+            using (Pen border = new Pen(this.frame.ContainsFocus ? WindowsTaskWindow.WindowsBlue : Color.FromArgb(155, 155, 155), 2f)) e.Graphics.DrawRectangle(border, 1, 1, this.width - 2, 30);
+        }
+        public void bgp(object param0, EventArgs param1) {
+            this.frame.Invalidate();
+        }
+        public void bgq(object param0, EventArgs param1) {
+            this.frame.Invalidate();
+        }
+        public void bgr() {
+            this.input.Clear();
+            this.input.Focus();
+        }
+        public void bgs(object param0, EventArgs param1) {
+            // The clear button shows only while there is text.
+            this.clear.Visible = this.input.Text.Length > 0;
+        }
+    }
+    private sealed class fw {
+        public Form dialog;
+        public fw() {
+        }
+        public void bgt() {
+            this.dialog.DialogResult = DialogResult.OK;
+        }
+    }
+    private sealed class fx {
+        public WindowsTaskWindow bgu;
+        public string title;
+        public string detail;
+        public string symbol;
+        public fx() {
+        }
+        public void bgv(object sender, PaintEventArgs e) {
+            WindowsTaskWindow.DrawDialIcon(e.Graphics, this.symbol, 15, 14, 32);
+            TextRenderer.DrawText(e.Graphics, this.title, this.bgu.Font, new Point(61, 13), Color.Black, TextFormatFlags.NoPadding);
+            TextRenderer.DrawText(e.Graphics, this.detail, this.bgu.Font, new Point(61, 32), Color.Gray, TextFormatFlags.NoPadding);
+        }
+    }
+    private sealed class fy {
+        public Action action;
+        public fy() {
+        }
+        public void bgw(object param0, EventArgs param1) {
+            this.action();
+        }
+    }
+    private sealed class fz {
+        public CheckBox toggle;
+        public Panel sources;
+        public WindowsTaskWindow bgx;
+        public fz() {
+        }
+        public void bgy(object param0, EventArgs param1) {
+            // The source choices can only be changed while the toggle is on.
+            this.sources.Enabled = this.toggle.Checked;
+        }
+    }
+    private sealed class ga {
+        public WindowsTaskWindow.fz bgz;
+        public string label;
+        public RadioButton source;
+        public ga() {
+        }
+        public void bha(object param0, EventArgs param1) {
+            // CheckedChanged fires on the radio being cleared as well as on the one being set.
+            // Only the newly checked source writes, so the stored value is the final choice.
+            if (this.source.Checked) this.bgz.bgx.Set(UpdateSettings, "传递优化下载来源", this.label);
+        }
+    }
+    private sealed class gb {
+        public string[] labels;
+        public string[] details;
+        public string[] icons;
+        public Panel list;
+        public Action<int> render;
+        public WindowsTaskWindow bhb;
+        public gb() {
+        }
+        public void bhd(int selected) {
+            // selected is -1 when no row is open. The list height does not depend on the number of
+            // labels: it is 240, plus 58 when one row is open for its button strip.
+            WindowsTaskWindow.Clear(this.list); this.list.Height = 240 + (selected >= 0 ? 58 : 0);
+            int top = 0;
+            for (int i = 0; i < this.labels.Length; i++) {
+                // A closed row is 59 tall. An open row is 118 tall, with a grey background.
+                WindowsTaskWindow.gb.Row row = new WindowsTaskWindow.gb.Row(); row.owner = this; row.index = i; row.expanded = i == selected; Panel panel = new Panel { Bounds = new Rectangle(0, top, 454, row.expanded ? 118 : 59), BackColor = row.expanded ? Color.FromArgb(241, 241, 241) : Color.White }; this.list.Controls.Add(panel);
+                Button launcher = this.bhb.QualemexLauncherRow(panel, this.labels[i], this.details[i], this.icons[i], new Rectangle(0, 0, 454, 57), panel.BackColor, Color.Black, new Action(row.Toggle), -1);
+                launcher.AccessibleName = "疑难解答：" + this.labels[i];
+                if (row.expanded) WindowsTaskWindow.ButtonAt(panel, "运行疑难解答", new Rectangle(326, 76, 114, 31), Color.FromArgb(204, 204, 204), Color.Black, delegate {});
+                top += panel.Height;
+            }
+        }
+        internal sealed class Row {
+            public WindowsTaskWindow.gb owner;
+            public int index;
+            public bool expanded;
+            public Row() {
+            }
+            public void Toggle() {
+                // Clicking the open row closes it. Clicking any other row opens that one, so at
+                // most one row is open at a time.
+                owner.render((expanded ? -1 : index));
+            }
+        }
+    }
+    private sealed class gd {
+        public string label;
+        public RadioButton mode;
+        public WindowsTaskWindow bhh;
+        public gd() {
+        }
+        public void bhi(object param0, EventArgs param1) {
+            // Fires for both radios in the group. Only the checked one records its label.
+            if (mode.Checked) bhh.Set(UpdateSettings, "开发人员功能", label);
+        }
+    }
+    private sealed class ge {
+        public CheckBox[] checks;
+        public WindowsTaskWindow bhj;
+        public string title;
+        public ge() {
+        }
+        /// <summary>
+        /// Every enabled box is written under "title/caption". A disabled box keeps whatever value
+        /// was stored before.
+        /// </summary>
+        public void bhk(object param0, EventArgs param1) {
+            foreach (CheckBox check in this.checks) {
+                if (check.Enabled) this.bhj.Set(UpdateSettings, this.title + "/" + check.Text, check.Checked ? "开" : "关");
+            }
+        }
+    }
+    private sealed class gf {
+        public WindowsTaskWindow.ge bhl;
+        public string caption;
+        public string key;
+        public gf() {
+        }
+        public void bhm(object param0, LinkLabelLinkClickedEventArgs param1) {
+            // A key that was never stored reads as "开".
+            string value = bhl.bhj.Setting(UpdateSettings, key, "开");
+            MessageBox.Show(bhl.bhj, (caption + "：" + value), bhl.title, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+        }
+    }
+    private sealed class gg {
+        public NetworkToggle field;
+        public WindowsTaskWindow bhn;
+        public string name;
+        public gg() {
+        }
+        public void bho(object param0, EventArgs param1) {
+            this.bhn.Set(UpdateSettings, this.name, this.field.Checked ? "开" : "关");
+            // The toggle is drawn by hand, so it is repainted after the value is stored.
+            this.field.Invalidate();
+        }
+    }
+    private sealed class gh {
+        public Form connections;
+        public WindowsTaskWindow bhp;
+        public gh() {
+        }
+        public void bhq() {
+            using (Form f = this.bhp.EditorDialog("以太网 状态", new Size(395, 330))) {
+                WindowsTaskWindow.TextAt(f, "连接", 20, 23);
+                WindowsTaskWindow.TextAt(f, "IPv4 连接         Internet", 25, 60);
+                WindowsTaskWindow.TextAt(f, "媒体状态         已启用", 25, 100);
+                WindowsTaskWindow.ActionAt(f, "属性", 22, 211, new Action(delegate() { this.bhp.AdapterProperties(f); }));
+                WindowsTaskWindow.AddDialogButtons(f, "关闭", new Action(f.Close), null); f.ShowDialog(this.connections);
+            }
+        }
+        public void bhr(object param0, EventArgs param1) {
+            this.bhp.AdapterProperties(this.connections);
+        }
+    }
+    private sealed class gj {
+        public WindowsTaskWindow.gh bhu;
+        public Action status;
+        public ContextMenuStrip menu;
+        public gj() {
+        }
+        public void bhv(object param0, EventArgs param1) {
+            this.status();
+        }
+        public void bhw(object param0, EventArgs param1) {
+            this.status();
+        }
+        public void bhx(object param0, EventArgs param1) {
+            this.menu.Dispose();
+        }
+    }
+    private sealed class gk {
+        public Form f;
+        public gk() {
+        }
+    }
+    private sealed class gl {
+        public WindowsTaskWindow.gk bhy;
+        public ListBox protocols;
+        public Button open;
+        public WindowsTaskWindow bhz;
+        public gl() {
+        }
+        public void bia() {
+            this.bhz.ProtocolProperties(this.bhy.f, this.protocols.SelectedIndex == 1);
+        }
+        public void bib(object param0, EventArgs param1) {
+            // Row 0 and no selection (-1) cannot be opened. Row 1 opens with the flag true, and
+            // any later row opens with it false.
+            this.open.Enabled = this.protocols.SelectedIndex > 0;
+        }
+        public void bic(object param0, EventArgs param1) {
+            // A double-click honours the same rule as the button, because it only clicks when the
+            // button is enabled.
+            if (this.open.Enabled) this.open.PerformClick();
+        }
+    }
+    private sealed class gm {
+        public WindowsTaskWindow bid;
+        public bool ipv4;
+        public gm() {
+        }
+    }
+    private sealed class gn {
+        public Form f;
+        public gn() {
+        }
+    }
+    private sealed class go {
+        public WindowsTaskWindow.gn bie;
+        public WindowsTaskWindow.gm bif;
+        public TabControl tabs;
+        public TabPage general;
+        public RadioButton auto;
+        public RadioButton manual;
+        public CheckBox validation;
+        public TextBox prefix;
+        public string[] names;
+        public IPv4AddressBox[] boxes;
+        public RadioButton custom;
+        public go() {
+        }
+        public void bii(object param0, EventArgs param1) {
+            // The address boxes are editable only while custom is checked.
+            foreach (IPv4AddressBox box in this.boxes) box.Enabled = this.custom.Checked;
+        }
+        public void bij() {
+            if (this.bif.ipv4) {
+                // A box still showing "…" counts as incomplete. It blocks the save and leaves the
+                // dialog open.
+                if (this.custom.Checked && this.boxes.Any(delegate(IPv4AddressBox b) { return b.Text == "…"; })) { MessageBox.Show(this.bie.f, "请输入完整的四段地址。"); return; }
+                // names and boxes are paired by index, so they must have the same length. Every
+                // address is stored as empty unless both auto and custom are checked.
+                for (int i = 0; i < this.names.Length; i++) this.bif.bid.Set("adapter", this.names[i], this.auto.Checked && this.custom.Checked ? this.boxes[i].Text : "");
+            } else {
+                int length;
+                // The prefix is checked only in manual mode and only when something is typed. An
+                // empty prefix is accepted and stored as "". "64" passes, while "129" or "abc"
+                // keeps the dialog open.
+                if (this.manual.Checked && this.prefix.Text.Length > 0 && (!int.TryParse(this.prefix.Text, out length) || length < 0 || length > 128)) { MessageBox.Show(this.bie.f, "前缀长度须在 0 到 128 之间。"); return; }
+                this.bif.bid.Set("adapter", "子网前缀长度", this.manual.Checked ? this.prefix.Text.Trim() : "");
+                this.bif.bid.Set("adapter", "退出时验证设置", this.validation.Checked ? "是" : "否");
+                // Manual mode requires at least one TextBox with a non-null Tag on the general
+                // tab. First throws when there is none.
+                this.bif.bid.Set("adapter", "IPv6 地址", this.manual.Checked ? this.general.Controls.OfType<TextBox>().First(delegate(TextBox c) { return c.Tag != null; }).Text.Trim() : "");
+            }
+            // Reached only after every check passes. Each early return above leaves the dialog
+            // open with nothing marked OK.
+            this.bie.f.DialogResult = DialogResult.OK;
+        }
+    }
+    private sealed class gp {
+        public WindowsTaskWindow.go bim;
+        public WindowsTaskWindow.gn bin;
+        public WindowsTaskWindow.gm bio;
+        public TabPage alternate;
+        public gp() {
+        }
+        public void bip(object param0, EventArgs param1) {
+            // The alternate tab is hidden while manual is chosen. The Contains check stops
+            // repeated toggles from adding a second copy. A re-added tab goes to the end of the
+            // tab row.
+            if (this.bim.manual.Checked) this.bim.tabs.TabPages.Remove(this.alternate); else if (!this.bim.tabs.TabPages.Contains(this.alternate)) this.bim.tabs.TabPages.Add(this.alternate);
+        }
+    }
+    private sealed class gq {
+        public WindowsTaskWindow.go biq;
+        public WindowsTaskWindow.gn bir;
+        public WindowsTaskWindow.gm bis;
+        public TextBox ip;
+        public gq() {
+        }
+        public void bit(object param0, EventArgs param1) {
+            // The address box and the prefix box are enabled together, only in manual mode.
+            this.ip.Enabled = this.biq.prefix.Enabled = this.biq.manual.Checked;
+        }
+    }
+    private sealed partial class gr {
+        public Panel nav;
+        public Panel body;
+        public Panel rail;
+        public Action returnToOverview;
+        public Label subpageTitle;
+        public QualemexSettingPage[] networkPages;
+        public QualemexSettingPage ip;
+        public Action<QualemexSettingPage> open;
+        public Action profile;
+        public Action overview;
+        public Action status;
+        public Action profileBack;
+        public Action vpnOverview;
+        public Action dataUsage;
+        public Action usageDetails;
+        public Action dial;
+        public bool dialConnected;
+        public List<Button> rows;
+        public string selected;
+        public Action<string> select;
+        public Action<bool> reset;
+        public WindowsTaskWindow biu;
+        public Panel view;
+        public bool imported;
+        public gr() {
+        }
+        public void biy() {
+            this.biu.ShowQualemexSettingsLauncher(this.view, this.imported);
+        }
+        public void biz() {
+            // Pages opened from the top level set this to null, so going back from them does
+            // nothing.
+            if (this.returnToOverview != null) this.returnToOverview();
+        }
+        public void bja(string name) {
+            // Every row is repainted so the previous selection loses its highlight.
+            this.selected = name; foreach (Button row in this.rows) row.Invalidate();
+        }
+        public void bjb(bool showNav) {
+            // The shared rail is detached first so it is not among the controls cleared from body
+            // and can be shown again.
+            if (this.rail.Parent == this.body) this.body.Controls.Remove(this.rail);
+            this.rail.Visible = true;
+            this.rail.Enabled = true;
+            WindowsTaskWindow.Clear(this.body);
+            this.body.BackColor = Color.White;
+            this.nav.Visible = showNav;
+        }
+        public void bjc(object param0, EventArgs param1) {
+            this.rail.Dispose();
+        }
+        public void bjd() {
+            WindowsTaskWindow.gr.gs page = new WindowsTaskWindow.gr.gs(); page.bjt = this;
+            // This is a top-level page, so there is no overview to return to.
+            this.reset(true); this.select("状态"); this.returnToOverview = null;
+            page.content = this.biu.SystemPreferencesBody(this.body, "状态", 756); this.biu.ShowNetworkStatusPage(page.content, new Action(page.bju), new Action(page.bjv), new Action(page.bjw));
+        }
+        public void bje() {
+            this.reset(true); this.select("以太网"); this.returnToOverview = null;
+            Panel content = this.biu.SystemPreferencesBody(this.body, "以太网", 420);
+            // Back from the profile page goes to the overview rather than to this page.
+            this.biu.QualemexLauncherRow(content, "网络", "已连接", "\uE839", new Rectangle(22, 0, 325, 58), Color.White, Color.Black, delegate { this.profileBack = this.overview; this.profile(); }, -1);
+            this.biu.AddEthernetRelated(content);
+        }
+    }
+}
