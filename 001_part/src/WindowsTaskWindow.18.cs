@@ -24,7 +24,7 @@ internal sealed partial class WindowsTaskWindow : Form
             next.Enabled = true;
             if (stage == 0)
             {
-                ayn.PrinterWizardHeading(body, "按其他选项查找打印机");
+                owner.PrinterWizardHeading(body, "按其他选项查找打印机");
                 string[] ok = new[] { "我的打印机有点老。请帮我找到它。 (R)", "按名称选择共享打印机(S)", "使用 TCP/IP 地址或主机名添加打印机(I)", "添加可检测到蓝牙、无线或网络的打印机(L)", "通过手动设置添加本地打印机或网络打印机(O)" };
                 // These are the vertical positions of the options, in the same order as the texts.
                 // The gap between 114 and 226 leaves room for the disabled path box and the two
@@ -35,7 +35,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 {
                     var choice = new PrinterLocateOption();
                     choice.wizard = this;
-                    choice.context = aym;
+                    choice.context = formScope;
                     choice.isManual = i == ok.Length - 1;
                     // When the stage is rebuilt, the manual option is checked if it was chosen
                     // before. Otherwise the first option is checked.
@@ -52,8 +52,8 @@ internal sealed partial class WindowsTaskWindow : Form
             {
                 var p = new PortSelection();
                 p.wizard = this;
-                p.context = aym;
-                ayn.PrinterWizardHeading(body, "选择打印机端口");
+                p.context = formScope;
+                owner.PrinterWizardHeading(body, "选择打印机端口");
                 WindowsTaskWindow.TextAt(body, "打印机端口是一种允许你的计算机与打印机交换信息的连接类型。", 34, 50);
                 p.existing = new RadioButton { Text = "使用现有的端口(U):", AutoSize = true, Checked = !creatingPort, Location = new Point(34, 96) };
                 createPort = new RadioButton { Text = "创建新端口(C):", AutoSize = true, AccessibleName = "创建新端口", Location = new Point(34, 132), Checked = creatingPort };
@@ -76,18 +76,18 @@ internal sealed partial class WindowsTaskWindow : Form
             {
                 var driver = new DriverSelection();
                 driver.wizard = this;
-                driver.context = aym;
-                ayn.PrinterWizardHeading(body, "安装打印机驱动程序");
+                driver.context = formScope;
+                owner.PrinterWizardHeading(body, "安装打印机驱动程序");
                 driver.printerIcon = new Panel { Bounds = new Rectangle(34, 48, 32, 32) };
                 driver.printerIcon.Paint += driver.OnIconPaint;
                 body.Controls.Add(driver.printerIcon);
                 WindowsTaskWindow.TextAt(body, "从列表中选择打印机。单击 Windows 更新以查看更多型号。", 86, 48);
                 WindowsTaskWindow.TextAt(body, "若要从安装 CD 安装驱动程序，请单击“从磁盘安装”。", 86, 82);
-                makers = ayn.PrinterDriverList(body, "厂商", "厂商", new Rectangle(34, 158, 200, 128));
-                models = ayn.PrinterDriverList(body, "打印机", "型号", new Rectangle(239, 158, 352, 128));
+                makers = owner.PrinterDriverList(body, "厂商", "厂商", new Rectangle(34, 158, 200, 128));
+                models = owner.PrinterDriverList(body, "打印机", "型号", new Rectangle(239, 158, 352, 128));
                 // The "qualemex-devices" environment leaves out Canon. Every maker listed must be a
                 // key in PrinterModels, or the lookup throws when it is selected.
-                makers.Items.AddRange(ayn.question.environment == "qualemex-devices" ? new[] { "Generic", "Microsoft", "ThinPrint" } : new[] { "Generic", "Microsoft", "ThinPrint", "Canon" });
+                makers.Items.AddRange(owner.question.environment == "qualemex-devices" ? new[] { "Generic", "Microsoft", "ThinPrint" } : new[] { "Generic", "Microsoft", "ThinPrint", "Canon" });
                 makers.SelectedIndexChanged += (_, __) =>
                 {
                     models.Items.Clear();
@@ -105,13 +105,13 @@ internal sealed partial class WindowsTaskWindow : Form
                 // would.
                 makers.SelectedItem = maker;
                 WindowsTaskWindow.TextAt(body, "这个驱动程序已经过数字签名。", 61, 299);
-                ayn.DisplayLink(body, "告诉我为什么驱动程序签名很重要", 61, 321, null);
+                owner.DisplayLink(body, "告诉我为什么驱动程序签名很重要", 61, 321, null);
                 body.Controls.Add(new PracticeMailbox.ClassicMailButton { Text = "Windows 更新(W)", Bounds = new Rectangle(304, 295, 137, 28) });
                 body.Controls.Add(new PracticeMailbox.ClassicMailButton { Text = "从磁盘安装(H)...", Bounds = new Rectangle(451, 295, 137, 28) });
             }
             else if (stage == 3)
             {
-                ayn.PrinterWizardHeading(body, "键入打印机名称");
+                owner.PrinterWizardHeading(body, "键入打印机名称");
                 WindowsTaskWindow.TextAt(body, "打印机名称(P):", 34, 54);
                 printerName = WindowsTaskWindow.PrinterWizardInput(body, "打印机名称", displayName, new Rectangle(160, 45, 421, 28));
                 WindowsTaskWindow.TextAt(body, $"该打印机将安装 {model} 驱动程序。", 34, 109);
@@ -124,9 +124,9 @@ internal sealed partial class WindowsTaskWindow : Form
             {
                 var sharing = new SharingOptions();
                 sharing.wizard = this;
-                sharing.context = aym;
-                ayn.PrinterWizardHeading(body, "打印机共享");
-                ayn.DisplayCaption(body, "如果要共享这台打印机，你必须提供共享名。你可以使用建议的名称或键入一个新名称。其他网络用户可以看见该共享名。", 34, 48, false, 555, false);
+                sharing.context = formScope;
+                owner.PrinterWizardHeading(body, "打印机共享");
+                owner.DisplayCaption(body, "如果要共享这台打印机，你必须提供共享名。你可以使用建议的名称或键入一个新名称。其他网络用户可以看见该共享名。", 34, 48, false, 555, false);
                 var dontShare = new RadioButton { Text = "不共享这台打印机", AutoSize = true, Location = new Point(34, 128), Checked = !share };
                 sharePrinter = new RadioButton { Text = "共享这台打印机，以便网络中的其他用户可以找到并使用它", AutoSize = true, Location = new Point(34, 162), Checked = share };
                 body.Controls.AddRange(new Control[] { dontShare, sharePrinter });
@@ -152,28 +152,28 @@ internal sealed partial class WindowsTaskWindow : Form
             }
             else
             {
-                ayn.PrinterWizardHeading(body, $"你已经成功添加 {displayName}");
+                owner.PrinterWizardHeading(body, $"你已经成功添加 {displayName}");
                 WindowsTaskWindow.TextAt(body, "若要检查打印机是否正常工作，或者要查看打印机的疑难解答信息，请打印一张测试页。", 34, 83);
                 // The default-printer checkbox is not offered in "qualemex-devices". In that case
                 // the "默认打印机" answer stays at the "否" written at stage 4.
-                if (ayn.question.environment != "qualemex-devices")
+                if (owner.question.environment != "qualemex-devices")
                 {
                     var finish = new CompletionOptions();
                     finish.wizard = this;
-                    finish.context = aym;
+                    finish.context = formScope;
                     finish.byDefault = new CheckBox { AccessibleName = "设为默认打印机", Text = "设置为默认打印机", AutoSize = true, Location = new Point(34, 154) };
                     body.Controls.Add(finish.byDefault);
                     finish.byDefault.CheckedChanged += finish.OnDefaultChanged;
                 }
                 var testPage = new PracticeMailbox.ClassicMailButton { Text = "打印测试页(P)", AccessibleName = "打印测试页", Bounds = new Rectangle(34, 127, 137, 28) };
-                testPage.Click += (_, __) => ayn.TestPage(aym.form);
+                testPage.Click += (_, __) => owner.TestPage(formScope.form);
                 body.Controls.Add(testPage);
             }
         }
         public void ayq(object param0, EventArgs param1)
         {
             // On the finish page, Next closes the host form with OK instead of advancing.
-            if (stage == 5) { aym.form.DialogResult = DialogResult.OK; return; }
+            if (stage == 5) { formScope.form.DialogResult = DialogResult.OK; return; }
             // From stage 0, the wizard moves on only when the manual-setup option is chosen. The
             // other options lead nowhere.
             if (stage == 0 && !manual) return;
@@ -189,7 +189,7 @@ internal sealed partial class WindowsTaskWindow : Form
                     // When ReadNewPrinterPort returns false, the wizard stays on stage 1. Host and
                     // port name are updated by reference, so the values from the previous visit
                     // are passed back in.
-                    if (!ayn.ReadNewPrinterPort(aym.form, newPortType, ref host, ref portName)) return;
+                    if (!owner.ReadNewPrinterPort(formScope.form, newPortType, ref host, ref portName)) return;
                     port = portName;
                 }
                 else port = existingPort.Substring(0, existingPort.IndexOf('('));
@@ -212,12 +212,12 @@ internal sealed partial class WindowsTaskWindow : Form
                 // If the printer is not shared, the share name, location and comment are all
                 // cleared. On a later visit, stage 4 then suggests the display name again.
                 share = sharePrinter.Checked; shareName = share ? sharedName.Text.Trim() : ""; location = share ? sharedLocation.Text.Trim() : ""; comment = share ? sharedComment.Text.Trim() : "";
-                if (ayn.question.environment == "qualemex-devices")
-                    ayn.SaveQualemexSettings(new Dictionary<string, string> { { "installMode", ManualPrinterSetup }, { "portAction", creatingPort ? "创建新端口" : "使用现有端口" }, { "existingPort", creatingPort ? "" : existingPort }, { "portType", creatingPort ? newPortType : "" }, { "host", creatingPort && newPortType == "Standard TCP/IP Port" ? host : "" }, { "portName", creatingPort ? portName : "" }, { "maker", maker }, { "driver", model == "TP Output Gateway PS" ? "TP Output Gateway Ps" : model }, { "printerName", displayName }, { "share", share ? "共享这台打印机" : "不共享打印机" }, { "printerShareName", shareName }, { "printerLocation", location }, { "printerComment", comment } });
+                if (owner.question.environment == "qualemex-devices")
+                    owner.SaveQualemexSettings(new Dictionary<string, string> { { "installMode", ManualPrinterSetup }, { "portAction", creatingPort ? "创建新端口" : "使用现有端口" }, { "existingPort", creatingPort ? "" : existingPort }, { "portType", creatingPort ? newPortType : "" }, { "host", creatingPort && newPortType == "Standard TCP/IP Port" ? host : "" }, { "portName", creatingPort ? portName : "" }, { "maker", maker }, { "driver", model == "TP Output Gateway PS" ? "TP Output Gateway Ps" : model }, { "printerName", displayName }, { "share", share ? "共享这台打印机" : "不共享打印机" }, { "printerShareName", shareName }, { "printerLocation", location }, { "printerComment", comment } });
                 // Each pass through stage 4 resets the default-printer answer to "否" and clears
                 // the test page answer. The checkbox on the last page starts unchecked, which
                 // matches this reset.
-                ayn.Set("printer", "共享打印机", share ? "是" : "否"); ayn.Set("printer", "打印机名称", displayName); ayn.Set("printer", "打印机端口", port); ayn.Set("printer", "打印机型号", model); ayn.Set("printer", "默认打印机", "否"); ayn.Set("printer", "测试页", "");
+                owner.Set("printer", "共享打印机", share ? "是" : "否"); owner.Set("printer", "打印机名称", displayName); owner.Set("printer", "打印机端口", port); owner.Set("printer", "打印机型号", model); owner.Set("printer", "默认打印机", "否"); owner.Set("printer", "测试页", "");
             }
             stage++; show();
         }
@@ -227,7 +227,7 @@ internal sealed partial class WindowsTaskWindow : Form
         internal sealed class PrinterLocateOption
         {
             public WindowsTaskWindow.dn wizard;
-            public WindowsTaskWindow.dm context;
+            public WindowsTaskWindow.FormBorder context;
             public bool isManual;
             public RadioButton option;
 
@@ -245,7 +245,7 @@ internal sealed partial class WindowsTaskWindow : Form
         internal sealed class PortSelection
         {
             public WindowsTaskWindow.dn wizard;
-            public WindowsTaskWindow.dm context;
+            public WindowsTaskWindow.FormBorder context;
             public RadioButton existing;
             public Label typeLabel;
             public Action portFields;
@@ -266,7 +266,7 @@ internal sealed partial class WindowsTaskWindow : Form
         internal sealed class DriverSelection
         {
             public WindowsTaskWindow.dn wizard;
-            public WindowsTaskWindow.dm context;
+            public WindowsTaskWindow.FormBorder context;
             public Panel printerIcon;
 
             public void OnIconPaint(object sender, PaintEventArgs e)
@@ -278,19 +278,19 @@ internal sealed partial class WindowsTaskWindow : Form
         internal sealed class SharingOptions
         {
             public WindowsTaskWindow.dn wizard;
-            public WindowsTaskWindow.dm context;
+            public WindowsTaskWindow.FormBorder context;
             public Panel parameters;
         }
 
         internal sealed class CompletionOptions
         {
             public WindowsTaskWindow.dn wizard;
-            public WindowsTaskWindow.dm context;
+            public WindowsTaskWindow.FormBorder context;
             public CheckBox byDefault;
 
             public void OnDefaultChanged(object sender, EventArgs e)
             {
-                wizard.ayn.Set("printer", "默认打印机", byDefault.Checked ? "是" : "否");
+                wizard.owner.Set("printer", "默认打印机", byDefault.Checked ? "是" : "否");
             }
         }
     }
@@ -539,7 +539,7 @@ internal sealed partial class WindowsTaskWindow : Form
         public JavaScriptSerializer json;
     }
 
-    private sealed partial class em
+    private sealed partial class PreferencesSaver
     {
         public el bbl;
         public string preferences;

@@ -9,23 +9,23 @@ using System.Web.Script.Serialization;
 using System.Windows.Forms;
 
 internal sealed partial class WindowsTaskWindow : Form {
-    private sealed partial class fo {
+    private sealed partial class WirelessSignIn {
         /// <summary>
         /// Rebuilds the connection wizard for one step: 0 picks the connection kind, 1 picks the
         /// mode, 2 collects the account, and every other value shows the finished page. Choices are
         /// kept in wizard fields rather than controls, so they survive each rebuild.
         /// </summary>
         public void bfh(int step) {
-            Button back; Panel stepIcon, choices; WindowsTaskWindow.fo.ModeStep modeStep; LinkLabel noIsp; WindowsTaskWindow.fo.AccountStep accountStep; Panel diagram; Button connectNow; Action pickInternet = null, pickBroadband = null;
-            WindowsTaskWindow.fo.Step state = new WindowsTaskWindow.fo.Step();
-            state.wizard = this; state.dialogState = bfd; state.hostState = bfe; state.step = step;
+            Button back; Panel stepIcon, choices; WindowsTaskWindow.WirelessSignIn.ModeStep modeStep; LinkLabel noIsp; WindowsTaskWindow.WirelessSignIn.AccountStep accountStep; Panel diagram; Button connectNow; Action pickInternet = null, pickBroadband = null;
+            WindowsTaskWindow.WirelessSignIn.Step state = new WindowsTaskWindow.WirelessSignIn.Step();
+            state.wizard = this; state.dialogState = frame; state.hostState = state; state.step = step;
             WindowsTaskWindow.Clear(area);
             // The Connect button sits in the footer rather than in area, so clearing area leaves
             // it behind. It is disposed here so it never shows on steps other than 2.
             if (connect != null) { connect.Dispose(); connect = null; }
             // Enter must not reach a button disposed just above. Only step 2 sets an accept button
             // again.
-            bfd.dialog.AcceptButton = null;
+            frame.dialog.AcceptButton = null;
             cancel.Text = state.step == 3 ? "关闭(C)" : "取消"; cancel.AccessibleName = state.step == 3 ? "关闭" : "取消";
             back = WindowsTaskWindow.ButtonAt(area, "←", new Rectangle(5, 1, 32, 30), Color.White, WindowsTaskWindow.WindowsBlue, new Action(state.Back));
             // Back works only on steps 1 and 2. Step 0 has nothing before it, and step 3 comes
@@ -36,47 +36,47 @@ internal sealed partial class WindowsTaskWindow : Form {
             area.Controls.Add(stepIcon);
             WindowsTaskWindow.TextAt(area, state.step == 0 ? DialWizardTitle : DialInternet, 55, 7);
             if (state.step == 0) {
-                bfe.bey.DialHeading(area, "选择一个连接选项");
+                state.window.DialHeading(area, "选择一个连接选项");
                 choices = new Panel { Bounds = new Rectangle(42, 106, 534, 288), BorderStyle = BorderStyle.FixedSingle, BackColor = Color.White };
                 area.Controls.Add(choices);
-                this.bfe.bey.DialRow(choices, DialInternet, "设置宽带或拨号连接，连接到 Internet。", "internet", 0, pickInternet ?? (pickInternet = new Action(state.ChooseInternet)));
-                this.bfe.bey.DialRow(choices, "设置新网络", "设置新的路由器和接入点。", "computer", 60, null);
-                this.bfe.bey.DialRow(choices, "连接到工作区", "设置到你的工作区的拨号或 VPN 连接。", "office", 120, null);
+                this.state.window.DialRow(choices, DialInternet, "设置宽带或拨号连接，连接到 Internet。", "internet", 0, pickInternet ?? (pickInternet = new Action(state.ChooseInternet)));
+                this.state.window.DialRow(choices, "设置新网络", "设置新的路由器和接入点。", "computer", 60, null);
+                this.state.window.DialRow(choices, "连接到工作区", "设置到你的工作区的拨号或 VPN 连接。", "office", 120, null);
             } else if (state.step == 1) {
-                modeStep = new WindowsTaskWindow.fo.ModeStep(); modeStep.step = state; modeStep.wizard = this; modeStep.dialogState = bfd; modeStep.hostState = bfe;
-                this.bfe.bey.DialHeading(area, "你希望如何连接？");
-                this.bfe.bey.DialRow(area, DialBroadband, "使用需要用户名和密码的 DSL 或电缆连接。", "modem", 101, pickBroadband ?? (pickBroadband = new Action(state.ChooseBroadband)), new Rectangle(42, 101, 534, 60)).AccessibleName = "宽带（PPPoE）";
+                modeStep = new WindowsTaskWindow.WirelessSignIn.ModeStep(); modeStep.step = state; modeStep.wizard = this; modeStep.dialogState = frame; modeStep.hostState = state;
+                this.state.window.DialHeading(area, "你希望如何连接？");
+                this.state.window.DialRow(area, DialBroadband, "使用需要用户名和密码的 DSL 或电缆连接。", "modem", 101, pickBroadband ?? (pickBroadband = new Action(state.ChooseBroadband)), new Rectangle(42, 101, 534, 60)).AccessibleName = "宽带（PPPoE）";
                 modeStep.options = WindowsTaskWindow.DialCheck(area, "显示此计算机设置使用的连接选项(S)", DialShowOptions, 65, 366, extraOptions); modeStep.options.CheckedChanged += new EventHandler(modeStep.OptionsChanged);
             } else if (state.step == 2) {
-                accountStep = new WindowsTaskWindow.fo.AccountStep(); accountStep.step = state; accountStep.wizard = this; accountStep.dialogState = bfd; accountStep.hostState = bfe;
-                this.bfe.bey.DialHeading(area, "键入你的 Internet 服务提供商(ISP)提供的信息");
-                accountStep.account = this.bfe.bey.DialInput(area, "用户名(U):", "用户名", user, 89);
+                accountStep = new WindowsTaskWindow.WirelessSignIn.AccountStep(); accountStep.step = state; accountStep.wizard = this; accountStep.dialogState = frame; accountStep.hostState = state;
+                this.state.window.DialHeading(area, "键入你的 Internet 服务提供商(ISP)提供的信息");
+                accountStep.account = this.state.window.DialInput(area, "用户名(U):", "用户名", user, 89);
                 // The mask follows the stored reveal flag, so returning to this step restores the
                 // last choice.
-                accountStep.secret = this.bfe.bey.DialInput(area, "密码(P):", "密码", password, 132); accountStep.secret.UseSystemPasswordChar = !reveal;
+                accountStep.secret = this.state.window.DialInput(area, "密码(P):", "密码", password, 132); accountStep.secret.UseSystemPasswordChar = !reveal;
                 accountStep.readable = WindowsTaskWindow.DialCheck(area, "显示字符(S)", "显示字符", 204, 171, reveal);
                 accountStep.remember = WindowsTaskWindow.DialCheck(area, "记住此密码(R)", "记住此密码", 204, 196, remembered);
-                accountStep.name = this.bfe.bey.DialInput(area, "连接名称(N):", "连接名称", connection, 230); accountStep.shield = new PictureBox { Image = SystemIcons.Shield.ToBitmap(), SizeMode = PictureBoxSizeMode.StretchImage, Bounds = new Rectangle(35, 313, 15, 15) };
+                accountStep.name = this.state.window.DialInput(area, "连接名称(N):", "连接名称", connection, 230); accountStep.shield = new PictureBox { Image = SystemIcons.Shield.ToBitmap(), SizeMode = PictureBoxSizeMode.StretchImage, Bounds = new Rectangle(35, 313, 15, 15) };
                 // ToBitmap returns a new bitmap, and PictureBox does not dispose its Image. The
                 // bitmap is released when the box goes away.
                 accountStep.shield.Disposed += new EventHandler(accountStep.ShieldDisposed);
                 area.Controls.Add(accountStep.shield);
                 accountStep.sharing = WindowsTaskWindow.DialCheck(area, "显示此计算机设置使用的连接选项(S)", DialShowOptions, 62, 307, shared);
-                this.bfe.bey.DisplayCaption(area, "这个选项允许可以访问这台计算机的人使用此连接。", 78, 331, false, 0, false);
+                this.state.window.DisplayCaption(area, "这个选项允许可以访问这台计算机的人使用此连接。", 78, 331, false, 0, false);
                 noIsp = new LinkLabel { Text = "我没有 ISP", AutoSize = true, LinkColor = WindowsTaskWindow.WindowsBlue, Location = new Point(35, 374) }; area.Controls.Add(noIsp);
                 // Handlers are attached only after the fields have been filled from the wizard
                 // state, so filling them writes nothing back.
                 accountStep.account.TextChanged += new EventHandler(accountStep.AccountChanged); accountStep.secret.TextChanged += new EventHandler(accountStep.SecretChanged); accountStep.name.TextChanged += new EventHandler(accountStep.NameChanged); accountStep.readable.CheckedChanged += new EventHandler(accountStep.ReadableChanged); accountStep.remember.CheckedChanged += new EventHandler(accountStep.RememberChanged); accountStep.sharing.CheckedChanged += new EventHandler(accountStep.SharingChanged);
                 this.connect = WindowsTaskWindow.DialClassicButton(footer, "连接", 450, 12, new Action(accountStep.Connect));
                 // Enter on this step runs Connect.
-                this.bfd.dialog.AcceptButton = this.connect;
+                this.frame.dialog.AcceptButton = this.connect;
             } else {
-                this.bfe.bey.DialHeading(area, "连接已经可用");
+                this.state.window.DialHeading(area, "连接已经可用");
                 diagram = new Panel { Bounds = new Rectangle(106, 106, 310, 47) };
-                diagram.Paint += new PaintEventHandler(WindowsTaskWindow.fo.bfi); area.Controls.Add(diagram);
-                connectNow = this.bfe.bey.DisplayLink(area, "→  立即连接(N)", 34, 291, new Action(this.bfd.dialog.Close));
+                diagram.Paint += new PaintEventHandler(WindowsTaskWindow.WirelessSignIn.bfi); area.Controls.Add(diagram);
+                connectNow = this.state.window.DisplayLink(area, "→  立即连接(N)", 34, 291, new Action(this.frame.dialog.Close));
                 connectNow.AccessibleName = "立即连接";
-                connectNow.Font = new Font(this.bfe.bey.Font.FontFamily, 12);
+                connectNow.Font = new Font(this.state.window.Font.FontFamily, 12);
             }
         }
         /// <summary>
@@ -90,9 +90,9 @@ internal sealed partial class WindowsTaskWindow : Form {
             e.Graphics.DrawLine(Pens.DimGray, 62, 27, 251, 27);
         }
         internal sealed class Step {
-            public WindowsTaskWindow.fo wizard;
-            public WindowsTaskWindow.fn dialogState;
-            public WindowsTaskWindow.fm hostState;
+            public WindowsTaskWindow.WirelessSignIn wizard;
+            public WindowsTaskWindow.DialogFrame dialogState;
+            public WindowsTaskWindow.DialogState hostState;
             public int step;
             public Step() {
             }
@@ -111,10 +111,10 @@ internal sealed partial class WindowsTaskWindow : Form {
             }
         }
         internal sealed class ModeStep {
-            public WindowsTaskWindow.fo.Step step;
-            public WindowsTaskWindow.fo wizard;
-            public WindowsTaskWindow.fn dialogState;
-            public WindowsTaskWindow.fm hostState;
+            public WindowsTaskWindow.WirelessSignIn.Step step;
+            public WindowsTaskWindow.WirelessSignIn wizard;
+            public WindowsTaskWindow.DialogFrame dialogState;
+            public WindowsTaskWindow.DialogState hostState;
             public CheckBox options;
             public ModeStep() {
             }
@@ -123,10 +123,10 @@ internal sealed partial class WindowsTaskWindow : Form {
             }
         }
         internal sealed class AccountStep {
-            public WindowsTaskWindow.fo.Step step;
-            public WindowsTaskWindow.fo wizard;
-            public WindowsTaskWindow.fn dialogState;
-            public WindowsTaskWindow.fm hostState;
+            public WindowsTaskWindow.WirelessSignIn.Step step;
+            public WindowsTaskWindow.WirelessSignIn wizard;
+            public WindowsTaskWindow.DialogFrame dialogState;
+            public WindowsTaskWindow.DialogState hostState;
             public TextBox account;
             public TextBox secret;
             public CheckBox readable;
@@ -169,7 +169,7 @@ internal sealed partial class WindowsTaskWindow : Form {
                     // exactly as typed, spaces included. dialShow is "开" when either the step 1
                     // options box or the step 2 sharing box is checked. This path always stores an
                     // empty dialHost.
-                    hostState.bey.SaveQualemexSettings(new Dictionary<string,string> {{ "dialConnect", DialInternet }, { "dialMode", "宽带（PPPoE）" }, { "dialUser", wizard.user.Trim() }, { "dialPass", wizard.password }, { "dialName", wizard.connection.Trim() }, { "dialHost", "" }, { "dialReveal", wizard.reveal ? "开" : "关" }, { "dialRemember", wizard.remembered ? "开" : "关" }, { "dialShow", wizard.extraOptions || wizard.shared ? "开" : "关" }});
+                    hostState.window.SaveQualemexSettings(new Dictionary<string,string> {{ "dialConnect", DialInternet }, { "dialMode", "宽带（PPPoE）" }, { "dialUser", wizard.user.Trim() }, { "dialPass", wizard.password }, { "dialName", wizard.connection.Trim() }, { "dialHost", "" }, { "dialReveal", wizard.reveal ? "开" : "关" }, { "dialRemember", wizard.remembered ? "开" : "关" }, { "dialShow", wizard.extraOptions || wizard.shared ? "开" : "关" }});
                     // Settings are saved before moving to step 3, so the finished page only
                     // appears after a successful save.
                     hostState.created = true; wizard.show.Invoke(3);
@@ -605,10 +605,10 @@ internal sealed partial class WindowsTaskWindow : Form {
             this.rail.Dispose();
         }
         public void bjd() {
-            WindowsTaskWindow.gr.gs page = new WindowsTaskWindow.gr.gs(); page.bjt = this;
+            WindowsTaskWindow.gr.StatusPage page = new WindowsTaskWindow.gr.StatusPage(); page.owner = this;
             // This is a top-level page, so there is no overview to return to.
             this.reset(true); this.select("状态"); this.returnToOverview = null;
-            page.content = this.biu.SystemPreferencesBody(this.body, "状态", 756); this.biu.ShowNetworkStatusPage(page.content, new Action(page.bju), new Action(page.bjv), new Action(page.bjw));
+            page.content = this.biu.SystemPreferencesBody(this.body, "状态", 756); this.biu.ShowNetworkStatusPage(page.content, new Action(page.OpenProfile), new Action(page.ShowProperties), new Action(page.OpenAdapters));
         }
         public void bje() {
             this.reset(true); this.select("以太网"); this.returnToOverview = null;

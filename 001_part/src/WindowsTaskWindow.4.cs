@@ -132,7 +132,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         // Toggling requires a selected row; without one the click does nothing.
         toggle=ActionAt(content,"启用任务",300,276,delegate{if(tasks.SelectedItems.Count>0){Setting(SecurityEnvironment,"任务状态","就绪");refresh();}});refresh();
     }
-    private void EditScheduledTask(bool editing){using(Form dialog=EditorDialog(editing?"任务属性":"创建基本任务向导",new Size(455,340))){
+    private void EditBasicScheduledTask(bool editing){using(Form dialog=EditorDialog(editing?"任务属性":"创建基本任务向导",new Size(455,340))){
         // Both wizard pages live in the same dialog, and only their visibility changes. Editing
         // pre-fills from the recorded answers, while creating starts blank.
         Panel namePage=new Panel{Dock=DockStyle.Fill},trigger=new Panel{Dock=DockStyle.Fill,Visible=false};Control name=AddField(namePage,0,20,30,editing?values[0]:"");Label nameError=TextAt(namePage,"",20,110);

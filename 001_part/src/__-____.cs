@@ -140,7 +140,7 @@ dialogHolder.dialog.DialogResult=DialogResult.OK;
 }
 }
 
-private sealed class WheelSettings{
+private sealed class MouseWheelTab{
 public RadioButton byLines;public NumericUpDown lines;public NumericUpDown characters;public WindowsTaskWindow window;
 /// <summary>
 /// The line count applies only in by-lines mode, but Save still writes it along with the character

@@ -136,7 +136,7 @@ internal sealed partial class WindowsTaskWindow : Form
         }
     }
 
-    private sealed class WheelSettings
+    private sealed class DeviceWheelSettings
     {
         public ComboBox wheel;
         public DisplayStrengthSlider lines;
