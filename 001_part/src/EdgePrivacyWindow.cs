@@ -542,7 +542,7 @@ internal sealed class EdgePrivacyWindow : Form {
   }
   protected override void Dispose(bool disposing){if(disposing&&banner!=null)banner.Dispose();base.Dispose(disposing);}
   void ToggleSize(){WindowState=WindowState==FormWindowState.Maximized?FormWindowState.Normal:FormWindowState.Maximized;}
-  void DragSurface(Control surface){surface.MouseDown+=delegate(object sender,MouseEventArgs e){if(e.Button==MouseButtons.Left){ReleaseCapture();SendMessage(Handle,0xA1,new IntPtr(2),IntPtr.Zero);}};surface.DoubleClick+=delegate{ToggleSize();};}
+  void DragSurface(Control surface){surface.MouseDown+=delegate(object sender,MouseEventArgs e){if(e.Button==MouseButtons.Left){try{ReleaseCapture();}catch(EntryPointNotFoundException){return;}catch(DllNotFoundException){return;}SendMessage(Handle,0xA1,new IntPtr(2),IntPtr.Zero);}};surface.DoubleClick+=delegate{ToggleSize();};}
   protected override void WndProc(ref Message m){
     base.WndProc(ref m);if(m.Msg!=0x84||WindowState!=FormWindowState.Normal)return;Point screen=new Point(unchecked((int)(short)m.LParam.ToInt64()),unchecked((int)(short)(m.LParam.ToInt64()>>16)));Point client=PointToClient(screen);
     if(client.Y>=Height-5) m.Result=new IntPtr(client.X<=5?16:client.X>=Width-5?17:15);
@@ -609,7 +609,7 @@ internal sealed class EdgePrivacyWindow : Form {
     sheet.Height=sheet.Controls.Cast<Control>().Select(c=>c.Bottom).DefaultIfEmpty(0).Max()+32;
     sheet.ResumeLayout();scroll.AutoScrollMinSize=new Size(0,sheet.Height+32);
   }
-  string Preference(string key,string fallback){string saved;if(settings.TryGetValue(key,out saved))return saved;Criterion match=criteria.FirstOrDefault(s=>s.label==key);return match==null?fallback:(match.initial??fallback);}
+  string Preference(string key,string fallback){string saved;if(settings.TryGetValue(key,out saved))return saved;Criterion match=criteria.FirstOrDefault(s=>(s.key??s.label)==key);return match==null?fallback:(match.initial??fallback);}
   void Save(string key,string value){SaveChanges(new Dictionary<string,string>{{key,value}});}
   void SaveChanges(IDictionary<string,string> changes){foreach(KeyValuePair<string,string> change in changes)settings[change.Key]=change.Value;File.WriteAllText(SettingsFile,json.Serialize(settings),Encoding.UTF8);if(!reference&&qualemexPages==null)return;string[] values=criteria.Select(c=>settings.ContainsKey(c.key??c.label)?settings[c.key??c.label]:"").ToArray();File.WriteAllText(Path.Combine(directory,"设置.json"),json.Serialize(values),Encoding.UTF8);}
 }

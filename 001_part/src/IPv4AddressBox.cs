@@ -14,12 +14,17 @@ internal sealed class IPv4AddressBox:Control{
  /// The common-controls class must be registered before base.CreateParams leads to window creation.
  /// Size 8 is the byte size of the two-int struct.
  /// </summary>
- protected override CreateParams CreateParams{get{var common=new CommonControls{size=8,classes=0x800};InitCommonControlsEx(ref common);var c=base.CreateParams;c.ClassName="SysIPAddress32";return c;}}
+ protected override CreateParams CreateParams{get{bool native=Native();var c=base.CreateParams;if(native)c.ClassName="SysIPAddress32";return c;}}
+ /// <summary>
+ /// Where the common controls are unavailable (Mono), a plain text entry of the dotted address stands in.
+ /// </summary>
+ static bool Native(){var common=new CommonControls{size=8,classes=0x800};try{InitCommonControlsEx(ref common);return true;}catch(DllNotFoundException){return false;}catch(EntryPointNotFoundException){return false;}}
+ readonly TextBox entry;
  string initial="";
  /// <summary>
  /// The native control paints itself, so WinForms user painting is turned off.
  /// </summary>
- public IPv4AddressBox(){SetStyle(ControlStyles.UserPaint,false);TabStop=true;}
+ public IPv4AddressBox(){SetStyle(ControlStyles.UserPaint,false);TabStop=true;if(!Native()){entry=new TextBox{Dock=DockStyle.Fill};Controls.Add(entry);}}
  /// <summary>
  /// Text set before the handle existed is kept in initial and applied once the native window is
  /// there.
@@ -29,7 +34,7 @@ internal sealed class IPv4AddressBox:Control{
  /// Only on a handle rebuild is the live address copied back, so it survives the rebuild.
  /// </summary>
  protected override void OnHandleDestroyed(EventArgs e){if(RecreatingHandle)initial=Text;base.OnHandleDestroyed(e);}
- public override string Text{get{if(!IsHandleCreated)return initial;int packed;int result=ReadAddress(Handle,GetAddress,IntPtr.Zero,out packed).ToInt32();return result==0?"":result==4?string.Join(".",new[]{24,16,8,0}.Select(shift=>((packed>>shift)&255).ToString())):"…";}set{initial=value??"";if(!IsHandleCreated)return;if(initial.Length==0){Send(Handle,ClearAddress,IntPtr.Zero,IntPtr.Zero);return;}var parts=initial.Split('.');if(parts.Length!=4||parts.Any(p=>!byte.TryParse(p,out _)))return;int packed=parts.Aggregate(0,(v,p)=>(v<<8)|byte.Parse(p));Send(Handle,SetAddress,IntPtr.Zero,new IntPtr(packed));}}
+ public override string Text{get{if(entry!=null)return entry.Text;if(!IsHandleCreated)return initial;int packed;int result=ReadAddress(Handle,GetAddress,IntPtr.Zero,out packed).ToInt32();return result==0?"":result==4?string.Join(".",new[]{24,16,8,0}.Select(shift=>((packed>>shift)&255).ToString())):"…";}set{initial=value??"";if(entry!=null){entry.Text=initial;return;}if(!IsHandleCreated)return;if(initial.Length==0){Send(Handle,ClearAddress,IntPtr.Zero,IntPtr.Zero);return;}var parts=initial.Split('.');if(parts.Length!=4||parts.Any(p=>!byte.TryParse(p,out _)))return;int packed=parts.Aggregate(0,(v,p)=>(v<<8)|byte.Parse(p));Send(Handle,SetAddress,IntPtr.Zero,new IntPtr(packed));}}
  /// <summary>
  /// Field order and size must match the native structure passed by reference.
  /// </summary>
@@ -66,14 +71,17 @@ internal static class QualemexScrollChrome{
  /// <summary>
  /// The colour is in BGR order, so an equal-channel grey reads the same either way.
  /// </summary>
- internal static void MatchWindowBorder(IntPtr window){var colour=0xCDCDCD;DwmSetWindowAttribute(window,DwmColourBorder,ref colour,4);}
+ internal static void MatchWindowBorder(IntPtr window){var colour=0xCDCDCD;try{DwmSetWindowAttribute(window,DwmColourBorder,ref colour,4);}catch(DllNotFoundException){}catch(EntryPointNotFoundException){}}
  internal static bool RepaintsScroll(int message)=>message==0x0f||message==0x85||message==0x115||message==0x20a||message==0x197||message==Print;
  const int Print=0x317,VerticalScrollObject=-5;
+ static bool unavailable;
  internal static void Draw(IntPtr window,Message message,System.Drawing.Color track,int width,bool list){
-  if(window==IntPtr.Zero)return;
+  if(window==IntPtr.Zero||unavailable)return;
   // Size must be set before GetScrollBarInfo, or the call fails.
   var info=new ScrollBarInfo{Size=Marshal.SizeOf(typeof(ScrollBarInfo)),State=new uint[6]};
-  if(!GetWindowRect(window,out var bounds))return;
+  NativeRectangle bounds;
+  // Where user32 lacks these calls (Mono), the native chrome is skipped from then on.
+  try{if(!GetWindowRect(window,out bounds))return;}catch(EntryPointNotFoundException){unavailable=true;return;}catch(DllNotFoundException){unavailable=true;return;}
   // The bar counts as scrollable only if the query succeeds and the 0x8000 state bit is clear.
   bool scrollable=GetScrollBarInfo(window,VerticalScrollObject,ref info)&&(info.State[0]&0x8000)==0;
   if(!scrollable&&!list)return;

@@ -187,7 +187,11 @@ internal sealed class PracticeMailbox : Form {
         button.Click += (_, __) => click(); return button;
     }
     // .NET's TextBox does not expose EM_SETCUEBANNER; send the native message so the hint disappears while typing.
-    internal static void Cue(TextBox field, string text, bool showOnFocus = false) => SendMessage(field.Handle, 0x1501, showOnFocus ? new IntPtr(1) : IntPtr.Zero, text);
+    internal static void Cue(TextBox field, string text, bool showOnFocus = false) {
+        try { SendMessage(field.Handle, 0x1501, showOnFocus ? new IntPtr(1) : IntPtr.Zero, text); }
+        catch (EntryPointNotFoundException) { }
+        catch (DllNotFoundException) { }
+    }
     /// <summary>
     /// Zero-size controls are skipped because LinearGradientBrush throws on an empty rectangle, for
     /// example while the form is minimised.

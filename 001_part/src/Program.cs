@@ -1268,7 +1268,9 @@ class PracticeWindow:ExamWindow
    }
    else
    {
-    using(var window=new WindowsTaskWindow(question,Folder(n),answers[n],json,practiceSettings))
+    // The window keeps its settings under bare keys; here they carry the folder prefix ResetTask drops.
+    var prefix=Folder(n)+"/";var own=practiceSettings.Where(p=>p.Key.StartsWith(prefix,StringComparison.Ordinal)).ToDictionary(p=>p.Key.Substring(prefix.Length),p=>p.Value);
+    using(var window=new WindowsTaskWindow(question,Folder(n),answers[n],json,own))
     {
      // Saved answers are re-read first so the nested dialog starts from the latest settings file.
      window.OpenIPv4Properties=owner=>
@@ -1282,6 +1284,7 @@ class PracticeWindow:ExamWindow
      };
      RunPracticeDialog(window,n);
     }
+    foreach(var p in own)practiceSettings[prefix+p.Key]=p.Value;
    }
   }
   else if(question.type=="source"||question.type=="sourceFiles"||question.type=="sourceWeb")OpenImportedQuestion(n);

@@ -75,7 +75,7 @@ internal sealed class QualemexDateComboBox : System.Windows.Forms.ComboBox {
   // Classic lists are left alone unless CenterClassicList is set.
   if(!DroppedDown||SelectedIndex<0||(classicPrinter&&!CenterClassicList))return;
   // GetComboBoxInfo requires Size to be filled in before the call.
-  ComboInfo info=new ComboInfo{Size=Marshal.SizeOf(typeof(ComboInfo))};NativeRect combo,list;if(!GetComboBoxInfo(Handle,ref info)||!GetWindowRect(Handle,out combo)||!GetWindowRect(info.List,out list))return;
+  ComboInfo info=new ComboInfo{Size=Marshal.SizeOf(typeof(ComboInfo))};NativeRect combo,list;try{if(!GetComboBoxInfo(Handle,ref info)||!GetWindowRect(Handle,out combo)||!GetWindowRect(info.List,out list))return;}catch(EntryPointNotFoundException){return;}catch(DllNotFoundException){return;}
   // This picks the top row so that the selection sits mid-list, then moves the list up so the
   // selected row covers the closed field, clamped to the working area. For example, with 30 items
   // and SelectedIndex 25, first=min(13,17)=13 and the list top is combo.Top-12*30. 0x197 is

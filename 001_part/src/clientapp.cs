@@ -263,7 +263,11 @@ internal static class ExamApps {
             uint length = (uint)program.Capacity;
             // A zero result means success. The association is accepted only if its file name
             // matches the expected executable, so any other handler for the extension is ignored.
-            return AssocQueryString(0, 2, ".psd", null, program, ref length) == 0 &&
+            int result;
+            try { result = AssocQueryString(0, 2, ".psd", null, program, ref length); }
+            catch (DllNotFoundException) { return null; }
+            catch (EntryPointNotFoundException) { return null; }
+            return result == 0 &&
                 string.Equals(Path.GetFileName(program.ToString()),
                     "Photoshop.exe", StringComparison.OrdinalIgnoreCase) ?
                 Existing(program.ToString()) : null;
