@@ -13,8 +13,8 @@ using System.Windows.Forms;
 /// Update dialog and startup check. Any failure of the check lets the client start.
 /// </summary>
 internal sealed class ClientUpdate : ExamWindow {
-    private const string DownloadUrl = "https://updates.example/jngk/downloads/client.exe";
-    private const string ManifestUrl = "https://updates.example/jngk/downloads/client-update.json";
+    private static readonly string DownloadUrl = Environment.GetEnvironmentVariable("JNGK_UPDATE_DOWNLOAD_URL") ?? "https://updates.example/jngk/downloads/client.exe";
+    private static readonly string ManifestUrl = Environment.GetEnvironmentVariable("JNGK_UPDATE_MANIFEST_URL") ?? "https://updates.example/jngk/downloads/client-update.json";
     private static readonly Regex BuildFormat = new Regex(@"\A[0-9]{14}\z");
 
     internal static bool IsNewer(string current, Release release) {

@@ -10,7 +10,7 @@ using System.Web.Script.Serialization;
 
 internal sealed class OnlineExam : IDisposable {
 	static readonly string LocalData = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Practice2027");
-	const string Endpoint = "https://exam-service.example/jngk/api/client/";
+	static readonly string Endpoint = Environment.GetEnvironmentVariable("JNGK_EXAM_ENDPOINT") ?? "https://exam-service.example/jngk/api/client/";
 	static JavaScriptSerializer Serializer() { return new JavaScriptSerializer { MaxJsonLength = 8 * 1024 * 1024 }; }
 	readonly string token, pending;
 	readonly PracticeCache practice = new PracticeCache(Path.Combine(LocalData, "题库缓存"));

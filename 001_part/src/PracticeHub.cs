@@ -19,8 +19,8 @@ internal sealed class PracticeHub : ExamWindow {
     }
     readonly Panel signIn = new Panel { Dock = DockStyle.Fill }, lobby = new Panel { Dock = DockStyle.Fill },
         confirm = new Panel { Dock = DockStyle.Fill };
-    readonly TextBox account = new TextBox { AccessibleName = "练习账号", Bounds = new Rectangle(560, 92, 300, 28) },
-        password = new TextBox { AccessibleName = "密码", UseSystemPasswordChar = true, Bounds = new Rectangle(560, 160, 300, 28) };
+    readonly TextBox account = new TextBox { AccessibleName = "练习账号", Bounds = new Rectangle(560, 70, 300, 28) },
+        password = new TextBox { AccessibleName = "密码", UseSystemPasswordChar = true, Bounds = new Rectangle(560, 140, 300, 28) };
     readonly ListView notices = Table("公告", new[] { "公告", "内容" }, new[] { 150, 300 }),
         latest = Table("最新公告", new[] { "公告", "内容" }, new[] { 150, 250 }),
         papers = Table("试卷列表", new[] { "试卷", "类型", "题数", "满分", "时长" }, new[] { 250, 80, 50, 50, 60 }),
@@ -39,35 +39,35 @@ internal sealed class PracticeHub : ExamWindow {
         Caption(top, "计算机类技能高考模拟练习", 18, 8, 420, 31, 22, White);
         Caption(top, "考试练习一体化客户端", 19, 39, 385, 16, 12, LightText);
 
-        Caption(signIn, "考务公告", 24, 76, 300, 30, 17, White);
-        notices.Bounds = new Rectangle(24, 110, 470, 460); signIn.Controls.Add(notices);
-        Caption(signIn, "练习账号", 560, 62, 300, 26, 15, White); signIn.Controls.Add(account);
-        Caption(signIn, "密码", 560, 130, 300, 26, 15, White); signIn.Controls.Add(password);
-        login = ActionButton(signIn, "登录", new Rectangle(560, 212, 140, 38), Gold, 16, LogIn, Ink);
-        offline = ActionButton(signIn, "离线练习", new Rectangle(720, 212, 140, 38), Green, 15, () => {
+        Caption(signIn, "考务公告", 24, 16, 300, 30, 17, White);
+        notices.Bounds = new Rectangle(24, 50, 470, 460); signIn.Controls.Add(notices);
+        Caption(signIn, "练习账号", 560, 40, 300, 26, 15, White); signIn.Controls.Add(account);
+        Caption(signIn, "密码", 560, 110, 300, 26, 15, White); signIn.Controls.Add(password);
+        login = ActionButton(signIn, "登录", new Rectangle(560, 192, 140, 38), Gold, 16, LogIn, Ink);
+        offline = ActionButton(signIn, "离线练习", new Rectangle(720, 192, 140, 38), Green, 15, () => {
             if (account.Text.Trim().Length == 0) { message.Text = "请输入练习账号。"; return; }
             Enter(null, account.Text.Trim());
         });
-        message = Caption(signIn, "", 560, 264, 380, 60, 14, Gold);
+        message = Caption(signIn, "", 560, 244, 380, 60, 14, Gold);
         AcceptButton = login;
 
-        welcome = Caption(lobby, "", 24, 76, 500, 30, 17, White);
-        papers.Bounds = new Rectangle(24, 110, 520, 410); lobby.Controls.Add(papers);
+        welcome = Caption(lobby, "", 24, 16, 500, 30, 17, White);
+        papers.Bounds = new Rectangle(24, 50, 520, 410); lobby.Controls.Add(papers);
         papers.DoubleClick += delegate { Choose(); };
-        ActionButton(lobby, "开始练习", new Rectangle(24, 530, 140, 38), Gold, 16, Choose, Ink);
-        ActionButton(lobby, "刷新题库", new Rectangle(176, 530, 120, 38), Surface, 15, () => RefreshPapers(true), Ink);
-        ActionButton(lobby, "退出登录", new Rectangle(424, 530, 120, 38), Red, 15, LogOut);
-        Caption(lobby, "最新公告", 566, 76, 300, 30, 17, White);
-        latest.Bounds = new Rectangle(566, 110, 370, 170); lobby.Controls.Add(latest);
-        Caption(lobby, "成绩记录", 566, 290, 300, 30, 17, White);
-        history.Bounds = new Rectangle(566, 324, 370, 244); lobby.Controls.Add(history);
+        ActionButton(lobby, "开始练习", new Rectangle(24, 474, 140, 38), Gold, 16, Choose, Ink);
+        ActionButton(lobby, "刷新题库", new Rectangle(176, 474, 120, 38), Surface, 15, () => RefreshPapers(true), Ink);
+        ActionButton(lobby, "退出登录", new Rectangle(424, 474, 120, 38), Red, 15, LogOut);
+        Caption(lobby, "最新公告", 566, 16, 300, 30, 17, White);
+        latest.Bounds = new Rectangle(566, 50, 370, 170); lobby.Controls.Add(latest);
+        Caption(lobby, "成绩记录", 566, 230, 300, 30, 17, White);
+        history.Bounds = new Rectangle(566, 264, 370, 244); lobby.Controls.Add(history);
 
-        Caption(confirm, "身份确认", 240, 96, 480, 40, 24, White);
-        identity = new Label { Bounds = new Rectangle(240, 146, 480, 200), ForeColor = White,
+        Caption(confirm, "身份确认", 240, 36, 480, 40, 24, White);
+        identity = new Label { Bounds = new Rectangle(240, 86, 480, 200), ForeColor = White,
             Font = new Font("Microsoft YaHei", 16, GraphicsUnit.Pixel) };
         confirm.Controls.Add(identity);
-        ActionButton(confirm, "确认", new Rectangle(240, 370, 140, 38), Gold, 16, Begin, Ink);
-        ActionButton(confirm, "返回", new Rectangle(396, 370, 120, 38), White, 15, () => Page(lobby), Ink);
+        ActionButton(confirm, "确认", new Rectangle(240, 310, 140, 38), Gold, 16, Begin, Ink);
+        ActionButton(confirm, "返回", new Rectangle(396, 310, 120, 38), White, 15, () => Page(lobby), Ink);
 
         Page(signIn);
         Shown += async delegate {

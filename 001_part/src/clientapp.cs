@@ -17,7 +17,7 @@ using Microsoft.Win32;
 internal sealed class ScorerModule {
     internal readonly int Version;
     private readonly byte[] payload;
-    private const string Endpoint = "https://scorer.example/jngk/downloads/scorer-v1.bin";
+    private static readonly string Endpoint = Environment.GetEnvironmentVariable("JNGK_SCORER_ENDPOINT") ?? "https://scorer.example/jngk/downloads/scorer-v1.bin";
     private const string Modulus = "teetO0Q/6iBVopg61CvKs7zs0pZn3h7aCcm+zXctq+99B4CFqRBPXWxOfQNj1yiBx0Yk7u4B0IUGLj+KTVO3j3qaqkCcRgBauFwEHpBGEaPTYE6WIqA0Y5aUftSWcS6PMa57gbwnRG0KEP3N8BHMP2jby+eKKR0VywQzTvbWCrCfwdT1YclX8qu22KmL3YlOmtqA1+DPEagTlmbFBu8fYocpzx4tGVHE5yhOWbvn6wuoIRQNth8J0Xo0ykRQpVpeCp7QjRvUIk6uicKlTQ53cJa7BXhOpzJDhdoDyRUJ8govWYk2ioWppR3L/hyFfYFhKPZrdR78L7jVVelgi4rQ8drhILTWFFPtd2k/Lxtvpd5D6z3IP6cWVvUqvVynEat+lTdl2tp4nepzjgCWUQ1+jkfgvyFcvY608durdoL73b3VEcO41vgIj6UOWzkicA03b8Bye7JFPMnFMpHtG8ybSL9ZBzxzSQc8X6skV4iwFGQ9DKoXHQP+SAyE6orsk155";
     private const int SignatureSize = 384;
     private const int MaxSize = 1048576;
