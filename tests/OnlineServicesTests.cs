@@ -5,6 +5,8 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>Starts stubs/exam-service/server.py on a free port and points OnlineExam at it before the class is first touched.</summary>
 public sealed class ExamServiceFixture : IDisposable {
     readonly Process server;
@@ -24,7 +26,11 @@ public sealed class ExamServiceFixture : IDisposable {
     public void Dispose() { server.Kill(); server.Dispose(); }
 }
 
-public sealed class OnlineServicesTests : IClassFixture<ExamServiceFixture> {
+[CollectionDefinition("exam service")]
+public sealed class ExamServiceCollection : ICollectionFixture<ExamServiceFixture> { }
+
+[Collection("exam service")]
+public sealed class OnlineServicesTests {
     [Fact]
     public void LoginListsPapersAndSubmittedMarksComeBackInHistory() {
         using (OnlineExam online = OnlineExam.Login("student01", "jngk2027")) {

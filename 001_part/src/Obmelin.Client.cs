@@ -400,7 +400,7 @@ internal sealed partial class WindowsTaskWindow : Form
             {
                 // CheckedChanged also fires on the button being unchecked, so only the newly
                 // checked one is saved.
-                if (source.Checked) SaveSetting(UpdateSettings, "传递优化下载来源", label);
+                if (source.Checked) Set(UpdateSettings, "传递优化下载来源", label);
             };
             sources.Controls.Add(source);
         }
@@ -509,7 +509,7 @@ internal sealed partial class WindowsTaskWindow : Form
             mode.CheckedChanged += (sender, e) =>
             {
                 // Saves only on the newly checked button, as with the delivery sources.
-                if (mode.Checked) SaveSetting(UpdateSettings, "开发人员功能", label);
+                if (mode.Checked) Set(UpdateSettings, "开发人员功能", label);
             };
             page.Controls.Add(mode);
             QualemexSideText(page, details[i], 217 + i * 68, true, 48);
@@ -580,7 +580,7 @@ internal sealed partial class WindowsTaskWindow : Form
         apply.Click += (sender, e) =>
         {
             foreach (CheckBox check in checks)
-                SaveSetting(UpdateSettings, title + "/" + check.Text, check.Checked ? "开" : "关");
+                Set(UpdateSettings, title + "/" + check.Text, check.Checked ? "开" : "关");
         };
     }
 }

@@ -22,7 +22,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         var defaults = settings.fields.Where(field => field.kind == "pick").ToDictionary(field => field.key, field => field.options[0]);
         Panel preview = new Panel{Bounds=new Rectangle(24,legacy ? 72 : 8,416,234),AccessibleName="模拟桌面背景预览"};
         string selectedImage = ReadQualemexSetting(BackgroundImageKey) ?? BackgroundPresets[0];
-        Bitmap wallpaper = null, generated = null; PracticeScript.GeneratedWallpaper slide = null;
+        Bitmap wallpaper = null, generated = null;
         var tiles = new List<Button>();
         Action<string, Bitmap> showImage = (path, bitmap) => {
             // The same bitmap instance is skipped so the generated wallpaper cache is not cleared
@@ -30,18 +30,15 @@ internal sealed partial class WindowsTaskWindow : Form {
             if (ReferenceEquals(wallpaper, bitmap)) return;
             wallpaper=bitmap;
             int preset = Array.IndexOf(BackgroundPresets, path);
-            // Preset paths get their artwork as the slide; other paths leave it null.
-            generated=null;PracticeScript.ClearGeneratedWallpaperCache();slide=preset>=0?new PracticeScript.GeneratedWallpaper(BackgroundArtwork[preset]):null;
+            generated=null;
             preview.Invalidate();
         };
         Action<string> choosePreset = path => {
             int index = Array.IndexOf(BackgroundPresets, path);
-            string action = WritePracticeBackgroundImage(path, index < 0 ? null : BackgroundArtwork[index]);
-            // A result other than "ok" is passed on after "|", escaped so it cannot break the
-            // route.
-            navigate(action=="ok" ? "setbg" : "setbg|" + Uri.EscapeDataString(action));
+            SaveQualemexDateField(BackgroundImageKey, path);
+            navigate("背景");
         };
-        preview.Disposed += (sender, arguments) => PracticeScript.ClearGeneratedWallpaperCache();
+        preview.Disposed += (sender, arguments) => { if (generated != null) generated.Dispose(); };
         // A non-preset path is loaded from disk; if that fails the first preset is selected
         // instead.
         if (!Array.Exists(BackgroundPresets, delegate (string path) { return path == selectedImage; })) {
@@ -58,10 +55,10 @@ internal sealed partial class WindowsTaskWindow : Form {
             if (selectedMode == "纯色") { using (var brush = new SolidBrush(PracticeBackgroundColor(ReadQualemexSetting("bgcolor")))) e.Graphics.FillRectangle(brush, canvas); }
             else if (wallpaper != null) PaintPracticeBackgroundImage(e.Graphics, canvas, wallpaper, fit);
             else {
-                // An unknown image path maps to artwork 0 through Math.Max. The slide is built
+                // An unknown image path maps to artwork 0 through Math.Max. The artwork is drawn
                 // once and reused until showImage resets it.
-                if (slide == null) slide = new PracticeScript.GeneratedWallpaper(BackgroundArtwork[Math.Max(0, Array.IndexOf(BackgroundPresets, selectedImage))]);
-                PracticeScript.Paint(e.Graphics, canvas, fit, PracticeScript.WallpaperArtwork, false, slide);
+                if (generated == null) using (Graphics gallery = Graphics.FromImage(generated = new Bitmap(640, 400))) PaintThemePreview(gallery, new Rectangle(0, 0, 640, 400), BackgroundArtwork[Math.Max(0, Array.IndexOf(BackgroundPresets, selectedImage))], false);
+                PaintPracticeBackgroundImage(e.Graphics, canvas, generated, fit);
             }
         };
         FlowLayoutPanel choices = new FlowLayoutPanel{Width=416,AutoSize=true,WrapContents=false,FlowDirection=FlowDirection.TopDown,Margin=new Padding(0,5,0,15),AccessibleName="选择图片"};
@@ -72,19 +69,19 @@ internal sealed partial class WindowsTaskWindow : Form {
             string artwork = BackgroundArtwork[index];
             Button tile = new Button{Size=new Size(76,54),Margin=new Padding(3,0,3,0),FlatStyle=FlatStyle.Flat,AccessibleName=name,Tag=name};
             tile.FlatAppearance.BorderSize=2;tile.FlatAppearance.BorderColor=name==selectedImage ? WindowsBlue : Color.Gainsboro;
-            tile.Paint += delegate(object sender, PaintEventArgs arguments){PracticeScript.Paint(arguments.Graphics,new Rectangle(Point.Empty,tile.ClientSize),"屏幕截图",PracticeScript.WallpaperArtwork,true,new PracticeScript.GeneratedWallpaper(artwork));};
+            tile.Paint += delegate(object sender, PaintEventArgs arguments){PaintThemePreview(arguments.Graphics,new Rectangle(3,3,tile.Width-6,tile.Height-6),artwork,false);};
             tile.Click += delegate {choosePreset(name);};
             tilesPanel.Controls.Add(tile);tiles.Add(tile);
         }
         choices.Controls.Add(tilesPanel);
         Button browse = new Button{Text="浏览",AutoSize=true,MinimumSize=new Size(85,30)};
         browse.Click += delegate {
-            string action;
             using(var dialog=new OpenFileDialog{Filter="图像(*.jpg;*.jpeg;*.png;*.bmp;*.gif)|*.jpg;*.jpeg;*.png;*.bmp;*.gif|所有文件(*.*)|*.*",Title="浏览"}){
                 if(dialog.ShowDialog(this)!=DialogResult.OK)return;
-                action=WritePracticeBackgroundImage(dialog.FileName,null);
+                using(Bitmap image=LoadPracticeBackgroundImage(dialog.FileName))if(image==null){MessageBox.Show(this,"无法读取所选图片。","浏览图片");return;}
+                SaveQualemexDateField(BackgroundImageKey,dialog.FileName);
             }
-            navigate(action=="ok" ? "setbgbrowse" : "setbgbrowse|" + Uri.EscapeDataString(action));
+            navigate("背景");
         };
         choices.Controls.Add(browse);
         FlowLayoutPanel colors = PracticeBackgroundPalette(preview);
@@ -93,7 +90,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         Control fitRow = null;
         // In legacy mode the background key reads as null, and changes go into practiceSettings
         // under "个性化/". Otherwise they are saved and the page is reloaded through navigate.
-        FlowLayoutPanel columns=QualemexSettings.ControlsFor(settings,438,key=>key=="background" && legacy ? null : ReadQualemexSetting(key),values=>{if(legacy)foreach(var pair in values)practiceSettings["个性化/"+pair.Key]=pair.Value;else {SaveQualemexSettings(values);navigate(page);}},()=>{},null,false,false,false);
+        FlowLayoutPanel columns=QualemexSettings.ControlsFor(settings,438,key=>key=="background" && legacy ? null : ReadQualemexSetting(key),values=>{if(legacy)foreach(var pair in values)practiceSettings["个性化/"+pair.Key]=pair.Value;else {SaveQualemexSettings(values);navigate("背景");}},()=>{},null,false,false,false);
         columns.Location=new Point(24,preview.Bottom+16);columns.Padding=Padding.Empty;
         foreach (Control row in columns.Controls) {
             // Row visibility follows Enabled, so disabling a row also hides it.
@@ -118,8 +115,8 @@ internal sealed partial class WindowsTaskWindow : Form {
         content.Controls.Add(preview);content.Controls.Add(columns);
         var related = new Panel{Width=180,Height=104,Top=preview.Top};
         TextAt(related, "相关设置", 0, 0);
-        DisplayLink(related, "调整颜色", 0, 29, () => navigate("color")).Width = related.Width;
-        DisplayLink(related, "设置锁屏界面", 0, 57, () => navigate("lock")).Width = related.Width;
+        DisplayLink(related, "调整颜色", 0, 29, () => navigate("颜色")).Width = related.Width;
+        DisplayLink(related, "设置锁屏界面", 0, 57, () => navigate("锁屏界面")).Width = related.Width;
         content.Controls.Add(related);
         EventHandler placeRelated = (sender, arguments) => {
             // At 840 px or more the links sit beside the preview, at x=464. Narrower panels
@@ -171,7 +168,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         panel.Text=ReadQualemexSetting(key) ?? initial;
         // Invalidating the grid's children moves the highlight, and the preview repaints with the
         // new colour.
-        Action<string> choose = name => {panel.Text=name;WriteQualemexSetting(key,name);grid.Invalidate(true);preview.Invalidate();};
+        Action<string> choose = name => {panel.Text=name;SaveQualemexDateField(key,name);grid.Invalidate(true);preview.Invalidate();};
         for (int i = 0; i < names.Length; i++) {
             string name = names[i];
             Color color = PaletteColor(name, names, values, values[0]);
@@ -243,7 +240,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             if(files.Length>0){index=random.Next(files.Length);display();}
         };
         // The folder is saved before update so the new list is read from it.
-        browse.Click += delegate {using(var dialog=new FolderBrowserDialog{Description="选择一个包含图像的文件夹"}){if(dialog.ShowDialog(this)!=DialogResult.OK)return;folder=dialog.SelectedPath;WriteQualemexSetting("practiceBackgroundAlbum",folder);} update();};
+        browse.Click += delegate {using(var dialog=new FolderBrowserDialog{Description="选择一个包含图像的文件夹"}){if(dialog.ShowDialog(this)!=DialogResult.OK)return;folder=dialog.SelectedPath;SaveQualemexDateField("practiceBackgroundAlbum",folder);} update();};
         refresh=update;return panel;
     }
 
@@ -272,10 +269,10 @@ internal sealed partial class WindowsTaskWindow : Form {
         columns.Location = new Point(24, 75);
         columns.Padding = Padding.Empty;
         content.Controls.Add(columns);
-        Action advanced = delegate { ShowQualemexSettings(pages.Single(item => item.title == "放映设置"), sameContext: true); };
+        WindowsPersonalizationDialogs dialogs = new WindowsPersonalizationDialogs { pages = pages, read = read, owner = this }; Action advanced = dialogs.showSlideshowSettings;
         AddSettingsLink(columns, "高级幻灯片放映设置", advanced);
         AddSettingsLink(columns, "屏幕超时设置", power);
-        AddSettingsLink(columns, "屏幕保护程序设置", () => ShowQualemexSettings(pages.Single(item => item.title == "屏幕保护程序"), sameContext: true));
+        AddSettingsLink(columns, "屏幕保护程序设置", dialogs.showScreenSaverSettings);
     }
 
     void ShowPersonalizationStart(Panel content, Action chooseFolders) {
@@ -295,18 +292,15 @@ internal sealed partial class WindowsTaskWindow : Form {
     }
 
     void ShowPersonalizationStartFolders(Panel view, string[] options, Action back = null, Action home = null) {
-        var content = PersonalizationSubpage(view, StartFoldersTitle, "返回开始", back ?? (() => ShowPersonalizationSubpage(false, "start", null, null, false, null, null, null, null)), home ?? (() => ShowPersonalization("home", null, false)));
+        var content = PersonalizationSubpage(view, StartFoldersTitle, "返回开始", back ?? (() => ShowQualemexSettings(view, "开始", 0)), home ?? (() => ShowQualemexSettingsLauncher(view, true)));
         Panel group = new Panel { Name = "field-startFolders", AccessibleName = "开始菜单文件夹", Location = new Point(18, 12), Size = new Size(270, options.Length * 65) };
         content.Controls.Add(group);
-        // Stored as "|"-joined "choiceN" tokens by position, with unchecked items left empty. For
-        // example, first and third of three checked gives "choice1||choice3". A missing setting
-        // splits to one empty token, so nothing is checked.
+        // Stored as the "|"-joined names of the checked folders. A missing setting splits to one
+        // empty token, so nothing is checked.
         string[] selected = (ReadQualemexSetting("startFolders") ?? "").Split('|');
-        NetworkToggle[] choices = options.Select((option, index) => {
-            var item = new NetworkToggle(option, selected.Contains("choice" + (index + 1)), false);
-            item.Bounds=new Rectangle(0,65*index,270,65);item.CheckBoxBounds=new Rectangle(16,16,33,33);item.Label.Bounds=new Rectangle(64,19,210,28);group.Controls.Add(item);return item;
-        }).ToArray();
-        EventHandler save = delegate { WriteQualemexSetting("startFolders", string.Join("|", choices.Select((item, index) => item.Checked ? "choice" + (index + 1) : "").ToArray())); };
+        WindowsStartFoldersState state = new WindowsStartFoldersState { group = group, selected = selected, owner = this, view = view };
+        NetworkToggle[] choices = state.choices = options.Select(state.folderToggle).ToArray();
+        EventHandler save = state.save;
         foreach (NetworkToggle item in choices) item.CheckedChanged += save;
         content.AutoScrollMinSize = new Size(0, group.Bottom);
     }
@@ -344,7 +338,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         // The seventh toggle sits 17 px lower, and the sixth gets 430 px for its long label.
         // Legacy pages get their own label text.
         for (int i = 0; i < settings.Length; i++) PersonalizationToggle(content, settings[i], labels[i], 20, i * 65 + (i == 6 ? 17 : 0), i == 5 ? 430 : 0, legacy?i==6?"在任务栏按钮上显示徽章":labels[i]:null);
-        var first = page.fields.Single(field => field.key == "taskPos"), second = page.fields.Single(field => field.key == "combine");
+        QualemexSettingField first = page.fields.Single(field => field.key == "taskPos"), second = page.fields.Single(field => field.key == "combine");
         PersonalizationChoice(content, first.key, first.label, 490, 338, new[] {"靠左", "顶部", "靠右", "底部"}, "底部", legacy);
         PersonalizationChoice(content, second.key, second.label, 575, 440, new[] {"始终合并按钮", "任务栏已满时", "从不"}, "始终合并按钮", legacy);
         DisplayLink(content, "如何自定义任务栏？", 20, 650, null);

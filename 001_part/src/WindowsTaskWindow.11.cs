@@ -48,7 +48,7 @@ internal sealed partial class WindowsTaskWindow : Form
             NetworkToggle button = new NetworkToggle { Bounds = new Rectangle(303, y + (all ? 1 : 8), 86, 27), BackColor = Color.White, AccessibleName = oldStorage ? legacyName : label, Name = "field-" + key, Checked = (oldStorage ? Setting("taskbar", legacyName, "关") : ReadQualemexSetting(key)) == "开" };
             // The handler is attached after Checked is set in the initializer, so building the
             // page never writes a setting.
-            button.CheckedChanged += (sender, arguments) => WriteQualemexSetting(key, button.Checked ? "开" : "关");
+            button.CheckedChanged += new WindowsTaskbarIconToggleState { icons = new WindowsTaskbarIconsState { owner = this }, key = key, legacyName = legacyName, oldStorage = oldStorage, toggle = button }.save;
             list.Controls.Add(button);
         }
         if (all)
@@ -73,7 +73,7 @@ internal sealed partial class WindowsTaskWindow : Form
         NetworkToggle toggle = new NetworkToggle { Bounds = new Rectangle(x, y + (wrapWidth == 0 ? 23 : 42), 94, 28), BackColor = Color.White, AccessibleName = legacyLabel ?? label, Name = "field-" + key, Checked = (legacyLabel == null ? ReadQualemexSetting(key) : Setting("taskbar", legacyLabel, "关")) == "开" };
         // A legacyLabel switches both the read and the write to the "taskbar" setting under that
         // label. Otherwise the keyed storage is used.
-        toggle.CheckedChanged += (sender, arguments) => (legacyLabel == null ? (Action)(() => WriteQualemexSetting(key, toggle.Checked ? "开" : "关")) : () => SaveSetting("taskbar", legacyLabel, toggle.Checked ? "开" : "关"))();
+        toggle.CheckedChanged += (sender, arguments) => (legacyLabel == null ? (Action)(() => SaveQualemexDateField(key, toggle.Checked ? "开" : "关")) : () => Set("taskbar", legacyLabel, toggle.Checked ? "开" : "关"))();
         parent.Controls.Add(toggle);
         return toggle;
     }
@@ -94,7 +94,7 @@ internal sealed partial class WindowsTaskWindow : Form
         choice.SelectedIndex = index >= 0 ? index : Array.IndexOf(options, initial);
         // This handler is attached only after the initial index is set, so loading the saved value
         // does not write it back.
-        choice.SelectedIndexChanged += (sender, arguments) => (legacy ? (Action)(() => SaveSetting("taskbar", label, (string)choice.SelectedItem)) : () => WriteQualemexSetting(key, (string)choice.SelectedItem))();
+        choice.SelectedIndexChanged += new WindowsTaskbarChoiceState { choice = (QualemexDateComboBox)choice, owner = this, key = key, label = label, legacy = legacy }.save;
         parent.Controls.Add(choice);
         return choice;
     }
@@ -128,7 +128,7 @@ internal sealed partial class WindowsTaskWindow : Form
         DisplayLink(page, "在 Microsoft Store 中获取更多字体", 20, 142);
         DisplayCaption(page, "可用字体", 20, 207, true);
         TextBox search = new TextBox { Bounds = new Rectangle(20, 249, 394, 30), AccessibleName = "搜索字体" };
-        search.HandleCreated += (sender, arguments) => QualemexTextAligned(search, false);
+        search.HandleCreated += (sender, arguments) => PracticeMailbox.Cue(search, "在此键入进行搜索。", true);
         page.Controls.Add(search);
         QualemexDateComboBox filter = new QualemexDateComboBox(true, false) { Bounds = new Rectangle(83, 294, 150, 30), AccessibleName = "筛选字体" };
         filter.Items.AddRange(new[] { "中文(简体)", "所有语言", "英语" });
@@ -147,7 +147,7 @@ internal sealed partial class WindowsTaskWindow : Form
         page.Controls.Add(cards);
         refresh = () =>
         {
-            string query = (QualemexControlValue(search) ?? string.Empty).Trim().ToLowerInvariant();
+            string query = search.Text.Trim().ToLowerInvariant();
             bool chineseFilter = filter.SelectedIndex == 0;
             bool englishOnly = filter.SelectedIndex == 2;
             cards.AccessibleName = chineseFilter ? "字体列表" : "字体列表，按字母顺序从最早到最新排序";
@@ -257,7 +257,7 @@ internal sealed partial class WindowsTaskWindow : Form
         field.SelectedItem = Setting(env, label, initial);
         // The handler is attached after the initial selection, so loading the value does not save
         // it.
-        field.SelectedIndexChanged += (sender, arguments) => SaveSetting(env, label, (string)field.SelectedItem);
+        field.SelectedIndexChanged += (sender, arguments) => Set(env, label, (string)field.SelectedItem);
         owner.Controls.Add(field);
         return field;
     }
@@ -265,7 +265,7 @@ internal sealed partial class WindowsTaskWindow : Form
     private CheckBox PreferenceCheck(Panel p, string environment, string label, string caption, int y)
     {
         CheckBox box = new CheckBox { Text = caption, AccessibleName = label, Bounds = new Rectangle(24, y, 595, 34), Checked = Setting(environment, label, "关") == "开" };
-        box.CheckedChanged += (sender, arguments) => SaveSetting(environment, label, box.Checked ? "开" : "关");
+        box.CheckedChanged += (sender, arguments) => Set(environment, label, box.Checked ? "开" : "关");
         p.Controls.Add(box); return box;
     }
 
@@ -275,10 +275,10 @@ internal sealed partial class WindowsTaskWindow : Form
     /// </summary>
     private bool ReferencePage(Panel p, string category, string current)
     {
-        Action back = () => ShowSettings(category);
+        WindowsSystemSubpagesState pages = new WindowsSystemSubpagesState { owner = this, p = p, category = category, current = current }; Action back = pages.back = pages.showGroup;
         switch (current)
         {
-            case "锁屏界面": TextAt(p, "相关设置", 24, 98); Link(p, "屏幕超时设置", 132, () => Toast("锁屏界面超时设置", "当前设备的屏幕超时设置已更新。")); Link(p, "屏幕保护程序设置", 168, () =>
+            case "锁屏界面": TextAt(p, "相关设置", 24, 98); Link(p, "屏幕超时设置", 132, pages.showPowerSettings); Link(p, "屏幕保护程序设置", 168, () =>
             {
                 using (Form dialog = EditorDialog("屏幕保护程序设置", new Size(425, 310)))
                 {
@@ -287,7 +287,7 @@ internal sealed partial class WindowsTaskWindow : Form
                     dialog.Controls.Add(restore);
                     // The setting is saved only when the dialog is confirmed with OK. Cancel keeps
                     // the stored value.
-                    AddDialogButtons(dialog, "确定", () => { SaveSetting("taskbar", "在恢复时显示登录屏幕", restore.Checked ? "开" : "关"); Toast("保存成功", "当前设备的屏幕保护程序设置已更改。"); }, "取消");
+                    AddDialogButtons(dialog, "确定", new WindowsTaskbarOptionState { dialog = new WindowsTaskbarDialogState { form = dialog }, option = restore, owner = this }.apply, "取消");
                     dialog.ShowDialog(this);
                 }
             }); break;
@@ -297,7 +297,7 @@ internal sealed partial class WindowsTaskWindow : Form
             case "区域":
                 TextAt(p, "区域格式", 24, 99);
                 TextAt(p, MainlandRegionFormat, 24, 140);
-                Link(p, "更改数据格式", 199, () => Toast("数据格式", MainlandRegionFormat + " 区域格式已设置。")); break;
+                Link(p, "更改数据格式", 199, pages.showDateFormats); break;
             case "语音": Selector(p, "region", "语音", 105, "Microsoft Huihui", "Microsoft Yaoyao", "Microsoft Kangkang"); break;
             case "多任务处理":
                 CheckBox snap = Switch(p, "system", "贴靠窗口", 86, null, null, null, true, "开");
@@ -311,7 +311,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 TextAt(p, "虚拟桌面", 24, 417); Selector(p, "system", "在任务栏上显示打开的窗口", 468, "仅限我正在使用的桌面", "所有桌面");
                 Selector(p, "system", "按 Alt+Tab 显示打开的窗口", 548, "仅限我正在使用的桌面", "所有桌面"); break;
             case "平板电脑": Selector(p, "system", "当我登录时", 92, "使用适合我的硬件的模式", "始终使用平板模式", "从不使用平板模式"); break;
-            case "声音": TextAt(p, "输入", 24, 102); TextAt(p, "选择输入设备", 24, 140); Link(p, "管理声音设备", 186, () => AudioDevices()); break;
+            case "声音": TextAt(p, "输入", 24, 102); TextAt(p, "选择输入设备", 24, 140); Link(p, "管理声音设备", 186, pages.showSoundDevices); break;
             default: return false;
         }
         return true;
@@ -329,16 +329,16 @@ internal sealed partial class WindowsTaskWindow : Form
         manage = () =>
         {
             Panel page = PersonalizationSubpage(p, "管理设置", "返回病毒和威胁防护", back, home);
-            TextAt(page, "实时保护", 20, 0, true);
+            DisplayCaption(page, "实时保护", 20, 0, true);
             TextAt(page, "在技能高考客户端中始终保持开启。", 20, 38);
-            Switch(page, "security", "实时保护", 86, null, null, null, false, "开", QualemexProtectionminhuarenshiwanshi);
-            PersonalizationSubpage(page, "排除项", "返回管理设置", null, home, 118, exclusions);
+            Switch(page, "security", "实时保护", 86, null, null, null, false, "开");
+            DisplayLink(page, "排除项", 20, 118, exclusions);
         };
         home = () =>
         {
-            Panel page = PersonalizationSubpage(p, "病毒和威胁防护", "返回 Windows 安全中心", back);
-            TextAt(page, "防护状态", 20, 108, true);
-            Panel content = QualemexRightRegion(page);
+            Panel page = PersonalizationSubpage(p, "病毒和威胁防护", "返回 Windows 安全中心", back, home);
+            DisplayCaption(page, "防护状态", 20, 108, true);
+            Panel content = QualemexSettingsRightPanel(page);
             Panel status = new Panel { Bounds = new Rectangle(0, 28, 470, 325), BackColor = WindowsBlue };
             status.Paint += (sender, arguments) =>
             {
@@ -364,7 +364,9 @@ internal sealed partial class WindowsTaskWindow : Form
         };
         // The main protection page is shown first. The other pages are reached only through links
         // on it.
-        home();
+        WindowsVirusProtectionPages pages = new WindowsVirusProtectionPages { owner = this, p = p, back = back };
+        pages.home = pages.showOverview; pages.manage = pages.showSettings; pages.exclusions = pages.showExclusions;
+        pages.home();
     }
 
     private Form BlueSettingsDialog(string title, Size size)
@@ -402,7 +404,7 @@ internal sealed partial class WindowsTaskWindow : Form
             Label address = new Label { Text = "▣  ›  控制面板  ›  所有控制面板项  ›  系统", TextAlign = ContentAlignment.MiddleLeft, Padding = new Padding(5, 0, 0, 0), BorderStyle = BorderStyle.FixedSingle, Bounds = new Rectangle(105, 8, 653, 30) };
             dialog.Controls.Add(address);
             TextBox search = new TextBox { Bounds = new Rectangle(768, 8, 343, 30), AccessibleName = "搜索控制面板" };
-            search.HandleCreated += (sender, arguments) => QualemexTextAligned(search, false);
+            search.HandleCreated += (sender, arguments) => PracticeMailbox.Cue(search, "搜索控制面板", true);
             dialog.Controls.Add(search);
             string[] tasks = { "控制面板主页", "设备管理器", "远程设置", "系统保护", "高级系统设置" };
             for (int i = 0; i < tasks.Length; i++)
@@ -453,7 +455,7 @@ internal sealed partial class WindowsTaskWindow : Form
             DisplayCaption(dialog, "WORKGROUP", 376, 429);
             // Both name labels and the about-page label are passed on, so the rename dialog
             // receives every label that shows the computer name.
-            Button change = DisplayLink(dialog, "更改设置", 984, 346, () => ComputerName(shortName, fullName, aboutName));
+            Button change = DisplayLink(dialog, "更改设置", 984, 346, () => { RenameSimulatedComputer(aboutName); shortName.Text = fullName.Text = SimulatedComputerName; });
             change.Width = 95;
             dialog.ShowDialog(this);
         }

@@ -108,7 +108,7 @@ internal sealed partial class WindowsTaskWindow : Form
         // header.
         content.Controls.Add(scroll); content.Controls.Add(header);
         Panel related = QualemexSettingsRightPanel(scroll); related.Height = 370; DisplayCaption(related, "相关的设置", 0, 0);
-        DisplayLink(related, "蓝牙和其他设备", 0, 22, delegate { OpenBluetooth(); }); DisplayLink(related, "声音控制面板", 0, 61, null); DisplayLink(related, "麦克风隐私设置", 0, 100, null); DisplayLink(related, "轻松访问音频设置", 0, 139, null); AddQualemexSettingsHelp(related, 212, 306);
+        DisplayLink(related, "蓝牙和其他设备", 0, 22, delegate { ShowDeviceSettings(view, "蓝牙和其他设备", returnToSound); }); DisplayLink(related, "声音控制面板", 0, 61, null); DisplayLink(related, "麦克风隐私设置", 0, 100, null); DisplayLink(related, "轻松访问音频设置", 0, 139, null); AddQualemexSettingsHelp(related, 212, 306);
         Action opener = delegate { ShowSoundSubpage(view, "管理声音设备", returnToSound); };
         for (int i = 0; i < 2; i++)
         {
@@ -134,9 +134,8 @@ internal sealed partial class WindowsTaskWindow : Form
     void ShowSoundSubpage(Panel view, string title, Action back, string deviceKey = null)
     {
         Clear(view); bool management = title == "管理声音设备"; Panel header = new Panel { Dock = DockStyle.Top, Height = management ? 87 : 115, BackColor = Color.White }; AddQualemexSettingsBack(header, "返回声音", back);
-        // The home button rebuilds the main settings view. update clears the view and refreshes
-        // the settings before invalidating.
-        Button home = ButtonAt(header, "\uE80F", new Rectangle(13, 45, 31, 32), Color.White, Color.Black, delegate { view.Controls.Clear(); Action update = new Action(() => { view.Controls.Clear(); UpdateQualemexDateSettings(delegate { }); Invalidate(); }); AppSettingsMain(view, update, update); ApplyQualemexConfiguredSettings(); }); home.Font = new Font("Segoe MDL2 Assets", 16f); home.Padding = Padding.Empty; home.AccessibleName = "主页";
+        // The home button returns to the settings home.
+        Button home = ButtonAt(header, "\uE80F", new Rectangle(13, 45, 31, 32), Color.White, Color.Black, delegate { ShowHome(view); }); home.Font = new Font("Segoe MDL2 Assets", 16f); home.Padding = Padding.Empty; home.AccessibleName = "主页";
         Heading(header, title, 57, management ? 38 : 54);
         // The body is added before the header for the same docking reason: the last control added
         // docks first, so the header keeps its top strip.
@@ -161,6 +160,9 @@ internal sealed partial class WindowsTaskWindow : Form
         // The system sound volume defaults to 100.
         SoundVolume(body, "systemVolume", "声音系统音量", 245, 270, 160, 100, true); DisplayCaption(body, "重置为 Microsoft 推荐的默认值。", 17, 347, false, 0, true);
     }
+
+    const string GlyphUp = "\u2303";
+    const string GlyphDown = "\u2304";
 
     void SetAudioDisabled(string key, bool disabled)
     {
@@ -199,7 +201,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 text.Click += toggle; state.Click += toggle; caret.Click += toggle;
                 if (expanded[index])
                 {
-                    CheckBox box = NoticeCheck(group, microphone ? "Microphone" : "Speaker", "显示已禁用设备", 48, 38);
+                    CheckBox box = NoticeCheck(group, microphone ? "Microphone" : "Speaker", "显示已禁用设备", 48, 38, false);
                     // Checked is set before the handler is attached, so showing the saved state
                     // does not save it again or re-render. A checked box means the device is
                     // disabled.
@@ -253,7 +255,7 @@ internal sealed partial class WindowsTaskWindow : Form
             // one saves.
             RadioButton radio = new RadioButton { Text = value, AccessibleName = value, Bounds = new Rectangle(9, y, 190, 26), Checked = (ReadQualemexSetting("profile") ?? "公用") == value };
             PaintNoticeChoice(radio, delegate { return (ReadQualemexSetting("profile") ?? "公用") == value; }, true);
-            radio.CheckedChanged += delegate { if (radio.Checked) SaveNetworkProfile(value); };
+            radio.CheckedChanged += delegate { if (radio.Checked) SaveQualemexDateField("profile", value); };
             body.Controls.Add(radio); DisplayCaption(body, notes[index], 8, y + 31, false, 426, false);
         }
         AddNetworkDetailsHelp(body);

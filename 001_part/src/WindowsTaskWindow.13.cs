@@ -123,7 +123,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 if (value.Length > 15){ error.Text = "最多可包含 15 个字符"; return; }
                 // The label captured from the About page is updated in place, so that page shows
                 // the new name.
-                Display.SetMachineName(value); name.Text = value; shade.Close();
+                SaveQualemexDateField("computer", value); name.Text = value; shade.Close();
                 TrayInformation("电脑重命名成功", "重新启动你的电脑以应用更改。");
             });
             // Setting ActiveControl before ShowDialog puts the caret in the name box when the
@@ -131,6 +131,32 @@ internal sealed partial class WindowsTaskWindow : Form
             shade.ActiveControl = input;
             shade.ShowDialog(this);
         }
+    }
+
+    private void OpenSettings(string target)
+    {
+        // Links to other settings stay inside the simulation and only show its notice.
+        new ab { aox = this, text = target }.aoy(null, null);
+    }
+
+    private void OpenDeviceInformation()
+    {
+        using (Form dialog = EditorDialog("系统信息", new Size(520, 190)))
+        {
+            string[] labels = { "设备名称", "处理器", "已安装的 RAM", "系统类型" };
+            string[] values = { SimulatedComputerName, "Intel(R) Core(TM) i5-2300 CPU @ 2.80GHz 2.81 GHz", "4.00 GB", "64 位操作系统，基于 x64 的处理器" };
+            for (int i = 0; i < labels.Length; i++) {
+                TextAt(dialog, labels[i], 16, 16 + i * 28);
+                TextAt(dialog, values[i], 130, 16 + i * 28).ForeColor = Color.Gray;
+            }
+            AddDialogButtons(dialog, "确定", dialog.Close, null);
+            dialog.ShowDialog(this);
+        }
+    }
+
+    private void TrayInformation(string title, string text)
+    {
+        MessageBox.Show(this, text, title, MessageBoxButtons.OK, MessageBoxIcon.Information);
     }
 
     private void ShowSharedExperienceSettings(Panel content)
@@ -220,7 +246,7 @@ internal sealed partial class WindowsTaskWindow : Form
         DisplayCaption(page, "显示以下内容的使用情况:", 14, 3, false);
         UsageChoice(page, "显示以下内容的使用情况", new string[]{ "以太网" }, "以太网", 14, 30, 446);
         DisplayButton(page, "重置使用率统计信息", 14, 99, delegate {
-            SaveQualemexSettings(new Dictionary<string, string> { { "usageReset", "是" } }, true); refresh();
+            SaveQualemexSettings(new Dictionary<string, string> { { "usageReset", "是" } }); refresh();
         }).Width = 156;
         // The tick appears only after a reset has been saved.
         if (reset) TextAt(page, "✓", 180, 102).AccessibleName = "已重置使用率统计信息";

@@ -10,12 +10,12 @@ using Microsoft.Web.WebView2.Core;
 internal sealed partial class WindowsTaskWindow : Form {
     private void ShowQualemexVirusProtection(Panel view) {
         SelectQualemexSecuritySection("病毒和威胁防护");
-        SecuritySubpage(view, "病毒和威胁防护", delegate { ShowWindowsSecurityHome(view); });
+        SecuritySubpage(view, "病毒和威胁防护", delegate { ShowQualemexSecurityOverview(view); });
         SecurityText(view, "保护你的设备免受威胁。", 24, 80);
         TextAt(view, "当前威胁", 24, 149);
         SecurityText(view, "当前没有威胁。" + Environment.NewLine + "上次扫描时间:不可用", 24, 182);
         ActionAt(view, "快速扫描", 24, 249, delegate { MessageBox.Show(this, "模拟扫描已完成。", "快速扫描"); });
-        Link(view, "扫描选项", 291, delegate { ShowQualemexScanOptions(view); });
+        Link(view, "扫描选项", 291, new VirusProtectionState { owner = this, view = view }.ShowScanOptions);
         AddQualemexThreatLinks(view, 323);
         TextAt(view, "“病毒和威胁防护”设置", 24, 431);
         SecurityText(view, "无需执行任何操作。", 24, 463);
@@ -135,7 +135,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         Label target = new Label { Text = label + "   " + value, AccessibleName = label, AutoEllipsis = true, Bounds = new Rectangle(24, top, 375, 31), TextAlign = ContentAlignment.MiddleLeft };
         view.Controls.Add(target);
         // Writing an empty string is how an entry is removed. The rebuilt page then skips it.
-        ActionAt(view, "删除", 410, top, delegate { Setting(SecurityEnvironment, label, ""); if (refresh != null) refresh(); });
+        ActionAt(view, "删除", 410, top, delegate { Set(SecurityEnvironment, label, ""); if (refresh != null) refresh(); });
     }
 
     private void EditQualemexSecurityEntry(string title, string label, string hint) {
@@ -147,7 +147,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             dialog.Controls.Add(input);
             Button confirm = AddDialogButtons(dialog, "添加", delegate {
                 // Each label holds a single value, so adding again replaces the earlier entry.
-                Setting(SecurityEnvironment, label, input.Text.Trim());
+                new EditInputState { dialogState = new EditDialogState { dialog = dialog }, entry = new EditEntryState { owner = this, label = label }, input = input }.Confirm();
                 dialog.Tag = "ok"; dialog.Close();
             }, "取消");
             // Add stays disabled until the trimmed text is non-blank. A blank value would read as
@@ -159,13 +159,13 @@ internal sealed partial class WindowsTaskWindow : Form {
 
     private void ShowQualemexFirewall(Panel view) {
         SelectQualemexSecuritySection("防火墙和网络保护");
-        SecuritySubpage(view, "防火墙和网络保护", delegate { ShowWindowsSecurityHome(view); });
+        SecuritySubpage(view, "防火墙和网络保护", delegate { ShowQualemexSecurityOverview(view); });
         SecurityText(view, "哪些人和哪些内容可以访问你的网络。", 24, 108);
         for (int i = 0; i < FirewallProfiles.Length; i++) {
             string profile = FirewallProfiles[i]; int y = 151 + i * 126;
             Link(view, profile, y, delegate { ShowQualemexFirewallProfile(view, profile); });
             SecurityText(view, Setting(QualemexSecurityEnvironment, profile + "防火墙", "关") == "开" ? "防火墙已打开。" : "防火墙已关闭。", 24, y + 37);
-            ActionAt(view, "打开", 24, y + 63, delegate { Setting(QualemexSecurityEnvironment, profile + "防火墙", "开"); ShowWindowsSecurityHome(view); });
+            ActionAt(view, "打开", 24, y + 63, delegate { Set(QualemexSecurityEnvironment, profile + "防火墙", "开"); ShowQualemexFirewall(view); });
         }
     }
 
@@ -204,6 +204,8 @@ internal sealed partial class WindowsTaskWindow : Form {
         LayoutQualemexSecurityHelp(view, securityHelp);
     }
 
+    private void ShowSecurityHistorySubpage(Action<Panel> open) { open((Panel)securityHelp.Parent); }
+
     private void AddSecurityHelp(Panel panel, int y, string caption, string text) {
         TextAt(panel, caption, 12, y);
         LinkLabel copy = new LinkLabel { Text = text, Location = new Point(12, y + 27), AutoSize = true, LinkColor = WindowsBlue };
@@ -225,7 +227,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         // stored shows as on.
         bool legacyAccess = SecurityEnvironment == "security" && key == ControlledAccess;
         string value = Setting(SecurityEnvironment, key, legacyAccess ? "开启" : "关"); NetworkToggle toggle = new NetworkToggle { AccessibleName = key, BackColor = Color.White, Bounds = new Rectangle(24, y, 84, 26), Checked = value == "开" || value == "开启" };
-        toggle.CheckedChanged += delegate { Setting(SecurityEnvironment, key, toggle.Checked ? (legacyAccess ? "开启" : "开") : "关"); };
+        toggle.CheckedChanged += delegate { Set(SecurityEnvironment, key, legacyAccess ? (toggle.Checked ? "开启" : "关闭") : (toggle.Checked ? "开" : "关")); };
         view.Controls.Add(toggle);
         return toggle;
     }

@@ -620,6 +620,29 @@ internal sealed partial class WindowsTaskWindow : Form
                 ShowHome(view);
             }
         };
+        string[] titles = { "蓝牙和其他设备", "打印机和扫描仪", "鼠标", "输入", "笔和 Windows Ink", "自动播放", "USB" };
+        for (int index = 0; index < titles.Length; index++)
+        {
+            string title = titles[index];
+            Button row = ActionAt(side, title, 0, 20 + index * 44, delegate { open(title); });
+            // ActionAt's default size is replaced so each row spans the pane: 40 high, 44 apart.
+            row.Bounds = new Rectangle(0, 20 + index * 44, side.Width, 40);
+            row.FlatStyle = FlatStyle.Flat;
+            row.FlatAppearance.BorderSize = 0;
+            row.TextAlign = ContentAlignment.MiddleLeft;
+            rows[title] = row;
+        }
+        // The first row's page is shown on entry, which also sets the highlight.
+        open = DevicePage(page, side, rows, back);
+        open(titles[0]);
+    }
+
+    /// <summary>
+    /// Builds the device page opener: it highlights the row of the title and fills page with it.
+    /// </summary>
+    Action<string> DevicePage(QualemexScrollPanel page, QualemexScrollPanel side, Dictionary<string, Button> rows, Action back)
+    {
+        Action<string> open = null;
         open = delegate(string title)
         {
             // The advanced keyboard page is shown full width without the side list.
@@ -690,19 +713,6 @@ internal sealed partial class WindowsTaskWindow : Form
                 DeviceHelp(page, new string[0]);
             }
         };
-        string[] titles = { "蓝牙和其他设备", "打印机和扫描仪", "鼠标", "输入", "笔和 Windows Ink", "自动播放", "USB" };
-        for (int index = 0; index < titles.Length; index++)
-        {
-            string title = titles[index];
-            Button row = ActionAt(side, title, 0, 20 + index * 44, delegate { open(title); });
-            // ActionAt's default size is replaced so each row spans the pane: 40 high, 44 apart.
-            row.Bounds = new Rectangle(0, 20 + index * 44, side.Width, 40);
-            row.FlatStyle = FlatStyle.Flat;
-            row.FlatAppearance.BorderSize = 0;
-            row.TextAlign = ContentAlignment.MiddleLeft;
-            rows[title] = row;
-        }
-        // The first row's page is shown on entry, which also sets the highlight.
-        open(titles[0]);
+        return open;
     }
 }

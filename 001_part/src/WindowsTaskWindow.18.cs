@@ -11,6 +11,39 @@ using System.Windows.Forms;
 
 internal sealed partial class WindowsTaskWindow : Form
 {
+    /// <summary>
+    /// The add-printer wizard of stages 0 to 5 (class dn). refresh runs after the dialog closes,
+    /// however it closed.
+    /// </summary>
+    private void PrinterWizard(Action refresh)
+    {
+        using (Form dialog = EditorDialog("添加打印机", new Size(612, 494)))
+        {
+            dialog.FormBorderStyle = FormBorderStyle.None;
+            dialog.BackColor = Color.White;
+            dn wizard = new dn { formScope = new FormBorder { form = dialog }, owner = this, port = "LPT1:", existingPort = PrinterPortCaptions[0], newPortType = "Local Port", host = "", portName = "", maker = "Generic", displayName = "", shareName = "", location = "", comment = "" };
+            dialog.Paint += wizard.formScope.Paint;
+            wizard.body = new Panel { Bounds = new Rectangle(1, 78, 610, 371), BackColor = Color.White };
+            wizard.icon = new Panel { Bounds = new Rectangle(31, 31, 29, 29) };
+            wizard.icon.Paint += wizard.PaintIcon;
+            Panel actions = new Panel { Bounds = new Rectangle(1, 449, 610, 44), BackColor = Color.FromArgb(240, 240, 240) };
+            wizard.next = new PracticeMailbox.ClassicMailButton { Bounds = new Rectangle(435, 11, 90, 23) };
+            wizard.next.Click += wizard.ayq;
+            Button cancel = new PracticeMailbox.ClassicMailButton { Text = "取消", Bounds = new Rectangle(534, 11, 67, 23), DialogResult = DialogResult.Cancel };
+            actions.Controls.AddRange(new Control[] { wizard.next, cancel });
+            dialog.Controls.AddRange(new Control[] { wizard.body, wizard.icon, actions });
+            ButtonAt(dialog, "×", new Rectangle(582, 2, 28, 27), Color.White, Color.Black, dialog.Close).AccessibleName = "关闭";
+            wizard.back = ButtonAt(dialog, "←", new Rectangle(4, 32, 29, 29), Color.White, Color.Black, wizard.ayr);
+            wizard.back.AccessibleName = "上一步";
+            TextAt(dialog, "添加打印机", 70, 38);
+            dialog.AcceptButton = wizard.next; dialog.CancelButton = cancel;
+            wizard.show = wizard.ayp;
+            wizard.show();
+            dialog.ShowDialog(this);
+        }
+        refresh();
+    }
+
     private sealed partial class dn
     {
         public void ayp()

@@ -18,7 +18,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public void bfh(int step) {
             Button back; Panel stepIcon, choices; WindowsTaskWindow.WirelessSignIn.ModeStep modeStep; LinkLabel noIsp; WindowsTaskWindow.WirelessSignIn.AccountStep accountStep; Panel diagram; Button connectNow; Action pickInternet = null, pickBroadband = null;
             WindowsTaskWindow.WirelessSignIn.Step state = new WindowsTaskWindow.WirelessSignIn.Step();
-            state.wizard = this; state.dialogState = frame; state.hostState = state; state.step = step;
+            state.wizard = this; state.dialogState = frame; state.hostState = this.state; state.step = step;
             WindowsTaskWindow.Clear(area);
             // The Connect button sits in the footer rather than in area, so clearing area leaves
             // it behind. It is disposed here so it never shows on steps other than 2.
@@ -36,19 +36,19 @@ internal sealed partial class WindowsTaskWindow : Form {
             area.Controls.Add(stepIcon);
             WindowsTaskWindow.TextAt(area, state.step == 0 ? DialWizardTitle : DialInternet, 55, 7);
             if (state.step == 0) {
-                state.window.DialHeading(area, "选择一个连接选项");
+                this.state.window.DialHeading(area, "选择一个连接选项");
                 choices = new Panel { Bounds = new Rectangle(42, 106, 534, 288), BorderStyle = BorderStyle.FixedSingle, BackColor = Color.White };
                 area.Controls.Add(choices);
                 this.state.window.DialRow(choices, DialInternet, "设置宽带或拨号连接，连接到 Internet。", "internet", 0, pickInternet ?? (pickInternet = new Action(state.ChooseInternet)));
                 this.state.window.DialRow(choices, "设置新网络", "设置新的路由器和接入点。", "computer", 60, null);
                 this.state.window.DialRow(choices, "连接到工作区", "设置到你的工作区的拨号或 VPN 连接。", "office", 120, null);
             } else if (state.step == 1) {
-                modeStep = new WindowsTaskWindow.WirelessSignIn.ModeStep(); modeStep.step = state; modeStep.wizard = this; modeStep.dialogState = frame; modeStep.hostState = state;
+                modeStep = new WindowsTaskWindow.WirelessSignIn.ModeStep(); modeStep.step = state; modeStep.wizard = this; modeStep.dialogState = frame; modeStep.hostState = this.state;
                 this.state.window.DialHeading(area, "你希望如何连接？");
                 this.state.window.DialRow(area, DialBroadband, "使用需要用户名和密码的 DSL 或电缆连接。", "modem", 101, pickBroadband ?? (pickBroadband = new Action(state.ChooseBroadband)), new Rectangle(42, 101, 534, 60)).AccessibleName = "宽带（PPPoE）";
                 modeStep.options = WindowsTaskWindow.DialCheck(area, "显示此计算机设置使用的连接选项(S)", DialShowOptions, 65, 366, extraOptions); modeStep.options.CheckedChanged += new EventHandler(modeStep.OptionsChanged);
             } else if (state.step == 2) {
-                accountStep = new WindowsTaskWindow.WirelessSignIn.AccountStep(); accountStep.step = state; accountStep.wizard = this; accountStep.dialogState = frame; accountStep.hostState = state;
+                accountStep = new WindowsTaskWindow.WirelessSignIn.AccountStep(); accountStep.step = state; accountStep.wizard = this; accountStep.dialogState = frame; accountStep.hostState = this.state;
                 this.state.window.DialHeading(area, "键入你的 Internet 服务提供商(ISP)提供的信息");
                 accountStep.account = this.state.window.DialInput(area, "用户名(U):", "用户名", user, 89);
                 // The mask follows the stored reveal flag, so returning to this step restores the

@@ -54,16 +54,16 @@ internal sealed partial class WindowsTaskWindow : Form {
             // mode "自定义" with nothing stored gives a light app window and a dark system area.
             bool darkApp = (ReadQualemexSetting("mode") ?? "浅色") == "深色" || ((ReadQualemexSetting("mode") ?? "浅色") == "自定义" && (ReadQualemexSetting("appColorMode") ?? "浅色") == "深色");
             bool darkSurface = (ReadQualemexSetting("mode") ?? "浅色") == "深色" || ((ReadQualemexSetting("mode") ?? "浅色") == "自定义" && (ReadQualemexSetting("systemColorMode") ?? "深色") == "深色");
-            Color preferred = body_accentValue(ReadQualemexSetting("accent") ?? AccentDefault);
+            Color preferred = PaletteColor(ReadQualemexSetting("accent") ?? "默认蓝色", AccentNames, AccentValues, 0x2367C9);
             // Only an explicit "关" turns automatic accent off here, so a missing value counts as
             // on.
             bool autoAccent = (ReadQualemexSetting("accentAuto") ?? "开") != "关";
             // These background colours repeat those in PaintColorPreview; change both together.
-            Color previewAccent = autoAccent ? body_previewAccentMatch(backgroundTheme, preferred, darkApp ? Color.FromArgb(35, 43, 57) : Color.FromArgb(250, 252, 255), darkSurface ? Color.FromArgb(31, 39, 53) : Color.FromArgb(228, 236, 249), darkApp || darkSurface) : preferred;
+            Color previewAccent = autoAccent ? backgroundTheme : preferred;
             PaintColorPreview(e.Graphics, preview.ClientRectangle, previewAccent, darkApp, darkSurface, (ReadQualemexSetting("transparent") ?? "关") == "开", (ReadQualemexSetting("startAccent") ?? "关") == "开", (ReadQualemexSetting("frameAccent") ?? "关") == "开");
         };
         content.Controls.Add(preview); content.Controls.Add(modes);
-        Button back = DisplayLink(content, "调整桌面背景", 470, preview.Top + 12, delegate { navigate("background"); });
+        Button back = DisplayLink(content, "调整桌面背景", 470, preview.Top + 12, delegate { navigate("背景"); });
         // The link spans x 470–610, so it is shown only when the content is at least 630 wide.
         back.Width = 140; back.Visible = content.ClientSize.Width >= 630;
         EventHandler position = delegate { if (!back.IsDisposed) back.Visible = content.ClientSize.Width >= 630; };
@@ -71,8 +71,8 @@ internal sealed partial class WindowsTaskWindow : Form {
         // a disposed button.
         content.ClientSizeChanged += position; back.Disposed += delegate { content.ClientSizeChanged -= position; };
         if (legacy) {
-            start.CheckedChanged += delegate { if ((start.Checked ? "开" : "关") != (ReadQualemexSetting("startAccent") ?? "关")) Save(new Dictionary<string, string> { { "startAccent", start.Checked ? "开" : "关" } }); };
-            frame.CheckedChanged += delegate { if ((frame.Checked ? "开" : "关") != (ReadQualemexSetting("frameAccent") ?? "关")) Save(new Dictionary<string, string> { { "frameAccent", frame.Checked ? "开" : "关" } }); };
+            start.CheckedChanged += delegate { Set("taskbar", start.AccessibleName, start.Checked ? "开" : "关"); };
+            frame.CheckedChanged += delegate { Set("taskbar", frame.AccessibleName, frame.Checked ? "开" : "关"); };
         }
 }
     private ComboBox ColorChoice(Control parent, string key, string title, string[] options, string initial, Control preview) {
@@ -85,7 +85,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         choice.SelectedIndex = Math.Max(0, Array.IndexOf(options, initial));
         choice.SelectedIndexChanged += delegate {
             // The stored value is compared against a default of "浅色" for every key.
-            if ((choice.SelectedItem ?? options[0]).ToString() != (ReadQualemexSetting(key) ?? "浅色")) Save(new Dictionary<string, string> { { key, choice.SelectedItem.ToString() } });
+            if ((choice.SelectedItem ?? options[0]).ToString() != (ReadQualemexSetting(key) ?? "浅色")) SaveQualemexSettings(new Dictionary<string, string> { { key, choice.SelectedItem.ToString() } });
             preview.Invalidate();
         };
         group.Controls.Add(choice); parent.Controls.Add(group);
@@ -110,7 +110,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         // Only an exact "开" checks the box.
         choice.Checked = value == "开";
         choice.CheckedChanged += delegate {
-            if ((choice.Checked ? "开" : "关") != (ReadQualemexSetting(key) ?? "关")) Save(new Dictionary<string, string> { { key, choice.Checked ? "开" : "关" } });
+            if ((choice.Checked ? "开" : "关") != (ReadQualemexSetting(key) ?? "关")) SaveQualemexSettings(new Dictionary<string, string> { { key, choice.Checked ? "开" : "关" } });
             preview.Invalidate();
         };
         parent.Controls.Add(choice);
@@ -186,7 +186,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         // The same docking order applies here: itemHeader after content, and the Left layout after
         // the Fill body.
         settingsBody.Controls.Add(content); settingsBody.Controls.Add(itemHeader); view.Controls.Add(settingsBody); view.Controls.Add(layout);
-        AddQualemexSettingsBack(sideHeader, "返回设置", delegate { Restore(view); });
+        AddQualemexSettingsBack(sideHeader, "返回设置", delegate { ShowQualemexSettingsLauncher(view, true); });
         QualemexLauncherRow(sideHeader, "主页", null, "\uE80F", new Rectangle(0, 49, 322, 43), side.BackColor, Color.Black, delegate { ShowQualemexSettings(view, null); }, -1);
         // pages must not be empty, since the heading and default selection use pages[0].
         Label groupHeading = new Label { Text = pages[0].group, Font = new Font(Font, FontStyle.Bold), AutoSize = true, Location = new Point(15, 156) };
@@ -199,19 +199,14 @@ internal sealed partial class WindowsTaskWindow : Form {
         List<Button> buttons = new List<Button>();
         QualemexSettingPage selectedPage = pages[0];
         QualemexSettingPage focusedPage = null;
-        navigate = delegate (QualemexSettingPage selected, QualemexSettingPage focused) {
+        SettingsNavigator navigator = new SettingsNavigator { side = side, content = content, heading = itemHeader, pagesByTitle = pagesByTitle, buttons = buttons, owner = this, view = view };
+        navigate = navigator.navigate = delegate (QualemexSettingPage selected, QualemexSettingPage focused) {
             selectedPage = selected;
             focusedPage = focused;
             foreach (Button button in buttons) button.Invalidate();
-            Clear(content, itemHeader);
+            Clear(content); Clear(itemHeader);
             using (Graphics measure = side.CreateGraphics()) Heading(itemHeader, selected.title, 24, 31);
-            content.VisibleBounds = new List<Rectangle>();
-            InteractiveSettings = true;
-            ShowPracticePage(content, selected.page, true, delegate (string pageKey) {
-                QualemexSettingPage secondaryPage = pages.FirstOrDefault(p => p.page == pageKey);
-                if (secondaryPage != null) { integralPage = secondaryPage.page; integralGroup = secondaryPage.group; navigate(secondaryPage, secondaryPage); }
-            });
-            InteractiveSettings = false;
+            navigator.ShowPage(selected, focused == selected ? null : focused);
         };
         string[] secondary = new[] { "桌面图标设置", "选择在开始菜单上显示的文件夹", "选择哪些图标显示在任务栏上", "打开或关闭系统图标", "更改数据格式", "语言选项" };
         // This list is built once, while selectedPage is still pages[0], so later navigation never
@@ -222,7 +217,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         QualemexSettingPage[] results = pages.Where(p => (selectedPage.title != "设置" || !secondary.Contains(p.title)) && (selectedPage.title != "个性化" || ((page == "volume" || page == "sounds" || page == "enhance") && secondary.Contains(p.title)) || (page != "volume" && page != "sounds" && page != "enhance" && p.group == selectedPage.group))).ToArray();
         AddQualemexLauncherSearch(sideHeader, new Rectangle(16, 103, 290, 31), results.Select(p => p.title).ToArray(), delegate (string title) {
             QualemexSettingPage match = pages.FirstOrDefault(p => p.title == title);
-            if (match != null) { integralPage = match.page; integralGroup = match.group; navigate(match, match); }
+            if (match != null) navigate(match, match);
         });
         // Glyphs are reused cyclically through i % length when there are more rows than glyphs.
         string[] glyphs = pages[0].group == "个性化" ? new[] { "\uEB9F", "\uE790", "\uE7EF", "\uE7F4", "\uE770", "\uE8D2", "\uE8D3", "\uE7F4", "\uE713", "\uE7E7" } : new[] { "\uE7F4", "\uE767", "\uE7ED", "\uE708", "\uE7E8", "\uE8B7" };
@@ -285,9 +280,8 @@ internal sealed partial class WindowsTaskWindow : Form {
     private string ReadQualemexSetting(string key) {
         string draft;
         if (practiceSettings.TryGetValue(key, out draft)) return draft;
-        // A step matches when its target equals the key, ends in a backslash plus the key, or its
-        // script's VALUE field equals the key.
-        int index = Array.FindIndex(question.steps, s => s.target == key || s.target.EndsWith("\\" + key) || script_Field(s.script, "VALUE") == key);
+        // A step matches when its key equals the key.
+        int index = Array.FindIndex(question.steps, s => s.key == key);
         if (index >= 0 && !string.IsNullOrEmpty(values[index])) return values[index];
         string label;
         return question.environment == "vpn" && LegacyVpnLabels.TryGetValue(key, out label) ? Setting("vpn", label, null) : null;
@@ -300,7 +294,7 @@ internal sealed partial class WindowsTaskWindow : Form {
     private void SaveQualemexSettings(IDictionary<string, string> updates) {
         foreach (KeyValuePair<string, string> update in updates) {
             practiceSettings[update.Key] = update.Value;
-            int index = Array.FindIndex(question.steps, s => s.target == update.Key || s.target.EndsWith("\\" + update.Key) || script_Field(s.script, "VALUE") == update.Key);
+            int index = Array.FindIndex(question.steps, s => s.key == update.Key);
             if (index >= 0) Record(index, update.Value);
             string label;
             if (question.environment == "vpn" && LegacyVpnLabels.TryGetValue(update.Key, out label)) Set("vpn", label, update.Value);
@@ -366,11 +360,11 @@ internal sealed partial class WindowsTaskWindow : Form {
             foreach (Control control in right.Controls) if (control == right.Controls[right.Controls.Count - 1]) control.Enabled = enabled;
             // Saving happens only when the value differs from the stored one, which defaults to
             // "开".
-            if ((enabled ? "开" : "关") != (ReadQualemexSetting("notifications") ?? "开")) Save(new Dictionary<string, string> { { "notifications", enabled ? "开" : "关" } });
+            if ((enabled ? "开" : "关") != (ReadQualemexSetting("notifications") ?? "开")) SaveQualemexSettings(new Dictionary<string, string> { { "notifications", enabled ? "开" : "关" } });
             sender.Invalidate();
         };
         senderToggle.CheckedChanged += delegate {
-            if ((senderToggle.Checked ? "开" : "关") != (ReadQualemexSetting("settingsNotice") ?? "开")) Save(new Dictionary<string, string> { { "settingsNotice", senderToggle.Checked ? "开" : "关" } });
+            if ((senderToggle.Checked ? "开" : "关") != (ReadQualemexSetting("settingsNotice") ?? "开")) SaveQualemexSettings(new Dictionary<string, string> { { "settingsNotice", senderToggle.Checked ? "开" : "关" } });
             sender.Invalidate();
         };
         // This applies the stored global switch once when the page is built.
@@ -412,7 +406,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             PaintNoticeChoice(radio, () => radio.Checked, true);
             // CheckedChanged also fires on the radio being unchecked, so only the newly checked
             // one saves. Nothing is saved if the key already matches.
-            radio.CheckedChanged += delegate { if (radio.Checked && (key != (ReadQualemexSetting("priority") ?? "最高"))) Save(new Dictionary<string, string> { { "priority", key } }); };
+            radio.CheckedChanged += delegate { if (radio.Checked && (key != (ReadQualemexSetting("priority") ?? "最高"))) SaveQualemexSettings(new Dictionary<string, string> { { "priority", key } }); };
             body.Controls.Add(radio); radios.Add(radio);
             DisplayCaption(body, descriptions[i], 44, y + 28, false, 0, true);
         }
@@ -430,7 +424,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             hide.Enabled = sound.Enabled = count.Enabled = enabled;
         };
         master.CheckedChanged += delegate {
-            if ((master.Checked ? "开" : "关") != (ReadQualemexSetting("settingsNotice") ?? "开")) Save(new Dictionary<string, string> { { "settingsNotice", master.Checked ? "开" : "关" } });
+            if ((master.Checked ? "开" : "关") != (ReadQualemexSetting("settingsNotice") ?? "开")) SaveQualemexSettings(new Dictionary<string, string> { { "settingsNotice", master.Checked ? "开" : "关" } });
             sync();
         };
         sync();
@@ -443,7 +437,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         if (key == "noticeBanner") box.Width = 237;
         PaintNoticeChoice(box, () => box.Checked, false);
         // Invalidate is needed because the check mark is custom-painted from Checked.
-        box.CheckedChanged += delegate { if ((box.Checked ? "开" : "关") != (ReadQualemexSetting(key) ?? (initial ? "开" : "关"))) Save(new Dictionary<string, string> { { key, box.Checked ? "开" : "关" } }); box.Invalidate(); };
+        box.CheckedChanged += delegate { if ((box.Checked ? "开" : "关") != (ReadQualemexSetting(key) ?? (initial ? "开" : "关"))) SaveQualemexSettings(new Dictionary<string, string> { { key, box.Checked ? "开" : "关" } }); box.Invalidate(); };
         body.Controls.Add(box);
         return box;
     }

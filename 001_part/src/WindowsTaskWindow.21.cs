@@ -406,6 +406,18 @@ internal sealed partial class WindowsTaskWindow : Form {
         internal sealed class WindowsExclusionKind {
             public string kind;
         }
+        internal sealed class WindowsExclusionRemovalState {
+            public WindowsExclusionMenuState menuState;
+            public WindowsVirusProtectionPages pages;
+            public string key;
+            // Removal is recorded as an empty value, which the rebuilt page skips.
+            public void remove() { pages.owner.Set("security", key, ""); pages.exclusions(); }
+        }
+        internal sealed class WindowsControlledAccessState {
+            public WindowsVirusProtectionPages pages;
+            public CheckBox option;
+            public void toggled(object param0, EventArgs param1) { pages.owner.Set("security", ControlledAccess, option.Checked ? "开启" : "关闭"); }
+        }
         internal sealed partial class WindowsExclusionChoiceState {
             public WindowsExclusionKind kindState;
             public WindowsExclusionMenuState menuState;
@@ -442,6 +454,18 @@ internal sealed partial class WindowsTaskWindow : Form {
                 public WindowsVirusProtectionPages pages;
                 public TextBox entry;
                 public Button ok;
+                public void browse() {
+                    using (FolderBrowserDialog folder = new FolderBrowserDialog()) if (folder.ShowDialog(dialog.form) == DialogResult.OK) entry.Text = folder.SelectedPath;
+                }
+                public void addEntry() {
+                    // Leading dots are dropped, so ".txt" is stored as "txt".
+                    string value = entry.Text.Trim();
+                    if (kindState.kind == "文件类型") value = value.TrimStart('.');
+                    if (value.Length == 0) return;
+                    pages.owner.Set("security", choice.label, value);
+                    dialog.form.DialogResult = DialogResult.OK;
+                }
+                public void entryChanged(object param0, EventArgs param1) { ok.Enabled = entry.Text.Trim().Length > 0; }
             }
         }
     }

@@ -18,7 +18,7 @@ for(int i=0;i<choices.Length;i++)
 // Checked is set before the handler is attached, so building the page writes nothing. The radios
 // share one container and unchecking also raises CheckedChanged, so only the newly checked one
 // writes. With no saved value, "关" is selected.
-string mode=choices[i];int y=tops[i];RadioButton choice=new RadioButton{Text=mode,AccessibleName=mode,Bounds=new Rectangle(17,y,280,25),Checked=(ReadQualemexSetting("focus")??"关")==mode};PaintNoticeChoice(choice,()=>choice.Checked,true);choice.CheckedChanged+=delegate{if(choice.Checked)WriteQualemexSetting("focus",mode);};body.Controls.Add(choice);DisplayCaption(body,notes[i],45,y+25,false,440,true);
+string mode=choices[i];int y=tops[i];RadioButton choice=new RadioButton{Text=mode,AccessibleName=mode,Bounds=new Rectangle(17,y,280,25),Checked=(ReadQualemexSetting("focus")??"关")==mode};PaintNoticeChoice(choice,()=>choice.Checked,true);choice.CheckedChanged+=delegate{if(choice.Checked)SaveQualemexDateField("focus",mode);};body.Controls.Add(choice);DisplayCaption(body,notes[i],45,y+25,false,440,true);
 }
 DisplayLink(body,"自定义优先列表",45,148,null);
 DisplayCaption(body,"自动规则",16,257,true);DisplayCaption(body,"选择不想被打扰的时间和活动，并且专注助手会自动打开。",16,292,false,0,true);
@@ -43,7 +43,7 @@ for(int group=0;group<2;group++)
 bool sleep=group==1;int basey=group*153;string key=sleep?"sleep":"screen";string chooser=sleep?"接通电源时进入睡眠状态":"接通电源时关闭屏幕";DisplayCaption(body,sleep?"睡眠":"屏幕",16,basey+2,true);
 // Spaces are removed before the lookup so that a saved "30 分钟" still matches "30分钟". A value not
 // found in labels gives index -1, which Math.Max turns into 0, the "1分钟" entry.
-DisplayCaption(body,sleep?"在接通电源的情况下，电脑在经过以下时间后进入睡眠状态":"在接通电源的情况下，经过以下时间后关闭",16,basey+46);QualemexDateComboBox combo=new QualemexDateComboBox(true,false){ClosedSelectionHeight=24,Bounds=new Rectangle(17,basey+71,180,33),AccessibleName=chooser};combo.Items.AddRange(labels);string initial=(ReadQualemexSetting(key)??(sleep?"30分钟":"15分钟")).Replace(" ","");combo.SelectedIndex=Math.Max(0,Array.IndexOf(labels,initial));combo.SelectedIndexChanged+=delegate{WriteQualemexSetting(key,combo.SelectedItem.ToString());};body.Controls.Add(combo);
+DisplayCaption(body,sleep?"在接通电源的情况下，电脑在经过以下时间后进入睡眠状态":"在接通电源的情况下，经过以下时间后关闭",16,basey+46);QualemexDateComboBox combo=new QualemexDateComboBox(true,false){ClosedSelectionHeight=24,Bounds=new Rectangle(17,basey+71,180,33),AccessibleName=chooser};combo.Items.AddRange(labels);string initial=(ReadQualemexSetting(key)??(sleep?"30分钟":"15分钟")).Replace(" ","");combo.SelectedIndex=Math.Max(0,Array.IndexOf(labels,initial));combo.SelectedIndexChanged+=delegate{SaveQualemexDateField(key,combo.SelectedItem.ToString());};body.Controls.Add(combo);
 }
 }
 /// <summary>
@@ -75,7 +75,7 @@ Label icon=TextAt(body,glyph,17,y+8);icon.Font=new Font("Segoe MDL2 Assets",18);
 }
 void ShowStorageConfiguration(Panel view,Action back)
 {
-Clear(view);Panel header=new Panel{Dock=DockStyle.Top,Height=103,BackColor=Color.White};AddQualemexSettingsBack(header,"返回存储",back);Button home=ButtonAt(header,"\uE80F",new Rectangle(7,46,31,32),Color.White,Color.Black,delegate{Home(view);});home.Font=new Font("Segoe MDL2 Assets",16);home.Padding=Padding.Empty;home.AccessibleName="主页";Heading(header,StorageConfiguration,49,45);
+Clear(view);Panel header=new Panel{Dock=DockStyle.Top,Height=103,BackColor=Color.White};AddQualemexSettingsBack(header,"返回存储",back);Button home=ButtonAt(header,"\uE80F",new Rectangle(7,46,31,32),Color.White,Color.Black,delegate{ShowHome(view);});home.Font=new Font("Segoe MDL2 Assets",16);home.Padding=Padding.Empty;home.AccessibleName="主页";Heading(header,StorageConfiguration,49,45);
 QualemexScrollPanel body=new QualemexScrollPanel{Dock=DockStyle.Fill,BackColor=Color.White,Name="storage-config",AutoScrollMinSize=new Size(0,653)};view.Controls.Add(body);view.Controls.Add(header);
 DisplayCaption(body,"存储感知",8,3,true);CheckBox storage=DisplayToggle(body,"存储感知","storage",9,42,"关");DisplayCaption(body,"当你的磁盘空间不足时，存储感知将自动运行。我们在上个月清理了 100 MB 空间。",8,74,false,427);
 // The frequency picker is only enabled while Storage Sense is on.
@@ -97,7 +97,7 @@ string[]loginValues={"使用平板模式","使用桌面模式","使用适合我�
 // The built-in system question stores the legacy wording, while other questions store loginValues.
 // An unknown or missing value selects index 2, the hardware-based mode.
 string current=builtIn?Setting("system","当我登录时",legacyLabels[2]):ReadQualemexSetting("signMode");int selected=Array.IndexOf(builtIn?legacyLabels:loginValues,current);if(selected<0)selected=2;
-DisplayCaption(body,"当我登录时",19,0);QualemexDateComboBox login=new QualemexDateComboBox(true,false){ClosedSelectionHeight=24,Bounds=new Rectangle(20,25,280,33),AccessibleName="当我登录时"};login.Items.AddRange(choices);login.SelectedIndex=selected;login.SelectedIndexChanged+=delegate{if(builtIn){Set("system","当我登录时",legacyLabels[login.SelectedIndex]);return;}WriteQualemexSetting("signMode",loginValues[login.SelectedIndex]);};body.Controls.Add(login);
+DisplayCaption(body,"当我登录时",19,0);QualemexDateComboBox login=new QualemexDateComboBox(true,false){ClosedSelectionHeight=24,Bounds=new Rectangle(20,25,280,33),AccessibleName="当我登录时"};login.Items.AddRange(choices);login.SelectedIndex=selected;login.SelectedIndexChanged+=delegate{if(builtIn){Set("system","当我登录时",legacyLabels[login.SelectedIndex]);return;}SaveQualemexDateField("signMode",loginValues[login.SelectedIndex]);};body.Controls.Add(login);
 DisplayCaption(body,"当此设备自动开启或关闭平板模式时",19,87);DisplayPick(body,"当此设备自动开启或关闭平板模式时","tabletSwitchPrompt",20,112,new[]{"不询问我，不进行切换","切换前始终询问我","不询问我，始终进行切换"},"切换前始终询问我").Width=340;DisplayCaption(body,"在平板模式下隐藏任务栏上的应用图标",19,174);DisplayToggle(body,"在平板模式下隐藏任务栏上的应用图标","hideApps",20,197,"开");DisplayCaption(body,"在平板模式下自动隐藏任务栏",19,239);DisplayToggle(body,"在平板模式下自动隐藏任务栏","hideTablet",20,262,"关");
 Panel right=QualemexSettingsRightPanel(body);DisplayCaption(right,"什么是平板模式？",0,0);DisplayCaption(right,"平板模式可使设备便于触控，而无需借助键盘和鼠标。打开平板模式时，应用会以全屏方式打开，且任务栏和桌面图标会减少。",0,28,false,213,true);AddQualemexSettingsHelp(right,157,251);
 }
@@ -157,6 +157,10 @@ void Subpage(Panel panel,string title,Action back){Clear(panel);Link(panel,"← 
 /// </summary>
 CheckBox Switch(Panel panel,string environment,string label,int y,string caption=null,string detail=null,string icon=null,bool stacked=false,string initial="关")
 {CheckBox check=new CheckBox{AutoSize=false,Bounds=new Rectangle(24,y,420,stacked?58:42),Text=label,AccessibleName=label,Appearance=Appearance.Button,FlatStyle=FlatStyle.Flat,BackColor=Color.White,Checked=Setting(environment,label,initial)=="开"};check.FlatAppearance.BorderSize=0;check.Paint+=delegate(object sender,PaintEventArgs e){bool on=check.Checked;e.Graphics.SmoothingMode=SmoothingMode.AntiAlias;Rectangle track=new Rectangle(21,11,38,21),knob=new Rectangle(on?42:24,14,15,15);using(GraphicsPath path=Rounded(track))using(SolidBrush fill=new SolidBrush(on?Color.FromArgb(253,220,35):Color.White))e.Graphics.FillPath(fill,path);e.Graphics.DrawEllipse(new Pen(on?Color.FromArgb(253,220,35):Color.Black,2),knob);if(!string.IsNullOrEmpty(caption)){TextRenderer.DrawText(e.Graphics,caption,new Font(Font.FontFamily,12,FontStyle.Bold),new Point(65,4),Color.Black);if(!string.IsNullOrEmpty(icon)){Rectangle glyphBox=new Rectangle(310,3,22,22);e.Graphics.InterpolationMode=InterpolationMode.HighQualityBicubic;TextRenderer.DrawText(e.Graphics,icon,new Font("Segoe MDL2 Assets",16),glyphBox,check.Enabled?Color.FromArgb(210,40,27):Color.Gray);}if(stacked)TextRenderer.DrawText(e.Graphics,detail,new Font(Font.FontFamily,10.5f),new Rectangle(65,28,360,28),Color.FromArgb(118,80,80,80),TextFormatFlags.WordBreak);else TextRenderer.DrawText(e.Graphics,detail,new Font(Font.FontFamily,10.5f),new Rectangle(65,22,210,20),Color.FromArgb(100,80,80,80),TextFormatFlags.WordBreak);}else TextRenderer.DrawText(e.Graphics,check.Text,new Font(Font.FontFamily,12,FontStyle.Bold),new Rectangle(65,0,360,42),Color.Black);};check.CheckedChanged+=delegate{Set(environment,label,check.Checked?"开":"关");};panel.Controls.Add(check);return check;}
+static GraphicsPath Rounded(Rectangle bounds)
+{
+GraphicsPath path=new GraphicsPath();path.AddArc(bounds.X,bounds.Y,bounds.Height,bounds.Height,90,180);path.AddArc(bounds.Right-bounds.Height,bounds.Y,bounds.Height,bounds.Height,270,180);path.CloseFigure();return path;
+}
 void ShowTaskbar(Panel panel)
 {
 // The 72-pixel top padding leaves room for the page header. Turning off AutoScroll on the outer
@@ -164,7 +168,7 @@ void ShowTaskbar(Panel panel)
 Panel host=(Panel)panel.Parent;QualemexScrollPanel scroll=new QualemexScrollPanel{Dock=DockStyle.Fill,BackColor=Color.White};panel.Padding=new Padding(0,72,0,0);panel.Controls.Add(scroll);scroll.BringToFront();panel.AutoScroll=false;
 // Single throws unless exactly one wallpaper page is titled "任务栏".
 QualemexSettingPage page=QualemexSettings.Pages("qualemex-wallpaper").Single(item=>item.title=="任务栏");
-ShowPersonalizationTaskbar(scroll,page,delegate(string target){ShowPersonalizationFromTaskbar(host,target);},true);
+ShowPersonalizationTaskbar(scroll,page,SetTaskbarIconState(host),true);
 }
 void ShowSecurity(Panel panel)
 {
@@ -180,7 +184,7 @@ Link(panel,"应用和浏览器控制",y,controls);
 }
 void ShowRegion(Panel panel)
 {
-Subpage(panel,"更改数据格式",delegate{QuestionPanel(panel,question,values);});
+Subpage(panel,"更改数据格式",delegate{ShowGroup((Panel)panel.Parent,"时间和语言","区域");});
 string[][] sections={new[]{"短日期","yyyy/M/d","yyyy-MM-dd","yy/M/d"},new[]{"长日期","yyyy年M月d日 dddd","yyyy年M月d日"},new[]{"短时间","H:mm","HH:mm"},new[]{"长时间","H:mm:ss","HH:mm:ss"}};
 // The first entry of each section is the label and the rest are the formats. The default is the
 // first format. A stored value that is not in the list leaves the box with no selection.
@@ -192,5 +196,24 @@ void ShowLegacyAdapterConnections(Panel panel,Action back)
 // checkbox on the panel is ticked. WanFields runs again whenever the connection method changes.
 Action connections=null;connections=delegate{Clear(panel);Subpage(panel,"WAN 微型端口",back);DisplayCaption(panel,"已选中的项目:",26,120,false,0,true);CheckBox identity=DisplayCheck(panel,"\uE7B3  Internet(TCP/IPv6)","wanIPv6",25,143,true,true,"一种传输控制协议/Internet协议版本6提供了在支持多个节点的可路由的网络架构内传输数据的方法。该版本提供不可共享的、基于软件的WAN，用于从一个公司的IP微型端口连接到另一个公司的IP微型端口。",null,'\uE7B3');if(question.competency=="selection"){if(question.environment=="system")identity.Checked=true;else{foreach(Control child in panel.Controls)if(child is CheckBox)((CheckBox)child).Checked=true;}}QualemexDateComboBox choice=DisplayPick(panel,"连接方式","wanMethod",25,221,new[]{"使用 PPPoE 的低速 Internet","使用 L2TP/IPSec 的 VPN","使用 PPTP 的 VPN","通过 Wi-Fi 连接的 LEAP Internet"},"使用 PPPoE 的低速 Internet");WanFields(panel);choice.SelectedIndexChanged+=delegate{WanFields(panel);};};
 connections();
+}
+/// <summary>
+/// The state comes from key (initial when nothing is stored) and each change is saved there as "开" or
+/// "关". The glyph is left out of the accessible name.
+/// </summary>
+CheckBox DisplayCheck(Panel panel,string text,string key,int x,int y,bool initial,bool enabled,string description,Action<bool> changed,char glyph)
+{
+CheckBox check=new CheckBox{Text=text,AccessibleName=text.Replace(glyph.ToString(),"").Trim(),Bounds=new Rectangle(x,y,440,26),Enabled=enabled,Checked=(ReadQualemexSetting(key)??(initial?"开":"关"))=="开"};
+check.CheckedChanged+=delegate{SaveQualemexDateField(key,check.Checked?"开":"关");if(changed!=null)changed(check.Checked);};panel.Controls.Add(check);DisplayCaption(panel,description,x+20,y+26,false,560,true);return check;
+}
+/// <summary>
+/// Rebuilds the fields below the wanMethod picker for the stored method: the VPN methods ask for a
+/// server (L2TP/IPSec also for a pre-shared key), and every method for a user name and password.
+/// </summary>
+void WanFields(Panel panel)
+{
+foreach(Control old in panel.Controls.Cast<Control>().Where(child=>"wan".Equals(child.Tag)).ToArray())old.Dispose();
+string method=ReadQualemexSetting("wanMethod")??"使用 PPPoE 的低速 Internet";List<string[]> fields=new List<string[]>();if(method.Contains("VPN"))fields.Add(new[]{"wanServer","服务器名称或地址"});if(method.Contains("L2TP"))fields.Add(new[]{"wanKey","预共享密钥"});fields.Add(new[]{"wanUser","用户名"});fields.Add(new[]{"wanPassword","密码"});
+for(int i=0;i<fields.Count;i++){string key=fields[i][0];int y=270+i*56;TextAt(panel,fields[i][1],25,y).Tag="wan";TextBox box=new TextBox{Bounds=new Rectangle(26,y+22,280,26),AccessibleName=fields[i][1],Text=ReadQualemexSetting(key)??"",UseSystemPasswordChar=key=="wanPassword",Tag="wan"};box.TextChanged+=delegate{SaveQualemexDateField(key,box.Text.Trim());};panel.Controls.Add(box);}
 }
 }

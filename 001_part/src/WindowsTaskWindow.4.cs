@@ -22,7 +22,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         for(int i=0;i<names.Length;i++){string name=names[i];
             // The button text is empty because the title is painted. AccessibleName carries the
             // name instead.
-            Button card=ButtonAt(view,"",new Rectangle(20+i%4*232,144+i/4*232,226,226),Color.White,Color.White,delegate{ShowSidePage(name);});card.AccessibleName=name;
+            Button card=ButtonAt(view,"",new Rectangle(20+i%4*232,144+i/4*232,226,226),Color.White,Color.White,delegate{OpenQualemexSecurityPage(view,name);});card.AccessibleName=name;
             card.FlatAppearance.MouseOverBackColor=Color.FromArgb(244,244,244);int index=26+i;PaintEventHandler paint=delegate(object sender,PaintEventArgs e){Control c=(Control)sender;e.Graphics.SmoothingMode=System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                 using(Font symbol=new Font("Segoe Fluent Icons",42)){DrawQualemexCenteredText(e.Graphics,char.ConvertFromUtf32(index),symbol,Color.FromArgb(0,120,215),new Rectangle(c.Width/2-48,20,96,96));}
                 using(Font title=new Font("Segoe UI",11.8f)) DrawQualemexCenteredText(e.Graphics,name,title,Color.Black,new Rectangle(16,c.Height-66,c.Width-32,44));
@@ -75,7 +75,7 @@ internal sealed partial class WindowsTaskWindow : Form {
                 // the modes leaves the section with no radio checked.
                 string mode=modes[index];RadioButton radio=new RadioButton{Text=mode,AccessibleName=setting+" "+mode,
                     AutoSize=true,Location=new Point(0,index*31),Checked=Setting(SecurityEnvironment,setting,"警告")==mode};
-                radio.CheckedChanged+=delegate{Setting(SecurityEnvironment,setting,mode);};options.Controls.Add(radio);
+                radio.CheckedChanged+=delegate{Set(SecurityEnvironment,setting,mode);};options.Controls.Add(radio);
             }
         }
     }
@@ -83,7 +83,7 @@ internal sealed partial class WindowsTaskWindow : Form {
     private void ShowExercise(Panel content) {
         switch (page) {
             case "显示":
-                ShowDisplay(content);
+                DisplaySettings(content);
                 break;
             case "任务计划程序":
                 ShowScheduledTasks(content);
@@ -94,30 +94,6 @@ internal sealed partial class WindowsTaskWindow : Form {
         }
     }
 
-    private void ShowDisplay(Panel content) {
-        ComboBox night = (ComboBox)AddField(content, 3, 24, 78);
-        night.SelectedIndexChanged += delegate { Setting(SecurityEnvironment, "夜间模式状态", night.Text); };
-        TextAt(content, "缩放与布局", 24, 176);
-        ComboBox scaling = (ComboBox)AddField(content, 1, 24, 210);
-        scaling.SelectedIndexChanged += delegate { Setting(SecurityEnvironment, "文本大小", scaling.Text); };
-        ComboBox resolution = (ComboBox)AddField(content, 0, 24, 278);
-        ComboBox orientation = (ComboBox)AddField(content, 2, 24, 346);
-        // Declared first so the refresh and click delegates can capture the button.
-        Button apply = null;
-        apply = ActionAt(content, "应用显示设置", 24, 424, delegate { SaveDisplay(resolution, orientation, apply); });
-        // Runs once at build as well as on each change, so the stored 显示器1 and 显示方向 always follow
-        // the combo text.
-        Action refresh = delegate {
-            Setting(SecurityEnvironment, "显示器1", resolution.Text);
-            Setting(SecurityEnvironment, "显示方向", orientation.Text);
-            apply.Enabled = resolution.Text != Setting(SecurityEnvironment, "显示器1", "") || orientation.Text != Setting(SecurityEnvironment, "显示方向", "");
-        };
-        apply.Click += delegate { Setting(SecurityEnvironment, "保存窗口位置和大小之前提示", "否"); apply.Enabled = false; };
-        resolution.SelectedIndexChanged += delegate { refresh(); };
-        orientation.SelectedIndexChanged += delegate { refresh(); };
-        refresh();
-    }
-
     private void ShowScheduledTasks(Panel content) {
         TextAt(content, "任务计划程序库", 24, 85);
         ListView tasks = new ListView { Bounds=new Rectangle(24,114,458,144), View=View.Details, FullRowSelect=true, MultiSelect=false, AccessibleName="任务计划程序库" };
@@ -125,12 +101,12 @@ internal sealed partial class WindowsTaskWindow : Form {
         Button create=null,edit=null,toggle=null;
         // The library shows at most one task, built from stored settings. With no task name the
         // list is empty, and properties and toggle are disabled.
-        Action refresh=delegate{tasks.Items.Clear();string state=Setting(SecurityEnvironment,"任务名称","");if(!string.IsNullOrEmpty(state)){var item=new ListViewItem(state);item.SubItems.Add(Setting(SecurityEnvironment,"触发器","每天"));item.SubItems.Add(Setting(SecurityEnvironment,"任务状态","就绪"));tasks.Items.Add(item);}
-            if(edit!=null)edit.Enabled=tasks.Items.Count>0;if(toggle!=null){toggle.Text=Setting(SecurityEnvironment,"任务状态","就绪")=="就绪"?"禁用任务":"启用任务";toggle.Enabled=tasks.Items.Count>0;}
+        Action refresh=delegate{tasks.Items.Clear();string state=values[0];if(!string.IsNullOrWhiteSpace(state)){var item=new ListViewItem(state);item.SubItems.Add((values[1]+" "+values[2]).Trim());item.SubItems.Add(values[3]);tasks.Items.Add(item);}
+            if(edit!=null)edit.Enabled=tasks.Items.Count>0;if(toggle!=null){toggle.Text=values[3]=="启用"?"禁用任务":"启用任务";toggle.Enabled=tasks.Items.Count>0;}
         };
-        create=ActionAt(content,"创建基本任务…",24,276,delegate{EditScheduledTask(false);});edit=ActionAt(content,"任务属性…",162,276,delegate{EditScheduledTask(true);});
+        create=ActionAt(content,"创建基本任务…",24,276,delegate{EditScheduledTask(false);refresh();});edit=ActionAt(content,"任务属性…",162,276,delegate{EditScheduledTask(true);refresh();});
         // Toggling requires a selected row; without one the click does nothing.
-        toggle=ActionAt(content,"启用任务",300,276,delegate{if(tasks.SelectedItems.Count>0){Setting(SecurityEnvironment,"任务状态","就绪");refresh();}});refresh();
+        toggle=ActionAt(content,"启用任务",300,276,delegate{if(tasks.SelectedItems.Count>0){Record(3,values[3]=="启用"?"禁用":"启用");refresh();}});refresh();
     }
     private void EditBasicScheduledTask(bool editing){using(Form dialog=EditorDialog(editing?"任务属性":"创建基本任务向导",new Size(455,340))){
         // Both wizard pages live in the same dialog, and only their visibility changes. Editing
@@ -143,10 +119,11 @@ internal sealed partial class WindowsTaskWindow : Form {
             if(trigger.Visible){if(frequency.Text.Length==0){status.Text="请选择触发器。";frequency.Focus();return;}if(!TimesAreEquivalent(time.Text,values[2])){status.Text="起始时间不正确。";time.Focus();return;}
                 // Settings are written only on finish, so cancelling leaves them unchanged.
                 // Editing keeps the current task state, while a new task always starts as 就绪.
-                Setting(SecurityEnvironment,"任务名称",name.Text);Setting(SecurityEnvironment,"触发器",frequency.Text);Setting(SecurityEnvironment,"任务时间",time.Text);Setting(SecurityEnvironment,"任务状态",editing?Setting(SecurityEnvironment,"任务状态","就绪"):"就绪");dirty=true;dialog.DialogResult=DialogResult.OK;return;}
+                Set(SecurityEnvironment,"任务名称",name.Text);Set(SecurityEnvironment,"触发器",frequency.Text);Set(SecurityEnvironment,"任务时间",time.Text);Set(SecurityEnvironment,"任务状态",editing?Setting(SecurityEnvironment,"任务状态","就绪"):"就绪");dirty=true;dialog.DialogResult=DialogResult.OK;return;}
             namePage.Visible=false;trigger.Visible=true;back.Enabled=true;next.Text="完成";});back=new Button{Text="上一步",AutoSize=true,Enabled=false};back.Click+=delegate{trigger.Visible=false;namePage.Visible=true;back.Enabled=false;next.Text="下一步";};next.Parent.Controls.Add(back);
         dialog.ShowDialog(this);
     }}
+    private static bool TimesAreEquivalent(string entered,string recorded){DateTime a,b;return DateTime.TryParse(entered,out a)&&DateTime.TryParse(recorded,out b)&&a.TimeOfDay==b.TimeOfDay;}
     private void ShowPower(Panel content) {
         TextAt(content, "接通电源", 24, 85);
         ActionAt(content, "屏幕和睡眠…", 24, 116, delegate { EditOptions(this, "屏幕和睡眠", 1, 2); });
@@ -245,12 +222,12 @@ internal sealed partial class WindowsTaskWindow : Form {
                 preview.Refresh();};
             landscape.CheckedChanged+=refresh;
             if(question.wz2026)ActionAt(first,"高级",263,221,delegate{
-                    using(Form shortWindow=new Form{Owner=dialog,StartPosition=FormStartPosition.CenterParent,Text="高级打印设置",ClientSize=new Size(390,300),MinimizeBox=false,MaximizeBox=false,ShowInTaskbar=false,FormBorderStyle=FormBorderStyle.FixedDialog})using(PrintOrientationPreview shortPreview=new PrintOrientationPreview(){Bounds=new Rectangle(104,14,182,177),AccessibleName="纸张方向预览 $c="+(landscape.Checked?"2,7":"1,6")+"$"})using(Button closeShort=new Button{Text="关闭",Enabled=false,Location=new Point(298,246),ClientSize=new Size(72,28)}){
+                    using(Form shortWindow=new Form{Owner=dialog,StartPosition=FormStartPosition.CenterParent,Text="高级打印设置",ClientSize=new Size(390,300),MinimizeBox=false,MaximizeBox=false,ShowInTaskbar=false,FormBorderStyle=FormBorderStyle.FixedDialog})using(PrintOrientationPreview shortPreview=new PrintOrientationPreview(){Landscape=landscape.Checked,Bounds=new Rectangle(104,14,182,177),AccessibleName="纸张方向预览 $c="+(landscape.Checked?"2,7":"1,6")+"$"})using(Button closeShort=new Button{Text="关闭",Enabled=false,Location=new Point(298,246),ClientSize=new Size(72,28)}){
                         shortWindow.Controls.Add(shortPreview);shortWindow.Controls.Add(closeShort);shortWindow.AcceptButton=closeShort;shortWindow.ShowDialog(dialog);
                     }
                 });
             // Copies are written in the invariant culture. Every save marks the session dirty.
-            Action save=delegate{if(paper!=null)Setting("printer",labels[0],paperBox.SelectedItem as string);Setting("printer",labels[1],landscape.Checked?"横向":"纵向");Setting("printer",labels[2],duplex.SelectedItem as string);Setting("printer","份数",((int)copies.Value).ToString(CultureInfo.InvariantCulture));dirty=true;};
+            Action save=delegate{string[] current={paperBox.SelectedItem as string,landscape.Checked?"横向":"纵向",duplex.SelectedItem as string,((int)copies.Value).ToString(CultureInfo.InvariantCulture)};for(int i=0;i<labels.Length;i++){if(question.wz2026&&device==Setting("printer","打印机名称",Setting("printer","打印机型号","")))Set("printer",labels[i],current[i]);else if(graded)Record(i,current[i]);else practiceSettings[device+"/"+labels[i]]=current[i];}dirty=true;};
             Button ok=AddDialogButtons(dialog,"确定",delegate{save();dialog.DialogResult=DialogResult.OK;}),apply=new Button{Text="应用",AutoSize=true,Enabled=false};
             ok.Parent.Controls.Add(apply);EventHandler changed=delegate{apply.Enabled=true;};
             // Apply saves without closing and disables itself until the next change. Cancel
@@ -282,23 +259,13 @@ internal sealed partial class WindowsTaskWindow : Form {
         // therefore be added after the Fill page, or the page would extend underneath it.
         view.Controls.Add(page);
         view.Controls.Add(side);
-        Dictionary<string,Button> rows=new Dictionary<string,Button>();Action home=delegate{Icon=homeIcon;ShowSettingsHome(view);};
+        Dictionary<string,Button> rows=new Dictionary<string,Button>();Action home=delegate{Icon=homeIcon;if(imported)ShowQualemexSettingsLauncher(view,true);else ShowHome(view);};
         AddQualemexSettingsBack(side,back==null?"返回设置":backName,back??home);QualemexLauncherRow(side,"主页",null,"\uE80F",new Rectangle(0,51,324,46),side.BackColor,Color.Black,home,39);
         Label category=new Label{Text="设备",Font=new Font(Font,FontStyle.Bold),AutoSize=true,Location=new Point(15,158)};side.Controls.Add(category);
         string[] choices={"蓝牙和其他设备","打印机和扫描仪","鼠标","输入","笔和 Windows Ink","自动播放","USB"};
         string[] icons={"\uE702","\uE749","\uE962","\uE765","\uE76D","\uE768","\uE88E"};
         Action<string> open=null;
-        open=delegate(string title){
-        // Every page switch clears solve and resets the help text to name the page just opened.
-        solve=false;SetNeedsHumanHelp(false,"可前往“设备 › "+title+"”添加缺失设备。");
-        // Only the matching row is highlighted. A title with no row clears every highlight.
-        foreach(KeyValuePair<string,Button> entry in rows)entry.Value.BackColor=entry.Key==title?Color.FromArgb(222,232,245):side.BackColor;
-        Clear(page);
-        if(title=="打印机和扫描仪")
-            PrinterDevices(page);
-        else
-            OptionalDevice(page,title);
-        };
+        open=DevicePage(page,side,rows,back??home);
         // The title is copied per iteration for the same reason: the row's click delegate must
         // open its own entry, not the value i holds after the loop.
         for(int i=0;i<choices.Length;i++){string title=choices[i];
@@ -322,6 +289,15 @@ internal sealed partial class WindowsTaskWindow : Form {
         DevicePrinterNote(page,"启用此项后，Windows 会将默认打印机设置为你在当前位置最近使用的\r\n打印机。",438);
     }
     private void DevicePrinterNote(Panel page,string text,int y){Label label=TextAt(page,text,16,y);label.ForeColor=Color.DimGray;}
+    private static void DrawQualemexCenteredText(Graphics graphics,string text,Font font,Color color,Rectangle bounds){TextRenderer.DrawText(graphics,text,font,bounds,color,TextFormatFlags.HorizontalCenter|TextFormatFlags.VerticalCenter|TextFormatFlags.WordBreak);}
+    /// <summary>
+    /// The sheet of the advanced print settings, centred like the one on the layout tab.
+    /// </summary>
+    private sealed class PrintOrientationPreview:Control{
+        public bool Landscape;
+        public PrintOrientationPreview(){BackColor=Color.FromArgb(243,243,243);}
+        protected override void OnPaint(PaintEventArgs e){Size sheet=Landscape?new Size(130,92):new Size(92,130);Rectangle bounds=new Rectangle((Width-sheet.Width)/2,(Height-sheet.Height)/2,sheet.Width,sheet.Height);e.Graphics.FillRectangle(Brushes.White,bounds);e.Graphics.DrawRectangle(Pens.DimGray,bounds);}
+    }
 
     private Button DeviceAddButton(Panel page,string text,int y,int width){
         // The caption is empty because the text, with its plus sign, is painted. The click does

@@ -26,29 +26,13 @@ sealed partial class WindowsTaskWindow : Form
         };
         Panel list = new Panel { Bounds = new Rectangle(20, 165, 380, 702), BackColor = Color.White };
         page.Controls.Add(list);
-        string expanded = null;
-        Action render = null;
-        render = delegate
-        {
-            int[] top = { 220, 404, 682 };
-            for (int i = 0; i < headings.Length; i++)
-            {
-                // Icon index is 27 and 33 for the first two groups and 25 for the third.
-                DevicePanelIcon(page, i == 2 ? 25 : 27 + i * 6, new Rectangle(22, top[i] + 12, 34, 34));
-                TextAt(list, headings[i], 20, 17 + i * 244);
-                // Device rows are drawn only under the heading equal to expanded. While expanded
-                // is null, only the headings show, at y 17, 261 and 505.
-                if (headings[i] != expanded) continue;
-                // Row y example: group 1, row 1 gives 45 + 244 + 61 = 350.
-                for (int row = 0; row < devices[i].Length; row++) DeviceRow(list, i + 1, devices[i][row], 45 + i * 244 + row * 61);
-                break;
-            }
-        };
+        BluetoothPage bluetooth = new BluetoothPage { owner = this, page = page, list = list, headings = headings, devices = devices, printer = printer, sound = sound };
+        bluetooth.render = bluetooth.Render;
         // DeviceCheck adds its box last, so Controls[Count - 1] is that box; this renames it from
         // "field-metered".
         DeviceCheck(page, "metered", "通过按流量计费的连接下载", 940, false); page.Controls[page.Controls.Count - 1].Name = "bluetooth-metered";
         DevicePrinterNote(page, "为避免产生额外的费用，请始终关闭此功能。这样当你使用按流量计费的\r\nInternet 连接时，就不会为新设备下载相关的设备软件（驱动程序、信息和应用）。", 975); page.Controls[page.Controls.Count - 1].Name = "bluetooth-metered-note";
-        render();
+        bluetooth.render();
         LinkLabel[] links = DeviceHelp(page, "设备和打印机", "声音设置", "显示设置");
         // Links follow the argument order, and the third link gets no handler here.
         links[0].LinkClicked += delegate { printer(); };
@@ -65,9 +49,7 @@ sealed partial class WindowsTaskWindow : Form
         Label value = TextAt(page, lines.Value.ToString(), 258, 277);
         value.Font = new Font(Font.FontFamily, 13f);
         lines.ValueChanged += delegate { SaveDeviceSetting("lines", lines.Value.ToString()); value.Text = lines.Value.ToString(); };
-        // This handler is attached after DeviceChoice's own handler, so it runs second and leaves
-        // "wheel" holding "多行" or "单页" instead of the option text.
-        wheel.SelectedIndexChanged += delegate { SaveDeviceSetting("wheel", wheel.SelectedIndex == 0 ? "多行" : "单页"); lines.Enabled = wheel.SelectedIndex == 0; };
+        wheel.SelectedIndexChanged += delegate { lines.Enabled = wheel.SelectedIndex == 0; };
         // This is set once here because DeviceChoice made its initial selection before this
         // handler was attached.
         lines.Enabled = wheel.SelectedIndex == 0;
@@ -130,7 +112,7 @@ sealed partial class WindowsTaskWindow : Form
         Clear(page);
         AddQualemexSettingsBack(page, "返回输入", back);
         Panel home = new Panel { Bounds = new Rectangle(14, 57, 32, 32) };
-        home.Paint += delegate(object sender, PaintEventArgs e) { QualemexUniformGlyph(e.Graphics, 63507, Color.FromArgb(32, 121, 194), 31); };
+        home.Paint += new HomeIcon { home = home, owner = this }.Paint;
         page.Controls.Add(home);
         DeviceHeading(page, "高级键盘设置", 56, 54);
         QualemexSideHeading(page, "替代默认输入法", 119);
@@ -163,8 +145,8 @@ sealed partial class WindowsTaskWindow : Form
             // A stored text that matches no radio selects index 0 (floating), not the docked
             // default used when nothing is stored.
             positions[Math.Max(0, Array.FindIndex(positions, delegate(RadioButton r) { return r.Text == Setting("printer", "语言栏位置", "停靠于任务栏(D)"); }))].Checked = true;
-            // Every option starts checked except the text-label option.
-            CheckBox[] checks = new[] { "非活动时，以透明状态显示语言栏", "在任务栏中显示其他语言栏图标", "在语言栏上显示文本标签" }.Select(delegate(string text, int index) { CheckBox check = new CheckBox { Name = "bandCheck-" + text, Text = text, AccessibleName = text, Checked = text != "在语言栏上显示文本标签", Bounds = new Rectangle(150, 25 + index * 30, 270, 24) }; barBox.Controls.Add(check); return check; }).ToArray();
+            // Unless stored, every option starts checked except the text-label option.
+            CheckBox[] checks = new[] { "非活动时，以透明状态显示语言栏", "在任务栏中显示其他语言栏图标", "在语言栏上显示文本标签" }.Select(delegate(string text, int index) { CheckBox check = new CheckBox { Name = "bandCheck-" + text, Text = text, AccessibleName = text, Checked = Setting("printer", text, text != "在语言栏上显示文本标签" ? "开" : "关") == "开", Bounds = new Rectangle(150, 25 + index * 30, 270, 24) }; barBox.Controls.Add(check); return check; }).ToArray();
             GroupBox capsGroup = new GroupBox { Text = "要关闭 Caps Lock", Bounds = new Rectangle(10, 11, 433, 55) };
             // The two radios sit on one row at x 15 and 235, and CAPS LOCK starts checked.
             foreach (string text in new[] { "按 CAPS LOCK 键(L)", "按 SHIFT 键(F)" }) capsGroup.Controls.Add(new RadioButton { Text = text, Checked = text.StartsWith("按 CAPS"), AutoSize = true, Location = new Point(15 + Array.IndexOf(new[] { "按 CAPS LOCK 键(L)", "按 SHIFT 键(F)" }, text) * 220, 23) });
@@ -179,7 +161,7 @@ sealed partial class WindowsTaskWindow : Form
             // the first tab.
             tabs.SelectedTab = advanced ? keys : bar;
             // There is no validation here, so OK always closes the dialog.
-            AddDeviceDialogButtons(dialog, delegate { return true; });
+            AddDeviceDialogButtons(dialog, new PrinterOptions { tab = bar, bar = barBox, positions = positions, checks = checks, owner = this }.Save);
             dialog.ShowDialog(this);
         }
         finally { if (dialog != null) dialog.Dispose(); }
@@ -219,12 +201,11 @@ sealed partial class WindowsTaskWindow : Form
             GroupBox lockBox = new GroupBox { Text = "单击锁定", Bounds = new Rectangle(13, 304, 415, 134) };
             CheckBox clickLock = DeviceMouseCheck(lockBox, "mouseClickLock", "启用单击锁定(T)", 20);
             clickLock.Left = 13; clickLock.Width = 220;
-            int clickLockDelay = MousePropertyValue("mouseClickLockDelay", 2, 0, 5);
+            MouseProperties mouse = new MouseProperties { owner = this, dialogScope = new MouseDialogScope { dialog = form }, clickLockDelay = MousePropertyValue("mouseClickLockDelay", 2, 0, 5) };
             PracticeMailbox.ClassicMailButton lockSettings = new PracticeMailbox.ClassicMailButton { Text = "设置(E)...", AccessibleName = "单击锁定设置", Enabled = clickLock.Checked, Bounds = new Rectangle(290, 19, 110, 28) };
             clickLock.CheckedChanged += delegate { lockSettings.Enabled = clickLock.Checked; };
-            // The new delay lives only in this local until the dialog is applied, where it is
-            // clamped to 0..5.
-            lockSettings.Click += delegate { using (MouseClickLockSettingsDialog clock = new MouseClickLockSettingsDialog(this, clickLockDelay)) if (clock.ShowDialog(form) == DialogResult.OK) clickLockDelay = clock.Delay; };
+            // The new delay lives only in the MouseProperties until the dialog is applied.
+            lockSettings.Click += mouse.EditClickLock;
             lockBox.Controls.Add(lockSettings);
             DisplayCaption(lockBox, "使你可以不用一直按着鼠标按钮就可以突出显示或拖拽。单击鼠标以进入锁定状态，再次单击鼠标可解除锁定。", 5, 54, false, 390, false);
             buttons.Controls.Add(lockBox);
@@ -243,13 +224,11 @@ sealed partial class WindowsTaskWindow : Form
             TextAt(visibilityBox, "短", 29, 62); TextAt(visibilityBox, "长", 240, 62); trailLength.Enabled = trail.Checked; trail.CheckedChanged += delegate { trailLength.Enabled = trail.Checked; };
             CheckBox typing = DeviceMouseCheck(visibilityBox, "typingHide", "在打字时隐藏指针(H)", 102); CheckBox pointerLocation = DeviceMouseCheck(visibilityBox, "pointerLocation", "当按 CTRL 键时显示指针的位置(S)", 154);
             pointerOptions.Controls.AddRange(new Control[] { movementBox, snapBox, visibilityBox });
-            ListView pointerList = AddMousePointers(pointers); NumericUpDown wheelLines = AddMouseWheel(wheel); AddMouseHardware(hardware);
+            mouse.readPointers = AddMousePointers(pointers); mouse.saveWheel = AddMouseWheel(wheel); AddMouseHardware(hardware);
             UseClassicMouseControls(tabs);
-            // Cfg writes run in order and stop at the first failure, so earlier keys may already
-            // be written when the error shows. Device settings and the pointer scheme are saved
-            // only after every Cfg write succeeds. The Apply button can run this more than once
-            // per dialog.
-            AddDeviceDialogButtons(form, delegate { if (speed.Value < 0 || speed.Value > 10 || pointerSpeedTrack.Value < 1 || pointerSpeedTrack.Value > 20) { Mark(form, "指针移动速度必须在滑动范围内。"); MessageBox.Show(form, "指针移动速度必须在滑动范围内。", "鼠标 属性", MessageBoxButtons.OK, MessageBoxIcon.Warning); return false; } if (!Cfg("script_mouse_button", primary.Checked ? "right" : "left") || !Cfg("script_mouse_speed", speed.Value.ToString()) || !Cfg("script_mouse_pointer_speed", pointerSpeedTrack.Value.ToString()) || !Cfg("script_mouse_pointer_acceleration", precision.Checked ? "开" : "关") || !Cfg("script_mouse_hide_pointer_while_typing", typing.Checked ? "开" : "关")) { AlertWindows("无法保存你对鼠标设置的修改。\r\n请检查 local_edge\\cfg 目录是否存在且可写，然后重新确定。"); return false; } SaveDeviceSetting("primary", primary.Checked ? "右" : "左"); SaveDeviceSetting("lines", wheelLines.Value.ToString()); SaveDeviceSettings(new Dictionary<string, string> { {"pointerSpeed", pointerSpeedTrack.Value.ToString()}, {"typingHide", typing.Checked ? "开" : "关"}, {"inactive", ReadQualemexSetting("inactive") == "开" ? "开" : "关"}, {"revert", ReadQualemexSetting("revert") == "开" ? "开" : "关"}, {"mouseClickLock", clickLock.Checked ? "开" : "关"}, {"mouseClickLockDelay", Math.Max(0, Math.Min(5, clickLockDelay)).ToString()}, {"mousePointerPrecision", precision.Checked ? "开" : "关"}, {"snapTo", snap.Checked ? "开" : "关"}, {"trail", trail.Checked ? "开" : "关"}, {"mousePointerTrailLength", trailLength.Value.ToString()}, {"pointerLocation", pointerLocation.Checked ? "开" : "关"} }); CommitMousePointer(pointerList); return true; });
+            // The Apply button can run this more than once per dialog.
+            mouse.primary = primary; mouse.doubleClick = speed; mouse.clickLock = clickLock; mouse.lockSettings = lockSettings; mouse.pointerSpeed = pointerSpeedTrack; mouse.precision = precision; mouse.snapTo = snap; mouse.trail = trail; mouse.trailLength = trailLength; mouse.typing = typing; mouse.pointerLocation = pointerLocation;
+            AddDeviceDialogButtons(form, mouse.Apply);
             form.ShowDialog(this);
         }
         finally { if (form != null) form.Dispose(); }
@@ -265,10 +244,9 @@ sealed partial class WindowsTaskWindow : Form
     static void AddDeviceMouseIllustration(Control parent, int symbol, Rectangle bounds, CheckBox primary)
     {
         Panel picture = new Panel { Bounds = bounds };
-        // This centres a 56 px icon; for 61 x 88 bounds it lands at (2, 16). Max keeps it at the
-        // top-left edge when the bounds are smaller than 56.
-        picture.Paint += delegate(object sender, PaintEventArgs e) { using (Bitmap icon = QualemexSymbolIcon(symbol, 58, Color.Black)) if (icon != null) e.Graphics.DrawImage(icon, new Rectangle(Math.Max(0, (picture.Width - 56) / 2), Math.Max(0, (picture.Height - 56) / 2), 56, 56), 0, 0, icon.Width, icon.Height, GraphicsUnit.Pixel); };
-        primary.CheckedChanged += delegate { picture.Invalidate(); };
+        MousePicture mouse = new MousePicture { picture = picture, symbol = symbol, primary = primary };
+        picture.Paint += mouse.Paint;
+        primary.CheckedChanged += mouse.Redraw;
         parent.Controls.Add(picture);
     }
 
@@ -317,9 +295,9 @@ sealed partial class WindowsTaskWindow : Form
     static void StyleDeviceCheckbox(CheckBox box)
     {
         box.Appearance = Appearance.Button; box.FlatStyle = FlatStyle.Flat; box.FlatAppearance.BorderSize = 0;
-        // The flat button face is painted over with DrawDeviceCheckbox so it shows the checked
+        // The flat button face is painted over with CheckBoxPainter so it shows the checked
         // state.
-        box.Paint += delegate(object sender, PaintEventArgs e) { WindowsTaskWindow.DrawDeviceCheckbox(e.Graphics, box.ClientRectangle, box.Checked); };
+        box.Paint += new CheckBoxPainter { box = box }.Paint;
     }
 
     void DeviceToggle(Panel page, string key, string caption, int y)
@@ -384,7 +362,7 @@ sealed partial class WindowsTaskWindow : Form
     bool IsPreferencesQuestion { get { return question.steps[0].label == "纸张"; } }
     void ShowInstallPrinter(Panel panel, Action refresh)
     {
-        ShowDevicePrinterHeader(panel, delegate { Note("已获得联想 Lenovo EM4070 的驱动程序。"); refresh(); OnGuide("步骤已完成。"); });
+        ShowDevicePrinterHeader(panel, new PrinterWizardLauncher { owner = this, refresh = refresh }.Open);
         // The environment decides the checkbox: qualemex-devices stores it under autoPrinter,
         // wz2026 uses the printer section, and other questions show none.
         if (question.environment == "qualemex-devices") DeviceCheck(panel, "autoPrinter", "让 Windows 管理默认打印机", 404, true);

@@ -16,10 +16,8 @@ internal sealed partial class WindowsTaskWindow : Form
         Panel panelSnapshot = panel;
         string nameSnapshot = name;
         Action refreshSnapshot = refresh;
-        var button = ButtonAt(panelSnapshot, nameSnapshot, new Rectangle(20, y, 380, 60), Color.White, Color.Black, delegate
-        {
-            Set("printer", nameSnapshot, ""); refreshSnapshot();
-        });
+        PrinterEntry entry = new PrinterEntry { owner = this, panel = panelSnapshot, name = nameSnapshot, refresh = refreshSnapshot };
+        var button = entry.button = ButtonAt(panelSnapshot, nameSnapshot, new Rectangle(20, y, 380, 60), Color.White, Color.Black, entry.Open);
         button.AccessibleName = nameSnapshot;
         // The 61-pixel left padding keeps the button's own text clear of the stripe and glyph
         // drawn in Paint.
@@ -29,7 +27,7 @@ internal sealed partial class WindowsTaskWindow : Form
         {
             // The installed state is re-read on every paint, so after refresh the rows follow the
             // stored choice without being rebuilt.
-            bool installed = Get("printer") == nameSnapshot;
+            bool installed = (ReadQualemexSetting("printerName") ?? Setting("printer", "打印机名称", "")) == nameSnapshot;
             if (installed) e.Graphics.FillRectangle(Brushes.LightGray, 0, 0, 14, button.Height);
             using (Font font = new Font("Sitka Text", 18F, installed ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel))
             using (Font state = new Font("Segoe UI", 10.5F))
@@ -38,7 +36,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 if (installed) e.Graphics.DrawString("已安装", state, Brushes.Black, new RectangleF(333, 18, 45, 28));
                 e.Graphics.DrawString("联机/离线   状态：可用   就绪", state, Brushes.Black, new RectangleF(45, 41, 330, 22));
             }
-            DrawQualemexGlyph(e.Graphics, "\uE77B", 20, 21, 13, Brushes.Silver, 21F);
+            entry.PaintIcon(sender, e);
         };
     }
 
@@ -60,7 +58,7 @@ internal sealed partial class WindowsTaskWindow : Form
     /// backward, and show rebuilds body for the current stage. refresh runs after the dialog
     /// closes, however it closed.
     /// </summary>
-    private void PrinterWizard(Action refresh)
+    private void LegacyPrinterWizard(Action refresh)
     {
         using (Form dialog = EditorDialog("添加打印机", new Size(612, 494)))
         {
@@ -78,7 +76,7 @@ internal sealed partial class WindowsTaskWindow : Form
             icon.Paint += delegate(object sender, PaintEventArgs e)
             {
                 e.Graphics.FillEllipse(Brushes.RoyalBlue, 1, 1, icon.Width - 3, icon.Height - 3);
-                DrawQualemexGlyph(e.Graphics, "\uE77B", 6, 7, 17, Brushes.White, 12F);
+                DrawQualemexSettingsSymbol(e.Graphics, 41, icon.ClientRectangle);
             };
             dialog.Controls.Add(icon);
             TextAt(dialog, "添加打印机", 57, 38);
@@ -356,7 +354,7 @@ internal sealed partial class WindowsTaskWindow : Form
                     // Stage 3 replaces printerName with the saved "printer" setting. The driver
                     // caption depends on it: manual or a " V4" suffix, a "dague" suffix, or
                     // anything else each give their own caption.
-                    string savedName = Get("printer"); printerName = savedName;
+                    string savedName = ReadQualemexSetting("printerName") ?? Setting("printer", "打印机名称", ""); printerName = savedName;
                     string installed;
                     if (manual || printerName.EndsWith(" V4")) installed = "Amaze Color 1000 V4"; else installed = printerName.EndsWith("dague") ? "Dilithium Color 900 dague" : "Amaze Color 1000 dague";
                     dialog.Text = "安装打印机向导";
@@ -395,8 +393,7 @@ internal sealed partial class WindowsTaskWindow : Form
                     Button windows = new PracticeMailbox.ClassicMailButton { Text = "Windows 更新...(&U)", Bounds = new Rectangle(59, 353, 125, 24) };
                     Button others = new PracticeMailbox.ClassicMailButton { Text = "其他...(&O)", Bounds = new Rectangle(186, 353, 105, 24), Enabled = false };
                     body.Controls.AddRange(new Control[] { windows, others });
-                    sharing.CheckedChanged += delegate { name.Enabled = sharing.Checked; ClearPrinterWizardError("共享名称"); };
-                    name.TextChanged += delegate { ClearPrinterWizardError("共享名称"); };
+                    sharing.CheckedChanged += delegate { name.Enabled = sharing.Checked; };
                     // The default-printer box is checked when displayName equals printerName. The
                     // test-page box is checked only when displayName is printerName plus " V4",
                     // and it is never left checked without the default box.
@@ -424,7 +421,7 @@ internal sealed partial class WindowsTaskWindow : Form
                     TextBox commentInput = PrinterWizardInput(body, "注释", sharedComment, new Rectangle(219, 205, 162, 26));
                     ToggleAt(body, "您可以在网络上共享打印机, 以便网络上其他计算机可以使用它。例如共享打印机", false, 20, 241);
                     current.AccessibleName = "不更改共享名称"; type.AccessibleName = "输入共享选项"; shareInput.AccessibleName = "共享名称"; locationInput.AccessibleName = "位置"; commentInput.AccessibleName = "注释";
-                    shareInput.TextChanged += delegate { sharedName = shareInput.Text; ClearPrinterWizardError("共享名称"); };
+                    shareInput.TextChanged += delegate { sharedName = shareInput.Text; };
                     locationInput.TextChanged += delegate { sharedLocation = locationInput.Text; };
                     commentInput.TextChanged += delegate { sharedComment = commentInput.Text; };
                     // While "不更改共享名称" is checked, each toggle resets the share name to its derived
@@ -492,6 +489,21 @@ internal sealed partial class WindowsTaskWindow : Form
         return list;
     }
 
+    private bool PrinterWizardListening, ManualPrinterPort;
+    private static CheckBox ToggleAt(Control parent, string text, bool on, int x, int y)
+    {
+        CheckBox toggle = new CheckBox { Text = text, AccessibleName = text, Checked = on, AutoSize = true, Location = new Point(x, y) };
+        parent.Controls.Add(toggle);
+        return toggle;
+    }
+
+    private static Label TextPaneAt(Control parent, string text, int x, int y, int width, int height)
+    {
+        Label pane = new Label { Text = text, Bounds = new Rectangle(x, y, width, height) };
+        parent.Controls.Add(pane);
+        return pane;
+    }
+
     private static TextBox PrinterWizardInput(Control parent, string caption, string value, Rectangle bounds)
     {
         TextBox input = new TextBox { AccessibleName = caption, Text = value, BorderStyle = BorderStyle.FixedSingle, Bounds = bounds };
@@ -547,38 +559,14 @@ internal sealed partial class WindowsTaskWindow : Form
         Panel preview = new Panel { Bounds = new Rectangle(0, 45, 320, 178), AccessibleName = "当前主题预览" };
         preview.Paint += (sender, paint) => PaintThemePreview(paint.Graphics, preview.ClientRectangle, current == "风景" ? "风景" : "Windows", false);
         page.Controls.Add(preview);
+        dw theme = new dw { current = current, savedName = savedName, preview = preview, azp = this, view = view, navigate = navigate, refresh = refresh, desktop = desktop };
 
         ThemeShortcut(page, "背景", ReadQualemexSetting("background") ?? "图片", "\uEB9F", 24, () => navigate("背景"));
         ThemeShortcut(page, "颜色", ReadQualemexSetting("accent") ?? "默认蓝色", "\uE790", 78, () => navigate("颜色"));
         ThemeShortcut(page, "声音", "Windows 默认", "\uE767", 132, () => navigate("声音"));
         // The scheme name is cut at its first '(', e.g. "Windows 默认 (大)" becomes "Windows 默认 ".
-        ThemeShortcut(page, "鼠标光标", (ReadQualemexSetting("mousePointerScheme") ?? "Windows 默认").Split('(')[0], "\uE962", 186, delegate
-        {
-            DisableQualemexControls(view);
-            using (Form dialog = EditorDialog("鼠标光标长度超过这块区域。", new Size(362, 157), "鼠标光标", true))
-            {
-                TextAt(dialog, "鼠标光标长度超过这块区域。", 20, 48);
-                EnableDeviceErrorButton(AddDialogButtons(dialog, "确定"));
-                dialog.ShowDialog(this); refresh();
-            }
-        });
-        Button save = ActionAt(page, "保存主题", 0, 241, delegate
-        {
-            DisableQualemexControls(view);
-            using (Form dialog = EditorDialog("保存主题", new Size(375, 93), "Restricted address", true))
-            {
-                TextAt(dialog, "文件名(&N):", 18, 13);
-                // The default file name is the saved name, else "风景 2" for that theme, else the
-                // current key.
-                TextBox name = PrinterWizardInput(dialog, "文件名", savedName ?? (current == "风景" ? "风景 2" : current), new Rectangle(142, 10, 211, 26));
-                PracticeMailbox.ClassicMailButton saveButton = new PracticeMailbox.ClassicMailButton { Text = "保存(&S)", Bounds = new Rectangle(284, 41, 70, 21) };
-                saveButton.Enabled = false; dialog.Controls.Add(saveButton); EnableDeviceErrorButton(dialog); name.TextChanged += delegate { saveButton.Enabled = name.Text.Trim().Length > 0; };
-                saveButton.FlatStyle = FlatStyle.Popup; saveButton.BackColor = Color.White; saveButton.Padding = new Padding(10, 0, 0, 0);
-                // Saving stores the name, records the preset as either "风景" or "Windows", and
-                // makes the saved name active.
-                if (dialog.ShowDialog(this) == DialogResult.OK) { Set("savedThemeName", name.Text.Trim()); Set("savedThemePreset", current == "风景" ? "风景" : "Windows"); Set("activeThemeName", name.Text.Trim()); refresh(); }
-            }
-        });
+        ThemeShortcut(page, "鼠标光标", (ReadQualemexSetting("mousePointerScheme") ?? "Windows 默认").Split('(')[0], "\uE962", 186, theme.azu);
+        Button save = ActionAt(page, "保存主题", 0, 241, theme.azv);
         save.AccessibleName = "保存主题"; save.Name = "field-themeSaved";
 
         DisplayCaption(page, "更改主题", 0, 303, true);
@@ -589,24 +577,13 @@ internal sealed partial class WindowsTaskWindow : Form
             // The third theme always uses the key "风景", whatever its display name. The first two
             // cards show 1 image block, the third 5, the rest 6.
             string name = ThemeNames[i]; string key = i == 2 ? "风景" : name;
-            AddThemeCard(cards, name, key, i < 2 ? 1 : i == 2 ? 5 : 6, active == name, delegate
-            {
-                Set("theme", key);
-                Set("activeThemeName", name);
-                // Only the "风景" card replaces the background, and only when it is not already
-                // "图片".
-                if (name == "风景" && ReadQualemexSetting("background") != "图片")
-                    Set("background", "\u7ecf\u5178");
-                desktop.MacroOverrides.Clear();
-                desktop.Values["theme"] = key;
-                refresh();
-            });
+            AddThemeCard(cards, name, key, i < 2 ? 1 : i == 2 ? 5 : 6, active == name, new dz { bab = theme, name = name, key = key }.bac);
         }
         if (!string.IsNullOrEmpty(savedName))
         {
             string preset = ReadQualemexSetting("savedThemePreset") ?? "Windows";
             // The saved theme's card applies its stored preset key and shows a single image block.
-            AddThemeCard(cards, savedName, preset, 1, active == savedName, delegate { Set("theme", preset); Set("activeThemeName", savedName); desktop.Values["theme"] = preset; refresh(); });
+            AddThemeCard(cards, savedName, preset, 1, active == savedName, new ea { bad = theme, preset = preset }.bae);
         }
 
         Panel related = new Panel { Bounds = new Rectangle(723, 0, 215, 340) };
@@ -694,6 +671,7 @@ internal sealed partial class WindowsTaskWindow : Form
             // A saved icon index is used only if it parses and lies within DesktopIconGlyphs.
             // Otherwise the item keeps its default, which equals its position.
             int[] chosen = defaults.Select((value, i) => { int saved; return int.TryParse(ReadQualemexSetting("desktopIcon" + i), out saved) && saved >= 0 && saved < DesktopIconGlyphs.Length ? saved : value; }).ToArray();
+            ee iconState = new ee { bai = new ec { dialog = dialog }, existing = existing, boxes = boxes, icons = icons, defaults = defaults, chosen = chosen };
             using (ImageList images = new ImageList { ImageSize = new Size(34, 34), ColorDepth = ColorDepth.Depth32Bit })
             {
                 for (int i = 0; i < DesktopIconGlyphs.Length; i++)
@@ -712,53 +690,13 @@ internal sealed partial class WindowsTaskWindow : Form
                 dialog.Controls.AddRange(new Control[] { change, restore });
                 icons.SelectedIndexChanged += delegate { change.Enabled = icons.SelectedItems.Count == 1; restore.Enabled = icons.SelectedItems.Count == 1; };
                 // An item's default image index equals its position.
-                restore.Click += delegate { if (icons.SelectedItems.Count == 1) icons.SelectedItems[0].ImageIndex = defaults[icons.SelectedItems[0].Index]; };
-                change.Click += delegate
-                {
-                    if (icons.SelectedItems.Count != 1) return;
-                    DisableDeviceControls(dialog);
-                    using (Form picker = EditorDialog("更改图标", new Size(430, 245), "Unable to find Icons", true))
-                    {
-                        ListView choices = new ListView { View = View.Details, Bounds = new Rectangle(245, 14, 160, 181), HideSelection = false };
-                        choices.Columns.Add("选择一个图标：");
-                        for (int i = 0; i < 3; i++) choices.Items.Add("✖");
-                        picker.Controls.Add(new Label { BorderStyle = BorderStyle.Fixed3D, AutoEllipsis = true, Text = "此文件没有图标。 请选择其他文件。", Bounds = new Rectangle(56, 76, 188, 61) });
-                        picker.Controls.Add(choices);
-                        Button ok = AddDialogButtons(picker, "确定");
-                        EnableDeviceErrorButton(picker); ok.Enabled = false;
-                        // Choosing an entry keeps OK disabled.
-                        choices.SelectedIndexChanged += delegate { ok.Enabled = false; };
-                        if (picker.ShowDialog(dialog) != DialogResult.OK) return;
-                    }
-                    icons.SelectedItems[0].ImageIndex = chosen[icons.SelectedItems[0].Index];
-                };
+                restore.Click += iconState.bak;
+                ef picker = new ef { bal = iconState, bam = iconState.bai, images = images, ban = this };
+                change.Click += picker.bao;
                 CheckBox allow = new CheckBox { Text = "允许主题更改桌面图标(L)", AccessibleName = "允许主题更改桌面图标", Checked = ReadQualemexSetting("themeCanChangeIcons") == "开", Bounds = new Rectangle(15, 397, 340, 24) };
                 dialog.Controls.Add(allow);
                 UseClassicMouseControls(dialog);
-                AddDeviceDialogButtons(dialog, delegate
-                {
-                    // The warning needs all three conditions: the install is not fresh, the stored
-                    // "themeCanChangeIcons" is not "开", and either allow is unchecked or some icon
-                    // differs from its stored entry. Saving continues after the warning either
-                    // way.
-                    if (!IsFreshWindowsInstall() && (!allow.Checked || Enumerable.Range(0, icons.Items.Count).Any(i => icons.Items[i].ImageIndex != int.Parse(existing[9 + i]))) && ReadQualemexSetting("themeCanChangeIcons") != "开")
-                    {
-                        using (Form unable = EditorDialog("无法保存主题", new Size(360, 166), "Restricted address", true))
-                        {
-                            TextPaneAt(unable, "Windows 无法保存主题，因为主题允许改变计算机的图标和字体，我们建议只能由管理员操作", 22, 18, 302, 62);
-                            AddDialogButtons(unable, "确定");
-                            unable.ShowDialog(this);
-                        }
-                    }
-                    // With allow unchecked, only the "关" flag is saved. The icon indexes and the
-                    // desktop list keep their stored values.
-                    if (!allow.Checked) { SaveDeviceSetting("themeCanChangeIcons", "关"); Save(); return true; }
-                    for (int i = 0; i < icons.Items.Count; i++) SaveDeviceSetting("desktopIcon" + i, icons.Items[i].ImageIndex.ToString());
-                    // Each unchecked option and an empty selection are passed as null. The last
-                    // field records allow as "开" or "关".
-                    SaveDeviceSetting("desktop", string.Join("|", NullableItems(options[0], boxes[0].Checked, options[1], boxes[1].Checked, options[2], boxes[2].Checked, options[3], boxes[3].Checked, options[4], boxes[4].Checked, icons.SelectedItems.Count == 1 ? icons.SelectedItems[0].Index.ToString() : null, allow.Checked ? "开" : "关")));
-                    return true;
-                });
+                AddDeviceDialogButtons(dialog, new ej { bax = iconState, bay = iconState.bai, change = change, restore = restore, allow = allow, baw = picker }.bbc);
                 dialog.ShowDialog(this);
             }
         }
@@ -788,20 +726,7 @@ internal sealed partial class WindowsTaskWindow : Form
         else if (question.environment != null && question.environment.StartsWith("qualemex-")) { if (question.environment == "qualemex-ethernet" || question.environment == "qualemex-network") ShowQualemexSettings(view, null, 0); else { ClientSize = new Size(1336, 676); ShowQualemexSettingsLauncher(view, true); } }
         else if (question.environment == "security") { ClientSize = new Size(1336, 676); ShowQualemexUpdateLauncher(view, "Windows 更新"); }
         else ShowHome(view);
-        // The Ctrl state and the cursor position are sampled only while the printer wizard is
-        // being edited; otherwise both are passed as false.
-        FormClosing += delegate
-        {
-            bool editing = PrinterWizardEditing;
-            bool control = false;
-            bool originalCursor = false;
-            if (editing)
-            {
-                control = (Control.ModifierKeys & Keys.Control) != 0;
-                originalCursor = CursorPos.X == PrinterWizardCursor.X && CursorPos.Y == PrinterWizardCursor.Y;
-            }
-            practiceMailbox.TaskWindowClosing(values, editing, control, originalCursor, System.IO.Path.Combine(workspace, "任务结果.txt"), Text);
-        };
+        FormClosing += new PreferencesSaver { bbl = new el { bbk = this, question = question, json = json }, preferences = preferences }.OnFormClosing;
     }
 
     private void ShowHome(Panel view) { ShowQualemexSettingsLauncher(view, false); }

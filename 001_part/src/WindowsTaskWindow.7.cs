@@ -41,7 +41,7 @@ internal sealed partial class WindowsTaskWindow : Form
         // Fill must be added before the Left-docked menu: docking runs in reverse order, so the
         // menu takes the left edge first and content fills what remains.
         view.Controls.Add(content); view.Controls.Add(menu);
-        ButtonAt(menu, "‹  主页", new Rectangle(9, 9, 215, 34), menu.BackColor, SystemColors.ControlText, () => ShowGroup(content, category));
+        ButtonAt(menu, "‹  主页", new Rectangle(9, 9, 215, 34), menu.BackColor, SystemColors.ControlText, () => ShowHome(view));
         string[] items = practice ? new[] { "背景", "颜色", "锁屏界面", "主题", "字体", "开始", "任务栏" } : Pages[category].Select(section => section[0]).ToArray();
         string current = selected ?? items[0];
         if (practice) AddQualemexLauncherSearch(menu, new Rectangle(12, 53, 210, 31), items, item => { current = item; ShowGroup(view, category, item); });
@@ -83,7 +83,7 @@ internal sealed partial class WindowsTaskWindow : Form
             }
             if (current == "锁屏界面")
             {
-                ShowNativeLockScreen(content, () => ShowLockScreenScreenSaverDialog(content));
+                ShowNativeLockScreen(content, () => ShowSystemSettings(view, "电源和睡眠", () => navigate("锁屏界面"), "返回锁屏界面"));
                 return;
             }
             if (current == "字体")
@@ -99,7 +99,7 @@ internal sealed partial class WindowsTaskWindow : Form
             if (current == "开始")
             {
                 string[] startFolders = QualemexSettings.Pages("qualemex-wallpaper").Single(page => page.title == "选择在开始菜单上显示的文件夹").fields[0].options;
-                ShowPersonalizationStart(content, () => ShowFolderPicker(content, startFolders));
+                ShowPersonalizationStart(content, () => ShowPersonalizationStartFolders(view, startFolders, () => navigate("开始"), () => ShowHome(view)));
                 return;
             }
         }
@@ -110,7 +110,7 @@ internal sealed partial class WindowsTaskWindow : Form
         else if (current == "区域")
         {
             ShowPracticeSettings(content, category, Pages[category].First(section => section[0] == current));
-            Link(content, "更改数据格式", 210, () => { current = "数据格式"; ShowGroup(view, category, current); });
+            Link(content, "更改数据格式", 210, () => ShowRegion(content));
         }
         else if (category == group && current == page) ShowExercise(content); else ShowPracticeSettings(content, category, Pages[category].First(section => section[0] == current));
     }
@@ -211,9 +211,9 @@ internal sealed partial class WindowsTaskWindow : Form
         var timer = Stopwatch.StartNew(); long previous = -1; bool open = false; Button sample = null;
         sample = ButtonAt(group, "", new Rectangle(336, 40, 70, 86), Color.White, Color.Black, () =>
         {
-            // The allowed gap between two clicks grows with the square of the distance from speed
-            // 6. At speed 5 it is 150*1*1+150 = 300 ms; at speed 0 it is 150*36+150 = 5550 ms.
-            long now = timer.ElapsedMilliseconds; int limit = 150 * (6 - speed.Value) * (6 - speed.Value) + 150;
+            // The allowed gap between two clicks shrinks as the speed rises: 900 ms at speed 0,
+            // 200 ms at speed 10.
+            long now = timer.ElapsedMilliseconds; int limit = 900 - speed.Value * 70;
             if (previous >= 0 && now - previous <= limit)
             {
                 open = !open;
@@ -227,7 +227,7 @@ internal sealed partial class WindowsTaskWindow : Form
         });
         sample.AccessibleName = "双击测试文件夹";
         sample.AccessibleDescription = "文件夹已关闭";
-        sample.Paint += (_, e) => { if (open) OpenFolder(sample, e); else DrawClosedFolder(sample, e); };
+        sample.Paint += (_, e) => new DoubleClickTest { open = open, sample = sample }.PaintSample(sample, e);
         // Changing the speed forgets the last click, so a click made before the change cannot pair
         // with one made after it.
         speed.ValueChanged += (_, _) => previous = -1;
@@ -298,9 +298,9 @@ internal sealed partial class WindowsTaskWindow : Form
         return () =>
         {
             var preferences = new Dictionary<string, string>();
-            // Line mode is always stored as the fixed text 一次三行, whatever the count; the count
+            // Line mode is always stored as the fixed text 一次多行, whatever the count; the count
             // itself goes under "lines".
-            preferences["wheel"] = byLines.Checked ? "一次三行" : "一次一个屏幕"; preferences["lines"] = ((int)lines.Value).ToString(); preferences["mouseWheelCharacters"] = ((int)characters.Value).ToString();
+            preferences["wheel"] = byLines.Checked ? "一次多行" : "一次一个屏幕"; preferences["lines"] = ((int)lines.Value).ToString(); preferences["mouseWheelCharacters"] = ((int)characters.Value).ToString();
             SaveQualemexSettings(preferences);
         };
     }

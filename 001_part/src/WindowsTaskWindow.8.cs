@@ -12,7 +12,8 @@ internal sealed partial class WindowsTaskWindow : Form
 {
     void ShowSystemSettings(Panel view, string? selected = null, Action? back = null, string backName = "返回锁屏界面")
     {
-        // This flag only changes the Names given to the two scroll panels.
+        // Imported questions name the two scroll panels differently, leave out the practice pages
+        // and go back to the launcher.
         var imported = question.environment == "qualemex-system";
         // ToDictionary throws if two pages share a title.
         var definitions = QualemexSettings.Pages("qualemex-system").ToDictionary(p => p.title);
@@ -33,120 +34,24 @@ internal sealed partial class WindowsTaskWindow : Form
         // remainder.
         view.Controls.Add(content);
         view.Controls.Add(left);
-        Action goBack = () => { if (back == null) ShowSettings(); else back(); };
+        var settings = new SystemSettingsView { imported = imported, definitions = definitions, navigation = navigation, content = content, window = this, view = view, back = back };
+        Action goBack = () => { if (back == null) settings.GoBack(); else back(); };
         // With no back action, both the back link and 主页 return to the settings home.
         AddQualemexSettingsBack(header, back == null ? "返回设置" : backName, back ?? goBack);
         QualemexLauncherRow(header, "主页", null, "\uE80F", new Rectangle(0, 49, 322, 43), header.BackColor, Color.Black, goBack, 39);
         TextAt(header, "系统", 15, 156).Font = new Font(Font, FontStyle.Bold);
         var searchBox = new Panel { Bounds = new Rectangle(16, 103, 291, 32), BackColor = Color.White, BorderStyle = BorderStyle.FixedSingle };
         var search = new TextBox { AccessibleName = "查找设置", BorderStyle = BorderStyle.None, Bounds = new Rectangle(7, 7, 251, 22) };
-        search.HandleCreated += (_, _) => ShowCue(search, "查找设置");
+        search.HandleCreated += (_, _) => PracticeMailbox.Cue(search, "查找设置", true);
         // Enter is swallowed so the single-line box does not beep. Searching does nothing.
         search.KeyDown += (_, e) => { if (e.KeyCode == Keys.Return) e.SuppressKeyPress = true; };
         searchBox.Controls.Add(search);
         searchBox.Controls.Add(new Label { Text = "\uE721", Font = new Font("Segoe MDL2 Assets", 10f), ForeColor = Color.Gray, Bounds = new Rectangle(263, 6, 23, 22) });
         header.Controls.Add(searchBox);
         var buttons = new List<Button>();
-        // The delegate is declared null first so the lambda can call itself recursively to reopen
-        // pages.
-        Action<string?, string?>? open = null;
-        open = (selected, selectedImaging) =>
-        {
-            Clear(content);
-            // The header is given the running OS build number.
-            content.Controls.Add(CategoryHeader("功能", System.Environment.OSVersion.Version.Build, 1100));
-            var isDisplay = selected == "显示";
-            var isNotifications = selected == "通知和操作";
-            var isPower = selected == "电源和睡眠";
-            // Display, notifications and power lay themselves out directly in content, so they get
-            // no body. Every other branch dereferences body, which is non-null exactly for those
-            // branches.
-            var body = isDisplay || isNotifications || isPower ? null : new QualemexScrollPanel { Bounds = new Rectangle(17, 210, content.ClientSize.Width - 34, 680), BackColor = Color.White, Name = "system-page-scroll" };
-            if (body != null) content.Controls.Add(body);
-            // Each subpage receives a callback that reopens the same System page.
-            if (isDisplay) ShowDisplaySettings(content, view, () => open("显示", null));
-            else if (isNotifications) ShowNotificationSettings(content, view, () => open("通知和操作", null));
-            else if (isPower) ShowPowerSettings(content, view, () => open("电源和睡眠", null));
-            else if (selected == "体验共享" && selectedImaging != null) ShowScreenCaptureSettings(body!, selectedImaging, () => open("体验共享", null));
-            else if (selected == "体验共享") ShowShareExperienceSettings(body!, (page) => open("体验共享", page));
-            else if (selected == "剪贴板")
-                AddClipboardControls(body!);
-            else if (selected == "远程桌面")
-                AddRemoteDesktopControls(body!);
-            else if (selected == "存储")
-            {
-                AddStorageControls(body!);
-            }
-            else if (selected == "多任务处理")
-            {
-                var multitasking = new QualemexScrollPanel { Dock = DockStyle.Fill, AccessibleName = "多任务处理", BackColor = Color.White, AutoScroll = true, Name = "multitasking-pane" };
-                body!.Controls.Add(multitasking);
-                Heading(multitasking, "多任务处理", 20, 20);
-                var strings = new QualemexStrings(QualemexSettings.Files("qualemex-system"));
-                var specs = new[] { new { Key = "090", X = 20, Width = 240, Height = 127 }, new { Key = "091", X = 20, Width = 380, Height = 56 }, new { Key = "092", X = 20, Width = 240, Height = 86 }, new { Key = "093", X = 20, Width = 465, Height = 82 }, new { Key = "094", X = 20, Width = 380, Height = 67 } };
-                var top = 76;
-                foreach (var spec in specs)
-                {
-                    var checkbox = new QualemexCheckBox { Name = "multitask-" + spec.Key, Text = strings.Get(spec.Key), Bounds = new Rectangle(spec.X, top, spec.Width, spec.Height) };
-                    actions.Add("multitask-" + spec.Key, () => ShowInfo(checkbox.Checked ? "已启用" : "已关闭"));
-                    multitasking.Controls.Add(checkbox);
-                    // The extra divider, panel and note for 091 and 092 are placed relative to
-                    // that checkbox's top.
-                    if (spec.Key == "091") { Paint(multitasking, 20, top + 86, 600, 1); Panel(multitasking, 20, top + 114, 600, 30); Label(multitasking, strings.Get("344"), 20, top + 118, 580, 0, true); }
-                    else if (spec.Key == "092") { Paint(multitasking, 20, top + 99, 600, 1); Panel(multitasking, 20, top + 126, 600, 30); Label(multitasking, strings.Get("348"), 20, top + 130, 580, 0, true); QualemexLinkButton(multitasking, strings.Get("349"), 20, top + 183, () => OpenAllSettings("可选功能")); }
-                    if (spec.Key == "093") Heading(multitasking, strings.Get("100"), 20, top + 104);
-                    top += spec.Height + (spec.Key == "94" ? 0 : spec.Key == "91" ? 166 : spec.Key == "92" ? 200 : 52);
-                }
-                // The scroll height follows the accumulated top plus 32 px, so the last checkbox
-                // can be scrolled into view.
-                multitasking.AutoScrollMinSize = new Size(0, top + 32);
-            }
-            else if (selected == "投影到此电脑")
-            {
-                var projection = new QualemexScrollPanel { Dock = DockStyle.Fill, AccessibleName = "投影到此电脑", BackColor = Color.White, AutoScroll = true, Name = "projection-pane" };
-                body!.Controls.Add(projection);
-                Heading(projection, "投影到此电脑", 20, 20);
-                Label(projection, "你可以将此电脑作为第二个显示器，显示无线显示器投影的内容。", 20, 68, 600);
-                QualemexLinkButton(projection, "了解如何无线显示到此电脑", 20, 106, () => OpenAppPage("便携计算机"));
-                projection.Controls.Add(new QualemexCheckBox { Text = "始终关闭", Bounds = new Rectangle(20, 172, 420, 32), AccessibleName = "始终关闭大写字母" });
-                Label(projection, "可以通过按 Windows 徽标键 + P 将此电脑作为第二个显示器。", 20, 244, 600);
-                QualemexLinkButton(projection, "仅在断开连接时询问" + " \u2228", 20, 282, () => { });
-                Label(projection, "仅当电源插入时才可投影", 20, 344, 600);
-                QualemexLinkButton(projection, "始终关闭" + " \u2228", 20, 382, () => { });
-                Label(projection, "允许的设置:", 20, 466, 600);
-                // Each radio's y comes from its text's position in the second array, so the two
-                // text lists must match. "始终" is index 1, so it sits at 497 + 37 = 534.
-                foreach (var item in new[] { ("要求 PIN 码", true), ("始终", false), ("仅第一次", false) })
-                    projection.Controls.Add(new QualemexRadioButton { Text = item.Item1, Checked = item.Item2, Bounds = new Rectangle(20, 497 + Array.IndexOf(new[] { "要求 PIN 码", "始终", "仅第一次" }, item.Item1) * 37, 540, 32), AccessibleName = item.Item1 });
-                // The last radio ends at 497 + 2×37 + 32 = 603, and 632 leaves a margin below it.
-                projection.AutoScrollMinSize = new Size(0, 632);
-            }
-            else
-            {
-                var strings = new QualemexStrings(QualemexSettings.Files("qualemex-system"));
-                // A title missing from definitions throws KeyNotFoundException. Every title that
-                // reaches this branch must exist in the qualemex-system pages.
-                var page = definitions[selected ?? "显示"];
-                // 体验共享 uses a fixed key list. Every other page scans its lines for whole-word
-                // numeric keys in these ranges. Distinct keeps the order in which each key first
-                // appears, and that order sets the checkbox order.
-                var keys = page.title == "体验共享" ? new[] { "394", "395", "4044", "4045", "4046", "4012", "3596", "3597", "1809", "4011", "4010" } : Regex.Matches(string.Join("\n", page.lines), @"\b(?:183[0-9]|253[0-3]|309[0-9]|339[0-3]|339[89]|340[0-9]|341[0-8]|348[789]|34[7-9][0-9]|350[0-9]|351[0-9]|352[0-7]|553[6-9]|553[0-7])\b").Cast<Match>().Select(m => m.Value).Distinct().ToArray();
-                for (var index = 0; index < keys.Length; index++)
-                {
-                    var key = keys[index];
-                    var label = strings.Get(key);
-                    // Rows are 55 px apart on 体验共享, and elsewhere 56 px apart starting at 11. For
-                    // example, index 3 is at y 168 or y 179.
-                    var top = page.title == "体验共享" ? index * 55 : 11 + index * 56;
-                    // The last 体验共享 key becomes a refresh button instead of a checkbox, so its
-                    // label is fetched but not shown.
-                    if (page.title == "体验共享" && index == keys.Length - 1)
-                        AddRefreshButton(body!, 350, 30, () => open("体验共享", null));
-                    else
-                        body!.Controls.Add(new QualemexCheckBox { Text = label, Bounds = new Rectangle(20, top, 380, 56) });
-                }
-            }
-        };
+        // Each page is built by SystemSettingsView, which reopens pages through open.
+        Action<string, string?> open = settings.ShowPage;
+        settings.search = search; settings.buttons = buttons; settings.open = settings.ShowPage;
         for (var index = 0; index < pageTitles.Length; index++)
         {
             var pageTitle = pageTitles[index];
@@ -234,13 +139,14 @@ internal sealed partial class WindowsTaskWindow : Form
         scroll.AutoScrollMinSize = new Size(0, 931);
     }
 
-    void DisplayCaption(Control parent, string text, int x, int y, bool heading = false, int width = 0, bool gray = false)
+    Label DisplayCaption(Control parent, string text, int x, int y, bool heading = false, int width = 0, bool gray = false)
     {
         var label = TextAt(parent, text, x, y);
         if (heading) label.Font = new Font(Font.FontFamily, 14f);
         // A positive width turns on AutoSize and wraps the text at that width.
         if (width > 0) { label.AutoSize = true; label.MaximumSize = new Size(width, 0); }
         if (gray) label.ForeColor = Color.Gray;
+        return label;
     }
 
     Button DisplayLink(Control parent, string text, int x, int y, Action? click = null)
@@ -259,7 +165,7 @@ internal sealed partial class WindowsTaskWindow : Form
         return button;
     }
 
-    ComboBox DisplayPick(Control parent, string name, string key, int x, int y, string[] options, string initial)
+    QualemexDateComboBox DisplayPick(Control parent, string name, string key, int x, int y, string[] options, string initial)
     {
         var combo = new QualemexDateComboBox(true, false) { ClosedSelectionHeight = 24, Bounds = new Rectangle(x, y, 280, 32), AccessibleName = name, Name = "display-" + key };
         combo.Items.AddRange(options);
@@ -338,7 +244,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 // usual help.
                 Clear(help);
                 TextAt(help, "相关的设置", 0, 0); DisplayLink(help, "视频播放设置", 0, 26);
-                AddQualemexSettingsHelp(help, imageY: 94, iconY: 188);
+                AddQualemexSettingsHelp(help, helpY: 94, feedbackY: 188);
                 DisplayCaption(scroll, "通过 Windows HD Color，你的设备将在可用时显示高动态范围(HDR)和宽色域(WCG)内容。这包括照片、视频和游戏，并取决于你的显示器和电脑。", 16, 10, width: 420);
                 DisplayLink(scroll, "了解更多关于 Windows HD Color 的信息", 16, 77);
             }
@@ -424,133 +330,34 @@ internal sealed partial class WindowsTaskWindow : Form
 
     bool ShowDialWizard()
     {
-        var created = false;
+        var state = new DialogState { window = this };
         using var dialog = new Form { Text = DialWizardTitle, ClientSize = new Size(612, 496), Font = Font, FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.CenterParent, ShowInTaskbar = false, BackColor = Color.White };
+        var frame = new DialogFrame { state = state, dialog = dialog };
         dialog.Paint += (_, e) => e.Graphics.DrawRectangle(new Pen(Color.FromArgb(218, 218, 218), 1), 0, 0, dialog.Width - 1, dialog.Height - 1);
         var footer = new Panel { Bounds = new Rectangle(1, 448, 610, 47), BackColor = Color.FromArgb(239,239,239) };
         footer.Paint += (_, e) => { e.Graphics.DrawLine(new Pen(Color.FromArgb(218,218,218),1),0,0,footer.Width,0); e.Graphics.DrawLine(new Pen(Color.FromArgb(218,218,218),1),0,46,footer.Width,46); };
         dialog.Controls.Add(footer);
-        var cancel = DialClassicButton(footer, "取消", 529, 12, () => { });
+        var cancel = DialClassicButton(footer, "取消", 529, 12, frame.CancelDialog);
         dialog.CancelButton = cancel;
-        ButtonAt(dialog, "×", new Rectangle(582, 1, 28, 29), Color.White, Color.Black, () => { }).AccessibleName = "关闭窗口";
+        ButtonAt(dialog, "×", new Rectangle(582, 1, 28, 29), Color.White, Color.Black, frame.CloseDialog).AccessibleName = "关闭窗口";
         var area = new Panel { Bounds = new Rectangle(2, 30, 608, 417), BackColor = Color.White }; dialog.Controls.Add(area);
         // The user name comes from settings, but the password always starts empty.
         var user = ReadQualemexSetting("dialUser") ?? ""; var password = "";
         // A null or whitespace-only stored name falls back to "宽带连接".
         var connection = ReadQualemexSetting("dialName"); if (string.IsNullOrWhiteSpace(connection)) connection = "宽带连接";
         var remembered = ReadQualemexSetting("dialRemember") == "开"; var reveal = ReadQualemexSetting("dialReveal") == "开";
-        var extraOptions = false; var shared = ReadQualemexSetting("dialShow") == "开"; string? connect = null;
+        var extraOptions = false; var shared = ReadQualemexSetting("dialShow") == "开";
+        // WirelessSignIn builds each step in area; its connect step saves the connection and sets
+        // state.created.
+        var wizard = new WirelessSignIn { frame = frame, state = state, footer = footer, cancel = cancel, area = area, user = user, password = password, connection = connection, remembered = remembered, reveal = reveal, extraOptions = extraOptions, shared = shared };
         Action<int>? show = null;
-
-        // Each step clears area and rebuilds it. Steps 0–4 are explicit, and any other number
-        // shows the new broadband connection form.
-        show = step =>
-        {
-            Clear(area);
-            if (step == 0)
-            {
-                var row = new Panel { Bounds = new Rectangle(0, 25, 608, 90), BackColor = Color.FromArgb(240, 240, 240), Name = "dial-row" }; area.Controls.Add(row);
-                row.Controls.Add(new Label { Text = "\uE701", Font = new Font("Segoe MDL2 Assets", 12f), Location = new Point(18, 12), Size = new Size(20, 20), AccessibleName = "未连接" });
-                row.Controls.Add(new Label { Text = "未连接", Location = new Point(42, 9), Size = new Size(260, 25) });
-                var check = new CheckBox { Text = "记住此连接", Checked = remembered, Bounds = new Rectangle(42, 49, 230, 24), AccessibleName = "记住此连接", Name = "dial-remember" }; ApplyChoiceStyle(check, check.Width); row.Controls.Add(check);
-                DisplayLink(area, "更多选项", 18, 125, () => show!(1));
-                DisplayLink(area, "创建新连接", 18, 165, () => show!(2));
-                DisplayButton(area, "断开连接", 500, 380, () => dialog.Close()).AccessibleName = "拨号";
-            }
-            else if (step == 1)
-            {
-                TextAt(area, "可用连接", 20, 0).Font = new Font(Font.FontFamily, 13f);
-                // The card shows the connected state only while connect is null. Its buttons lead
-                // to steps 0, 5 and 4.
-                AddDialConnectionCard(area, connection!, connect == null, () => show!(0), () => show!(5), () => show!(4));
-                DisplayLink(area, "打开网络和共享中心", 20, 132, () => { });
-                DisplayLink(area, "打开网络向导", 20, 172, () => { dialog.Close(); });
-                DisplayLink(area, "设置新连接", 20, 213, () => show!(2));
-                var later = new CheckBox { Text = "先把连接留着，以后再用", Checked = true, Bounds = new Rectangle(20, 350, 400, 35), AccessibleName = "先把连接留着，以后再用", Name = "dial-leave" }; ApplyChoiceStyle(later, later.Width); area.Controls.Add(later);
-                DisplayButton(area, "取消", 371, 371, () => show!(0));
-                DisplayButton(area, "关闭", 441, 371, () => dialog.Close()).AccessibleName = "取消";
-            }
-            else if (step == 2)
-            {
-                TextAt(area, "设置新连接", 20, 0).Font = new Font(Font.FontFamily, 15f);
-                var card = new Panel { Bounds = new Rectangle(20, 32, 568, 65), BackColor = Color.FromArgb(240, 240, 240), Name = "dial-create-card" }; area.Controls.Add(card);
-                card.Controls.Add(new Label { Text = "\uEA81", Font = new Font("Segoe MDL2 Assets", 15f), Bounds = new Rectangle(14, 13, 28, 28) });
-                card.Controls.Add(TextAt(card, "宽带(PPPoE)(R)", 55, 20)); TextAt(card, "\u22C1", 520, 25).Font = new Font("Segoe MDL2 Assets", 11f);
-                Paint(area, 324, 194, 252, 18); Paint(area, 324, 212, 252, 130); Paint(area, 1, 6, 600, 28);
-                foreach (var radio in area.Controls.OfType<RadioButton>()) { radio.BackColor = area.BackColor; ApplyChoiceStyle(radio, Math.Min(605, radio.PreferredSize.Width), radio.Text == "宽带(PPPoE)(R)"); }
-                DisplayButton(area, "下一步(N)", 378, 371, () => show!(3));
-                DisplayButton(area, "取消", 470, 371, () => show!(0));
-            }
-            else if (step == 3)
-            {
-                TextAt(area, "高级选项", 20, 0).Font = new Font(Font.FontFamily, 15f);
-                var card = new Panel { Bounds = new Rectangle(18, 71, 534, 227), BackColor = WindowsBlue }; area.Controls.Add(card);
-                TextAt(card, "\uEA81", 18, 17).Font = new Font("Segoe MDL2 Assets", 15f); TextAt(card, "宽带(PPPoE)(R)", 56, 23);
-                card.Controls.Add(new Label { Text = "\uE701", Font = new Font("Segoe MDL2 Assets", 12f), Bounds = new Rectangle(6, 63, 22, 22) });
-                card.Controls.Add(new Label { Text = connection, Location = new Point(37, 61), Size = new Size(486, 50), AutoEllipsis = true });
-                card.Controls.Add(new Label { Text = "高级连接设置", Location = new Point(7, 133), Size = new Size(488, 33), ForeColor = WindowsBlue, AutoEllipsis = true });
-                var clientCheck = new CheckBox { Text = "客户端要求身份验证(R)", Bounds = new Rectangle(12, 178, 244, 26), Tag = "fulltext" }; ApplyChoiceStyle(clientCheck, 244); card.Controls.Add(clientCheck);
-                var serverCheck = new CheckBox { Text = "此连接的服务器要求身份验证", Checked = true, Bounds = new Rectangle(278, 178, 236, 26), Tag = "fulltext", Enabled = false, ForeColor = Color.FromArgb(140,140,140) }; ApplyChoiceStyle(serverCheck, 236); card.Controls.Add(serverCheck);
-                DisplayButton(area, "确定", 372, 371, () => { }).AccessibleName = "确定";
-                DisplayButton(area, "取消", 464, 371, () => show!(1));
-            }
-            else if (step == 4)
-            {
-                TextAt(area, "电话簿项", 20, 0).Font = new Font(Font.FontFamily, 15f);
-                area.Controls.Add(new Label { Text = connection, Location = new Point(20, 45), Size = new Size(420, 25), AutoEllipsis = true });
-                area.Controls.Add(new Label { Text = "电话簿名称(N)：", Location = new Point(20, 90), Size = new Size(200, 25) });
-                // An empty stored phone book name falls back to a fixed default.
-                var phoneBook = DisplayValue("phoneBook", ""); if (phoneBook.Length == 0) phoneBook = "MyISP";
-                var txt = new TextBox { Bounds = new Rectangle(20, 119, 382, 29), Text = phoneBook, AccessibleName = "电话簿名称(N)：" }; area.Controls.Add(txt);
-                DisplayButton(area, "确定", 278, 372, () => { }).AccessibleName = "确定";
-                DisplayButton(area, "取消", 356, 372, () => show!(3));
-            }
-            else
-            {
-                TextAt(area, "创建新的宽带连接", 20, 0).Font = new Font(Font.FontFamily, 15f);
-                var deviceHost = new Panel { Bounds = new Rectangle(20, 45, 568, 46), BorderStyle = BorderStyle.FixedSingle, BackColor = Color.White };
-                deviceHost.Controls.Add(new Label { Text = "\uEA81", Font = new Font("Segoe MDL2 Assets", 16f), BackColor = Color.White, Bounds = new Rectangle(12, 11, 30, 24) });
-                deviceHost.Controls.Add(new Label { Text = "宽带(PPPoE)(R)", BackColor = Color.White, Bounds = new Rectangle(13, 11, 357, 24) });
-                deviceHost.Controls.Add(new Label { Text = "\u22C1", Font = new Font("Segoe MDL2 Assets", 13f), BackColor = Color.White, Bounds = new Rectangle(520, 10, 30, 24) });
-                area.Controls.Add(deviceHost);
-                area.Controls.Add(new Label { Text = "电话簿电话号码(输入电话号码)", Location = new Point(18, 101), Size = new Size(568, 18) });
-                var phone = new TextBox { Bounds = new Rectangle(20, 120, 569, 29), Text = "", Enabled = false, AccessibleName = "拨打号码(N)" }; area.Controls.Add(phone);
-                var identity = new Panel { Bounds = new Rectangle(20, 193, 567, 32), BorderStyle = BorderStyle.FixedSingle, BackColor = Color.White };
-                identity.Controls.Add(new Label { Text = "\uE701", Font = new Font("Segoe MDL2 Assets", 12f), BackColor = Color.White, Bounds = new Rectangle(7, 7, 24, 20) });
-                identity.Controls.Add(new Label { Text = "用户身份验证", BackColor = Color.White, Location = new Point(36, 6), Size = new Size(220, 22), Font = new Font("Segoe MDL2 Assets", 8f) });
-                identity.Controls.Add(new Label { Text = "⌄", Font = new Font("Segoe MDL2 Assets", 11f), BackColor = Color.White, Bounds = new Rectangle(527, 6, 30, 22) });
-                area.Controls.Add(identity);
-                area.Controls.Add(new Label { Text = "用户名(R):　　", Location = new Point(8, 245), Size = new Size(120, 24) });
-                var userName = new TextBox { Bounds = new Rectangle(130, 243, 441, 28), Text = user, AccessibleName = "用户名(R):" }; area.Controls.Add(userName);
-                area.Controls.Add(new Label { Text = "密码(P):　　　", Location = new Point(8, 285), Size = new Size(123, 24) });
-                // Masking follows the saved dialReveal flag, and the box always starts empty.
-                var pass = new TextBox { Bounds = new Rectangle(130, 283, 441, 30), UseSystemPasswordChar = !reveal, Text = "", AccessibleName = "密码(P):" }; area.Controls.Add(pass);
-                var revealBox = new CheckBox { Text = "显示字符(S)", Checked = reveal, Bounds = new Rectangle(130, 323, 180, 24), ForeColor = Color.FromArgb(0, 120, 215), AccessibleName = "显示字符(S)" }; ApplyChoiceStyle(revealBox, revealBox.Width); area.Controls.Add(revealBox);
-                var advanced = new LinkLabel { Text = "高级选项(V)", Location = new Point(433, 346), Size = new Size(105, 24), LinkColor = WindowsBlue, ActiveLinkColor = WindowsBlue, VisitedLinkColor = WindowsBlue, Tag = extraOptions, AccessibleName = "高级选项(V)" }; area.Controls.Add(advanced);
-                var save = new CheckBox { Text = "为这些用户保存此用户名和密码(E):", Checked = remembered, Bounds = new Rectangle(20, 374, 300, 23), AccessibleName = "为这些用户保存此用户名和密码(E):" }; ApplyChoiceStyle(save, save.Width); area.Controls.Add(save);
-                var dialButton = DisplayButton(area, "拨号", 394, 379, () => { }); dialButton.AccessibleName = "拨号"; dialButton.Tag = extraOptions ? "nointernet" : "nointernet";
-                if (extraOptions)
-                {
-                    dialButton.Location = new Point(394, 378); dialButton.Width = 100;
-                    TextAt(area, "拨号(D):", 18, 420).Font = new Font(Font.FontFamily, 8f);
-                    DisplayButton(area, "取消", 516, 378, () => show!(3));
-                    area.Visible = false;
-                    var page4 = new Panel { Bounds = area.Bounds, BackColor = Color.White };
-                    AddDialConnectionCard(page4, connection!, false, () => { }, () => show!(5), () => { });
-                    TextAt(page4, "不论连接是否成功，均重拨以保存信息拨号参数", 66, 222).Font = new Font(Font.FontFamily, 8f);
-                    DisplayLink(page4, "配置账户参数并编辑记录(M)", 66, 252);
-                    TextAt(page4, "在这里显示用户输入的参数结果。", 262, 312);
-                    dialog.Controls.Add(page4);
-                }
-                else DisplayButton(area, "取消", 516, 379, () => show!(3));
-            }
-        };
+        show = wizard.show = wizard.bfh;
 
         // The wizard opens on step 0 and blocks until the dialog closes. The using declaration
         // disposes it afterwards.
         show(0);
         dialog.ShowDialog(this);
-        return created;
+        return state.created;
     }
 
     void AddDialConnectionCard(Control parent, string name, bool connected, Action connect, Action edit, Action remove)

@@ -22,7 +22,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             BackColor = Color.White
         };
         // Every change is written at once, without waiting for a confirm button.
-        control.CheckedChanged += delegate { UpdateSetting(UpdateSettings, name, control.Checked ? "开" : "关", true); };
+        control.CheckedChanged += delegate { Set(UpdateSettings, name, control.Checked ? "开" : "关"); };
         page.Controls.Add(control);
         return control;
     }
@@ -53,7 +53,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             TextAt(connections, "←       控制面板   ›   网络和 Internet   ›   网络连接", 15, 17);
             var ethernet = ButtonAt(connections, "以太网", new Rectangle(20, 67, 242, 62), Color.AliceBlue, Color.Black, delegate {});
             // One status action serves both the click and the context menu item.
-            Action status = delegate { Info("以太网 状态", "已连接" + Environment.NewLine + question.Message("IP address") + Environment.NewLine + "网关 " + question.Message("Gateway IP address") + Environment.NewLine + "IPv4 DNS " + question.Message("IPv4 DNS servers")); };
+            Action status = delegate { Info("以太网 状态", "已连接" + Environment.NewLine + ReadQualemexSetting("ip") + Environment.NewLine + "网关 " + ReadQualemexSetting("gateway") + Environment.NewLine + "IPv4 DNS " + ReadQualemexSetting("dns1")); };
             ethernet.Click += delegate { status(); };
             var menu = new ContextMenuStrip();
             menu.Items.Add("状态", null, delegate { status(); });
@@ -64,6 +64,10 @@ internal sealed partial class WindowsTaskWindow : Form {
             ethernet.Disposed += delegate { menu.Dispose(); };
             connections.ShowDialog(this);
         }
+    }
+
+    private void Info(string title, string text) {
+        MessageBox.Show(this, text, title, MessageBoxButtons.OK, MessageBoxIcon.Information);
     }
 
     private void AdapterProperties(Form owner) {
@@ -107,7 +111,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             string[] names = { "IP 地址", "子网掩码", "默认网关", "首选 DNS", "备用 DNS", "首选 WINS", "备用 WINS" };
             // boxes stays all null in the IPv6 branch. The OK handler reads it only when ipv4 is
             // true.
-            var boxes = new TextBoxBase[names.Length];
+            var boxes = new IPv4AddressBox[names.Length];
             // validation and prefix are created for both versions but shown only for IPv6. For
             // IPv4 the OK handler writes back the value that was loaded here.
             var validation = new CheckBox { Text = "退出时验证设置", AccessibleName = "退出时验证设置", Bounds = new Rectangle(20, 294, 300, 32), Checked = Setting("adapter", "退出时验证设置", "否") == "是" };
@@ -129,7 +133,7 @@ internal sealed partial class WindowsTaskWindow : Form {
                 }
                 // Custom configuration is preselected when any saved address is non-empty, which
                 // restores the choice made before the last OK.
-                custom.Checked = boxes.Any(delegate(TextBoxBase b) { return b.Text.Length > 0; });
+                custom.Checked = boxes.Any(delegate(IPv4AddressBox b) { return b.Text.Length > 0; });
                 foreach (var box in boxes) box.Enabled = custom.Checked;
                 custom.CheckedChanged += delegate { foreach (var box in boxes) box.Enabled = custom.Checked; };
                 // In the endaddress environment the boxes follow manual. Elsewhere any change to
@@ -155,15 +159,15 @@ internal sealed partial class WindowsTaskWindow : Form {
                 ip.Tag = "IPv6 地址";
             }
             AddDialogButtons(f, "确定", delegate {
-                UpdateSetting("adapter", "退出时验证设置", validation.Checked ? "是" : "否");
+                Set("adapter", "退出时验证设置", validation.Checked ? "是" : "否");
                 // The boxes keep their text only when manual or custom is checked. Otherwise every
                 // key is blanked, so on the next open no box has text and 用户配置 starts unchecked.
-                if (ipv4 && names.Length > 0) foreach (var box in boxes) UpdateSetting("adapter", box.AccessibleName, manual.Checked || (custom != null && custom.Checked) ? box.Text : "", false);
+                if (ipv4 && names.Length > 0) foreach (var box in boxes) Set("adapter", box.AccessibleName, manual.Checked || (custom != null && custom.Checked) ? box.Text : "");
                 var ip = general.Controls.OfType<TextBox>().FirstOrDefault(delegate(TextBox candidate) { return Equals(candidate.Tag, "IPv6 地址"); });
                 // For IPv4 the prefix box is never shown, so this keeps the loaded prefix when
                 // manual is checked and blanks it otherwise.
-                UpdateSetting("adapter", "子网前缀长度", manual.Checked ? prefix.Text : "");
-                if (ip != null) UpdateSetting("adapter", "IPv6 地址", manual.Checked ? ip.Text : "");
+                Set("adapter", "子网前缀长度", manual.Checked ? prefix.Text : "");
+                if (ip != null) Set("adapter", "IPv6 地址", manual.Checked ? ip.Text : "");
                 f.Close();
             }, "取消");
             f.ShowDialog(owner);
@@ -182,220 +186,29 @@ internal sealed partial class WindowsTaskWindow : Form {
         view.Controls.Add(body);
         view.Controls.Add(nav);
         var rail = new Panel { Dock = DockStyle.Top, Height = 103, BackColor = Color.White };
-        Action returnToOverview = delegate { ShowQualemexNetwork(view, imported); };
-        AddQualemexSettingsBack(nav, "返回设置", returnToOverview);
-        QualemexLauncherRow(nav, "主页", null, "\uE80F", new Rectangle(0, 49, 318, 47), nav.BackColor, Color.Black, returnToOverview);
+        var g = new gr { biu = this, view = view, imported = imported, nav = nav, body = body, rail = rail, rows = new List<Button>() };
+        AddQualemexSettingsBack(nav, "返回设置", g.biy);
+        QualemexLauncherRow(nav, "主页", null, "\uE80F", new Rectangle(0, 49, 318, 47), nav.BackColor, Color.Black, g.biy);
         AddQualemexLauncherSearch(nav, new Rectangle(11, 104, 291, 32), new string[0], new Action<string>(delegate { }));
         TextAt(nav, "网络和 Internet", 11, 159).Font = new Font(Font, FontStyle.Bold);
-        AddQualemexSettingsBack(rail, "返回", delegate { ShowQualemexNetwork(view, imported); });
-        var home = ButtonAt(rail, "\uE80F", new Rectangle(8, 48, 32, 32), Color.White, Color.Black, returnToOverview);
+        AddQualemexSettingsBack(rail, "返回", g.biz);
+        var home = ButtonAt(rail, "\uE80F", new Rectangle(8, 48, 32, 32), Color.White, Color.Black, g.biy);
         home.Font = new Font("Segoe MDL2 Assets", 16);
         home.Padding = Padding.Empty;
         home.AccessibleName = "主页";
         Heading(rail, "网络", 54, 47);
-        var subpageTitle = rail.Controls.OfType<Label>().Last();
-        var networkPages = QualemexSettings.Pages("qualemex-network");
-        var ip = QualemexSettings.Pages("qualemex-ethernet").Single(page => page.title == "编辑 IP 设置");
-        // The page delegates are declared null first so their bodies can refer to one another, for
-        // example dial refers to itself and open calls vpnOverview.
-        Action<QualemexSettingPage> open = null;
-        Action profile = null;
-        Action overview = null;
-        Action status = null;
-        Action profileBack = null;
-        Action vpnOverview = null;
-        Action proxy = null;
-        Action dataUsage = null;
-        Action usageDetails = null;
-        Action dial = null;
-        bool dialConnected = false;
-        var rows = new List<Button>();
-        string selected = null;
-        Action<string> select = null;
-        Action<bool> reset = null;
-        // select only changes the row highlight. It returns early for the page already selected
-        // and otherwise clears every row before highlighting the one whose AccessibleName or Text
-        // matches. The selected value is also read by the row Paint handlers.
-        select = delegate(string page) {
-            if (selected == page) return;
-            reset(true);
-            var row = rows.OfType<Button>().FirstOrDefault(candidate => candidate.AccessibleName == page || candidate.Text == page);
-            if (row != null) {
-                row.BackColor = WindowsBlue;
-                row.ForeColor = Color.White;
-            }
-            selected = page;
-        };
-        // reset(false) also restores regular fonts. select always passes true, so fonts are kept.
-        reset = delegate(bool highlight) {
-            foreach (var row in rows) {
-                row.BackColor = nav.BackColor;
-                row.ForeColor = Color.Black;
-                if (!highlight) row.Font = new Font(Font, FontStyle.Regular);
-            }
-        };
-        // Records the finish time once, when the view is disposed, and only if the question was
-        // started, has not passed and has no finish time yet.
-        view.Disposed += delegate {
-            if (!question.passed && question.startChecked && question.finishActual == null)
-                question.finishActual = DateTime.Now;
-        };
-        status = delegate {
-            select("状态");
-            var content = body;
-            Heading(content, "状态", 24, 38);
-            var changeSettings = Link(content, "更改网络设置", content.Width - 279, 37, null);
-            changeSettings.Enabled = false;
-            AccessibleText(changeSettings, "链接", "更改网络设置");
-            SettingDivider(content, 0, 80, 401, SystemColors.ControlLightLight);
-            TextAt(content, "网络状态", 0, 116).Font = new Font(Font.FontFamily, 15);
-            TextAt(content, "已连接", 0, 153).Font = new Font(Font.FontFamily, 20);
-            TextAt(content, "网络", 0, 219).Font = new Font(Font.FontFamily, 15);
-            TextAt(content, Read("Network profile"), 0, 256).Font = new Font(Font.FontFamily, 20);
-            Link(content, "更改连接属性", 0, 318, null);
-            LinkLabel activeLink;
-            LinkLabel dataLink;
-            // Outside qualemex-ethernet the page shows cellular placeholders with disabled links.
-            // Only the Ethernet branch reads the SSID and link speed and makes the data usage link
-            // open a page.
-            if (question.environment != "qualemex-ethernet") {
-                TextAt(content, "小区带宽", 0, 415).Font = new Font(Font.FontFamily, 15);
-                TextAt(content, "将在激活设备后显示", 0, 452).Font = new Font(Font.FontFamily, 14);
-                activeLink = Link(content, "启用", 0, 500, null);
-                activeLink.Enabled = false;
-                dataLink = Link(content, "数据使用量", 0, 540, null);
-                dataLink.Enabled = false;
-            } else {
-                TextAt(content, "以太网", 0, 415).Font = new Font(Font.FontFamily, 15);
-                Link(content, Read("Network name (SSID)"), 0, 452, null);
-                TextAt(content, "传输速率 (接收/传输)", 0, 311).Font = new Font(Font.FontFamily, 15);
-                TextAt(content, Read("Link speed (Receive link/Transmit link)"), 0, 348).Font = new Font(Font.FontFamily, 20);
-                activeLink = Link(content, question.eth01Question ? "禁用" : "启用", 0, 500, null);
-                dataLink = Link(content, "数据使用量", 0, 540, delegate { select("数据使用量"); DataUsagePage(nav, content, true); });
-            }
-            SetFontSize(content, 14);
-        };
-        overview = delegate {
-            select("以太网");
-            Heading(body, "以太网", 24, 38);
-            TextAt(body, "网络连接", 0, 151);
-            SettingDivider(body, 0, 329, 401, SystemColors.ControlLightLight);
-            TextAt(body, "状态", 0, 404);
-            TextAt(body, "已启用", 145, 403);
-            Link(body, "禁用", 290, 401, null);
-            TextAt(body, "吞吐量", 0, 477);
-            SettingButton(body, "属性", 0, 508, null);
-            Link(body, "查看状态", 96, 508, null);
-            SetFontSize(body, 14);
-        };
-        profileBack = overview;
-        profile = delegate {
-            select(question.environment == "qualemex-ethernet" ? "编辑 IP 设置" : "Windows 10 网卡属性");
-            // The alternate IP view is shown for the fourth Ethernet question, or outside
-            // qualemex-ethernet when the adapter setting 备用设置 is "是".
-            PlaceNetworkPanel(body, new QualemexEthernetPropertiesPanel { AltIp = question.eth04Question || (question.environment != "qualemex-ethernet" && Setting("adapter", "备用设置", "否") == "是") }, rail);
-            rail.BringToFront();
-            nav.Visible = false;
-        };
-        vpnOverview = delegate {
-            select("VPN");
-            // The three editor routes depend on the environment. "vpn" uses vpn pages 0, 4 and 3;
-            // any other environment uses vpnadd[0], vpnedit[0] and vpnedit[1]. Each route returns
-            // to this overview.
-            AddVpnOverview(body, delegate { OpenVpnEditor(body, question.environment == "vpn" ? networkPages["vpn"][0] : networkPages["vpnadd"][0], vpnOverview); }, delegate { OpenVpnEditor(body, question.environment == "vpn" ? networkPages["vpn"][4] : networkPages["vpnedit"][0], vpnOverview); }, delegate { OpenVpnEditor(body, question.environment == "vpn" ? networkPages["vpn"][3] : networkPages["vpnedit"][1], vpnOverview); }, vpnOverview);
-        };
-        open = delegate(QualemexSettingPage page) {
-            select(page.title);
-            nav.Visible = false;
-            if (subpageTitle != null) subpageTitle.Text = page.title;
-            Panel providers = null;
-            // The order of these tests matters. dialman, dialstatus and dialauto must be matched
-            // before the general "dial" prefix, or they would get the plain back link.
-            if (page.id == "appvpn") providers = ProviderChooser(body, page);
-            else if (page.id.StartsWith("vpn") || page.id == "lanip") AddQualemexSettingsBack(body, page.id == "vpn" ? "返回网络" : "返回 VPN", delegate { if (page.id == "vpn") vpnOverview(); else OpenVpnEditor(body, networkPages["vpnedit"][0], vpnOverview); });
-            else if (page.id == "dialman") AddQualemexSettingsBack(body, "返回拨号", delegate { if (dial != null) dial(); });
-            else if (page.id == "dialstatus") AddQualemexSettingsBack(body, "返回拨号", delegate { if (dial != null) dial(); });
-            else if (page.id == "dialauto") AddQualemexSettingsBack(body, "拨号和虚拟专用网络设置", delegate { var manage = networkPages["dialman"]; OpenVpnPage(body, manage[0], manage, delegate { open(manage[0]); }, ReadQualemexSetting); });
-            else if (page.id.StartsWith("dial")) AddQualemexSettingsBack(body, "返回拨号", delegate { if (dial != null) dial(); });
-            else AddQualemexSettingsBack(body, "返回网络和 Internet", delegate { vpnOverview(); });
-            // Only dialstatus uses the dial-up panel. Every other page uses the base panel.
-            QualemexSettingPanel panel = page.id == "dialstatus" ? new QualemexDialUpPanel() : new QualemexSettingPanel();
-            panel.Dock = DockStyle.Fill;
-            panel.Cards = new[] { page };
-            panel.Setting = ReadQualemexSetting;
-            panel.Save = SaveQualemexSetting;
-            // The panel starts on the first field's key, or on the page title when the page has no
-            // fields.
-            panel.Selected = page.fields.Length == 0 ? page.title : page.fields[0].key;
-            panel.ButtonFont = new Font("Microsoft YaHei UI", 10);
-            panel.HeadingSize = 22f;
-            panel.ActionOwner = this;
-            panel.ActionSource = question.networkStudy ? "network-study" : page.endpoint;
-            panel.DropDownButton = question.environment == "dialup" || question.environment == "vpn";
-            if (question.environment == "dialup") panel.DialTones = QualemexSettings.DialTones();
-            if (question.environment == "busy") panel.BusyCell = true;
-            if (question.environment == "dialup") panel.DialNetwork = true;
-            if (question.environment == "endaddress") panel.Instant = true;
-            if (question.environment == "vpn" && page.id != "dial") panel.HideFieldTitle = true;
-            if (page.id.StartsWith("vpn") && page.id != "dial") panel.PreviewField = false;
-            if (page.id == "appvpn") {
-                if (providers != null) {
-                    panel.ChoiceParent = body;
-                    // When the provider is chosen, the chooser panel is removed from body and
-                    // disposed.
-                    panel.ProviderHidden = delegate { body.Controls.Remove(providers); providers.Dispose(); };
-                }
-            }
-            PlaceNetworkPanel(body, panel, rail);
-            // Runs only in the endaddress environment and not for the eighth question. The fifth,
-            // sixth and seventh questions get the marker string instead of "24".
-            if (question.environment == "endaddress" && !question.eighthQuestion) SetSubnetDefault(panel.Controls, question.environment == "endaddress" && (question.fifthQuestion || question.sixthQuestion || question.seventhQuestion) ? "░" : "24");
-        };
-        dataUsage = delegate { DataUsagePage(nav, body); };
-        usageDetails = delegate { UsageDetailsPage(nav, body); };
-        proxy = delegate { ProxyPage(body); };
-        dial = delegate {
-            select("拨号");
-            nav.Visible = false;
-            Heading(body, "拨号", 24, 38);
-            var grid = new TableLayoutPanel { Bounds = new Rectangle(0, 77, 424, 340), ColumnCount = 4, RowCount = 3, Margin = Padding.Empty };
-            // Four absolute columns of 106 px make 424 px, which matches the grid width.
-            for (int column = 0; column < 4; column++) grid.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 106));
-            var configuration = DialUpOptions.Instance.Configuration;
-            // Takes configuration slots 0, 1 and 3, drops empty names, and groups them by KeyFor,
-            // shortening the key 中国移动 to 移动. ToLookup keeps duplicate names under the same key.
-            var names = new[] { configuration[0], configuration[1], configuration[3] }.Where(name => !string.IsNullOrEmpty(name)).ToLookup(name => DialUpOptions.Instance.KeyFor(name) == "中国移动" ? "移动" : DialUpOptions.Instance.KeyFor(name));
-            var cell = new QualemexCellularPanel(names);
-            cell.ConnectionState = DialUpOptions.Instance.State;
-            cell.Select += delegate { DialUpOptions.Instance.SaveCellular(cell.ConnectionState, cell.Provider, cell.Country, cell.City); };
-            cell.ToggleConnection = delegate(DialUpConnectionState state) {
-                // An Error state is returned to the panel but never saved, so the stored state
-                // keeps the last non-error value.
-                if (state != DialUpConnectionState.Error) DialUpOptions.Instance.SaveCellular(state, cell.Provider, cell.Country, cell.City);
-                return state;
-            };
-            cell.Financial = DialUpOptions.Instance.Financial;
-            cell.FinancialChanged = value => DialUpOptions.Instance.Financial = value;
-            cell.Panels = new[] { "state", "financial" };
-            body.Controls.Add(cell);
-            dialConnected = question.environment == "dialup";
-            // Link adds the label to body, and adding it to grid moves it, since a control has
-            // only one parent. The grid layout then places it and the given coordinates no longer
-            // apply.
-            grid.Controls.Add(Link(body, "拨号和 VPN 设置", 424, 23, delegate { OpenVpnEditor(body, networkPages["dialman"][0], dial); }));
-            grid.Controls.Add(Link(body, "更改适配器选项", 424, 48, delegate { PlaceNetworkPanel(body, new QualemexVerificationPanel { LabelText = "相关设置" }, rail); rail.BringToFront(); nav.Visible = false; }));
-            // Controls[0] and [1] are the two links in the order they were added. Each spans two
-            // columns, or 212 px.
-            grid.SetColumnSpan(grid.Controls[0], 2); grid.SetColumnSpan(grid.Controls[1], 2);
-            body.Controls.Add(grid);
-            if (question.environment == "dialup") AddEthernetRelated(body, false, 0);
-        };
+        g.subpageTitle = rail.Controls.OfType<Label>().Last();
+        g.networkPages = QualemexSettings.Pages("qualemex-network");
+        g.ip = QualemexSettings.Pages("qualemex-ethernet").Single(page => page.title == "编辑 IP 设置");
+        g.open = g.OpenPage; g.profile = g.ShowProfile; g.overview = g.profileBack = g.bje; g.status = g.bjd; g.vpnOverview = g.ShowVpn;
+        g.dataUsage = g.ShowDataUsage; g.usageDetails = g.ShowUsageDetailsPage; g.dial = g.ShowDial; g.select = g.bja; g.reset = g.bjb;
+        nav.Disposed += g.bjc;
         string[] titles = { "状态", "以太网", "拨号", "VPN", "数据使用量", "代理" };
         string[] icons = { "\uE968", "\uE839", "\uE717", "\uE705", "\uE916", "\uE774" };
         // The array copies the delegate values as they are now, so it has to be built after every
         // page delegate above is assigned. If it were built earlier it would hold nulls.
-        Action[] actions = { status, overview, dial, vpnOverview, dataUsage, proxy };
-        Action ethernet = delegate { overview(); };
+        Action[] actions = { g.status, g.overview, g.dial, g.vpnOverview, g.dataUsage, g.ShowProxy };
+        Action ethernet = g.ShowOverviewFromProfile;
         for (int index = 0; index < titles.Length; index++) {
             Action action = actions[index];
             if (index == 1) action = ethernet;
@@ -405,16 +218,11 @@ internal sealed partial class WindowsTaskWindow : Form {
             string name = titles[index];
             // Rows are stacked 48 px apart from y 201. For example, 代理 (index 5) sits at y 441.
             var row = QualemexLauncherRow(nav, name, null, icons[index], new Rectangle(0, 201 + index * 48, 318, 48), nav.BackColor, Color.Black, action);
-            row.Paint += delegate(object sender, PaintEventArgs e) {
-                if (selected != name) return;
-                // Draws a 4x24 accent bar in the row's ForeColor, which select sets to white on
-                // the highlighted row.
-                using (var accent = new SolidBrush(((Control)sender).ForeColor)) e.Graphics.FillRectangle(accent, 0, 12, 4, 24);
-            };
-            rows.Add(row);
+            row.Paint += new NavigationMarker { navigation = g, name = name }.Paint;
+            g.rows.Add(row);
         }
         // The first page shown depends on the environment.
-        if (question.environment == "qualemex-ethernet") overview(); else status();
+        if (question.environment == "qualemex-ethernet") g.overview(); else g.status();
     }
 
     private void AddVpnOverview(Panel content, Action add, Action advanced, Action edit, Action refresh) {
@@ -429,10 +237,10 @@ internal sealed partial class WindowsTaskWindow : Form {
                 content.Controls.Add(actions);
                 AddVpnTile(content, existing, false, 60, delegate { actions.Visible = !actions.Visible; });
                 DisplayButton(actions, "编辑连接", 0, 0, edit);
-                // Deleting stores an empty name, which the blank check above treats as no
+                // Deleting blanks every vpn* key once confirmed, which the blank check above treats as no
                 // connection. The overview is rebuilt, or the window closes when there is no
                 // refresh action.
-                DisplayButton(actions, "删除连接", 101, 0, delegate { SaveQualemexSetting("vpnName", ""); if (refresh != null) refresh(); else Close(); });
+                DisplayButton(actions, "删除连接", 101, 0, new VpnRemoval { window = this, refresh = refresh ?? new Action(Close) }.Remove);
             } else AddVpnTile(content, existing, false, 60, advanced);
         }
         // The advanced section moves down by one 60 px tile when a saved connection is shown, to y
@@ -440,9 +248,9 @@ internal sealed partial class WindowsTaskWindow : Form {
         int advancedTop = hasExisting ? 119 + 60 : 119;
         DisplayCaption(content, "高级选项", 18, advancedTop, true);
         DisplayCaption(content, "允许通过按流量计费的网络进行 VPN 连接", 18, advancedTop + 43);
-        DisplayToggle(content, "允许通过按流量计费的网络进行 VPN 连接", "vpnMeter", 18, advancedTop + 66);
+        DisplayToggle(content, "允许通过按流量计费的网络进行 VPN 连接", "vpnMeter", 18, advancedTop + 66, "关");
         DisplayCaption(content, "允许漫游时进行 VPN 连接", 18, advancedTop + 108);
-        DisplayToggle(content, "允许漫游时进行 VPN 连接", "vpnRoam", 18, advancedTop + 131);
+        DisplayToggle(content, "允许漫游时进行 VPN 连接", "vpnRoam", 18, advancedTop + 131, "关");
         AddEthernetRelated(content);
     }
 
@@ -456,14 +264,15 @@ internal sealed partial class WindowsTaskWindow : Form {
         tile.Paint += delegate(object sender, PaintEventArgs e) {
             var button = (Button)sender;
             e.Graphics.DrawString(add ? "+" : "\uE839", symbolFont, new SolidBrush(WindowsBlue), add ? 19 : 20, 15);
-            DrawText(e.Graphics, title, button.Font, new SolidBrush(Color.Black), new Rectangle(add ? 56 : 58, 10, button.Width - 70, 40));
+            e.Graphics.DrawString(title, button.Font, new SolidBrush(Color.Black), new Rectangle(add ? 56 : 58, 10, button.Width - 70, 40));
         };
     }
 
     private void ShowVpnConnectionEditor(Panel body, QualemexSettingPage page, Action close, bool editing = false) {
         var fields = BlueNetworkEditor(body, 651);
+        var editor = new VpnEditor { fields = fields, window = this, close = close, editing = editing };
         // Missing keys read as empty strings, so every field starts with text rather than null.
-        Func<string, string> saved = key => ReadQualemexSetting(key) ?? "";
+        Func<string, string> saved = key => editor.Stored(key) ?? "";
         BlueDialogText(fields, editing ? "编辑 VPN 连接" : "添加 VPN 连接", 0, 8, 18);
         var provider = VpnEditorChoice(fields, page, "vpnProvider", 58);
         if (editing) provider.SelectedIndex = 0;
@@ -502,50 +311,14 @@ internal sealed partial class WindowsTaskWindow : Form {
         fields.Controls.Add(footer);
         // The combo boxes save their display text, so vpnType is saved as the full label. The
         // mapping above also accepts the short forms.
-        AddBlueNetworkEditorButtons(footer, 0, delegate {
-            SaveQualemexSetting("vpnName", name.Text);
-            SaveQualemexSetting("vpnRemember", remember.Checked ? "开" : "关");
-            SaveQualemexSetting("vpnHost", host.Text);
-            SaveQualemexSetting("vpnType", type.Text);
-            SaveQualemexSetting("vpnKey", key.Text);
-            SaveQualemexSetting("vpnLogin", login.Text);
-            SaveQualemexSetting("vpnUser", user.Text);
-            SaveQualemexSetting("vpnPass", password.Text);
-            close();
-        }, close);
+        editor.provider = provider; editor.name = name; editor.host = host; editor.typeRow = typeRow; editor.type = type; editor.keyRow = keyRow; editor.key = key;
+        editor.loginRow = loginRow; editor.login = login; editor.account = account; editor.user = user; editor.password = password; editor.remember = remember; editor.footer = footer;
+        AddBlueNetworkEditorButtons(footer, 0, editor.Save, close);
         EventHandler update = delegate {
             // The pre-shared key is editable only for types whose label contains 预共享.
             key.Enabled = type.SelectedIndex >= 0 && type.Text.Contains("预共享");
             account.Visible = login.SelectedIndex >= 0 && login.Text == "用户名和密码";
-            if (question.environment == "vpn") {
-                var network = body.Controls.OfType<VpnNetworkPanel>().FirstOrDefault();
-                var settings = network == null ? null : network.Controls.OfType<VpnConnectionPanel>().FirstOrDefault();
-                VpnCheckpoint found = null;
-                // When several checkpoints share the host, the last one in the history wins.
-                foreach (VpnCheckpoint checkpoint in QualemexSettings.VpnHistory) if (checkpoint.Host == host.Text) found = checkpoint;
-                if (found == null) found = new VpnCheckpoint { Provider = provider.Text, Filled = true };
-                found.Host = host.Text;
-                found.Name = name.Text;
-                // Filled is recomputed here and replaces the initial true.
-                found.Filled = name.Text.Length > 0 || host.Text.Length > 0;
-                found.Type = type.Text == "点对点隧道协议(PPTP)" ? "PPTP" : type.Text == "安全套接字隧道协议(SSTP)" ? "SSTP" : type.Text == "使用证书的 L2TP/IPsec" ? "L2TP/IPsec 与证书" : "自动";
-                var keyField = keyRow.Controls.OfType<TextBox>().FirstOrDefault();
-                found.Shared = keyField == null ? "" : keyField.Text;
-                found.Login = login.Text;
-                found.Authentication = account.Visible ? 1 : 0;
-                found.User = user.Text;
-                found.Password = password.Text;
-                found.Remember = remember.Checked;
-                if (settings != null) {
-                    settings.Provider = provider.Text;
-                    settings.Configuration.UpToDate = true;
-                    settings.Name.Text = name.Text;
-                    settings.Gateway.Text = host.Text;
-                    settings.Shared.Text = found.Shared;
-                    settings.Username.Text = user.Text;
-                    settings.Password.Text = password.Text;
-                }
-            }
+            editor.ArrangeFields(fields, EventArgs.Empty);
         };
         provider.SelectedIndexChanged += update;
         type.SelectedIndexChanged += update;
@@ -567,13 +340,6 @@ internal sealed partial class WindowsTaskWindow : Form {
             RepaintClosedSelection = true
         };
         choice.Items.AddRange(field.options);
-        // Acts only when the choice sits inside a VpnConnectionPanel. An app VPN provider sets the
-        // preview to its first word, or to empty for the built-in Windows provider.
-        choice.SelectedIndexChanged += delegate {
-            var vpn = parent.Parent as VpnConnectionPanel;
-            if (vpn != null && key == "vpnProvider") ChangeVpnProvider(vpn, choice.Text);
-            else if (vpn != null && key == "appVpnProvider") vpn.Preview.Text = choice.Text == "Windows (内置)" ? "" : choice.Text.Split(' ')[0];
-        };
         parent.Controls.Add(choice);
         return choice;
     }

@@ -89,7 +89,7 @@ sealed partial class WindowsTaskWindow
     {
         Icon languageIcon = Icon;
         string languageTitle = Text;
-        ShowDeviceSettings(view, "输入", () => HandleDeviceFeature(view, "输入", "键盘", title => ShowDeviceSettings(view, title), back, () => OpenSettingsCategory(view, "语言"), languageIcon, languageTitle), "返回语言");
+        ShowDeviceSettings(view, "输入", () => { Icon = languageIcon; Text = languageTitle; back(); }, "返回语言");
     }
     private void ShowQualemexLanguagePage(Panel page, Action options, Action region, Action typing)
     {
@@ -178,8 +178,8 @@ sealed partial class WindowsTaskWindow
     private void ShowQualemexRegionFormats(Panel view, QualemexSettingPage formats)
     {
         // Going back rebuilds the region page through BeginInvoke, so it runs after the current
-        // handler returns. Single throws unless exactly one page has the parent title.
-        QualemexScrollPanel content = PersonalizationSubpage(view, formats.title, "返回区域", () => view.BeginInvoke((Action)(() => ShowQualemexRegionPage(view, SettingDefinitions().Single(page => page.title == formats.parent), formats, () => ShowQualemexRegionFormats(view, formats)))), () => ShowStandalone(view, "时间和语言", "区域"));
+        // handler returns.
+        QualemexScrollPanel content = PersonalizationSubpage(view, formats.title, "返回区域", () => view.BeginInvoke((Action)(() => ShowQualemexSettings(view, "区域", 0))), () => ShowQualemexSettingsLauncher(view, true));
         string locale = SelectedRegionFormat();
         int y = 18;
         foreach (QualemexSettingField field in formats.fields)
@@ -386,6 +386,15 @@ sealed partial class WindowsTaskWindow
         parent.Controls.Add(picker);
         return picker;
     }
+    /// <summary>
+    /// The inverse of QualemexTimeZoneCaption: a graded zone's caption gives its stored key, any
+    /// other caption is stored as it is.
+    /// </summary>
+    private static string QualemexTimeZoneValue(string caption)
+    {
+        foreach (KeyValuePair<string, int> zone in QualemexGradedTimeZones) if (QualemexTimeZones[zone.Value] == caption) return zone.Key;
+        return caption;
+    }
     private string SecurityEnvironment
     {
         get { return question.environment == "security" ? "security" : QualemexSecurityEnvironment; }
@@ -411,7 +420,7 @@ sealed partial class WindowsTaskWindow
         {
             string symbol = symbols[i++];
             LinkLabel tab = new LinkLabel { Text = section, AccessibleName = section + "导航", AutoSize = false, Width = 324, Height = 48, Margin = Padding.Empty, TextAlign = ContentAlignment.MiddleLeft, LinkColor = Color.FromArgb(35, 35, 35), LinkBehavior = LinkBehavior.HoverUnderline, Padding = new Padding(34, 0, 0, 0) };
-            tab.Paint += (_, e) => ManualShieldedTabPaint(tab, symbol, new Point(275, 11), null, e.Graphics);
+            tab.Paint += new SecurityTabState { tab = tab, symbol = symbol, referenceSymbol = -1 }.OnTabPaint;
             tab.LinkClicked += (_, __) => OpenQualemexSecurityPage(content, section);
             navigation.Controls.Add(tab);
         }
@@ -457,7 +466,7 @@ sealed partial class WindowsTaskWindow
         else
         {
             SelectQualemexSecuritySection(name);
-            SecuritySubpage(content, name, () => ShowQualemexSecurity(Parent as Panel), null);
+            SecuritySubpage(content, name, new OverviewBackState { owner = this, content = content }.ShowOverview, null);
             ShowQualemexProtectionSidePage(content, name);
         }
     }
@@ -480,7 +489,7 @@ sealed partial class WindowsTaskWindow
         ResetQualemexSecurityPage(view);
         view.BackColor = Color.FromArgb(250, 250, 250);
         securityBack.Enabled = true;
-        securityReturn = () => ShowQualemexSecurity(Parent as Panel);
+        securityReturn = new UpdateLauncherState { owner = this, view = view }.ShowUpdateLauncher;
         Heading(view, "安全性概览", 20, 20);
         SecurityText(view, "了解设备当前的安全性和运行情况并采取必要操作。", 20, 78);
         ShowQualemexSecurityCards(view);

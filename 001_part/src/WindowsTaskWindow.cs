@@ -72,7 +72,23 @@ internal sealed partial class WindowsTaskWindow : Form
     private readonly string page;
     private readonly string group;
     private readonly Dictionary<string, string> practiceSettings;
-    private static readonly Dictionary<string, string[][]> Pages;
+    private static readonly Dictionary<string, string[][]> Pages = new Dictionary<string, string[][]> {
+        { "系统", new string[0][] }, { "设备", new string[0][] }, { "个性化", new string[0][] },
+        { "时间和语言", new[] {
+            new[] { "日期和时间", "时区", "(UTC+08:00) 北京，重庆，香港特别行政区，乌鲁木齐", "(UTC+09:00) 大阪，札幌，东京", "(UTC) 协调世界时", "(UTC-05:00) 东部时间(美国和加拿大)" },
+            new[] { "区域", "国家或地区", "中国", "日本", "美国", "新加坡" },
+            new[] { "语言", "Windows 显示语言", "中文(中华人民共和国)", "English (United States)" },
+            new[] { "语音", "语音", "Microsoft Huihui", "Microsoft Yaoyao", "Microsoft Kangkang" } } },
+        { "更新和安全", new[] {
+            new[] { "Windows 更新", "暂停更新", "不暂停", "暂停 7 天", "暂停 35 天" },
+            new[] { "传递优化", "允许从其他电脑下载", "关", "我本地网络上的电脑", "我本地网络上的电脑和 Internet 上的电脑" },
+            new[] { "Windows 安全中心", "Windows 安全中心" },
+            new[] { "备份", "自动备份我的文件", "关", "开" },
+            new[] { "疑难解答", "建议的疑难解答", "在运行疑难解答之前询问我", "自动运行疑难解答，然后通知我", "不运行任何疑难解答" },
+            new[] { "恢复", "重置此电脑", "保留我的文件", "删除所有内容" },
+            new[] { "查找我的设备", "查找我的设备", "关", "开" },
+            new[] { "开发者选项", "使用开发人员功能", "Microsoft Store 应用", "旁加载应用", "开发人员模式" } } }
+    };
     private static readonly string[] AccentNames = {"紫色", "粉红色", "橙色", "青色", "红色", "琥珀色", "橄榄绿", "石板灰", "天蓝色", "蓝绿色", "绿色", "浅绿色"};
     /// <summary>
     /// AccentValues pairs by index with AccentNames, 12 entries each.
@@ -108,22 +124,40 @@ internal sealed partial class WindowsTaskWindow : Form
             return null;
         }
     });
-    private static readonly string[] PrinterPortCaptions;
-    private static readonly Dictionary<string, string[]> PrinterModels;
-    private static readonly Dictionary<string, string> LegacyVpnLabels;
+    private static readonly string[] PrinterPortCaptions = { "LPT1: (打印机端口)", "LPT2: (打印机端口)", "LPT3: (打印机端口)", "COM1: (串行端口)", "COM2: (串行端口)", "COM3: (串行端口)", "COM4: (串行端口)", "FILE: (打印到文件)", "PORTPROMPT: (本地端口)" };
+    private static readonly Dictionary<string, string[]> PrinterModels = new Dictionary<string, string[]> {
+        { "Generic", new[] { "Generic / Text Only", "Generic IBM Graphics 9pin", "Generic IBM Graphics 9pin wide", "MS Publisher Color Printer", "MS Publisher Imagesetter" } },
+        { "Microsoft", new[] { "Microsoft IPP Class Driver", "Microsoft MS-XPS Class Driver 2", "Microsoft OpenXPS Class Driver", "Microsoft PCL6 Class Driver", "Microsoft Print To PDF", "Microsoft PS Class Driver", "Microsoft XPS Document Writer v4" } },
+        { "ThinPrint", new[] { "TP Output Gateway", "TP Output Gateway PS" } },
+        { "Canon", new[] { "Canon Generic Plus PCL6", "Canon Generic Plus PS3", "Canon Generic Plus UFR II" } }
+    };
+    private static readonly Dictionary<string, string> LegacyVpnLabels = new Dictionary<string, string> {
+        { "vpnProvider", "VPN 提供商" }, { "vpnName", "连接名称" }, { "vpnHost", "服务器名称或地址" }, { "vpnType", "VPN 类型" }, { "vpnKey", "预共享秘钥" },
+        { "vpnLogin", "登录信息的类型" }, { "vpnUser", "用户名" }, { "vpnPass", "密码" }, { "vpnRemember", "记住我的登录信息" },
+        { "vpnMeter", "允许通过按流量计费的网络进行 VPN 连接" }, { "vpnRoam", "允许漫游时进行 VPN 连接" }
+    };
     /// <summary>
     /// BackgroundPresets and BackgroundArtwork are parallel arrays: entry i of one pairs with entry
     /// i of the other. Both must keep the same length and order.
     /// </summary>
     private static readonly string[] BackgroundPresets = {"knight.png","hulk.png","formula1.png","truck.png","forest.png","earth.jpg","titan.png","earth-ie.png","qualemex.jpg","default.jpg"};
     private static readonly string[] BackgroundArtwork = {"Crimson Knight.jpg","Hulk.jpg","Formula 1 Car.jpg","Truck.jpg","Tree.jpg","Earth.jpg","Titan.jpg","Earth.jpg","Welcome to \"The Windows 10 Simulated Operation Environment\".png","Windows 10 Simulated Operation Environment.png"};
-    private static readonly string[] BackgroundColorNames;
-    private static readonly int[] BackgroundColorValues;
-    private static readonly string[] QualemexTimeZones;
+    private static readonly string[] BackgroundColorNames = {"橙色", "红色", "砖红色", "玫红色", "洋红色", "紫红色", "紫色", "薰衣草紫", "绿色", "深绿色", "青绿色", "钢蓝色", "蓝色", "靛蓝色", "淡紫色", "紫罗兰色", "蓝绿色", "墨绿色", "橄榄灰", "卡其色", "深灰色", "石板灰", "铁灰色", "藏蓝色"};
+    private static readonly int[] BackgroundColorValues = {0xFF8C00, 0xE81123, 0xD13438, 0xC30052, 0xBF0077, 0x9A0089, 0x881798, 0x744DA9, 0x10893E, 0x107C10, 0x018574, 0x2D7D9A, 0x0063B1, 0x6B69D6, 0x8E8CD8, 0x8764B8, 0x038387, 0x486860, 0x525E54, 0x7E735F, 0x4C4A48, 0x515C6B, 0x4A5459, 0x1F3B66};
+    private static readonly string[] QualemexTimeZones = {
+        "(UTC-08:00) 太平洋时间(美国和加拿大)", "(UTC-05:00) 东部时间(美国和加拿大)", "(UTC) 协调世界时", "(UTC+00:00) 都柏林，爱丁堡，里斯本，伦敦",
+        "(UTC+01:00) 阿姆斯特丹，柏林，伯尔尼，罗马，斯德哥尔摩，维也纳", "(UTC+03:00) 莫斯科，圣彼得堡", "(UTC+05:30) 钦奈，加尔各答，孟买，新德里", "(UTC+07:00) 曼谷，河内，雅加达",
+        "(UTC+08:00) 北京，重庆，香港特别行政区，乌鲁木齐", "(UTC+08:00) 台北", "(UTC+08:00) 吉隆坡，新加坡", "(UTC+09:00) 大阪，札幌，东京",
+        "(UTC+09:00) 首尔", "(UTC+10:00) 堪培拉，墨尔本，悉尼", "(UTC+12:00) 奥克兰，惠灵顿"
+    };
     private static readonly string[] ThemeNames = {"Windows 10", "Windows 10 灰", "世界", "大地", "鲜花", "光之美", "海湾", "日落大道", "东方", "万威系统"};
-    private static readonly string[] DesktopIconNames;
-    private static readonly string[] DesktopIconGlyphs;
-    private static readonly Dictionary<string, int> QualemexGradedTimeZones;
+    private static readonly string[] DesktopIconNames = {"此电脑", "用户的文件", "网络", "回收站(满)", "回收站(空)"};
+    private static readonly string[] DesktopIconGlyphs = {"\uE977", "\uE8B7", "\uE968", "\uE74D", "\uE894", "\uE80F", "\uE774", "\uE753"};
+    private static readonly Dictionary<string, int> QualemexGradedTimeZones = new Dictionary<string, int> {
+        { "Pacific Standard Time", 0 }, { "Eastern Standard Time", 1 }, { "UTC", 2 }, { "GMT Standard Time", 3 }, { "W. Europe Standard Time", 4 },
+        { "Russian Standard Time", 5 }, { "India Standard Time", 6 }, { "SE Asia Standard Time", 7 }, { "China Standard Time", 8 }, { "Taipei Standard Time", 9 },
+        { "Singapore Standard Time", 10 }, { "Tokyo Standard Time", 11 }, { "Korea Standard Time", 12 }, { "AUS Eastern Standard Time", 13 }, { "New Zealand Standard Time", 14 }
+    };
     private static readonly string[] FirewallProfiles = {"域网络", "专用网络", "公用网络"};
     private static readonly string[] ProtectionSwitches = {"实时保护", "基于云的提供商保护", "自动提交样本"};
     private Button securityBack;
@@ -132,7 +166,14 @@ internal sealed partial class WindowsTaskWindow : Form
     private string securitySection;
     private Action securityReturn;
     [DllImport("uxtheme.dll", EntryPoint = "SetWindowTheme", CharSet = CharSet.Unicode)]
-    private static extern int SetWindowTheme(IntPtr window, string application, string classes);
+    private static extern int SetWindowThemeNative(IntPtr window, string application, string classes);
+
+    private static int SetWindowTheme(IntPtr window, string application, string classes) {
+        // uxtheme is missing outside Windows (Mono), where the control keeps its own look.
+        try { return SetWindowThemeNative(window, application, classes); }
+        catch (DllNotFoundException) { return 0; }
+        catch (EntryPointNotFoundException) { return 0; }
+    }
 
     private static Bitmap LoadQualemexSettingsSymbols() {
         using (Stream stream = typeof(WindowsTaskWindow).Assembly.GetManifestResourceStream("QualemexSettingsSymbols.png")) {
@@ -212,7 +253,7 @@ internal sealed partial class WindowsTaskWindow : Form
             int symbol = 65 + index;
             // The tiles form four columns 251 px apart, with rows 98 px apart starting at 207.
             // Index 13 lands at column 1, row 3, which is (251, 501).
-            Button tile = ButtonAt(hub, "", new Rectangle(index % 4 * 251, 207 + (index / 4) * 98, 250, 85), Color.White, Color.Black, delegate { ShowQualemexSection(route); });
+            Button tile = ButtonAt(hub, "", new Rectangle(index % 4 * 251, 207 + (index / 4) * 98, 250, 85), Color.White, Color.Black, new g { ann = new d { ani = this, view = view, original = original }, name = name, route = route }.ano);
             tile.AccessibleName = route; tile.FlatAppearance.MouseOverBackColor = Color.White;
             tile.Paint += (sender,e)=>{ e.Graphics.SmoothingMode=SmoothingMode.AntiAlias;
               // When the sprite draws, the text goes to x 92. Otherwise the fallback below uses a
@@ -244,7 +285,7 @@ internal sealed partial class WindowsTaskWindow : Form
             selected[0]=key;
             // Only the current row keeps the #CCCCCC background, including on hover. The other
             // rows go back to the sidebar grey.
-            for(int j=0;j<rows.Length;j++){ bool current=QualemexUpdateSections[j]==key; rows[j].BackColor=current?ColorTranslator.FromHtml("#CCCCCC"):Color.FromArgb(230,230,230); rows[j].FlatAppearance.MouseOverBackColor=current?ColorTranslator.FromHtml("#CCCCCC"):Color.FromArgb(220,220,220);} ShowQualemexUpdateSection(page,key);};
+            for(int j=0;j<rows.Length;j++){ bool current=QualemexUpdateSections[j]==key; rows[j].BackColor=current?ColorTranslator.FromHtml("#CCCCCC"):Color.FromArgb(230,230,230); rows[j].FlatAppearance.MouseOverBackColor=current?ColorTranslator.FromHtml("#CCCCCC"):Color.FromArgb(220,220,220);} new l{sidebar=sidebar,page=page,rows=rows,aom=this,view=view}.aop(key);};
         AddQualemexLauncherSearch(sidebar, new Rectangle(16,103,290,31), QualemexUpdateSections, navigate);
         var heading=new Label{Text="更新和安全", Font=new Font(Font,FontStyle.Bold), AutoSize=true, Location=new Point(15,156)}; sidebar.Controls.Add(heading);
         string[] glyphs={"\uE895","\uE896","\uEA18","\uE74E","\uE90F","\uE777","\uE8D7","\uE707","\uE943","\uE7BE"};
@@ -299,10 +340,9 @@ internal sealed partial class WindowsTaskWindow : Form
     private void AddQualemexInfoLink(Panel panel, string text, int y) {
         var link=new LinkLabel{Text=text,AutoSize=true,Location=new Point(0,y),LinkBehavior=LinkBehavior.HoverUnderline};
         link.LinkClicked += delegate {
-            // "获取帮助" only shows a message. Every other link opens a placeholder page that returns
-            // to the update landing.
+            // "获取帮助" shows the support message, and every other link the simulated-link notice.
             if (text == "获取帮助") MessageBox.Show(this, "万威练习环境不会连接 Microsoft 支持。", DeviceSettingsTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
-            else ShowQualemexPlaceholder(panel, text, ShowQualemexUpdateLanding);
+            else new ab { aox = this, text = text }.aoy(null, null);
         };
         panel.Controls.Add(link);
     }
@@ -310,12 +350,12 @@ internal sealed partial class WindowsTaskWindow : Form
     private void ShowQualemexProtectionLauncher(Panel page, Panel view)
     {
         TextAt(page,"Windows 安全中心是查看和管理设备安全性和运行状态的页面。",20,83);
-        Button open=ButtonAt(page,"打开 Windows 安全中心",new Rectangle(20,110,170,31),ColorTranslator.FromHtml("#CCCCCC"),Color.Black, delegate { ShowQualemexSecurityCenter(page); }); open.Font=new Font(Font.FontFamily,9F); open.Padding=new Padding(4,0,0,0);
+        Button open=ButtonAt(page,"打开 Windows 安全中心",new Rectangle(20,110,170,31),ColorTranslator.FromHtml("#CCCCCC"),Color.Black, new ac { aoz = this, view = view }.apa); open.Font=new Font(Font.FontFamily,9F); open.Padding=new Padding(4,0,0,0);
         var zoneHeading=new Label{Text="保护区域",AutoSize=true,Font=new Font(Font.FontFamily,14F),Location=new Point(20,171)};page.Controls.Add(zoneHeading);
         string[] names={"病毒和威胁防护","帐户保护","防火墙和网络保护","应用和浏览器控制","设备安全性","设备性能和运行状况","家庭选项"};
         string[] details={"建议执行操作。","建议执行操作。","不需要执行操作。","建议执行操作。","不需要执行操作。","设备的运行状况报告。","管理你的家人使用设备的方式。"}; string[] glyphs={"\uEA18","\uE77B","\uE701","\uE737","\uE770","\uE95E","\uE716"};
         // The protection rows use sprite symbols 18 to 24, in the same order as names.
-        for(int i=0;i<names.Length;i++){ string item=names[i];QualemexLauncherRow(page,item,details[i],glyphs[i],new Rectangle(24,210+i*60,500,57),Color.White,Color.Black, delegate { ShowQualemexProtectionCategory(page, view, item); },18+i);}
+        for(int i=0;i<names.Length;i++){ string item=names[i];QualemexLauncherRow(page,item,details[i],glyphs[i],new Rectangle(24,210+i*60,500,57),Color.White,Color.Black, new ad { apb = new ac { aoz = this, view = view }, name = item }.apc,18+i);}
     }
 
     private void AddQualemexLauncherSearch(Panel parent, Rectangle bounds, string[] options, Action<string> open)
@@ -353,5 +393,9 @@ internal sealed partial class WindowsTaskWindow : Form
             if(detail!=null) using(Font detailFont=new Font(Font,FontStyle.Regular)) TextRenderer.DrawText(e.Graphics,detail,detailFont,new Point(53,31),Color.Gray);
         };
         return row;
+    }
+
+    private static void QualemexText(Graphics graphics, string text, Font font, Color color, int x, int y, int width, int height) {
+        TextRenderer.DrawText(graphics, text, font, new Rectangle(x, y, width, height), color, TextFormatFlags.EndEllipsis | TextFormatFlags.NoPadding);
     }
 }

@@ -9,6 +9,9 @@ internal sealed partial class WindowsTaskWindow : Form
 {
     private sealed partial class ct
     {
+        public Button row;
+        public SettingsNavigator awl;
+
         public void PaintTab(object sender, PaintEventArgs e)
         {
             // The marker bar is drawn only when the row's background differs from the side
