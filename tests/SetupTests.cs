@@ -40,7 +40,8 @@ public sealed class SetupTests {
         try {
             // Renaming the manifest resource in a copy leaves Setup without client.zip.
             string setup = Path.Combine(home, "Setup.exe");
-            File.WriteAllBytes(setup, Encoding.GetEncoding("ISO-8859-1").GetBytes(Encoding.GetEncoding("ISO-8859-1").GetString(File.ReadAllBytes(Path.Combine(Built, "Setup.exe"))).Replace("client.zip\0", "client.zap\0")));
+            Encoding bytes = Encoding.GetEncoding("ISO-8859-1");
+            File.WriteAllBytes(setup, bytes.GetBytes(bytes.GetString(File.ReadAllBytes(Path.Combine(Built, "Setup.exe"))).Replace("client.zip\0", "client.zap\0")));
             Assert.Equal(1, RunSetup(setup, home));
             Assert.False(Directory.Exists(Path.Combine(home, "share", "Programs")));
         } finally { Directory.Delete(home, true); }

@@ -22,9 +22,9 @@ internal sealed class PracticeHub : ExamWindow {
     readonly TextBox account = new TextBox { AccessibleName = "练习账号", Bounds = new Rectangle(560, 70, 300, 28) },
         password = new TextBox { AccessibleName = "密码", UseSystemPasswordChar = true, Bounds = new Rectangle(560, 140, 300, 28) };
     readonly ListView notices = Table("公告", new[] { "公告", "内容" }, new[] { 150, 300 }),
-        latest = Table("最新公告", new[] { "公告", "内容" }, new[] { 150, 250 }),
+        latest = Table("最新公告", new[] { "公告", "内容" }, new[] { 120, 226 }),
         papers = Table("试卷列表", new[] { "试卷", "类型", "题数", "满分", "时长" }, new[] { 250, 80, 50, 50, 60 }),
-        history = Table("成绩记录", new[] { "试卷", "交卷时间", "成绩" }, new[] { 180, 130, 80 });
+        history = Table("成绩记录", new[] { "试卷", "交卷时间", "成绩" }, new[] { 150, 126, 70 });
     readonly Label message, welcome, identity;
     readonly Button login, offline;
     OnlineExam online;
@@ -46,7 +46,7 @@ internal sealed class PracticeHub : ExamWindow {
         login = ActionButton(signIn, "登录", new Rectangle(560, 192, 140, 38), Gold, 16, LogIn, Ink);
         offline = ActionButton(signIn, "离线练习", new Rectangle(720, 192, 140, 38), Green, 15, () => {
             if (account.Text.Trim().Length == 0) { message.Text = "请输入练习账号。"; return; }
-            Enter(null, account.Text.Trim());
+            EnterLobby(null, account.Text.Trim());
         });
         message = Caption(signIn, "", 560, 244, 380, 60, 14, Gold);
         AcceptButton = login;
@@ -98,7 +98,7 @@ internal sealed class PracticeHub : ExamWindow {
         if (name.Length == 0 || secret.Length == 0) { message.Text = "请输入练习账号和密码。"; return; }
         login.Enabled = offline.Enabled = false; message.Text = "正在登录…";
         try {
-            Enter(await Task.Run(() => OnlineExam.Login(name, secret)), name);
+            EnterLobby(await Task.Run(() => OnlineExam.Login(name, secret)), name);
             message.Text = "";
         } catch (ClientUpdate.RequiredException) {
             message.Text = "";
@@ -114,7 +114,7 @@ internal sealed class PracticeHub : ExamWindow {
     /// <summary>
     /// online is null for offline practice, which lists only the bundled papers.
     /// </summary>
-    void Enter(OnlineExam access, string name) {
+    void EnterLobby(OnlineExam access, string name) {
         online = access; user = name; password.Text = "";
         welcome.Text = "练习账号  " + name + (access == null ? "（离线）" : "");
         Fill(latest, (access == null ? new OnlineExam.Announcement[0] : access.Announcements).Select(n => new[] { n.title, n.body }));
