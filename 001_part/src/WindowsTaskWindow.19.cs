@@ -137,7 +137,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             public AccountStep() {
             }
             public void ShieldDisposed(object param0, EventArgs param1) {
-                shield.Image.Dispose();
+                shield.Image?.Dispose();
             }
             public void AccountChanged(object param0, EventArgs param1) {
                 wizard.user = account.Text;
