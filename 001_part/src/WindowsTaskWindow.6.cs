@@ -663,7 +663,8 @@ internal sealed partial class WindowsTaskWindow : Form
             // The stored list is pipe-separated. A missing setting splits to a single empty entry,
             // so no box starts checked.
             string[] existing = (ReadQualemexSetting("desktop") ?? "").Split('|');
-            CheckBox[] boxes = options.Select((option, index) => ToggleAt(group, option, existing.Contains(option), 24, 24 + index * 29)).ToArray();
+            ee iconState = new ee { bai = new ec { dialog = dialog }, existing = existing };
+            CheckBox[] boxes = options.Select(iconState.baj).ToArray();
             group.Controls.AddRange(boxes);
             ListView icons = new ListView { AccessibleName = "桌面图标预览", View = View.LargeIcon, MultiSelect = false, HideSelection = false, Bounds = new Rectangle(15, 143, 430, 197) };
             dialog.Controls.Add(icons);
@@ -671,7 +672,7 @@ internal sealed partial class WindowsTaskWindow : Form
             // A saved icon index is used only if it parses and lies within DesktopIconGlyphs.
             // Otherwise the item keeps its default, which equals its position.
             int[] chosen = defaults.Select((value, i) => { int saved; return int.TryParse(ReadQualemexSetting("desktopIcon" + i), out saved) && saved >= 0 && saved < DesktopIconGlyphs.Length ? saved : value; }).ToArray();
-            ee iconState = new ee { bai = new ec { dialog = dialog }, existing = existing, boxes = boxes, icons = icons, defaults = defaults, chosen = chosen };
+            iconState.boxes = boxes; iconState.icons = icons; iconState.defaults = defaults; iconState.chosen = chosen;
             using (ImageList images = new ImageList { ImageSize = new Size(34, 34), ColorDepth = ColorDepth.Depth32Bit })
             {
                 for (int i = 0; i < DesktopIconGlyphs.Length; i++)

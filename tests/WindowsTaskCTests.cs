@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Web.Script.Serialization;
+using System.Windows.Forms;
+using Xunit;
+
+public sealed class WindowsTaskCTests {
+    static T Find<T>(Control parent, Func<T, bool> match) where T : Control {
+        foreach (Control child in parent.Controls) {
+            if (child is T hit && match(hit)) return hit;
+            T deeper = Find(child, match);
+            if (deeper != null) return deeper;
+        }
+        return null;
+    }
+
+    static string[] Answer(Question question, Action<WindowsTaskWindow> drive) {
+        string folder = Path.Combine(Path.GetTempPath(), "network-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        try {
+            using (WindowsTaskWindow window = new WindowsTaskWindow(question, folder, new string[question.steps.Length], new JavaScriptSerializer(), new Dictionary<string, string>())) {
+                window.Show();
+                drive(window);
+                window.Close();
+            }
+            return new JavaScriptSerializer().Deserialize<string[]>(File.ReadAllText(Path.Combine(folder, "设置.json")));
+        } finally {
+            Directory.Delete(folder, true);
+        }
+    }
+
+    static Question Steps(string environment, params string[] keys) {
+        return new Question { type = "settings", environment = environment, steps = keys.Select(key => new Criterion { key = key, label = key }).ToArray() };
+    }
+
+    [Fact]
+    public void EthernetManualIpIsRecordedInTheStepSlots() {
+        string[] answers = Answer(Steps("qualemex-ethernet", "ipMode", "ip", "prefix", "gateway", "dns1"), window => {
+            Find<Button>(window, row => row.AccessibleName == "网络").PerformClick();
+            Find<Button>(window, edit => edit.AccessibleName == "编辑 IP 设置").PerformClick();
+            ((ComboBox)window.Controls.Find("field-ipMode", true).Single()).SelectedIndex = 1;
+            ((CheckBox)window.Controls.Find("field-ipv4", true).Single()).Checked = true;
+            window.Controls.Find("field-ip", true).Single().Text = "192.168.10.20";
+            window.Controls.Find("field-prefix", true).Single().Text = "24";
+            window.Controls.Find("field-gateway", true).Single().Text = "192.168.10.1";
+            window.Controls.Find("field-dns1", true).Single().Text = "192.168.10.1";
+            Find<Button>(window, save => save.Text == "保存").PerformClick();
+        });
+        Assert.Equal(new[] { "手动", "192.168.10.20", "24", "192.168.10.1", "192.168.10.1" }, answers);
+    }
+
+    [Fact]
+    public void VpnEditorSavesOnlyWhenNameAndHostAreGiven() {
+        string[] answers = Answer(Steps("qualemex-network", "vpnName", "vpnHost", "vpnType", "vpnUser"), window => {
+            Find<Button>(window, row => row.AccessibleName == "VPN").PerformClick();
+            Find<Button>(window, tile => tile.AccessibleName == "添加 VPN 连接").PerformClick();
+            ((ComboBox)window.Controls.Find("field-vpnProvider", true).Single()).SelectedIndex = 0;
+            window.Controls.Find("field-vpnName", true).Single().Text = " 公司 ";
+            ((ComboBox)window.Controls.Find("field-vpnType", true).Single()).SelectedItem = "点对点隧道协议(PPTP)";
+            window.Controls.Find("field-vpnUser", true).Single().Text = "zhang";
+            Find<Button>(window, save => save.Text == "保存").PerformClick();
+            window.Controls.Find("field-vpnHost", true).Single().Text = "vpn.example.com";
+            Find<Button>(window, save => save.Text == "保存").PerformClick();
+            Assert.Empty(window.Controls.Find("field-vpnHost", true));
+        });
+        Assert.Equal(new[] { "公司", "vpn.example.com", "点对点隧道协议(PPTP)", "zhang" }, answers);
+    }
+}
