@@ -242,7 +242,7 @@ internal sealed partial class WindowsTaskWindow : Form
             var hold = new TrackBar { AccessibleName = "单击锁定按住时间", Bounds = new Rectangle(52, 62, 276, 42), Minimum = 0, Maximum = 5, Value = delay };
             dialog.Controls.Add(hold);
             // delay changes only on OK, so Cancel returns the value passed in.
-            AddDialogButtons(dialog, "确定", () => delay = hold.Value, "取消");
+            AddDialogButtons(dialog, "确定", () => { delay = hold.Value; dialog.DialogResult = DialogResult.OK; }, "取消");
             dialog.ShowDialog(owner);
         }
         return delay;
