@@ -1,31 +1,13 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using Xunit;
+using static WindowsTaskRun;
 
 public sealed class WindowsTaskATests {
-    static IEnumerable<Control> All(Control root) {
-        foreach (Control child in root.Controls) { yield return child; foreach (Control inner in All(child)) yield return inner; }
-    }
-    static T Find<T>(Control root, Func<T, bool> match) where T : Control { return All(root).OfType<T>().First(match); }
+    // The launcher tile 系统 leads to the System screens.
     static string[] Run(Question question, Action<WindowsTaskWindow> drive) {
-        string folder = Path.Combine(Path.GetTempPath(), "wta-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        try {
-            using (var window = new WindowsTaskWindow(question, folder, new string[question.steps.Length], new JavaScriptSerializer(), new Dictionary<string, string>())) {
-                window.Show();
-                // The launcher tile 系统 leads to the System screens.
-                Find<Button>(window, b => b.AccessibleName == "系统").PerformClick();
-                drive(window);
-                window.Close();
-            }
-            return new JavaScriptSerializer().Deserialize<string[]>(File.ReadAllText(Path.Combine(folder, "设置.json")));
-        } finally {
-            Directory.Delete(folder, true);
-        }
+        return Answer(question, window => { Find<Button>(window, b => b.AccessibleName == "系统").PerformClick(); drive(window); });
     }
 
     [Fact]
@@ -43,18 +25,13 @@ public sealed class WindowsTaskATests {
         var question = new Question { type = "settings", environment = "system", steps = new[] { "任务名", "触发器", "时间", "状态" }.Select(label => new Criterion { label = label }).ToArray() };
         string[] saved = Run(question, window => {
             Find<Button>(window, b => b.Text == "任务计划程序").PerformClick();
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += delegate {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "创建基本任务" && f.Visible);
-                if (dialog == null) return;
-                timer.Dispose();
+            OnDialog("创建基本任务", dialog => {
                 Find<TextBox>(dialog, t => t.AccessibleName == "名称").Text = "备份";
                 ((Button)dialog.AcceptButton).PerformClick();
                 Find<ComboBox>(dialog, c => c.AccessibleName == "触发器").SelectedItem = "每天";
                 Find<TextBox>(dialog, t => t.AccessibleName == "时间").Text = "08:30";
                 ((Button)dialog.AcceptButton).PerformClick();
-            };
-            timer.Start();
+            });
             Find<Button>(window, b => b.Text == "创建基本任务…").PerformClick();
         });
         Assert.Equal(new[] { "备份", "每天", "08:30", "启用" }, saved);

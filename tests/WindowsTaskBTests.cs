@@ -1,42 +1,16 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using Xunit;
+using static WindowsTaskRun;
 
 public sealed class WindowsTaskBTests {
     static Question Devices(params string[] keys) {
         return new Question { type = "settings", environment = "qualemex-devices", steps = keys.Select(key => new Criterion { key = key, label = key, points = 1 }).ToArray() };
     }
-    static IEnumerable<Control> All(Control root) {
-        foreach (Control child in root.Controls) { yield return child; foreach (Control inner in All(child)) yield return inner; }
-    }
-    static T Find<T>(Control root, Func<T, bool> match) where T : Control {
-        return All(root).OfType<T>().First(match);
-    }
     static void Click(Control root, string name) { Find<Button>(root, b => b.AccessibleName == name).PerformClick(); }
-    // Runs act on the modal dialog titled title once it is shown.
-    static void OnDialog(string title, Action<Form> act) {
-        var timer = new Timer { Interval = 50 };
-        timer.Tick += delegate {
-            Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == title && f.Visible);
-            if (dialog == null) return;
-            timer.Dispose(); act(dialog);
-        };
-        timer.Start();
-    }
     static string[] Run(Question question, Action<WindowsTaskWindow> drive) {
-        string folder = Path.Combine(Path.GetTempPath(), "wtb-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        using (var window = new WindowsTaskWindow(question, folder, new string[question.steps.Length], new JavaScriptSerializer(), new Dictionary<string, string>())) {
-            window.Show();
-            Click(window, "设备");
-            drive(window);
-            window.Close();
-        }
-        return new JavaScriptSerializer().Deserialize<string[]>(File.ReadAllText(Path.Combine(folder, "设置.json")));
+        return Answer(question, window => { Click(window, "设备"); drive(window); });
     }
 
     [Fact]

@@ -1,36 +1,10 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using Xunit;
+using static WindowsTaskRun;
 
 public sealed class WindowsTaskCTests {
-    static T Find<T>(Control parent, Func<T, bool> match) where T : Control {
-        foreach (Control child in parent.Controls) {
-            if (child is T hit && match(hit)) return hit;
-            T deeper = Find(child, match);
-            if (deeper != null) return deeper;
-        }
-        return null;
-    }
-
-    static string[] Answer(Question question, Action<WindowsTaskWindow> drive) {
-        string folder = Path.Combine(Path.GetTempPath(), "network-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        try {
-            using (WindowsTaskWindow window = new WindowsTaskWindow(question, folder, new string[question.steps.Length], new JavaScriptSerializer(), new Dictionary<string, string>())) {
-                window.Show();
-                drive(window);
-                window.Close();
-            }
-            return new JavaScriptSerializer().Deserialize<string[]>(File.ReadAllText(Path.Combine(folder, "设置.json")));
-        } finally {
-            Directory.Delete(folder, true);
-        }
-    }
-
     static Question Steps(string environment, params string[] keys) {
         return new Question { type = "settings", environment = environment, steps = keys.Select(key => new Criterion { key = key, label = key }).ToArray() };
     }

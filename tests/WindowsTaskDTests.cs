@@ -1,31 +1,16 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using Xunit;
+using static WindowsTaskRun;
 
 public sealed class WindowsTaskDTests {
-    static IEnumerable<Control> All(Control root) { foreach (Control child in root.Controls) { yield return child; foreach (Control inner in All(child)) yield return inner; } }
     static T Find<T>(Control root, string name) where T : Control { return All(root).OfType<T>().First(c => c.AccessibleName == name || c.Name == name || c.Text == name); }
     static void Click(Control root, string name) { typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Find<Button>(root, name), new object[] { EventArgs.Empty }); }
 
     static string[] Answer(string environment, Criterion[] steps, Action<WindowsTaskWindow> drive) {
-        string folder = Path.Combine(Path.GetTempPath(), "wtd-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        try {
-            Question question = new Question { type = "settings", environment = environment, steps = steps };
-            using (WindowsTaskWindow window = new WindowsTaskWindow(question, folder, new string[steps.Length], new JavaScriptSerializer(), new Dictionary<string, string>())) {
-                window.Show();
-                drive(window);
-                window.Close();
-            }
-            return new JavaScriptSerializer().Deserialize<string[]>(File.ReadAllText(Path.Combine(folder, "设置.json")));
-        } finally {
-            Directory.Delete(folder, true);
-        }
+        return WindowsTaskRun.Answer(new Question { type = "settings", environment = environment, steps = steps }, drive);
     }
 
     [Fact]
@@ -36,17 +21,11 @@ public sealed class WindowsTaskDTests {
             Click(window, "管理设置");
             Find<CheckBox>(window, "实时保护").Checked = false;
             Click(window, "添加或删除排除项");
-            Timer fill = new Timer { Interval = 50 };
-            fill.Tick += delegate {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Text == "排除文件夹");
-                if (dialog == null) return;
-                fill.Stop();
+            OnDialog("排除文件夹", dialog => {
                 Find<TextBox>(dialog, "排除文件夹").Text = @"C:\Data\Logs\";
                 ((Button)dialog.AcceptButton).PerformClick();
-            };
-            fill.Start();
+            });
             Find<Button>(window, "＋ 添加排除项").ContextMenuStrip.Items.Cast<ToolStripItem>().Single(item => item.Text == "文件夹").PerformClick();
-            fill.Dispose();
         });
         Assert.Equal(new[] { "关", "Logs" }, values);
     }
