@@ -14,17 +14,19 @@ internal sealed class IPv4AddressBox:Control{
  /// The common-controls class must be registered before base.CreateParams leads to window creation.
  /// Size 8 is the byte size of the two-int struct.
  /// </summary>
- protected override CreateParams CreateParams{get{bool native=Native();var c=base.CreateParams;if(native)c.ClassName="SysIPAddress32";return c;}}
+ protected override CreateParams CreateParams{get{var c=base.CreateParams;if(Native)c.ClassName="SysIPAddress32";return c;}}
  /// <summary>
- /// Where the common controls are unavailable (Mono), a plain text entry of the dotted address stands in.
+ /// Registered once, before any box exists. Where the common controls are unavailable (Mono), a plain
+ /// text entry of the dotted address stands in.
  /// </summary>
- static bool Native(){var common=new CommonControls{size=8,classes=0x800};try{InitCommonControlsEx(ref common);return true;}catch(DllNotFoundException){return false;}catch(EntryPointNotFoundException){return false;}}
+ static readonly bool Native=Register();
+ static bool Register(){var common=new CommonControls{size=8,classes=0x800};try{InitCommonControlsEx(ref common);return true;}catch(DllNotFoundException){return false;}catch(EntryPointNotFoundException){return false;}}
  readonly TextBox entry;
  string initial="";
  /// <summary>
  /// The native control paints itself, so WinForms user painting is turned off.
  /// </summary>
- public IPv4AddressBox(){SetStyle(ControlStyles.UserPaint,false);TabStop=true;if(!Native()){entry=new TextBox{Dock=DockStyle.Fill};Controls.Add(entry);}}
+ public IPv4AddressBox(){SetStyle(ControlStyles.UserPaint,false);TabStop=true;if(!Native){entry=new TextBox{Dock=DockStyle.Fill};Controls.Add(entry);}}
  /// <summary>
  /// Text set before the handle existed is kept in initial and applied once the native window is
  /// there.

@@ -103,8 +103,6 @@ internal sealed class PracticeHub : ExamWindow {
         } catch (ClientUpdate.RequiredException) {
             message.Text = "";
             ClientUpdate.Prompt(true);
-        } catch (IOException error) {
-            message.Text = error.Message;
         } catch (Exception error) {
             message.Text = error.Message;
         } finally {

@@ -124,7 +124,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 // The label captured from the About page is updated in place, so that page shows
                 // the new name.
                 SaveQualemexDateField("computer", value); name.Text = value; shade.Close();
-                TrayInformation("电脑重命名成功", "重新启动你的电脑以应用更改。");
+                Info("电脑重命名成功", "重新启动你的电脑以应用更改。");
             });
             // Setting ActiveControl before ShowDialog puts the caret in the name box when the
             // dialog opens.
@@ -152,11 +152,6 @@ internal sealed partial class WindowsTaskWindow : Form
             AddDialogButtons(dialog, "确定", dialog.Close, null);
             dialog.ShowDialog(this);
         }
-    }
-
-    private void TrayInformation(string title, string text)
-    {
-        MessageBox.Show(this, text, title, MessageBoxButtons.OK, MessageBoxIcon.Information);
     }
 
     private void ShowSharedExperienceSettings(Panel content)
