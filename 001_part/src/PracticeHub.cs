@@ -103,6 +103,7 @@ internal sealed class PracticeHub : ExamWindow {
         } catch (ClientUpdate.RequiredException) {
             message.Text = "";
             ClientUpdate.Prompt(true);
+            Close();
         } catch (Exception error) {
             message.Text = error.Message;
         } finally {
@@ -155,21 +156,29 @@ internal sealed class PracticeHub : ExamWindow {
         using (var notice = new ExamNoticeWindow(chosen.DurationMinutes))
             if (notice.ShowDialog(this) != DialogResult.OK) return;
         var paper = chosen;
+        PracticeWindow window;
         try {
             // A listed exam paper has no questions until its attempt starts.
             if (paper.Online != null) paper = paper.Online.Start();
-            var scorer = ScorerModule.Refresh();
-            using (var window = new PracticeWindow(user, paper, scorer)) {
-                MatchWindow(window, this);
-                window.ShowDialog(this);
-                window.ShowResultIfSubmitted();
-            }
+            window = new PracticeWindow(user, paper, ScorerModule.Refresh());
         } catch (IOException error) {
             MessageBox.Show(this, error.Message, "开始练习");
             return;
         }
-        Page(lobby);
-        ShowHistory();
-        RefreshPapers(false);
+        // The attempt window hides itself while a task runs, which would end a modal loop, so it is
+        // shown modeless and the hub is disabled until it closes.
+        window.FormClosed += delegate {
+            BeginInvoke((MethodInvoker)delegate {
+                Enabled = true;
+                window.ShowResultIfSubmitted();
+                window.Dispose();
+                Page(lobby);
+                ShowHistory();
+                RefreshPapers(false);
+            });
+        };
+        MatchWindow(window, this);
+        Enabled = false;
+        window.Show(this);
     }
 }
