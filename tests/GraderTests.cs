@@ -119,10 +119,10 @@ public sealed class GraderTests {
         string paper = @"[{'type':'files','title':'整理','fileRules':[{'op':'exists','path':'归档/设备.txt'},{'op':'absent','path':'待整理'},{'op':'contains','path':'归档/设备.txt','value':'A01'},{'op':'same','path':'归档/设备.txt','source':'备份.txt'},{'op':'readonly','path':'归档/设备.txt'},{'op':'readonly','path':'备份.txt'}],
                 'steps':[{'label':'归档','points':1},{'label':'移走','points':1},{'label':'内容','points':1},{'label':'一致','points':1},{'label':'只读','points':1},{'label':'备份只读','points':1}]},
             {'type':'mail','title':'发信','steps':[{'label':'收件人','want':'boss@mail.example','points':2},{'label':'主题','want':'周报','points':2},{'label':'发送','points':1}]},
-            {'type':'docx','title':'排版','fileRules':[{'op':'contains','path':'作答.docx','value':'技能高考'},{'op':'contains','value':'<w:b/>'}],'steps':[{'label':'标题','points':2},{'label':'加粗','points':1}]},
+            {'type':'docx','title':'排版','fileRules':[{'op':'contains','path':'作答.docx','value':'技能高考'},{'op':'contains','value':'<w:b/>'},{'op':'contains','value':'9525'}],'steps':[{'label':'标题','points':2},{'label':'加粗','points':1},{'label':'字号','points':1}]},
             {'type':'files','title':'未答','steps':[{'label':'归档','points':1}]}]";
         var answers = new[] { new[] { "x" }, new[] { "x" }, new[] { "x" }, new[] { "" } };
-        Assert.Equal("1/1,0/1,1/1,0/1,1/1,0/1|2/2,0/2,1/1|2/2,0/1|0/1", Grade(paper, answers, folder => {
+        Assert.Equal("1/1,0/1,1/1,0/1,1/1,0/1|2/2,0/2,1/1|2/2,0/1,0/1|0/1", Grade(paper, answers, folder => {
             Directory.CreateDirectory(Path.Combine(folder(0), "待整理"));
             Directory.CreateDirectory(Path.Combine(folder(0), "归档"));
             File.WriteAllText(Path.Combine(folder(0), "归档", "设备.txt"), "设备：显示器\r\n编号：A01");
@@ -130,9 +130,11 @@ public sealed class GraderTests {
             File.SetAttributes(Path.Combine(folder(0), "归档", "设备.txt"), FileAttributes.ReadOnly);
             File.WriteAllText(Path.Combine(folder(1), "验收清单.txt"), "设备验收清单");
             Send(folder(1), "boss@mail.example", "验收报告", Path.Combine(folder(1), "验收清单.txt"));
+            // A draft counts only for a 草稿箱 question.
+            File.WriteAllText(Path.Combine(folder(1), "草稿.json"), "{\"subject\":\"周报\"}");
             using (var document = ZipFile.Open(Path.Combine(folder(2), "作答.docx"), ZipArchiveMode.Create))
             using (var writer = new StreamWriter(document.CreateEntry("word/document.xml").Open()))
-                writer.Write("<w:document><w:p><w:r><w:t>技能</w:t></w:r><w:r><w:t>高考</w:t></w:r></w:p></w:document>");
+                writer.Write("<w:document><w:p w:rsidR=\"9525\"><w:r><w:t>技能</w:t></w:r><w:r><w:t>高考</w:t></w:r></w:p></w:document>");
         }));
     }
 

@@ -186,8 +186,7 @@ def office_text(path):
     with zipfile.ZipFile(path) as document:
         for name in document.namelist():
             if name.endswith(".xml"):
-                raw = document.read(name).decode("utf-8", "replace")
-                parts += [raw, html.unescape(re.sub(r"<[^>]+>", "", raw))]
+                parts.append(html.unescape(re.sub(r"<[^>]+>", "", document.read(name).decode("utf-8", "replace"))))
     return "\n".join(parts)
 
 
@@ -210,10 +209,11 @@ def file_text(path):
     return read_text(path)
 
 
-def mail_text(folder):
+def mail_text(folder, q):
     sent = [os.path.join(folder, box, name) for box in ("已发送", ".交卷邮件") if os.path.isdir(os.path.join(folder, box))
             for name in os.listdir(os.path.join(folder, box)) if name.lower().endswith(".eml")]
-    files = ([max(sent, key=os.path.getmtime)] if sent else []) + [os.path.join(folder, name) for name in ("草稿.json", "邮箱设置.json")]
+    files = ([max(sent, key=os.path.getmtime)] if sent else []) + [os.path.join(folder, name) for name, used in
+            (("草稿.json", q.get("mailFolder") == "草稿箱"), ("邮箱设置.json", q.get("environment") == "qualemex-mail")) if used]
     return "\n".join(file_text(f) for f in files if os.path.isfile(f))
 
 
@@ -247,7 +247,7 @@ class Grader:
     def answer_text(self, q, n):
         folder = self.folder(n)
         if q.get("type") == "mail":
-            return mail_text(folder)
+            return mail_text(folder, q)
         name = q.get("primaryFile") if q.get("type") in ("source", "sourceFiles", "sourceWeb") else "作答." + str(q.get("type"))
         path = self.inside(n, name) if name else None
         return file_text(path) if path and os.path.isfile(path) else self.slot(n, 0)
