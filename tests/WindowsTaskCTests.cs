@@ -41,4 +41,29 @@ public sealed class WindowsTaskCTests {
         });
         Assert.Equal(new[] { "公司", "vpn.example.com", "点对点隧道协议(PPTP)", "zhang" }, answers);
     }
+
+    [Fact]
+    public void EndaddressIpv4DialogRecordsTheAddressesInTheStepSlots() {
+        string[] typed = { "192.168.1.20", "255.255.255.0", "192.168.1.1", "8.8.8.8" };
+        string[] answers = Answer(Steps("endaddress", "IP 地址", "子网掩码", "默认网关", "首选 DNS"), window => {
+            Find<Button>(window, tile => tile.AccessibleName == "网络和 Internet").PerformClick();
+            OnDialog("网络连接", connections => {
+                OnDialog("以太网 属性", adapter => {
+                    OnDialog("Internet 协议版本 4 (TCP/IPv4) 属性", ipv4 => {
+                        Find<RadioButton>(ipv4, manual => manual.Text == "使用下面的 IPv4 地址").Checked = true;
+                        IPv4AddressBox[] boxes = All(ipv4).OfType<IPv4AddressBox>().ToArray();
+                        for (int i = 0; i < typed.Length; i++) boxes[i].Text = typed[i];
+                        Find<Button>(ipv4, ok => ok.Text == "确定").PerformClick();
+                    });
+                    Find<ListBox>(adapter, list => list.AccessibleName == "网络协议").SelectedIndex = 1;
+                    Find<Button>(adapter, open => open.Text == "属性").PerformClick();
+                    adapter.Close();
+                });
+                Find<Button>(connections, ethernet => ethernet.Text == "以太网").ContextMenuStrip.Items[1].PerformClick();
+                connections.Close();
+            });
+            Find<Button>(window, row => row.AccessibleName == "更改适配器选项").PerformClick();
+        });
+        Assert.Equal(typed, answers);
+    }
 }

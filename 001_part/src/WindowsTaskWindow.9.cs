@@ -99,6 +99,7 @@ internal sealed partial class WindowsTaskWindow : Form {
     private void ProtocolProperties(Form owner, bool ipv4) {
         // "4" or "6" fills the title and labels, for example "Internet 协议版本 4 (TCP/IPv4) 属性".
         string name = ipv4 ? "4" : "6";
+        string adapter = question.environment == "endaddress" ? question.environment : "adapter";
         using (var f = EditorDialog("Internet 协议版本 " + name + " (TCP/IPv" + name + ") 属性", new Size(470, 460))) {
             var tabs = new TabControl { Bounds = new Rectangle(8, 8, 454, 389) };
             var general = new TabPage("常规");
@@ -114,8 +115,8 @@ internal sealed partial class WindowsTaskWindow : Form {
             var boxes = new IPv4AddressBox[names.Length];
             // validation and prefix are created for both versions but shown only for IPv6. For
             // IPv4 the OK handler writes back the value that was loaded here.
-            var validation = new CheckBox { Text = "退出时验证设置", AccessibleName = "退出时验证设置", Bounds = new Rectangle(20, 294, 300, 32), Checked = Setting("adapter", "退出时验证设置", "否") == "是" };
-            var prefix = new TextBox { AccessibleName = "子网前缀长度", Bounds = new Rectangle(176, 146, 211, 28), Text = Setting("adapter", "子网前缀长度", "") };
+            var validation = new CheckBox { Text = "退出时验证设置", AccessibleName = "退出时验证设置", Bounds = new Rectangle(20, 294, 300, 32), Checked = Setting(adapter, "退出时验证设置", "否") == "是" };
+            var prefix = new TextBox { AccessibleName = "子网前缀长度", Bounds = new Rectangle(176, 146, 211, 28), Text = Setting(adapter, "子网前缀长度", "") };
             RadioButton custom = null;
             if (ipv4) {
                 var alternate = new TabPage("备用配置");
@@ -128,7 +129,7 @@ internal sealed partial class WindowsTaskWindow : Form {
                     TextAt(alternate, names[index], 20, 81 + index * 37);
                     // Each row is 37 px lower than the last. Labels start at y 81 and boxes at y
                     // 76, so index 6 puts its label at 303 and its box at 298.
-                    boxes[index] = new IPv4AddressBox { AccessibleName = names[index], Text = Setting("adapter", names[index], ""), Bounds = new Rectangle(185, 76 + index * 37, 208, 26) };
+                    boxes[index] = new IPv4AddressBox { AccessibleName = names[index], Text = Setting(adapter, names[index], ""), Bounds = new Rectangle(185, 76 + index * 37, 208, 26) };
                     alternate.Controls.Add(boxes[index]);
                 }
                 // Custom configuration is preselected when any saved address is non-empty, which
@@ -141,7 +142,7 @@ internal sealed partial class WindowsTaskWindow : Form {
                 manual.CheckedChanged += delegate { foreach (var box in boxes) box.Enabled = question.environment != "endaddress" || manual.Checked; };
                 TextAt(general, "自动获得 DNS 服务器地址", 25, 158);
             } else {
-                var ip = new TextBox { AccessibleName = "IPv6 地址", Bounds = new Rectangle(176, 108, 211, 28), Text = Setting("adapter", "IPv6 地址", "") };
+                var ip = new TextBox { AccessibleName = "IPv6 地址", Bounds = new Rectangle(176, 108, 211, 28), Text = Setting(adapter, "IPv6 地址", "") };
                 TextAt(general, "IPv6 地址", 38, 110);
                 general.Controls.Add(ip);
                 TextAt(general, "子网前缀长度", 38, 148);
@@ -159,15 +160,15 @@ internal sealed partial class WindowsTaskWindow : Form {
                 ip.Tag = "IPv6 地址";
             }
             AddDialogButtons(f, "确定", delegate {
-                Set("adapter", "退出时验证设置", validation.Checked ? "是" : "否");
+                Set(adapter, "退出时验证设置", validation.Checked ? "是" : "否");
                 // The boxes keep their text only when manual or custom is checked. Otherwise every
                 // key is blanked, so on the next open no box has text and 用户配置 starts unchecked.
-                if (ipv4 && names.Length > 0) foreach (var box in boxes) Set("adapter", box.AccessibleName, manual.Checked || (custom != null && custom.Checked) ? box.Text : "");
+                if (ipv4 && names.Length > 0) foreach (var box in boxes) Set(adapter, box.AccessibleName, manual.Checked || (custom != null && custom.Checked) ? box.Text : "");
                 var ip = general.Controls.OfType<TextBox>().FirstOrDefault(delegate(TextBox candidate) { return Equals(candidate.Tag, "IPv6 地址"); });
                 // For IPv4 the prefix box is never shown, so this keeps the loaded prefix when
                 // manual is checked and blanks it otherwise.
-                Set("adapter", "子网前缀长度", manual.Checked ? prefix.Text : "");
-                if (ip != null) Set("adapter", "IPv6 地址", manual.Checked ? ip.Text : "");
+                Set(adapter, "子网前缀长度", manual.Checked ? prefix.Text : "");
+                if (ip != null) Set(adapter, "IPv6 地址", manual.Checked ? ip.Text : "");
                 f.Close();
             }, "取消");
             f.ShowDialog(owner);
