@@ -35,7 +35,7 @@ internal sealed partial class WindowsTaskWindow : Form
         s.Controls.Add(toggle);
         // enabled is the value captured when the page was built. Each click saves its opposite and
         // redraws, so the toggle shows the new state.
-        toggle.Click += delegate { SaveQualemexDateField("rdp", enabled ? "关" : "开"); view.Controls.Clear(); ShowRemoteDesktopSettings(content, view, back); };
+        toggle.Click += delegate { SaveQualemexDateField("rdp", enabled ? "关" : "开"); Clear(content); ShowRemoteDesktopSettings(content, view, back); };
         if (enabled)
         {
             NoticeCheck(s, "rdpWake", "接通电源时，让我的电脑保持唤醒状态以进行连接", 18, 154, false).Enabled = false;
