@@ -339,7 +339,6 @@ internal sealed partial class WindowsTaskWindow : Form
             // to 238.
             foreach (Button button in new Button[]{ save, cancel }) { button.Top = unlimited ? 238 : 388; center(); }
             capGroup.Visible = !unlimited;
-            group.Top = days_only ? 360 : 340;
             // The inactive date field and its label are parked at Top -100, outside the modal,
             // rather than hidden. Both fields share the same x and y, so moving one away keeps
             // them from overlapping.
