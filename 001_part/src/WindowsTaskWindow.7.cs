@@ -106,7 +106,7 @@ internal sealed partial class WindowsTaskWindow : Form
         // A reference page, when it handles the section, takes precedence over every page below.
         if (question.wz2026 && ReferencePage(content, category, current)) return;
         if (current == "任务栏") ShowTaskbar(content);
-        else if (current == "Windows 安全中心") ShowSecurity(content);
+        else if (current == "Windows 安全中心") Security(content);
         else if (current == "区域")
         {
             ShowPracticeSettings(content, category, Pages[category].First(section => section[0] == current));
