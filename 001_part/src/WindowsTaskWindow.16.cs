@@ -93,6 +93,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 owner.ShowQualemexDateTimePage(content, view, p, page.OpenRegion);
             } 
             else if (p.group == "时间和语言" && p.title == "区域") { RegionFormatsLink region = new RegionFormatsLink { page = page, navigator = this, formats = pagesByTitle["更改数据格式"] }; owner.ShowQualemexRegionPage(content, p, region.formats, region.Open); }
+            else if (p.group == "时间和语言" && p.title == "更改数据格式") owner.ShowQualemexRegionFormats(view, p);
             else if (p.group == "时间和语言" && p.title == "语言") owner.ShowQualemexLanguagePage(content, page.OpenLanguageOptions, page.OpenRegionFromLanguage, page.OpenTyping);
             else if (p.title == "背景" && p.group == "个性化") owner.ShowPracticeBackground(content, false, page.OpenFromBackground);
             else if (p.title == "颜色" && p.group == "个性化") owner.ShowPracticeColors(content, false, page.OpenFromColors);

@@ -125,7 +125,7 @@ internal sealed partial class WindowsTaskWindow : Form
         DisplayPick(scroll, "缩放与布局", "displayScale", 20, 397, new[] { "100%(推荐)", "125%", "150%" }, "100%(推荐)");
         DisplayLink(scroll, "高级缩放设置", 20, 439, () => open!("高级缩放设置"));
         DisplayCaption(scroll, "显示分辨率", 20, 484);
-        DisplayPick(scroll, "显示分辨率", "resolution", 20, 507, DisplayResolutions, "1920×1080");
+        DisplayPick(scroll, "显示分辨率", "resolution", 20, 507, DisplayResolutions, "1920 × 1080（建议）");
         DisplayCaption(scroll, "显示方向", 20, 555);
         DisplayPick(scroll, "显示方向", "orientation", 20, 578, new[] { "横向", "纵向", "横向(翻转)", "纵向(翻转)" }, "横向");
         DisplayCaption(scroll, "旋转锁定", 20, 626);
@@ -171,7 +171,7 @@ internal sealed partial class WindowsTaskWindow : Form
         combo.Items.AddRange(options);
         // Saved orientation values use full-width parentheses, so they are turned back to ASCII
         // here to match the option text. For example, "横向（翻转）" becomes "横向(翻转)".
-        var value = DisplayValue(key, initial).Replace('（', '(').Replace('）', ')');
+        var value = key == "orientation" ? DisplayValue(key, initial).Replace('（', '(').Replace('）', ')') : DisplayValue(key, initial);
         // The selection is set before SelectedIndexChanged is wired, so building the page never
         // saves or records a value. A stored value that matches no option shows the first option
         // but is not written back.
