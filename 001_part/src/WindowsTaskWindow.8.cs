@@ -169,9 +169,10 @@ internal sealed partial class WindowsTaskWindow : Form
     {
         var combo = new QualemexDateComboBox(true, false) { ClosedSelectionHeight = 24, Bounds = new Rectangle(x, y, 280, 32), AccessibleName = name, Name = "display-" + key };
         combo.Items.AddRange(options);
-        // Saved orientation values use full-width parentheses, so they are turned back to ASCII
-        // here to match the option text. For example, "横向（翻转）" becomes "横向(翻转)".
-        var value = key == "orientation" ? DisplayValue(key, initial).Replace('（', '(').Replace('）', ')') : DisplayValue(key, initial);
+        // Saved orientation values use full-width parentheses, so a value that matches no option is
+        // turned back to ASCII here. For example, "横向（翻转）" becomes "横向(翻转)".
+        var value = DisplayValue(key, initial);
+        if (!options.Contains(value)) value = value.Replace('（', '(').Replace('）', ')');
         // The selection is set before SelectedIndexChanged is wired, so building the page never
         // saves or records a value. A stored value that matches no option shows the first option
         // but is not written back.
