@@ -120,9 +120,10 @@ public sealed class GraderTests {
                 'steps':[{'label':'归档','points':1},{'label':'移走','points':1},{'label':'内容','points':1},{'label':'一致','points':1},{'label':'只读','points':1},{'label':'备份只读','points':1}]},
             {'type':'mail','title':'发信','steps':[{'label':'收件人','want':'boss@mail.example','points':2},{'label':'主题','want':'周报','points':2},{'label':'发送','points':1}]},
             {'type':'docx','title':'排版','fileRules':[{'op':'contains','path':'作答.docx','value':'技能高考'},{'op':'contains','value':'<w:b/>'},{'op':'contains','value':'9525'}],'steps':[{'label':'标题','points':2},{'label':'加粗','points':1},{'label':'字号','points':1}]},
-            {'type':'files','title':'未答','steps':[{'label':'归档','points':1}]}]";
-        var answers = new[] { new[] { "x" }, new[] { "x" }, new[] { "x" }, new[] { "" } };
-        Assert.Equal("1/1,0/1,1/1,0/1,1/1,0/1|2/2,0/2,1/1|2/2,0/1,0/1|0/1", Grade(paper, answers, folder => {
+            {'type':'files','title':'未答','steps':[{'label':'归档','points':1}]},
+            {'type':'xlsx','title':'成绩','fileRules':[{'op':'contains','value':'95'},{'op':'contains','value':'96'}],'steps':[{'label':'相邻','points':1},{'label':'单格','points':1}]}]";
+        var answers = new[] { new[] { "x" }, new[] { "x" }, new[] { "x" }, new[] { "" }, new[] { "x" } };
+        Assert.Equal("1/1,0/1,1/1,0/1,1/1,0/1|2/2,0/2,1/1|2/2,0/1,0/1|0/1|0/1,1/1", Grade(paper, answers, folder => {
             Directory.CreateDirectory(Path.Combine(folder(0), "待整理"));
             Directory.CreateDirectory(Path.Combine(folder(0), "归档"));
             File.WriteAllText(Path.Combine(folder(0), "归档", "设备.txt"), "设备：显示器\r\n编号：A01");
@@ -135,6 +136,9 @@ public sealed class GraderTests {
             using (var document = ZipFile.Open(Path.Combine(folder(2), "作答.docx"), ZipArchiveMode.Create))
             using (var writer = new StreamWriter(document.CreateEntry("word/document.xml").Open()))
                 writer.Write("<w:document><w:p w:rsidR=\"9525\"><w:r><w:t>技能</w:t></w:r><w:r><w:t>高考</w:t></w:r></w:p></w:document>");
+            using (var workbook = ZipFile.Open(Path.Combine(folder(4), "作答.xlsx"), ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(workbook.CreateEntry("xl/worksheets/sheet1.xml").Open()))
+                writer.Write("<worksheet><sheetData><row r=\"1\"><c r=\"A1\"><v>9</v></c><c r=\"B1\"><v>5</v></c><c r=\"C1\"><v>96</v></c></row></sheetData></worksheet>");
         }));
     }
 

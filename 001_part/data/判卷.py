@@ -186,7 +186,8 @@ def office_text(path):
     with zipfile.ZipFile(path) as document:
         for name in document.namelist():
             if name.endswith(".xml"):
-                parts.append(html.unescape(re.sub(r"<[^>]+>", "", document.read(name).decode("utf-8", "replace"))))
+                text = re.sub(r"</(?:\w+:)?(?:p|tc|c|si)>", "\n", document.read(name).decode("utf-8", "replace"))
+                parts.append(html.unescape(re.sub(r"<[^>]+>", "", text)))
     return "\n".join(parts)
 
 

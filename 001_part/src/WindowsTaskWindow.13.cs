@@ -333,10 +333,10 @@ internal sealed partial class WindowsTaskWindow : Form
             RadioButton selected = limits.First(delegate(RadioButton item){ return item.Checked; });
             bool unlimited = (selected.Tag as string) == "不限";
             bool days_only = (selected.Tag as string) == "按流量预付费";
-            resetLabel.Visible = reset.Visible = resetLabel.Text == "每月重置日期";
-            daysLabel.Visible = days.Visible = daysLabel.Text == "数据过期前的剩余天数";
-            // When unlimited is chosen the cap group is hidden, so both buttons move up from 388
-            // to 238.
+            resetLabel.Visible = reset.Visible = !unlimited && resetLabel.Text == "每月重置日期";
+            daysLabel.Visible = days.Visible = !unlimited && daysLabel.Text == "数据过期前的剩余天数";
+            // When unlimited is chosen the date row and the cap group are hidden, so both buttons
+            // move up from 388 to 238.
             foreach (Button button in new Button[]{ save, cancel }) { button.Top = unlimited ? 238 : 388; center(); }
             capGroup.Visible = !unlimited;
             // The inactive date field and its label are parked at Top -100, outside the modal,
