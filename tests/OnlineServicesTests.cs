@@ -61,6 +61,23 @@ public sealed class OnlineServicesTests {
     }
 
     [Fact]
+    public void ResultTheServerRefusesStaysPendingWithoutStoppingTheNextLogin() {
+        string leftover = null;
+        try {
+            using (OnlineExam online = OnlineExam.Login("student02", "kaoshi2027")) {
+                PracticePaper paper = online.Papers.Single(p => p.Online != null).Online.Start();
+                paper.Online.AttemptId = "expired";
+                Assert.Null(paper.Online.Submit(paper.Questions, paper.Questions.Select(q => new string[q.steps.Length]).ToArray(), paper.Questions.Select(q => new MarkItem[0]).ToArray()));
+            }
+            leftover = Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Practice2027"), "expired.dat", SearchOption.AllDirectories).Single();
+            using (OnlineExam online = OnlineExam.Login("student02", "kaoshi2027")) Assert.NotEmpty(online.Papers);
+            Assert.True(File.Exists(leftover));
+        } finally {
+            if (leftover != null) File.Delete(leftover);
+        }
+    }
+
+    [Fact]
     public void PracticePackIsDownloadedCachedAndKeptWhenUnchanged() {
         using (OnlineExam online = OnlineExam.Login("student02", "kaoshi2027")) {
             PracticePaper pack = online.Papers.Single(p => p.Online == null);

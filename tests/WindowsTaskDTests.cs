@@ -46,4 +46,18 @@ public sealed class WindowsTaskDTests {
         });
         Assert.Equal(new[] { "纯色", "始终合并", "文件资源管理器|文档" }, values);
     }
+
+    [Fact]
+    public void ColourQuestionRecordsALightSystemAreaAndTheFontsPageListsEnglishFonts() {
+        string[] values = Answer("qualemex-wallpaper", new[] { new Criterion { key = "mode" }, new Criterion { key = "systemColorMode" } }, window => {
+            Click(window, "个性化");
+            Click(window, "颜色");
+            Find<ComboBox>(window, "field-mode").SelectedItem = "自定义";
+            Find<ComboBox>(window, "field-systemColorMode").SelectedItem = "浅色";
+            Click(window, "字体");
+            Find<ComboBox>(window, "筛选字体").SelectedItem = "英语";
+            Assert.NotEmpty(Find<FlowLayoutPanel>(window, "字体列表，按字母顺序从最早到最新排序").Controls);
+        });
+        Assert.Equal(new[] { "自定义", "浅色" }, values);
+    }
 }

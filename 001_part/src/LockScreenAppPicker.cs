@@ -82,7 +82,8 @@ internal sealed class LockScreenAppPicker : FlowLayoutPanel
             slot.FlatAppearance.BorderSize = 0;
             slot.Paint += (sender, e) => DrawAppIcon(e.Graphics, slot.ClientRectangle, slots[index]);
             tip.SetToolTip(slot, slot.AccessibleName);
-            slot.ContextMenuStrip = menu;
+            // A right-click opens the same menu, rebuilt for this slot.
+            slot.MouseUp += (sender, e) => { if (e.Button == MouseButtons.Right) slot.PerformClick(); };
             slot.Click += (sender, e) =>
             {
                 // One menu is shared by all slots and its enabled states depend on the current

@@ -454,7 +454,7 @@ internal sealed partial class WindowsTaskWindow : Form
         Action<int> render = null;
         render = expanded =>
         {
-            list.Controls.Clear();
+            Clear(list);
             int top = 0;
             for (int i = 0; i < labels.Length; i++)
             {

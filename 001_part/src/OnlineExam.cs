@@ -96,7 +96,8 @@ internal sealed class OnlineExam : IDisposable {
 			string description = "连接考务管理端失败，请检查网络。";
 			// The error body is read as {"error": …}; if it cannot be parsed, the generic message
 			// stays.
-			if (error.Response != null) using (WebResponse response = error.Response) using (StreamReader reader = new StreamReader(error.Response.GetResponseStream())) {
+			// Only the body stream is closed, so callers can still read the response's status.
+			if (error.Response != null) using (StreamReader reader = new StreamReader(error.Response.GetResponseStream())) {
 				try {
 					Failure problem = Serializer().Deserialize<Failure>(reader.ReadToEnd());
 					if (problem != null && !string.IsNullOrEmpty(problem.error)) description = problem.error;
@@ -162,11 +163,15 @@ internal sealed class OnlineExam : IDisposable {
 		try {
 			if (Directory.Exists(access.pending)) {
 				string[] leftovers = Directory.GetFiles(access.pending, "*.dat");
-				foreach (string path in leftovers) access.Upload(path);
-				if (leftovers.Length > 0) {
+				// A refused upload keeps its file for the next login and does not stop this one.
+				int uploaded = 0;
+				foreach (string path in leftovers) try { access.Upload(path); uploaded++; } catch (IOException) {}
+				if (uploaded > 0) {
 					// Once any leftover has been uploaded, the login is repeated so that the
 					// token, notices and papers come from a login made after those uploads.
 					result = serializer.Deserialize<LoginResult>(Post("login", body, null));
+					if (result == null || string.IsNullOrWhiteSpace(result.token)) throw new IOException("考务管理端未确认登录。");
+					access.Release();
 					access = new OnlineExam(account, result.token);
 				}
 			}
@@ -183,6 +188,7 @@ internal sealed class OnlineExam : IDisposable {
 		} catch {
 			// Any failure after the server accepted the login logs the session out before
 			// rethrowing.
+			if (access.heartbeat != null) access.heartbeat.Dispose();
 			access.Release();
 			throw;
 		}

@@ -175,9 +175,9 @@ internal sealed class PracticeCache
                 string[] parts = name.TrimEnd('/').Split('/');
                 // Windows drops trailing dots and spaces, so such names could alias other paths.
                 bool safe = parts.Length > 0 && parts.All(part => part.Length > 0 && part != "." && part != ".." && !part.EndsWith(".") && !part.EndsWith(" ") && part.IndexOfAny(Path.GetInvalidFileNameChars()) < 0);
-                // Only paper.json and metadata.json at the top level, or anything under
-                // materials/, is accepted.
-                bool known = (parts.Length == 1 && (name == "paper.json" || name == "metadata.json")) || (parts.Length > 1 && parts[0] == "materials");
+                // Only paper.json and metadata.json at the top level, the materials/ folder
+                // itself, or anything under it, is accepted.
+                bool known = (parts.Length == 1 && (name == "paper.json" || name == "metadata.json" || name == "materials/")) || (parts.Length > 1 && parts[0] == "materials");
                 if (!safe || !known) throw new InvalidDataException("试卷包包含无效路径。");
                 string path = Path.Combine(directory, Path.Combine(parts));
                 if (name.EndsWith("/")) { Directory.CreateDirectory(path); continue; }

@@ -696,7 +696,7 @@ class PracticeWindow:ExamWindow
   {
    CloseTaskPrompt(false);
    timer.Dispose();
-   StopDatabase();
+   try{StopDatabase();}catch(IOException){}
    foreach(var p in practiceBrowsers.Keys.ToArray())if(!ClosePracticeBrowser(p))ForgetPracticeBrowser(p);
    try
    {

@@ -28,6 +28,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             // The same bitmap instance is skipped so the generated wallpaper cache is not cleared
             // for nothing.
             if (ReferenceEquals(wallpaper, bitmap)) return;
+            if (wallpaper != null) wallpaper.Dispose();
             wallpaper=bitmap;
             int preset = Array.IndexOf(BackgroundPresets, path);
             generated=null;
@@ -108,7 +109,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         // 3, so all three sit right after the first row. Only one of them is visible per mode.
         columns.Controls.SetChildIndex(choices,1);columns.Controls.SetChildIndex(colors,2);columns.Controls.SetChildIndex(album,1);
         choices.Visible=selectedMode=="图片";colors.Visible=selectedMode=="纯色";album.Visible=selectedMode=="幻灯片放映";
-        refreshAlbum();
+        if (selectedMode == "幻灯片放映") refreshAlbum();
         // Solid colour has no fit, and disabling the row hides it through the EnabledChanged
         // handler.
         fitRow.Enabled=selectedMode!="纯色";

@@ -157,13 +157,14 @@ internal sealed partial class WindowsTaskWindow : Form
                 if (!englishOnly)
                     for (int i = 0; i < families.Length; i++)
                         if ((query.Length == 0 || chinese[i].ToLowerInvariant().Contains(query) || families[i].ToLowerInvariant().Contains(query)) && privateFonts.Families.Any(font => string.Equals(font.Name, families[i], StringComparison.OrdinalIgnoreCase)))
-                            AddFontPreview(cards, chineseFilter ? chinese[i] : families[i], new FontFamily(families[i]), samples[i], 6);
+                            AddFontPreview(cards, chineseFilter ? chinese[i] : families[i], privateFonts.Families.First(font => string.Equals(font.Name, families[i], StringComparison.OrdinalIgnoreCase)), samples[i], 6);
                 // The Chinese filter shows only the six bundled families and never lists installed
                 // system fonts.
                 if (chineseFilter) return;
                 foreach (FontFamily font in installed.Families)
                 {
-                    bool chineseFont = font.GetCellAscent(FontStyle.Regular) > 0;
+                    // A family with a Chinese name of its own, such as 宋体 for SimSun, counts as Chinese.
+                    bool chineseFont = font.GetName(2052) != font.GetName(1033);
                     if (englishOnly == chineseFont || (query.Length > 0 && !font.Name.ToLowerInvariant().Contains(query))) continue;
                     string regularSample = font.IsStyleAvailable(FontStyle.Regular) ? font.GetName(0) : font.GetName(0);
                     // Arial families show six style squares and all other families show four.
@@ -198,9 +199,9 @@ internal sealed partial class WindowsTaskWindow : Form
                 string target = Path.Combine(fontFolder, Path.GetFileName(file));
                 // The copy is skipped when the dropped file already sits at its target path, as
                 // when it is dragged back from the font folder, because File.Copy onto the same
-                // file would fail.
+                // file would fail. A target the font collection holds open stays as it is.
                 if (!string.Equals(Path.GetFullPath(file), Path.GetFullPath(target), StringComparison.OrdinalIgnoreCase))
-                    File.Copy(file, target, true);
+                    try { File.Copy(file, target, true); } catch (IOException) { }
                 try { privateFonts.AddFontFile(target); } catch (Exception exception) when (exception is ArgumentException || exception is ExternalException) { }
             }
             // The count covers every file that passed the extension and existence filter,
@@ -238,7 +239,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 for (int i = 0; i < variants - 1; i++) arguments.Graphics.FillRectangle(foreground, 26 + (i % 3) * 15, 45 + (i / 3) * 29, 11, 11);
             }
             finally { foreground.Dispose(); }
-            TextRenderer.DrawText(arguments.Graphics, caption, new Font(Font.FontFamily, 9.5f), new Rectangle(7, 112, 142, 42), Color.FromArgb(46, 46, 46), TextFormatFlags.WordBreak | TextFormatFlags.NoPrefix);
+            using (Font captionFont = new Font(Font.FontFamily, 9.5f)) TextRenderer.DrawText(arguments.Graphics, caption, captionFont, new Rectangle(7, 112, 142, 42), Color.FromArgb(46, 46, 46), TextFormatFlags.WordBreak | TextFormatFlags.NoPrefix);
         };
         grid.Controls.Add(panel);
     }
@@ -343,10 +344,10 @@ internal sealed partial class WindowsTaskWindow : Form
             status.Paint += (sender, arguments) =>
             {
                 using (SolidBrush fill = new SolidBrush(WindowsBlue)) arguments.Graphics.FillRectangle(fill, status.ClientRectangle);
-                TextRenderer.DrawText(arguments.Graphics, "！", new Font("Segoe MDL2 Assets", 56f), new Rectangle(30, 0, 80, 80), Color.FromArgb(255, 255, 190), TextFormatFlags.NoPadding);
-                TextRenderer.DrawText(arguments.Graphics, "预览版功能问题", new Font(Font.FontFamily, 19f), new Rectangle(128, 42, 300, 40), Color.White);
-                TextRenderer.DrawText(arguments.Graphics, "立即查看详细信息", new Font(Font.FontFamily, 13.25f), new Rectangle(107, 94, 215, 28), Color.White, TextFormatFlags.SingleLine | TextFormatFlags.NoPadding);
-                arguments.Graphics.DrawLine(new Pen(Color.White, 1.5f), 128, 121, 342, 121);
+                using (Font mark = new Font("Segoe MDL2 Assets", 56f)) TextRenderer.DrawText(arguments.Graphics, "！", mark, new Rectangle(30, 0, 80, 80), Color.FromArgb(255, 255, 190), TextFormatFlags.NoPadding);
+                using (Font title = new Font(Font.FontFamily, 19f)) TextRenderer.DrawText(arguments.Graphics, "预览版功能问题", title, new Rectangle(128, 42, 300, 40), Color.White);
+                using (Font link = new Font(Font.FontFamily, 13.25f)) TextRenderer.DrawText(arguments.Graphics, "立即查看详细信息", link, new Rectangle(107, 94, 215, 28), Color.White, TextFormatFlags.SingleLine | TextFormatFlags.NoPadding);
+                using (Pen underline = new Pen(Color.White, 1.5f)) arguments.Graphics.DrawLine(underline, 128, 121, 342, 121);
             };
             content.Controls.Add(status);
             Label scan = DisplayCaption(content, "快速扫描可以在几分钟内定位在您的设备上最可能运行威胁的文件夹中的恶意软件。如果未找出任何威胁，则还可以对该设备上的其他位置执行更全面的扫描。", 0, 353, false, 470);

@@ -195,7 +195,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 // example, both expanded gives a list 104 px tall.
                 Panel group = new Panel { Bounds = new Rectangle(0, y, 426, expanded[index] ? 52 : 43), BackColor = Color.White }; list.Controls.Add(group);
                 Label text = TextAt(group, kind, 16, 11); text.AccessibleName = kind; text.Cursor = Cursors.Hand; text.Width = 75;
-                Label state = TextAt(group, active, 101, 11); state.AccessibleName = kind + "禁用: " + active; state.Cursor = Cursors.Hand; state.Width = 60;
+                Label state = TextAt(group, active, 101, 11); state.AccessibleName = kind + "启用: " + active; state.Cursor = Cursors.Hand; state.Width = 60;
                 Label caret = TextAt(group, expanded[index] ? GlyphUp : GlyphDown, 388, 11); caret.AccessibleName = kind; caret.Cursor = Cursors.Hand; caret.Width = 35;
                 EventHandler toggle = delegate { expanded[current] = !expanded[current]; render(); };
                 text.Click += toggle; state.Click += toggle; caret.Click += toggle;

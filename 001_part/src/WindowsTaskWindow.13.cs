@@ -61,9 +61,9 @@ internal sealed partial class WindowsTaskWindow : Form
                 // Checks draw 3 spokes 120 degrees apart starting at -36 degrees. Other marks draw
                 // 6 spokes every 60 degrees. Each spoke runs 7 pixels from (7, 7), so it stays
                 // inside the 15-pixel icon.
-                for (int spoke = 0; spoke < (marks[index] == "✓" ? 3 : 6); spoke++) {
+                using (Pen spokePen = new Pen(color, 2)) for (int spoke = 0; spoke < (marks[index] == "✓" ? 3 : 6); spoke++) {
                     double angle = marks[index] == "✓" ? -Math.PI / 5 + spoke * Math.PI * 2 / 3 : spoke * Math.PI / 3;
-                    e.Graphics.DrawLine(new Pen(color, 2), center, new Point(center.X + (int)Math.Round(Math.Cos(angle) * 7), center.Y + (int)Math.Round(Math.Sin(angle) * 7)));
+                    e.Graphics.DrawLine(spokePen, center, new Point(center.X + (int)Math.Round(Math.Cos(angle) * 7), center.Y + (int)Math.Round(Math.Sin(angle) * 7)));
                 }
             };
             panel.Controls.Add(icon);

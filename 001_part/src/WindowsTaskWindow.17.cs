@@ -304,6 +304,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 {
                     Record(0, resolution.Text);
                     Record(2, orientation.Text);
+                    refresh();
                 }
                 else
                 {

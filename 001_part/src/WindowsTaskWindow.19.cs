@@ -61,7 +61,7 @@ internal sealed partial class WindowsTaskWindow : Form {
                 // bitmap is released when the box goes away.
                 accountStep.shield.Disposed += new EventHandler(accountStep.ShieldDisposed);
                 area.Controls.Add(accountStep.shield);
-                accountStep.sharing = WindowsTaskWindow.DialCheck(area, "显示此计算机设置使用的连接选项(S)", DialShowOptions, 62, 307, shared);
+                accountStep.sharing = WindowsTaskWindow.DialCheck(area, "允许其他人使用此连接(A)", "允许其他人使用此连接", 62, 307, shared);
                 this.state.window.DisplayCaption(area, "这个选项允许可以访问这台计算机的人使用此连接。", 78, 331, false, 0, false);
                 noIsp = new LinkLabel { Text = "我没有 ISP", AutoSize = true, LinkColor = WindowsTaskWindow.WindowsBlue, Location = new Point(35, 374) }; area.Controls.Add(noIsp);
                 // Handlers are attached only after the fields have been filled from the wizard

@@ -52,15 +52,13 @@ internal sealed partial class WindowsTaskWindow : Form {
         preview.Paint += delegate (object s, PaintEventArgs e) {
             // Missing values fall back to the same defaults the combo boxes show. For example,
             // mode "自定义" with nothing stored gives a light app window and a dark system area.
-            bool darkApp = (ReadQualemexSetting("mode") ?? "浅色") == "深色" || ((ReadQualemexSetting("mode") ?? "浅色") == "自定义" && (ReadQualemexSetting("appColorMode") ?? "浅色") == "深色");
-            bool darkSurface = (ReadQualemexSetting("mode") ?? "浅色") == "深色" || ((ReadQualemexSetting("mode") ?? "浅色") == "自定义" && (ReadQualemexSetting("systemColorMode") ?? "深色") == "深色");
+            bool darkApp = (ReadQualemexSetting("mode") ?? mode) == "深色" || ((ReadQualemexSetting("mode") ?? mode) == "自定义" && (ReadQualemexSetting("appColorMode") ?? "浅色") == "深色");
+            bool darkSurface = (ReadQualemexSetting("mode") ?? mode) == "深色" || ((ReadQualemexSetting("mode") ?? mode) == "自定义" && (ReadQualemexSetting("systemColorMode") ?? "深色") == "深色");
             Color preferred = PaletteColor(ReadQualemexSetting("accent") ?? "默认蓝色", AccentNames, AccentValues, 0x2367C9);
-            // Only an explicit "关" turns automatic accent off here, so a missing value counts as
-            // on.
-            bool autoAccent = (ReadQualemexSetting("accentAuto") ?? "开") != "关";
+            bool autoAccent = (ReadQualemexSetting("accentAuto") ?? "关") == "开";
             // These background colours repeat those in PaintColorPreview; change both together.
             Color previewAccent = autoAccent ? backgroundTheme : preferred;
-            PaintColorPreview(e.Graphics, preview.ClientRectangle, previewAccent, darkApp, darkSurface, (ReadQualemexSetting("transparent") ?? "关") == "开", (ReadQualemexSetting("startAccent") ?? "关") == "开", (ReadQualemexSetting("frameAccent") ?? "关") == "开");
+            PaintColorPreview(e.Graphics, preview.ClientRectangle, previewAccent, darkApp, darkSurface, (ReadQualemexSetting("transparent") ?? "关") == "开", (ReadQualemexSetting("startAccent") ?? Setting("taskbar", start.AccessibleName, "关")) == "开", (ReadQualemexSetting("frameAccent") ?? Setting("taskbar", frame.AccessibleName, "关")) == "开");
         };
         content.Controls.Add(preview); content.Controls.Add(modes);
         Button back = DisplayLink(content, "调整桌面背景", 470, preview.Top + 12, delegate { navigate("背景"); });
@@ -84,8 +82,8 @@ internal sealed partial class WindowsTaskWindow : Form {
         // so building the page saves nothing.
         choice.SelectedIndex = Math.Max(0, Array.IndexOf(options, initial));
         choice.SelectedIndexChanged += delegate {
-            // The stored value is compared against a default of "浅色" for every key.
-            if ((choice.SelectedItem ?? options[0]).ToString() != (ReadQualemexSetting(key) ?? "浅色")) SaveQualemexSettings(new Dictionary<string, string> { { key, choice.SelectedItem.ToString() } });
+            // With nothing stored, the value is compared against the initial one the box showed.
+            if ((choice.SelectedItem ?? options[0]).ToString() != (ReadQualemexSetting(key) ?? initial)) SaveQualemexSettings(new Dictionary<string, string> { { key, choice.SelectedItem.ToString() } });
             preview.Invalidate();
         };
         group.Controls.Add(choice); parent.Controls.Add(group);
@@ -110,7 +108,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         // Only an exact "开" checks the box.
         choice.Checked = value == "开";
         choice.CheckedChanged += delegate {
-            if ((choice.Checked ? "开" : "关") != (ReadQualemexSetting(key) ?? "关")) SaveQualemexSettings(new Dictionary<string, string> { { key, choice.Checked ? "开" : "关" } });
+            if ((choice.Checked ? "开" : "关") != (ReadQualemexSetting(key) ?? value ?? "关")) SaveQualemexSettings(new Dictionary<string, string> { { key, choice.Checked ? "开" : "关" } });
             preview.Invalidate();
         };
         parent.Controls.Add(choice);
@@ -232,7 +230,7 @@ internal sealed partial class WindowsTaskWindow : Form {
                 using (Pen accent = new Pen(Color.FromArgb(0, 120, 212), 4)) e.Graphics.DrawLine(accent, 3, 36, 3, 11);
                 // The border is 2 px only when the page was also focused, which happens through
                 // search or a secondary link. The initial navigate passes null, so it gets 1 px.
-                e.Graphics.DrawRectangle(new Pen(Color.FromArgb(0, 120, 212), focusedPage == null || !p.Equals(focusedPage) ? 1 : 2), 0, 0, side.ClientSize.Width - 19, 45);
+                using (Pen border = new Pen(Color.FromArgb(0, 120, 212), focusedPage == null || !p.Equals(focusedPage) ? 1 : 2)) e.Graphics.DrawRectangle(border, 0, 0, side.ClientSize.Width - 19, 45);
             };
             buttons.Add(link);
         }
@@ -339,9 +337,9 @@ internal sealed partial class WindowsTaskWindow : Form {
         };
         Button sender = ButtonAt(body, "", new Rectangle(18, 725, 282, 60), Color.White, Color.Black, delegate { ShowNotificationSender(view, back); }); sender.AccessibleName = "设置发送者";
         CheckBox senderToggle = DisplayToggle(body, SenderNotifications, "settingsNotice", 314, 729, "开");
-        sender.Paint += delegate {
-            using (SolidBrush pen = new SolidBrush(Color.FromArgb(32, 32, 32))) sender.CreateGraphics().DrawString(SenderNotifications + "\r\n" + status(ReadQualemexSetting("settingsNotice") != "关"), new Font(Font.FontFamily, 9.25F), pen, 43, 14);
-            sender.CreateGraphics().FillRectangle(new SolidBrush(Color.FromArgb(207, 112, 0)), 18, 12, 3, 37);
+        sender.Paint += delegate (object s, PaintEventArgs e) {
+            using (SolidBrush pen = new SolidBrush(Color.FromArgb(32, 32, 32))) using (Font font = new Font(Font.FontFamily, 9.25F)) e.Graphics.DrawString(SenderNotifications + "\r\n" + status(ReadQualemexSetting("settingsNotice") != "关"), font, pen, 43, 14);
+            using (SolidBrush bar = new SolidBrush(Color.FromArgb(207, 112, 0))) e.Graphics.FillRectangle(bar, 18, 12, 3, 37);
         };
         Action sync = delegate {
             bool enabled = ReadQualemexSetting("notifications") != "关";
@@ -464,15 +462,15 @@ internal sealed partial class WindowsTaskWindow : Form {
             // example 62 against 40.
             using (SolidBrush window = new SolidBrush(center ? Color.FromArgb(15, 82, 145) : Color.FromArgb(29, 29, 29))) e.Graphics.FillRectangle(window, 0, center ? 0 : 16, center ? 200 : 150, center ? 140 : 132);
             using (SolidBrush white = new SolidBrush(Color.White)) e.Graphics.FillRectangle(white, center ? 138 : 25, center ? 8 : 42, center ? 55 : 105, 20);
-            using (SolidBrush dark = new SolidBrush(Color.FromArgb(15, 37, 59))) e.Graphics.DrawString(center ? "操作中心" : "通知", new Font("Microsoft YaHei UI", 9.25F), dark, center ? 143 : 30, center ? 11 : 45);
+            using (SolidBrush dark = new SolidBrush(Color.FromArgb(15, 37, 59))) using (Font heading = new Font("Microsoft YaHei UI", 9.25F)) e.Graphics.DrawString(center ? "操作中心" : "通知", heading, dark, center ? 143 : 30, center ? 11 : 45);
             using (SolidBrush grey = new SolidBrush(Color.FromArgb(242, 242, 242))) e.Graphics.FillRectangle(grey, 5, center ? 40 : 62, 190, 60);
             using (SolidBrush purple = new SolidBrush(Color.FromArgb(55, 71, 214))) e.Graphics.FillRectangle(purple, 19, center ? 52 : 74, 35, 35);
-            using (SolidBrush black = new SolidBrush(Color.FromArgb(29, 29, 29))) {
-                e.Graphics.DrawString("Windows 10", new Font("Microsoft YaHei UI", 8.5F, FontStyle.Bold), black, 65, center ? 51 : 73);
-                e.Graphics.DrawString("Windows 已激活。", new Font("Segoe UI", 8.5F), black, 65, center ? 66 : 88);
-                e.Graphics.DrawString("现在", new Font("Segoe UI", 8.25F), black, 116, center ? 50 : 72);
-                e.Graphics.DrawString("立即激活 Windows。转到“设置”以激活\r\nWindows。", new Font("Segoe UI", 8.25F), black, 65, center ? 83 : 105);
-                if (!center) e.Graphics.DrawString("操作", new Font("Microsoft YaHei UI", 9.25F), black, 118, 25);
+            using (SolidBrush black = new SolidBrush(Color.FromArgb(29, 29, 29))) using (Font bold = new Font("Microsoft YaHei UI", 8.5F, FontStyle.Bold)) using (Font text = new Font("Segoe UI", 8.5F)) using (Font small = new Font("Segoe UI", 8.25F)) using (Font action = new Font("Microsoft YaHei UI", 9.25F)) {
+                e.Graphics.DrawString("Windows 10", bold, black, 65, center ? 51 : 73);
+                e.Graphics.DrawString("Windows 已激活。", text, black, 65, center ? 66 : 88);
+                e.Graphics.DrawString("现在", small, black, 116, center ? 50 : 72);
+                e.Graphics.DrawString("立即激活 Windows。转到“设置”以激活\r\nWindows。", small, black, 65, center ? 83 : 105);
+                if (!center) e.Graphics.DrawString("操作", action, black, 118, 25);
             }
         };
         parent.Controls.Add(frame);

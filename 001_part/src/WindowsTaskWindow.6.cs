@@ -133,7 +133,7 @@ internal sealed partial class WindowsTaskWindow : Form
                         // return leaves the wizard on stage 1.
                         try { if (!ReadNewPrinterPort(dialog, newPortType, ref host, ref portName)) return; }
                         finally { PrinterWizardListening = false; }
-                        createPort = (newPortType == "Local Port" ? "LPT:" : "IP_") + host;
+                        createPort = newPortType == "Local Port" ? "LPT:" + portName : "IP_" + host;
                         stage = 8; show(); break;
                     case 2:
                         if (string.IsNullOrEmpty(model) || string.IsNullOrEmpty(maker)) { SystemSounds.Hand.Play(); return; }
@@ -180,7 +180,8 @@ internal sealed partial class WindowsTaskWindow : Form
                         if (MessageBox.Show("Windows 需要能够激活脚本设置，以更新自定义配置。\n\n要取消吗?", "脚本活动已禁用", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes) dialog.Close();
                         break;
                     case 8:
-                        if (host.Length == 0 || portName.Length == 0) { SystemSounds.Hand.Play(); return; }
+                        // A local port has only a name; host is written for TCP/IP alone.
+                        if ((newPortType != "Local Port" && host.Length == 0) || portName.Length == 0) { SystemSounds.Hand.Play(); return; }
                         stage = 9; show(); break;
                     case 9: creatingPort = true; dialog.Close(); break;
                     case 10:
@@ -298,7 +299,7 @@ internal sealed partial class WindowsTaskWindow : Form
                     }
                     else body.Controls.Add(TextAt(body, "例如，192.168.0.2 或 tpcprint01-boulder.usma.edu", 49, 185));
                     next.Visible = true; next.Enabled = value.Text.Trim().Length > 0;
-                    value.TextChanged += delegate { next.Enabled = value.Text.Trim().Length > 0; };
+                    value.TextChanged += delegate { next.Enabled = value.Text.Trim().Length > 0; if (newPortType == "Local Port") portName = value.Text.Trim(); else host = value.Text.Trim(); };
                 }
                 else if (stage == 9)
                 {
@@ -313,7 +314,7 @@ internal sealed partial class WindowsTaskWindow : Form
                     body.Controls.Add(TextAt(body, (newPortType == "Local Port" ? "LPT:" : "IP_") + portName, 105, 224));
                     body.Controls.Add(TextAt(body, newPortType == "Local Port" ? "端口名称:" : "打印机名称或 IP 地址:", 23, 224));
                     body.Controls.Add(TextAt(body, newPortType == "Local Port" ? portName : host, 171, 224));
-                    actions.Visible = false;
+                    next.Visible = true; next.Enabled = true;
                 }
                 else if (stage == 2)
                 {
@@ -393,7 +394,7 @@ internal sealed partial class WindowsTaskWindow : Form
                     Button windows = new PracticeMailbox.ClassicMailButton { Text = "Windows 更新...(&U)", Bounds = new Rectangle(59, 353, 125, 24) };
                     Button others = new PracticeMailbox.ClassicMailButton { Text = "其他...(&O)", Bounds = new Rectangle(186, 353, 105, 24), Enabled = false };
                     body.Controls.AddRange(new Control[] { windows, others });
-                    sharing.CheckedChanged += delegate { name.Enabled = sharing.Checked; };
+                    sharing.CheckedChanged += delegate { name.Enabled = sharing.Checked; share = sharing.Checked; };
                     // The default-printer box is checked when displayName equals printerName. The
                     // test-page box is checked only when displayName is printerName plus " V4",
                     // and it is never left checked without the default box.

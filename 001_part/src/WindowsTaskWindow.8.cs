@@ -334,9 +334,9 @@ internal sealed partial class WindowsTaskWindow : Form
         var state = new DialogState { window = this };
         using var dialog = new Form { Text = DialWizardTitle, ClientSize = new Size(612, 496), Font = Font, FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.CenterParent, ShowInTaskbar = false, BackColor = Color.White };
         var frame = new DialogFrame { state = state, dialog = dialog };
-        dialog.Paint += (_, e) => e.Graphics.DrawRectangle(new Pen(Color.FromArgb(218, 218, 218), 1), 0, 0, dialog.Width - 1, dialog.Height - 1);
+        dialog.Paint += (_, e) => { using (var border = new Pen(Color.FromArgb(218, 218, 218), 1)) e.Graphics.DrawRectangle(border, 0, 0, dialog.Width - 1, dialog.Height - 1); };
         var footer = new Panel { Bounds = new Rectangle(1, 448, 610, 47), BackColor = Color.FromArgb(239,239,239) };
-        footer.Paint += (_, e) => { e.Graphics.DrawLine(new Pen(Color.FromArgb(218,218,218),1),0,0,footer.Width,0); e.Graphics.DrawLine(new Pen(Color.FromArgb(218,218,218),1),0,46,footer.Width,46); };
+        footer.Paint += (_, e) => { using (var line = new Pen(Color.FromArgb(218,218,218),1)) { e.Graphics.DrawLine(line,0,0,footer.Width,0); e.Graphics.DrawLine(line,0,46,footer.Width,46); } };
         dialog.Controls.Add(footer);
         var cancel = DialClassicButton(footer, "取消", 529, 12, frame.CancelDialog);
         dialog.CancelButton = cancel;

@@ -264,8 +264,8 @@ internal sealed partial class WindowsTaskWindow : Form {
         tile.Disposed += delegate { symbolFont.Dispose(); };
         tile.Paint += delegate(object sender, PaintEventArgs e) {
             var button = (Button)sender;
-            e.Graphics.DrawString(add ? "+" : "\uE839", symbolFont, new SolidBrush(WindowsBlue), add ? 19 : 20, 15);
-            e.Graphics.DrawString(title, button.Font, new SolidBrush(Color.Black), new Rectangle(add ? 56 : 58, 10, button.Width - 70, 40));
+            using (SolidBrush symbolBrush = new SolidBrush(WindowsBlue)) e.Graphics.DrawString(add ? "+" : "\uE839", symbolFont, symbolBrush, add ? 19 : 20, 15);
+            using (SolidBrush titleBrush = new SolidBrush(Color.Black)) e.Graphics.DrawString(title, button.Font, titleBrush, new Rectangle(add ? 56 : 58, 10, button.Width - 70, 40));
         };
     }
 

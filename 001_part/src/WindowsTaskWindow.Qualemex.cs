@@ -195,9 +195,9 @@ sealed partial class WindowsTaskWindow
             // Only the display changes: "上午9:30" shows as "上午 9:30", while the item itself stays
             // unspaced.
             choice.Format += (_, e) => e.Value = RegionFormatCaption((string)e.ListItem);
-            // Saving under the scoped key and setting the flag stops the unscoped keys from being
-            // read afterwards.
-            choice.SelectedIndexChanged += (_, __) => SaveQualemexSettings(new Dictionary<string, string> { { RegionFormatKey(locale, field.key), choice.SelectedItem as string }, { "regionFormatScoped", "开" } });
+            // Unscoped values are first moved under the locale, since saving under the scoped key
+            // and setting the flag stops the unscoped keys from being read afterwards.
+            choice.SelectedIndexChanged += (_, __) => { KeepRegionFormatOverrides(formats, locale); SaveQualemexSettings(new Dictionary<string, string> { { RegionFormatKey(locale, field.key), choice.SelectedItem as string }, { "regionFormatScoped", "开" } }); };
             y += 87;
         }
         content.AutoScrollMinSize = new Size(0, y);

@@ -258,7 +258,7 @@ internal sealed partial class WindowsTaskWindow : Form
             tile.Paint += (sender,e)=>{ e.Graphics.SmoothingMode=SmoothingMode.AntiAlias;
               // When the sprite draws, the text goes to x 92. Otherwise the fallback below uses a
               // generic glyph and puts the text at x 90.
-              if(DrawQualemexSettingsSymbol(e.Graphics, symbol, new Rectangle(25,22,40,40))) { TextRenderer.DrawText(e.Graphics,name,new Font("Microsoft YaHei UI",12F),new Point(92,22),Color.Black);TextRenderer.DrawText(e.Graphics,detail,new Font("Microsoft YaHei UI",9F),new Point(92,47),ColorTranslator.FromHtml("#444444"));return;}
+              if(DrawQualemexSettingsSymbol(e.Graphics, symbol, new Rectangle(25,22,40,40))) { using(Font f=new Font("Microsoft YaHei UI",12F)) TextRenderer.DrawText(e.Graphics,name,f,new Point(92,22),Color.Black);using(Font f=new Font("Microsoft YaHei UI",9F)) TextRenderer.DrawText(e.Graphics,detail,f,new Point(92,47),ColorTranslator.FromHtml("#444444"));return;}
               using(Font icon=new Font("Segoe MDL2 Assets",24F)) TextRenderer.DrawText(e.Graphics,"\uE9F9",icon,new Point(23,18),Color.Black);
               using(Font f=new Font("Microsoft YaHei UI",12F)) TextRenderer.DrawText(e.Graphics,name,f,new Point(90,22),Color.Black);
               using(Font f=new Font("Microsoft YaHei UI",9F)) TextRenderer.DrawText(e.Graphics,detail,f,new Point(90,48),ColorTranslator.FromHtml("#444444"));}; 

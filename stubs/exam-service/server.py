@@ -27,6 +27,9 @@ def packs():
         with zipfile.ZipFile(buffer, "w", zipfile.ZIP_DEFLATED) as archive:
             for top, dirs, files in os.walk(folder):
                 dirs.sort()
+                # Folders get their own entries, as most zip tools write them.
+                for sub in dirs:
+                    archive.writestr(zipfile.ZipInfo(os.path.relpath(os.path.join(top, sub), folder).replace(os.sep, "/") + "/"), b"")
                 for file in sorted(files):
                     path = os.path.join(top, file)
                     with open(path, "rb") as f:
