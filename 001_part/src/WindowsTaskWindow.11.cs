@@ -156,8 +156,11 @@ internal sealed partial class WindowsTaskWindow : Form
             {
                 if (!englishOnly)
                     for (int i = 0; i < families.Length; i++)
-                        if ((query.Length == 0 || chinese[i].ToLowerInvariant().Contains(query) || families[i].ToLowerInvariant().Contains(query)) && privateFonts.Families.Any(font => string.Equals(font.Name, families[i], StringComparison.OrdinalIgnoreCase)))
-                            AddFontPreview(cards, chineseFilter ? chinese[i] : families[i], privateFonts.Families.First(font => string.Equals(font.Name, families[i], StringComparison.OrdinalIgnoreCase)), samples[i], 6);
+                    {
+                        FontFamily bundled = privateFonts.Families.FirstOrDefault(font => string.Equals(font.Name, families[i], StringComparison.OrdinalIgnoreCase));
+                        if ((query.Length == 0 || chinese[i].ToLowerInvariant().Contains(query) || families[i].ToLowerInvariant().Contains(query)) && bundled != null)
+                            AddFontPreview(cards, chineseFilter ? chinese[i] : families[i], bundled, samples[i], 6);
+                    }
                 // The Chinese filter shows only the six bundled families and never lists installed
                 // system fonts.
                 if (chineseFilter) return;

@@ -58,7 +58,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             bool autoAccent = (ReadQualemexSetting("accentAuto") ?? "关") == "开";
             // These background colours repeat those in PaintColorPreview; change both together.
             Color previewAccent = autoAccent ? backgroundTheme : preferred;
-            PaintColorPreview(e.Graphics, preview.ClientRectangle, previewAccent, darkApp, darkSurface, (ReadQualemexSetting("transparent") ?? "关") == "开", (ReadQualemexSetting("startAccent") ?? Setting("taskbar", start.AccessibleName, "关")) == "开", (ReadQualemexSetting("frameAccent") ?? Setting("taskbar", frame.AccessibleName, "关")) == "开");
+            PaintColorPreview(e.Graphics, preview.ClientRectangle, previewAccent, darkApp, darkSurface, (ReadQualemexSetting("transparent") ?? "关") == "开", start.Checked, frame.Checked);
         };
         content.Controls.Add(preview); content.Controls.Add(modes);
         Button back = DisplayLink(content, "调整桌面背景", 470, preview.Top + 12, delegate { navigate("背景"); });

@@ -14,7 +14,7 @@ internal sealed partial class WindowsTaskWindow : Form {
     /// </summary>
     private void ShowQualemexSecurityCards(Panel view){
         string[] names={"病毒和威胁防护","帐户保护","防火墙和网络保护","应用和浏览器控制","设备安全性","设备性能和运行状况","家庭选项"};
-        string[] notes={"无需执行任何操作。","无需执行任何操作。","无需执行任何操作。","无需执行任何操作。","查看状态并管理硬件安全功能","无需执行任何操作。","管理你的家人使用设备的方式。"};string[] glyphs={"\uEA18","\uE77B","\uE701","\uE737","\uE770","\uE95E","\uE716"};
+        string[] notes={"无需执行任何操作。","无需执行任何操作。","无需执行任何操作。","无需执行任何操作。","查看状态并管理硬件安全功能","无需执行任何操作。","管理你的家人使用设备的方式。"};
         // The name and glyph index are copied into fresh locals each pass because a C# for-loop
         // variable is shared across iterations. Without the copies, every click and paint delegate
         // would see i after the loop ended (7), so clicks would open the wrong page and lookups
@@ -23,7 +23,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             // The button text is empty because the title is painted. AccessibleName carries the
             // name instead.
             Button card=ButtonAt(view,"",new Rectangle(20+i%4*232,144+i/4*232,226,226),Color.White,Color.White,delegate{OpenQualemexSecurityPage(view,name);});card.AccessibleName=name;
-            card.FlatAppearance.MouseOverBackColor=Color.FromArgb(244,244,244);string glyph=glyphs[i];PaintEventHandler paint=delegate(object sender,PaintEventArgs e){Control c=(Control)sender;e.Graphics.SmoothingMode=System.Drawing.Drawing2D.SmoothingMode.HighQuality;
+            card.FlatAppearance.MouseOverBackColor=Color.FromArgb(244,244,244);string glyph=SecurityAreaGlyphs[i];PaintEventHandler paint=delegate(object sender,PaintEventArgs e){Control c=(Control)sender;e.Graphics.SmoothingMode=System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                 using(Font symbol=new Font("Segoe Fluent Icons",42)){DrawQualemexCenteredText(e.Graphics,glyph,symbol,Color.FromArgb(0,120,215),new Rectangle(c.Width/2-48,20,96,96));}
                 using(Font title=new Font("Segoe UI",11.8f)) DrawQualemexCenteredText(e.Graphics,name,title,Color.Black,new Rectangle(16,c.Height-66,c.Width-32,44));
             };card.Paint+=paint;}

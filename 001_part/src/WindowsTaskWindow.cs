@@ -124,6 +124,8 @@ internal sealed partial class WindowsTaskWindow : Form
             return null;
         }
     });
+    // One glyph per security area, in the order 病毒和威胁防护 … 家庭选项.
+    private static readonly string[] SecurityAreaGlyphs = { "\uEA18", "\uE77B", "\uE701", "\uE737", "\uE770", "\uE95E", "\uE716" };
     private static readonly string[] PrinterPortCaptions = { "LPT1: (打印机端口)", "LPT2: (打印机端口)", "LPT3: (打印机端口)", "COM1: (串行端口)", "COM2: (串行端口)", "COM3: (串行端口)", "COM4: (串行端口)", "FILE: (打印到文件)", "PORTPROMPT: (本地端口)" };
     private static readonly Dictionary<string, string[]> PrinterModels = new Dictionary<string, string[]> {
         { "Generic", new[] { "Generic / Text Only", "Generic IBM Graphics 9pin", "Generic IBM Graphics 9pin wide", "MS Publisher Color Printer", "MS Publisher Imagesetter" } },
@@ -353,9 +355,9 @@ internal sealed partial class WindowsTaskWindow : Form
         Button open=ButtonAt(page,"打开 Windows 安全中心",new Rectangle(20,110,170,31),ColorTranslator.FromHtml("#CCCCCC"),Color.Black, new ac { aoz = this, view = view }.apa); open.Font=new Font(Font.FontFamily,9F); open.Padding=new Padding(4,0,0,0);
         var zoneHeading=new Label{Text="保护区域",AutoSize=true,Font=new Font(Font.FontFamily,14F),Location=new Point(20,171)};page.Controls.Add(zoneHeading);
         string[] names={"病毒和威胁防护","帐户保护","防火墙和网络保护","应用和浏览器控制","设备安全性","设备性能和运行状况","家庭选项"};
-        string[] details={"建议执行操作。","建议执行操作。","不需要执行操作。","建议执行操作。","不需要执行操作。","设备的运行状况报告。","管理你的家人使用设备的方式。"}; string[] glyphs={"\uEA18","\uE77B","\uE701","\uE737","\uE770","\uE95E","\uE716"};
+        string[] details={"建议执行操作。","建议执行操作。","不需要执行操作。","建议执行操作。","不需要执行操作。","设备的运行状况报告。","管理你的家人使用设备的方式。"};
         // The protection rows use sprite symbols 18 to 24, in the same order as names.
-        for(int i=0;i<names.Length;i++){ string item=names[i];QualemexLauncherRow(page,item,details[i],glyphs[i],new Rectangle(24,210+i*60,500,57),Color.White,Color.Black, new ad { apb = new ac { aoz = this, view = view }, name = item }.apc,18+i);}
+        for(int i=0;i<names.Length;i++){ string item=names[i];QualemexLauncherRow(page,item,details[i],SecurityAreaGlyphs[i],new Rectangle(24,210+i*60,500,57),Color.White,Color.Black, new ad { apb = new ac { aoz = this, view = view }, name = item }.apc,18+i);}
     }
 
     private void AddQualemexLauncherSearch(Panel parent, Rectangle bounds, string[] options, Action<string> open)
