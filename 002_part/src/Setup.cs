@@ -96,9 +96,8 @@ internal static class Setup
     {
         if (HasWebViewRuntime()) return;
         var installer = Extract("webview2.exe", directory);
-        var process = Process.Start(new ProcessStartInfo(installer, "/silent /install")
-            { UseShellExecute = false, CreateNoWindow = true });
-        using (process)
+        using (var process = Process.Start(new ProcessStartInfo(installer, "/silent /install")
+            { UseShellExecute = false, CreateNoWindow = true }))
         {
             process.WaitForExit();
             // Success is judged by re-reading the registry, not by the installer's exit code.
