@@ -16,9 +16,9 @@ internal sealed partial class WindowsTaskWindow : Form
         public Panel body; public Panel hub; public Action center; public Panel searchBox; public TextBox search; public WindowsTaskWindow ani; public Panel view; public bool original;
 
         public void anj() { hub.Left = Math.Max(4, (body.ClientSize.Width - hub.Width) / 2); }
-        public void ank(object param0, EventArgs param1) { center(); }
+        public void ank(object sender, EventArgs e) { center(); }
         public void anl(object sender, PaintEventArgs e) { using (Pen pen = new Pen(Color.FromArgb(153, 153, 153), 2)) e.Graphics.DrawRectangle(pen, 1, 1, searchBox.Width - 2, searchBox.Height - 2); }
-        public void anm(object param0, EventArgs param1) { PracticeMailbox.Cue(search, "查找设置", true); }
+        public void anm(object sender, EventArgs e) { PracticeMailbox.Cue(search, "查找设置", true); }
     }
 
     private sealed class g
@@ -45,8 +45,8 @@ internal sealed partial class WindowsTaskWindow : Form
                 using (Pen pen = new Pen(Color.FromArgb(228, 228, 228), 2)) e.Graphics.DrawRectangle(pen, 1, 1, tile.Width - 2, tile.Height - 2);
         }
 
-        public void anq(object param0, EventArgs param1) { tile.Invalidate(); }
-        public void anr(object param0, EventArgs param1) { tile.Invalidate(); }
+        public void anq(object sender, EventArgs e) { tile.Invalidate(); }
+        public void anr(object sender, EventArgs e) { tile.Invalidate(); }
     }
 
     private sealed class l
@@ -93,7 +93,7 @@ internal sealed partial class WindowsTaskWindow : Form
     {
         public WindowsTaskWindow aov; public Label checkedAt;
 
-        public void aow(object param0, EventArgs param1)
+        public void aow(object sender, EventArgs e)
         {
             string value = DateTime.Now.ToString("yyyy年MM月dd日，HH:mm", System.Globalization.CultureInfo.InvariantCulture);
             aov.Set(UpdateSettings, "上次检查", value);
@@ -105,7 +105,7 @@ internal sealed partial class WindowsTaskWindow : Form
     {
         public WindowsTaskWindow aox; public string text;
 
-        public void aoy(object param0, LinkLabelLinkClickedEventArgs param1) { MessageBox.Show(aox, "此链接用于模拟环境。", text); }
+        public void aoy(object sender, LinkLabelLinkClickedEventArgs e) { MessageBox.Show(aox, "此链接用于模拟环境。", text); }
     }
 
     private sealed class ac
@@ -126,7 +126,7 @@ internal sealed partial class WindowsTaskWindow : Form
     {
         public TextBox search; public Action find; public string[] options; public Action<string> open;
 
-        public void apd(object param0, EventArgs param1) { PracticeMailbox.Cue(search, "查找设置", true); }
+        public void apd(object sender, EventArgs e) { PracticeMailbox.Cue(search, "查找设置", true); }
 
         public void ape()
         {

@@ -42,9 +42,9 @@ internal sealed partial class WindowsTaskWindow : Form
         /// Only the legacy layout writes the chosen mode into practiceSettings. Otherwise this only
         /// shows or hides the custom sub-choices.
         /// </summary>
-        public void ModeChanged(object param0, EventArgs param1) { customModes.Visible = modeChoice.Text == "自定义"; if (legacy) owner.practiceSettings["个性化/颜色"] = modeChoice.Text; }
-        public void StartAccentChanged(object param0, EventArgs param1) { owner.Set("taskbar", start.AccessibleName, start.Checked ? "开" : "关"); }
-        public void FrameAccentChanged(object param0, EventArgs param1) { owner.Set("taskbar", frame.AccessibleName, frame.Checked ? "开" : "关"); }
+        public void ModeChanged(object sender, EventArgs e) { customModes.Visible = modeChoice.Text == "自定义"; if (legacy) owner.practiceSettings["个性化/颜色"] = modeChoice.Text; }
+        public void StartAccentChanged(object sender, EventArgs e) { owner.Set("taskbar", start.AccessibleName, start.Checked ? "开" : "关"); }
+        public void FrameAccentChanged(object sender, EventArgs e) { owner.Set("taskbar", frame.AccessibleName, frame.Checked ? "开" : "关"); }
         /// <summary>
         /// In the custom mode, app and surface darkness come from their own combos; in any other
         /// mode both follow the mode. The accent is the background theme colour when auto is
@@ -55,20 +55,20 @@ internal sealed partial class WindowsTaskWindow : Form
         /// <summary>
         /// The back button is shown only while the content is at least 630 px wide.
         /// </summary>
-        public void UpdateBackVisibility(object param0, EventArgs param1) { back.Visible = content.ClientSize.Width >= 630; }
+        public void UpdateBackVisibility(object sender, EventArgs e) { back.Visible = content.ClientSize.Width >= 630; }
         /// <summary>
         /// Removes the position handler so later ClientSizeChanged events no longer run it.
         /// </summary>
-        public void DetachResize(object param0, EventArgs param1) { content.ClientSizeChanged -= position; }
+        public void DetachResize(object sender, EventArgs e) { content.ClientSizeChanged -= position; }
     }
     private sealed class DateChoice { public ComboBox choice; public WindowsTaskWindow owner; public string key; public System.Windows.Forms.Control preview;
         /// <summary>
         /// The value is saved before the preview repaints, so the preview reads the new value.
         /// </summary>
-        public void ChoiceChanged(object param0, EventArgs param1) { owner.SaveQualemexDateField(key, choice.Text); preview.Invalidate(); }
+        public void ChoiceChanged(object sender, EventArgs e) { owner.SaveQualemexDateField(key, choice.Text); preview.Invalidate(); }
     }
     private sealed class DateToggle { public CheckBox choice; public WindowsTaskWindow owner; public string key; public System.Windows.Forms.Control preview;
-        public void ToggleChanged(object param0, EventArgs param1) { owner.SaveQualemexDateField(key, choice.Checked ? "开" : "关"); preview.Invalidate(); }
+        public void ToggleChanged(object sender, EventArgs e) { owner.SaveQualemexDateField(key, choice.Checked ? "开" : "关"); preview.Invalidate(); }
     }
     private sealed class SettingsNavigator
     {
@@ -130,7 +130,7 @@ internal sealed partial class WindowsTaskWindow : Form
         /// Widths are only assigned when they differ, so an unchanged width triggers no extra
         /// layout.
         /// </summary>
-        public void FitButtons(object param0, EventArgs param1) { int width = side.ClientSize.Width; foreach (Button row in buttons) if (row.Width != width) row.Width = width; }
+        public void FitButtons(object sender, EventArgs e) { int width = side.ClientSize.Width; foreach (Button row in buttons) if (row.Width != width) row.Width = width; }
         internal sealed class PageContext
         {
             public WindowsTaskWindow.SettingsNavigator navigator; public QualemexSettingPage p; public QualemexSettingPage parent;
@@ -207,7 +207,7 @@ internal sealed partial class WindowsTaskWindow : Form
         }
     }
     private sealed class LinkAction { public Action action;
-        public void Clicked(object param0, System.Windows.Forms.LinkLabelLinkClickedEventArgs param1) { action(); }
+        public void Clicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e) { action(); }
     }
     private sealed class KeyMatch { public string key;
         public bool Matches(Criterion s) { return s.key == key; }
@@ -230,8 +230,8 @@ internal sealed partial class WindowsTaskWindow : Form
         /// is repainted because its status text depends on the toggle.
         /// </summary>
         public void Sync() { lockScreen.Enabled = calls.Enabled = sound.Enabled = senderToggle.Enabled = master.Checked; sender.Invalidate(); }
-        public void ToggleChanged(object param0, EventArgs param1) { sync(); }
-        public void SenderChanged(object param0, EventArgs param1) { sender.Invalidate(); }
+        public void ToggleChanged(object sender, EventArgs e) { sync(); }
+        public void SenderChanged(object sender, EventArgs e) { this.sender.Invalidate(); }
     }
     private sealed class SenderPage
     {
@@ -241,7 +241,7 @@ internal sealed partial class WindowsTaskWindow : Form
         /// Children turn off when the master is disabled as well as when it is unchecked.
         /// </summary>
         public void Sync() { bool on = master.Enabled && master.Checked; banner.Enabled = center.Enabled = hide.Enabled = sound.Enabled = count.Enabled = on; foreach (RadioButton priority in radios) priority.Enabled = on; }
-        public void ToggleChanged(object param0, EventArgs param1) { sync(); }
+        public void ToggleChanged(object sender, EventArgs e) { sync(); }
     }
     private sealed class PriorityChoice
     {
@@ -251,11 +251,11 @@ internal sealed partial class WindowsTaskWindow : Form
         /// CheckedChanged also fires on the radio being cleared. Saving only the newly checked one
         /// stops the old choice from overwriting the new one.
         /// </summary>
-        public void Changed(object param0, EventArgs param1) { if (radio.Checked) state.owner.SaveQualemexDateField("priority", key); }
+        public void Changed(object sender, EventArgs e) { if (radio.Checked) state.owner.SaveQualemexDateField("priority", key); }
     }
     private sealed class ToggleChoice { public CheckBox box; public WindowsTaskWindow owner; public string key;
         public bool IsSelected() { return box.Checked; }
-        public void Changed(object param0, EventArgs param1) { owner.SaveQualemexDateField(key, box.Checked ? "开" : "关"); }
+        public void Changed(object sender, EventArgs e) { owner.SaveQualemexDateField(key, box.Checked ? "开" : "关"); }
     }
     private sealed class ChoicePainter { public System.Windows.Forms.ButtonBase control; public System.Func<bool> selected; public bool radio;
         public void Paint(object sender, System.Windows.Forms.PaintEventArgs e)
@@ -318,21 +318,21 @@ internal sealed partial class WindowsTaskWindow : Form
         /// Like the priority radios, only the newly checked radio saves, so the one being cleared
         /// does not overwrite it.
         /// </summary>
-        public void Changed(object param0, EventArgs param1) { if (choice.Checked) owner.SaveQualemexDateField("focus", mode); }
+        public void Changed(object sender, EventArgs e) { if (choice.Checked) owner.SaveQualemexDateField("focus", mode); }
     }
     private sealed class DurationChoice { public string key; public QualemexDateComboBox choice; public WindowsTaskWindow owner;
         /// <summary>
         /// A space goes before a trailing two-character unit, so "5分钟" is saved as "5 分钟". Other
         /// values are saved unchanged.
         /// </summary>
-        public void Changed(object param0, EventArgs param1) { string value = choice.Text; if (value.EndsWith("分钟") || value.EndsWith("小时")) value = value.Insert(value.Length - 2, " "); owner.SaveQualemexDateField(key, value); }
+        public void Changed(object sender, EventArgs e) { string value = choice.Text; if (value.EndsWith("分钟") || value.EndsWith("小时")) value = value.Insert(value.Length - 2, " "); owner.SaveQualemexDateField(key, value); }
     }
     private sealed class StorageLink { public WindowsTaskWindow owner; public Panel view; public Action back;
         public void Open() { owner.ShowStorageConfiguration(view, back); }
     }
     private sealed class StoragePage { public QualemexScrollPanel body; public CheckBox storage; public ComboBox frequency; public Label tick; public Label result; public WindowsTaskWindow owner; public Panel view;
         public void GoHome() { owner.ShowHome(view); }
-        public void StorageToggled(object param0, EventArgs param1) { frequency.Enabled = storage.Checked; }
+        public void StorageToggled(object sender, EventArgs e) { frequency.Enabled = storage.Checked; }
         /// <summary>
         /// The result is made visible before scrolling, because a hidden control cannot be scrolled
         /// into view.
@@ -344,23 +344,23 @@ internal sealed partial class WindowsTaskWindow : Form
         /// SelectedIndex indexes both arrays. They must match the combo's items, and an index of -1
         /// throws.
         /// </summary>
-        public void Changed(object param0, EventArgs param1) { if (builtIn) owner.Set("system", "当我登录时", legacy[login.SelectedIndex]); else owner.SaveQualemexDateField("signMode", loginValues[login.SelectedIndex]); }
+        public void Changed(object sender, EventArgs e) { if (builtIn) owner.Set("system", "当我登录时", legacy[login.SelectedIndex]); else owner.SaveQualemexDateField("signMode", loginValues[login.SelectedIndex]); }
     }
     private sealed class MultitaskingPage { public CheckBox snap; public CheckBox[] options; public Action update; public CheckBox timelineToggle; public WindowsTaskWindow owner;
         /// <summary>
         /// The snap options are enabled only while snapping is checked.
         /// </summary>
         public void Sync() { foreach (CheckBox option in options) option.Enabled = snap.Checked; }
-        public void SnapChanged(object param0, EventArgs param1) { update(); }
-        public void TimelineChanged(object param0, EventArgs param1) { owner.Set("system", "在时间线中显示建议", timelineToggle.Checked ? "开" : "关"); }
+        public void SnapChanged(object sender, EventArgs e) { update(); }
+        public void TimelineChanged(object sender, EventArgs e) { owner.Set("system", "在时间线中显示建议", timelineToggle.Checked ? "开" : "关"); }
     }
     private sealed class MultitaskingToggle {
         public WindowsTaskWindow.MultitaskingPage state; public string name; public CheckBox option;
-        public void Changed(object param0, EventArgs param1) { state.owner.Set("system", name, option.Checked ? "开" : "关"); }
+        public void Changed(object sender, EventArgs e) { state.owner.Set("system", name, option.Checked ? "开" : "关"); }
     }
     private sealed class MultitaskingChoice {
         public WindowsTaskWindow.MultitaskingPage state; public string label; public ComboBox choice;
-        public void Changed(object param0, EventArgs param1) { state.owner.Set("system", label, choice.Text); }
+        public void Changed(object sender, EventArgs e) { state.owner.Set("system", label, choice.Text); }
     }
     private sealed class LabelMatch { public string label;
         public bool Matches(Criterion s) { return s.label == label; }

@@ -203,7 +203,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 body.Controls.Add(testPage);
             }
         }
-        public void ayq(object param0, EventArgs param1)
+        public void ayq(object sender, EventArgs e)
         {
             // On the finish page, Next closes the host form with OK instead of advancing.
             if (stage == 5) { formScope.form.DialogResult = DialogResult.OK; return; }
@@ -364,7 +364,7 @@ internal sealed partial class WindowsTaskWindow : Form
         /// <summary>
         /// OK is enabled only when both boxes hold non-blank text.
         /// </summary>
-        public void azo(object param0, EventArgs param1) { ok.Enabled = !string.IsNullOrWhiteSpace(input.Text) && !string.IsNullOrWhiteSpace(name.Text); }
+        public void azo(object sender, EventArgs e) { ok.Enabled = !string.IsNullOrWhiteSpace(input.Text) && !string.IsNullOrWhiteSpace(name.Text); }
     }
 
     private sealed class dw
@@ -466,7 +466,7 @@ internal sealed partial class WindowsTaskWindow : Form
             TextRenderer.DrawText(e.Graphics, $"{imageCount} 个图像", baf.Font, new Point(8, 95), Color.DimGray);
         }
 
-        public void bah(object param0, EventArgs param1) { apply(); }
+        public void bah(object sender, EventArgs e) { apply(); }
     }
 
     private sealed class ec
@@ -493,7 +493,7 @@ internal sealed partial class WindowsTaskWindow : Form
         /// A selection is required here, and the caller's button state enforces it. The item's
         /// chosen icon goes back to its default.
         /// </summary>
-        public void bak(object param0, EventArgs param1) { int i = icons.SelectedIndices[0]; icons.Items[i].ImageIndex = chosen[i] = defaults[i]; }
+        public void bak(object sender, EventArgs e) { int i = icons.SelectedIndices[0]; icons.Items[i].ImageIndex = chosen[i] = defaults[i]; }
     }
 
     private sealed class ef
@@ -503,7 +503,7 @@ internal sealed partial class WindowsTaskWindow : Form
         public ImageList images;
         public WindowsTaskWindow ban;
 
-        public void bao(object param0, EventArgs param1)
+        public void bao(object sender, EventArgs e)
         {
             var i = bal.icons.SelectedIndices[0]; var picker = ban.EditorDialog("更改图标", new Size(340, 190));
             try
@@ -535,7 +535,7 @@ internal sealed partial class WindowsTaskWindow : Form
         public PracticeMailbox.ClassicMailButton restore;
         public CheckBox allow;
 
-        public void bbb(object param0, EventArgs param1) { change.Enabled = restore.Enabled = bax.icons.SelectedIndices.Count > 0; }
+        public void bbb(object sender, EventArgs e) { change.Enabled = restore.Enabled = bax.icons.SelectedIndices.Count > 0; }
 
         public bool bbc()
         {
@@ -562,7 +562,7 @@ internal sealed partial class WindowsTaskWindow : Form
         /// <summary>
         /// The bitmap is disposed when this event fires. It must not be drawn after that.
         /// </summary>
-        public void bbj(object param0, EventArgs param1) { bmp.Dispose(); }
+        public void bbj(object sender, EventArgs e) { bmp.Dispose(); }
     }
 
     private sealed class el

@@ -118,7 +118,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             public CheckBox options;
             public ModeStep() {
             }
-            public void OptionsChanged(object param0, EventArgs param1) {
+            public void OptionsChanged(object sender, EventArgs e) {
                 wizard.extraOptions = options.Checked;
             }
         }
@@ -136,26 +136,26 @@ internal sealed partial class WindowsTaskWindow : Form {
             public CheckBox sharing;
             public AccountStep() {
             }
-            public void ShieldDisposed(object param0, EventArgs param1) {
+            public void ShieldDisposed(object sender, EventArgs e) {
                 shield.Image?.Dispose();
             }
-            public void AccountChanged(object param0, EventArgs param1) {
+            public void AccountChanged(object sender, EventArgs e) {
                 wizard.user = account.Text;
             }
-            public void SecretChanged(object param0, EventArgs param1) {
+            public void SecretChanged(object sender, EventArgs e) {
                 wizard.password = secret.Text;
             }
-            public void NameChanged(object param0, EventArgs param1) {
+            public void NameChanged(object sender, EventArgs e) {
                 wizard.connection = name.Text;
             }
-            public void ReadableChanged(object param0, EventArgs param1) {
+            public void ReadableChanged(object sender, EventArgs e) {
                 wizard.reveal = readable.Checked;
                 secret.UseSystemPasswordChar = !wizard.reveal;
             }
-            public void RememberChanged(object param0, EventArgs param1) {
+            public void RememberChanged(object sender, EventArgs e) {
                 wizard.remembered = remember.Checked;
             }
-            public void SharingChanged(object param0, EventArgs param1) {
+            public void SharingChanged(object sender, EventArgs e) {
                 wizard.shared = sharing.Checked;
             }
             /// <summary>
@@ -214,7 +214,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             int room = this.scroll.ClientSize.Width - this.fields.Width;
             this.fields.Left = Math.Max(0, Math.Min(room, room / 2 + 45));
         }
-        public void bgk(object param0, EventArgs param1) {
+        public void bgk(object sender, EventArgs e) {
             this.align();
         }
     }
@@ -250,7 +250,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public int width;
         public fv() {
         }
-        public void bgn(object param0, EventArgs param1) {
+        public void bgn(object sender, EventArgs e) {
             this.frame.Invalidate();
         }
         public void bgo(object sender, PaintEventArgs e) {
@@ -258,17 +258,17 @@ internal sealed partial class WindowsTaskWindow : Form {
             // only invalidate so this repaint can pick up the change.
             using (Pen border = new Pen(this.frame.ContainsFocus ? WindowsTaskWindow.WindowsBlue : Color.FromArgb(155, 155, 155), 2f)) e.Graphics.DrawRectangle(border, 1, 1, this.width - 2, 30);
         }
-        public void bgp(object param0, EventArgs param1) {
+        public void bgp(object sender, EventArgs e) {
             this.frame.Invalidate();
         }
-        public void bgq(object param0, EventArgs param1) {
+        public void bgq(object sender, EventArgs e) {
             this.frame.Invalidate();
         }
         public void bgr() {
             this.input.Clear();
             this.input.Focus();
         }
-        public void bgs(object param0, EventArgs param1) {
+        public void bgs(object sender, EventArgs e) {
             // The clear button shows only while there is text.
             this.clear.Visible = this.input.Text.Length > 0;
         }
@@ -298,7 +298,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public Action action;
         public fy() {
         }
-        public void bgw(object param0, EventArgs param1) {
+        public void bgw(object sender, EventArgs e) {
             this.action();
         }
     }
@@ -308,7 +308,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public WindowsTaskWindow bgx;
         public fz() {
         }
-        public void bgy(object param0, EventArgs param1) {
+        public void bgy(object sender, EventArgs e) {
             // The source choices can only be changed while the toggle is on.
             this.sources.Enabled = this.toggle.Checked;
         }
@@ -319,7 +319,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public RadioButton source;
         public ga() {
         }
-        public void bha(object param0, EventArgs param1) {
+        public void bha(object sender, EventArgs e) {
             // CheckedChanged fires on the radio being cleared as well as on the one being set.
             // Only the newly checked source writes, so the stored value is the final choice.
             if (this.source.Checked) this.bgz.bgx.Set(UpdateSettings, "传递优化下载来源", this.label);
@@ -367,7 +367,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public WindowsTaskWindow bhh;
         public gd() {
         }
-        public void bhi(object param0, EventArgs param1) {
+        public void bhi(object sender, EventArgs e) {
             // Fires for both radios in the group. Only the checked one records its label.
             if (mode.Checked) bhh.Set(UpdateSettings, "开发人员功能", label);
         }
@@ -382,7 +382,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         /// Every enabled box is written under "title/caption". A disabled box keeps whatever value
         /// was stored before.
         /// </summary>
-        public void bhk(object param0, EventArgs param1) {
+        public void bhk(object sender, EventArgs e) {
             foreach (CheckBox check in this.checks) {
                 if (check.Enabled) this.bhj.Set(UpdateSettings, this.title + "/" + check.Text, check.Checked ? "开" : "关");
             }
@@ -394,7 +394,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public string key;
         public gf() {
         }
-        public void bhm(object param0, LinkLabelLinkClickedEventArgs param1) {
+        public void bhm(object sender, LinkLabelLinkClickedEventArgs e) {
             // A key that was never stored reads as "开".
             string value = bhl.bhj.Setting(UpdateSettings, key, "开");
             MessageBox.Show(bhl.bhj, (caption + "：" + value), bhl.title, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
@@ -406,7 +406,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public string name;
         public gg() {
         }
-        public void bho(object param0, EventArgs param1) {
+        public void bho(object sender, EventArgs e) {
             this.bhn.Set(UpdateSettings, this.name, this.field.Checked ? "开" : "关");
             // The toggle is drawn by hand, so it is repainted after the value is stored.
             this.field.Invalidate();
@@ -426,7 +426,7 @@ internal sealed partial class WindowsTaskWindow : Form {
                 WindowsTaskWindow.AddDialogButtons(f, "关闭", new Action(f.Close), null); f.ShowDialog(this.connections);
             }
         }
-        public void bhr(object param0, EventArgs param1) {
+        public void bhr(object sender, EventArgs e) {
             this.bhp.AdapterProperties(this.connections);
         }
     }
@@ -436,13 +436,13 @@ internal sealed partial class WindowsTaskWindow : Form {
         public ContextMenuStrip menu;
         public gj() {
         }
-        public void bhv(object param0, EventArgs param1) {
+        public void bhv(object sender, EventArgs e) {
             this.status();
         }
-        public void bhw(object param0, EventArgs param1) {
+        public void bhw(object sender, EventArgs e) {
             this.status();
         }
-        public void bhx(object param0, EventArgs param1) {
+        public void bhx(object sender, EventArgs e) {
             this.menu.Dispose();
         }
     }
@@ -461,12 +461,12 @@ internal sealed partial class WindowsTaskWindow : Form {
         public void bia() {
             this.bhz.ProtocolProperties(this.bhy.f, this.protocols.SelectedIndex == 1);
         }
-        public void bib(object param0, EventArgs param1) {
+        public void bib(object sender, EventArgs e) {
             // Row 0 and no selection (-1) cannot be opened. Row 1 opens with the flag true, and
             // any later row opens with it false.
             this.open.Enabled = this.protocols.SelectedIndex > 0;
         }
-        public void bic(object param0, EventArgs param1) {
+        public void bic(object sender, EventArgs e) {
             // A double-click honours the same rule as the button, because it only clicks when the
             // button is enabled.
             if (this.open.Enabled) this.open.PerformClick();
@@ -497,7 +497,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public RadioButton custom;
         public go() {
         }
-        public void bii(object param0, EventArgs param1) {
+        public void bii(object sender, EventArgs e) {
             // The address boxes are editable only while custom is checked.
             foreach (IPv4AddressBox box in this.boxes) box.Enabled = this.custom.Checked;
         }
@@ -533,7 +533,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public TabPage alternate;
         public gp() {
         }
-        public void bip(object param0, EventArgs param1) {
+        public void bip(object sender, EventArgs e) {
             // The alternate tab is hidden while manual is chosen. The Contains check stops
             // repeated toggles from adding a second copy. A re-added tab goes to the end of the
             // tab row.
@@ -547,7 +547,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public TextBox ip;
         public gq() {
         }
-        public void bit(object param0, EventArgs param1) {
+        public void bit(object sender, EventArgs e) {
             // The address box and the prefix box are enabled together, only in manual mode.
             this.ip.Enabled = this.biq.prefix.Enabled = this.biq.manual.Checked;
         }
@@ -601,7 +601,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             this.body.BackColor = Color.White;
             this.nav.Visible = showNav;
         }
-        public void bjc(object param0, EventArgs param1) {
+        public void bjc(object sender, EventArgs e) {
             this.rail.Dispose();
         }
         public void bjd() {

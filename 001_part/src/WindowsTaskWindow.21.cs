@@ -59,7 +59,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             group.Controls.Add(t);
             return t;
         }
-        public void save(object param0, EventArgs param1) {
+        public void save(object sender, EventArgs e) {
             // Checked names are joined with "|". When nothing is checked an empty string is saved.
             owner.SaveQualemexDateField("startFolders", string.Join("|", choices.Where(toggle => toggle.Checked).Select(toggle => toggle.AccessibleName)));
         }
@@ -69,7 +69,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         /// <summary>
         /// The glyph font is owned here and released when the control that holds it is disposed.
         /// </summary>
-        public void disposed(object param0, EventArgs param1) { glyphFont.Dispose(); }
+        public void disposed(object sender, EventArgs e) { glyphFont.Dispose(); }
     }
     sealed class WindowsNotificationOptionsState {
         public CheckBox show;
@@ -85,8 +85,8 @@ internal sealed partial class WindowsTaskWindow : Form {
             // notices are on.
             sounds.Enabled = show.Checked && notices.Checked;
         }
-        public void showChanged(object param0, EventArgs param1) { update(); }
-        public void noticesChanged(object param0, EventArgs param1) { update(); }
+        public void showChanged(object sender, EventArgs e) { update(); }
+        public void noticesChanged(object sender, EventArgs e) { update(); }
     }
     sealed class WindowsNotificationLinkState {
         public WindowsNotificationOptionsState options;
@@ -97,7 +97,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public Font glyphFont;
         public Panel list;
         public WindowsTaskWindow owner;
-        public void disposed(object param0, EventArgs param1) { glyphFont.Dispose(); }
+        public void disposed(object sender, EventArgs e) { glyphFont.Dispose(); }
     }
     sealed class WindowsTaskbarIconToggleState {
         public WindowsTaskbarIconsState icons;
@@ -105,7 +105,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public string legacyName;
         public bool oldStorage;
         public NetworkToggle toggle;
-        public void save(object param0, EventArgs param1) {
+        public void save(object sender, EventArgs e) {
             string value = toggle.Checked ? "开" : "关";
             // oldStorage selects the taskbar setting under legacyName. Otherwise the value goes to
             // the settings store under key.
@@ -124,14 +124,14 @@ internal sealed partial class WindowsTaskWindow : Form {
             foreach (Label label in icons.list.Controls.OfType<Label>().Where(item => item.BackColor != WindowsBlue))
                 label.ForeColor = master.Checked ? SystemColors.GrayText : label.Top % 60 == 22 ? Color.DimGray : Color.Black;
         }
-        public void masterChanged(object param0, EventArgs param1) { update(); }
+        public void masterChanged(object sender, EventArgs e) { update(); }
     }
     sealed class WindowsTaskbarToggleState {
         public NetworkToggle checkbox;
         public WindowsTaskWindow owner;
         public string key;
         public string legacyLabel;
-        public void save(object param0, EventArgs param1) {
+        public void save(object sender, EventArgs e) {
             string value = checkbox.Checked ? "开" : "关";
             // A null legacyLabel means the value belongs in the settings store under key.
             if (legacyLabel == null) owner.SaveQualemexDateField(key, value); else owner.Set("taskbar", legacyLabel, value);
@@ -143,7 +143,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public string key;
         public string label;
         public bool legacy;
-        public void save(object param0, EventArgs param1) {
+        public void save(object sender, EventArgs e) {
             // The display text "始终合并按钮" is stored as "始终合并". Every other choice is stored exactly
             // as shown.
             string value = choice.Text == "始终合并按钮" ? "始终合并" : choice.Text;
@@ -170,10 +170,10 @@ internal sealed partial class WindowsTaskWindow : Form {
             using (Pen pen = new Pen(Color.Gray) { DashStyle = System.Drawing.Drawing2D.DashStyle.Dash })
                 e.Graphics.DrawRectangle(pen, 1, 1, drop.Width - 3, drop.Height - 3);
         }
-        public void fontSearchGotFocus(object param0, EventArgs param1) {
+        public void fontSearchGotFocus(object sender, EventArgs e) {
             PracticeMailbox.Cue(search, "在此键入进行搜索。", true);
         }
-        public void closed(object param0, EventArgs param1) {
+        public void closed(object sender, EventArgs e) {
             privateFonts.Dispose();
             installed.Dispose();
         }
@@ -207,8 +207,8 @@ internal sealed partial class WindowsTaskWindow : Form {
             // is bottom margin.
             page.AutoScrollMinSize = new Size(0, cards.Bottom + 15);
         }
-        public void searchChanged(object param0, EventArgs param1) { refresh(); }
-        public void filterChanged(object param0, EventArgs param1) { refresh(); }
+        public void searchChanged(object sender, EventArgs e) { refresh(); }
+        public void filterChanged(object sender, EventArgs e) { refresh(); }
         public void fontDropDragOver(object sender, DragEventArgs e) {
             string[] files = e.Data.GetData(DataFormats.FileDrop) as string[];
             // Copy is offered if at least one dropped file has an allowed extension. The drop
@@ -248,7 +248,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public string caption;
         public string text;
         public int variants;
-        public void disposed(object param0, EventArgs param1) { font.Dispose(); }
+        public void disposed(object sender, EventArgs e) { font.Dispose(); }
         public void paint(object sender, PaintEventArgs e) {
             e.Graphics.DrawString(text,font,Brushes.Black,new RectangleF(9,12,137,92));
             TextRenderer.DrawText(e.Graphics,caption,owner.Font,new Rectangle(9,111,140,22),WindowsBlue,TextFormatFlags.EndEllipsis);
@@ -260,14 +260,14 @@ internal sealed partial class WindowsTaskWindow : Form {
         public WindowsTaskWindow owner;
         public string env;
         public string label;
-        public void save(object param0, EventArgs param1) { owner.Set(env, label, field.Text); }
+        public void save(object sender, EventArgs e) { owner.Set(env, label, field.Text); }
     }
     sealed class WindowsSettingCheckState {
         public CheckBox box;
         public WindowsTaskWindow owner;
         public string environment;
         public string label;
-        public void save(object param0, EventArgs param1) { owner.Set(environment, label, box.Checked ? "开" : "关"); }
+        public void save(object sender, EventArgs e) { owner.Set(environment, label, box.Checked ? "开" : "关"); }
     }
     sealed class WindowsSystemSubpagesState {
         public Action back;
@@ -302,7 +302,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             // The button shows the opposite of the current state. For example, the stored state
             // "启用" gives a "禁用" button.
             Button action = ActionAt(p, state == "启用" ? "禁用" : "启用", 24, 150, () => { });
-            action.Click += (param0, param1) => {
+            action.Click += (sender, e) => {
                 // The button text is saved as the new state before the button flips. Clicking "禁用"
                 // stores "禁用", and the button then reads "启用".
                 owner.Set("system", "输入设备状态", action.Text);
@@ -313,7 +313,7 @@ internal sealed partial class WindowsTaskWindow : Form {
     sealed class WindowsSnapOptionsState {
         public CheckBox snap;
         public CheckBox[] snapOptions;
-        public void apply(object param0, EventArgs param1) {
+        public void apply(object sender, EventArgs e) {
             foreach (CheckBox option in snapOptions) option.Enabled = snap.Checked;
         }
     }
@@ -396,10 +396,10 @@ internal sealed partial class WindowsTaskWindow : Form {
             public WindowsVirusProtectionPages pages;
             public ContextMenuStrip menu;
             public Button add;
-            public void showMenu(object param0, EventArgs param1) {
+            public void showMenu(object sender, EventArgs e) {
                 menu.Show(add, new Point(0, add.Height));
             }
-            public void disposeMenu(object param0, EventArgs param1) {
+            public void disposeMenu(object sender, EventArgs e) {
                 menu.Dispose();
             }
         }
@@ -416,14 +416,14 @@ internal sealed partial class WindowsTaskWindow : Form {
         internal sealed class WindowsControlledAccessState {
             public WindowsVirusProtectionPages pages;
             public CheckBox option;
-            public void toggled(object param0, EventArgs param1) { pages.owner.Set("security", ControlledAccess, option.Checked ? "开启" : "关闭"); }
+            public void toggled(object sender, EventArgs e) { pages.owner.Set("security", ControlledAccess, option.Checked ? "开启" : "关闭"); }
         }
         internal sealed partial class WindowsExclusionChoiceState {
             public WindowsExclusionKind kindState;
             public WindowsExclusionMenuState menuState;
             public WindowsVirusProtectionPages pages;
             public string label;
-            public void addExclusion(object param0, EventArgs param1) {
+            public void addExclusion(object sender, EventArgs e) {
                 WindowsExclusionDialog dialog = new WindowsExclusionDialog();
                 dialog.form = pages.owner.EditorDialog("添加" + kindState.kind, new Size(400, 180));
                 try {
@@ -465,7 +465,7 @@ internal sealed partial class WindowsTaskWindow : Form {
                     pages.owner.Set("security", choice.label, value);
                     dialog.form.DialogResult = DialogResult.OK;
                 }
-                public void entryChanged(object param0, EventArgs param1) { ok.Enabled = entry.Text.Trim().Length > 0; }
+                public void entryChanged(object sender, EventArgs e) { ok.Enabled = entry.Text.Trim().Length > 0; }
             }
         }
     }
