@@ -19,7 +19,7 @@ internal sealed class EdgePrivacyWindow : Form {
   [DllImport("user32.dll")] static extern bool ReleaseCapture();
   [DllImport("user32.dll")] static extern IntPtr SendMessage(IntPtr handle, int message, IntPtr wp, IntPtr lp);
   static readonly string[] ClearItems = {"浏览历史记录","下载历史记录","Cookie 和其他站点数据","缓存的图像和文件","密码","自动填充表单数据","站点权限"};
-  static readonly string[] Times = {"过去一小时","过去 24 小时","过去 7 天","过去 4 周","所有时间"};
+  static readonly string[] TimeRanges = {"过去一小时","过去 24 小时","过去 7 天","过去 4 周","所有时间"};
   static readonly string[] PermissionNames = {"位置","摄像头","麦克风","运动或光传感器","通知","JavaScript","图像","弹出窗口和重定向","侵入性广告","后台同步","自动下载","协议处理程序","MIDI 设备控制和重新编程","缩放级别","USB 设备","串行端口","文件编辑","PDF 文档","画中画控件","放大图像","手写转文本","受保护的内容 ID","剪切板","付款处理程序","媒体自动播放","不安全的内容","虚拟现实","增强现实","你的设备使用","应用程序链接","窗口管理","字体"};
   static readonly Dictionary<string,string> PermissionPaths = new Dictionary<string,string>{{"位置","location"},{"摄像头","camera"},{"麦克风","microphone"},{"字体","localFonts"}};
   static readonly string[] CookieKeys = {"cookieBlock","cookiePermit","cookieClearOnExit"};
@@ -144,8 +144,8 @@ internal sealed class EdgePrivacyWindow : Form {
   void RenderQualemexAccessibility() {
     Heading("使 Microsoft Edge 更易于查看", 0);
     EdgeSwitch(Card(46,51),"在页面上的焦点区域周围显示高可见性大纲",7,"focusOutline","关","开","关");
-    Panel get = Card(111,78); EdgeExtraChoice(get,"页面缩放","zoom",new[]{"100%","75%","80%","90%","125%"},6);
-    Row(get,"缩放级别",35,delegate { OpenQualemexPermission("缩放级别", Render); });
+    Panel zoom = Card(111,78); EdgeExtraChoice(zoom,"页面缩放","zoom",new[]{"100%","75%","80%","90%","125%"},6);
+    Row(zoom,"缩放级别",35,delegate { OpenQualemexPermission("缩放级别", Render); });
     Panel colors = Card(205,145); EdgeExtraChoice(colors,"页面颜色","pageColor",new[]{"关","黄昏","沙漠","夜空","白色","水生"},6); EdgeSwitch(colors,"仅在开启高对比度主题时应用页面颜色",50,"contrast","关","开","关");
     Row(colors,"指定站点",96,delegate { OpenEdgeSingleSiteList("指定站点","pageColorExcluded","辅助功能", Render); });
     Row(Card(366,49),"打开字幕的系统首选项",3,delegate { OpenQualemexPreview("字幕首选项","系统字幕设置由 Windows 管理。"); });
@@ -183,7 +183,7 @@ internal sealed class EdgePrivacyWindow : Form {
     OpenQualemexDetail(title, back, parent); Action refresh = null;
     refresh = delegate { OpenEdgeSingleSiteList(title, key, parent, back); }; string[] sites = EdgeEntries(key);
     Panel list = Card(88,62+sites.Length*38); LabelAt(list,sites.Length==0?"尚未添加站点":"已配置站点",16,7,list.Width-112,38,13);
-    ButtonAt(list,"添加站点",new Rectangle(list.Width-92,10,76,31),delegate{ OpenEdgeTextDialog("添加站点",new[]{"站点"},new[]{""},delegate(string[] input){Uri u;if(!TryEdgeWebAddress(input[0],out u))return"请输入有效的站点地址。";if(sites.Contains(input[0],StringComparer.OrdinalIgnoreCase))return"此站点已存在。";Save(key,string.Join("|",sites.Concat(new[]{input[0]})));return null;},refresh);},Canvas,true);
+    ButtonAt(list,"添加站点",new Rectangle(list.Width-92,10,76,31),delegate{ OpenEdgeTextDialog("添加站点",new[]{"站点"},new[]{""},delegate(string[] input){Uri ignored;if(!TryEdgeWebAddress(input[0],out ignored))return"请输入有效的站点地址。";if(sites.Contains(input[0],StringComparer.OrdinalIgnoreCase))return"此站点已存在。";Save(key,string.Join("|",sites.Concat(new[]{input[0]})));return null;},refresh);},Canvas,true);
     for (int n=0;n<sites.Length;n++){string site=sites[n];int y=52+n*38;LabelAt(list,site,16,y,list.Width-106,31,13);ButtonAt(list,"删除",new Rectangle(list.Width-77,y,61,29),delegate{Save(key,string.Join("|",sites.Where(entry=>entry!=site)));refresh();},Canvas,true).AccessibleName="删除 "+site;}
     ResizeQualemexSheet(list.Bottom);
   }
@@ -256,17 +256,17 @@ internal sealed class EdgePrivacyWindow : Form {
   void RenderQualemexProfile() {
     List<string> profiles = Preference("localProfiles", Preference("extraProfile","开") == "开" ? "用户配置1" : "").Split(new[]{'|'}, StringSplitOptions.RemoveEmptyEntries).ToList();
     profiles.Insert(0,"个人"); string active=Preference("activeProfile","个人"); if (!profiles.Contains(active)) active="个人";
-    bool local=active=="个人", signedIn=local&&Preference("profileSignedIn","开")=="开";
+    bool personal=active=="个人", signedIn=personal&&Preference("profileSignedIn","开")=="开";
     Heading("你的用户配置",0); Button add=ButtonAt(sheet,"＋ 添加用户配置",new Rectangle(sheet.Width-143,1,142,33),delegate{int number=1;while(profiles.Contains("用户配置"+number))number++;profiles.Add("用户配置"+number);Save("localProfiles",string.Join("|",profiles.Skip(1)));Render();},Canvas,true);add.BringToFront();
     Panel card=Card(45,142); Glyph(card,"\uE77B",18,14,55,59,34).ForeColor=Color.Gray; string nameKey="displayName:"+active; int width=Math.Max(55,card.Width-249);
     LabelAt(card,Preference(nameKey,active),88,16,width,27,16,true); LabelAt(card,signedIn?"本地演示账户":"本地配置文件",88,43,width,24);
     if(signedIn)LabelAt(card,"● 同步已启用",88,66,150,22).ForeColor=Color.ForestGreen;
-    Symbol(card,"编辑用户配置","\uE70F",card.Width-(local?153:49),31,33,33,Canvas,delegate{EditLocalProfileName(nameKey,active);});
-    if(local)ButtonAt(card,signedIn?"退出登录":"恢复练习账户",new Rectangle(card.Width-114,31,101,33),delegate{Save("profileSignedIn",signedIn?"关":"开");Render();},Color.White,true);
+    Symbol(card,"编辑用户配置","\uE70F",card.Width-(personal?153:49),31,33,33,Canvas,delegate{EditLocalProfileName(nameKey,active);});
+    if(personal)ButtonAt(card,signedIn?"退出登录":"恢复练习账户",new Rectangle(card.Width-114,31,101,33),delegate{Save("profileSignedIn",signedIn?"关":"开");Render();},Color.White,true);
     Row(card,"管理账户",99,delegate{OpenQualemexPreview("管理账户","当前配置用于本地练习。");});
     Panel settings=Card(203,284);LabelAt(settings,"个人资料设置",19,6,settings.Width-29,27,14,true);LabelAt(settings,"管理同步、浏览器数据和配置偏好",19,32,settings.Width-29,27,13);
     Row(settings,"同步",65,delegate{OpenQualemexSync("个人资料");});Row(settings,"Microsoft Rewards",108,delegate{OpenQualemexPreview("Microsoft Rewards","此处显示练习账户的奖励入口。");});Row(settings,ImportTitle,151,delegate{OpenQualemexSection(ImportTitle);});settings.Controls.OfType<Button>().Last().Name="qualemex-section";Row(settings,"用户配置偏好设置",194,delegate{OpenQualemexPreference("用户配置偏好设置","自动切换用户配置","autoProfile","开");});
-    Row(settings,"与其他 Windows 功能共享浏览数据",237,delegate{OpenQualemexSection("与 Windows 共享浏览数据");});var memory=settings.Controls.OfType<Button>().Last();memory.Name="qualemex-section";memory.Tag="与 Windows 共享浏览数据";memory.AccessibleName="与其他 Windows 功能共享浏览数据";
+    Row(settings,"与其他 Windows 功能共享浏览数据",237,delegate{OpenQualemexSection("与 Windows 共享浏览数据");});var shareButton=settings.Controls.OfType<Button>().Last();shareButton.Name="qualemex-section";shareButton.Tag="与 Windows 共享浏览数据";shareButton.AccessibleName="与其他 Windows 功能共享浏览数据";
     Panel wallet=Card(504,189);LabelAt(wallet,"Microsoft 电子钱包",19,5,wallet.Width-162,40,14,true);ButtonAt(wallet,"打开电子钱包",new Rectangle(wallet.Width-125,13,111,31),delegate{OpenQualemexPreview("Microsoft 电子钱包","练习配置的电子钱包为空。");},Color.White,true);
     foreach(string entry in new[]{"付款信息","密码","个人信息"})Row(wallet,entry,58+Array.IndexOf(new[]{"付款信息","密码","个人信息"},entry)*43,delegate{OpenQualemexPreview(entry,"此练习配置暂无"+entry+"。");});
     string[] others=profiles.Where(profile=>profile!=active).ToArray();if(others.Length==0)return;Heading("其他用户配置",717);
@@ -331,7 +331,7 @@ internal sealed class EdgePrivacyWindow : Form {
   }
   void SaveIePages(IEnumerable<string> pages) { string[] list=pages.ToArray();SaveChanges(new Dictionary<string,string>{{"iePages",string.Join("|",list)},{"iePage",list.LastOrDefault()??""}}); }
   void OpenQualemexAddressOptions() {
-    OpenQualemexDetail("地址栏和搜索",null,"隐私、搜索和服务");Panel label=Card(88,66);LabelAt(label,"必应搜索",16,6,label.Width-32,27,15,true);LabelAt(label,"InPrivate 搜索 · Microsoft Rewards · 企业级搜索",16,33,label.Width-32,28,13);
+    OpenQualemexDetail("地址栏和搜索",null,"隐私、搜索和服务");Panel searchIntro=Card(88,66);LabelAt(searchIntro,"必应搜索",16,6,searchIntro.Width-32,27,15,true);LabelAt(searchIntro,"InPrivate 搜索 · Microsoft Rewards · 企业级搜索",16,33,searchIntro.Width-32,28,13);
     Panel engines=Card(168,141);LabelAt(engines,"地址栏中使用的搜索引擎",17,5,engines.Width-198,37,13,true);
     ComboBox engine=EdgeChoice(engines,"地址栏中使用的搜索引擎","searchEngine",SearchDefaults.Concat(LocalEngines().Select(item=>item.title)).Distinct(StringComparer.OrdinalIgnoreCase).ToArray(),engines.Width-174,10,158);engine.SelectedIndexChanged+=delegate{Save("searchEngine",engine.Text);};Row(engines,"管理搜索引擎",49,OpenQualemexSearchEngines);
     Row(engines,"搜索建议和筛选器",95,OpenQualemexSuggestions);
@@ -410,15 +410,15 @@ internal sealed class EdgePrivacyWindow : Form {
   void ProfileDetail(string name){ClearControls(sheet);Heading(name,0);ButtonAt(sheet,"‹   个人资料",new Rectangle(0,49,120,32),Render,Canvas);Panel p=Card(98,65);LabelAt(p,"用户配置 2",16,12,200,35,15,true);sheet.Height=195;scroll.AutoScrollPosition=Point.Empty;}
   void Startup(){
     Heading("⏻   Microsoft Edge 启动时",0);Panel p=Card(48,198);string file=Path.Combine(directory,"Edge启动页.txt"),saved=File.Exists(file)?File.ReadAllText(file):Preference("Microsoft Edge 启动时","打开新标签页");string[] opts={"打开新标签页","打开上一个会话中的标签页","打开以下页面"};for(int i=0;i<opts.Length;i++){RadioButton r=new RadioButton{Text=opts[i],Bounds=new Rectangle(15,9+i*39,p.Width-30,33),Checked=opts[i]==saved};r.CheckedChanged+=delegate{if(r.Checked){File.WriteAllText(file,r.Text);Save("Microsoft Edge 启动时",r.Text);}}; p.Controls.Add(r);}LabelAt(p,"页面",48,122,150,28,13,true);LabelAt(p,"清除列表并将其设置为当前打开的所有标签页",48,157,p.Width-58,28);
-    Heading("⌂   “开始”按钮",280);Panel h=Card(326,96);Switch(h,"在工具栏上显示“主页”按钮",8);LabelAt(h,"设置“主页”按钮打开的以下内容",16,52,280,28);
-    Heading("新标签页",454);Panel n=Card(502,64);Switch(n,"预加载新标签页以获得更快的体验",10);
+    Heading("⌂   “开始”按钮",280);Panel homeCard=Card(326,96);Switch(homeCard,"在工具栏上显示“主页”按钮",8);LabelAt(homeCard,"设置“主页”按钮打开的以下内容",16,52,280,28);
+    Heading("新标签页",454);Panel newTabCard=Card(502,64);Switch(newTabCard,"预加载新标签页以获得更快的体验",10);
   }
   void Switch(Panel panel,string name,int y){EdgeSwitch(panel,name,y,name,"否","是","否");}
-  CheckBox EdgeSwitch(Panel panel,string name,int y,string key,string initial="关",string on="开",string off="关"){Label l=LabelAt(panel,name,16,y,panel.Width-79,33,13,true);l.AutoEllipsis=false;CheckBox n=new CheckBox {AccessibleName=name,Appearance=Appearance.Button,TextAlign=ContentAlignment.MiddleCenter,FlatStyle=FlatStyle.Flat,Bounds=new Rectangle(panel.Width-57,y+5,44,22),Checked=Preference(key,initial)==on};n.FlatAppearance.BorderSize=0;n.Paint+=delegate(object sender,PaintEventArgs e){Graphics g=e.Graphics;g.Clear(Color.White);g.SmoothingMode=SmoothingMode.AntiAlias;Color c=n.Enabled?(n.Checked?Blue:Color.Gray):Color.Gainsboro;using(GraphicsPath p=new GraphicsPath()){p.AddArc(1,1,19,19,90,180);p.AddArc(21,1,19,19,270,180);p.CloseFigure();using(SolidBrush b=new SolidBrush(n.Checked?c:Color.White))g.FillPath(b,p);using(Pen pe=new Pen(c))g.DrawPath(pe,p);}g.FillEllipse(n.Checked?Brushes.White:(n.Enabled?Brushes.Black:Brushes.Silver),n.Checked?24:5,5,11,11);if(n.Focused)ControlPaint.DrawFocusRectangle(g,n.ClientRectangle);};n.Name="field-"+key;n.CheckedChanged+=delegate{Save(key,n.Checked?on:off);n.Invalidate();};panel.Controls.Add(n);return n;}
+  CheckBox EdgeSwitch(Panel panel,string name,int y,string key,string initial="关",string on="开",string off="关"){Label l=LabelAt(panel,name,16,y,panel.Width-79,33,13,true);l.AutoEllipsis=false;CheckBox toggle=new CheckBox {AccessibleName=name,Appearance=Appearance.Button,TextAlign=ContentAlignment.MiddleCenter,FlatStyle=FlatStyle.Flat,Bounds=new Rectangle(panel.Width-57,y+5,44,22),Checked=Preference(key,initial)==on};toggle.FlatAppearance.BorderSize=0;toggle.Paint+=delegate(object sender,PaintEventArgs e){Graphics g=e.Graphics;g.Clear(Color.White);g.SmoothingMode=SmoothingMode.AntiAlias;Color c=toggle.Enabled?(toggle.Checked?Blue:Color.Gray):Color.Gainsboro;using(GraphicsPath p=new GraphicsPath()){p.AddArc(1,1,19,19,90,180);p.AddArc(21,1,19,19,270,180);p.CloseFigure();using(SolidBrush b=new SolidBrush(toggle.Checked?c:Color.White))g.FillPath(b,p);using(Pen pe=new Pen(c))g.DrawPath(pe,p);}g.FillEllipse(toggle.Checked?Brushes.White:(toggle.Enabled?Brushes.Black:Brushes.Silver),toggle.Checked?24:5,5,11,11);if(toggle.Focused)ControlPaint.DrawFocusRectangle(g,toggle.ClientRectangle);};toggle.Name="field-"+key;toggle.CheckedChanged+=delegate{Save(key,toggle.Checked?on:off);toggle.Invalidate();};panel.Controls.Add(toggle);return toggle;}
   void Privacy(){
     Heading("防止跟踪",0);Panel track=Card(48,227);Switch(track,"跟踪防护",9);LabelAt(track,"网站使用跟踪器来收集有关你的浏览的信息。",16,49,track.Width-32,36);
     string[] levels={"基本","平衡（推荐）","严格"};for(int i=0;i<3;i++){RadioButton r=new RadioButton{Text=levels[i],Bounds=new Rectangle(18+i*(track.Width-24)/3,100,(track.Width-30)/3,45),Checked=Preference("跟踪防护级别",levels[1])==levels[i]};r.CheckedChanged+=delegate{if(r.Checked)Save("跟踪防护级别",r.Text);};track.Controls.Add(r);}Switch(track,"浏览 InPrivate 时始终使用“严格”跟踪防护",164);
-    Heading("清除浏览数据",314);LabelAt(sheet,"这包括历史记录、密码、Cookie 等。将仅删除此用户配置中的数据。",1,353,contentWidth,32);Panel clear=Card(391,90);LabelAt(clear,"立即清除浏览数据",18,5,Math.Max(150,clear.Width-200),36,13,true);ButtonAt(clear,"选择要清除的内容",new Rectangle(clear.Width-155,7,140,32),Choose,Canvas,true);Row(clear,"选择每次关闭浏览器时要清除的内容",46,delegate{CloseOptions();});
+    Heading("清除浏览数据",314);LabelAt(sheet,"这包括历史记录、密码、Cookie 等。将仅删除此用户配置中的数据。",1,353,contentWidth,32);Panel clear=Card(391,90);LabelAt(clear,"立即清除浏览数据",18,5,Math.Max(150,clear.Width-200),36,13,true);ButtonAt(clear,"选择要清除的内容",new Rectangle(clear.Width-155,7,140,32),ShowClearDataDialog,Canvas,true);Row(clear,"选择每次关闭浏览器时要清除的内容",46,delegate{CloseOptions();});
     Heading("隐私",513);Panel priv=Card(558,88);Switch(priv,"发送“禁止跟踪”请求",4);Switch(priv,"允许站点检查是否已保存付款方式",47);
     Heading("必要诊断数据",680);Panel diag=Card(726,59);LabelAt(diag,"Microsoft 收集必要的诊断数据以保护 Microsoft Edge 安全。",16,8,diag.Width-32,40);
     Heading("可选诊断数据",819);Panel opt=Card(875,61);Switch(opt,"通过发送有关使用浏览器的方式、访问的网站和崩溃报告的可选诊断数据，帮助改进 Microsoft 产品。",8);
@@ -444,12 +444,12 @@ internal sealed class EdgePrivacyWindow : Form {
     case 14:LabelAt(box,"Microsoft Edge",16,15,box.Width-32,40,20,true);break;}
   }
   void Choice(Panel p,string name,string[] choices){LabelAt(p,name,16,15,p.Width-242,40,13,true);ComboBox c=new ComboBox{AccessibleName=name,DropDownStyle=ComboBoxStyle.DropDownList,Bounds=new Rectangle(p.Width-211,23,195,30)};c.Items.AddRange(choices);c.SelectedItem=Preference(name,choices[0]);c.SelectedIndexChanged+=delegate{Save(name,c.Text);};p.Controls.Add(c);}
-  void Choose(){
+  void ShowClearDataDialog(){
     using(Bitmap shot=new Bitmap(ClientSize.Width,ClientSize.Height)){DrawToBitmap(shot,new Rectangle(Point.Empty,shot.Size));using(Graphics g=Graphics.FromImage(shot))using(SolidBrush dim=new SolidBrush(Color.FromArgb(85,0,0,0)))g.FillRectangle(dim,0,0,shot.Width,shot.Height);
-      using(Form overlay=new Form{Text="清除浏览数据",FormBorderStyle=FormBorderStyle.None,ShowInTaskbar=false,StartPosition=FormStartPosition.Manual,Bounds=RectangleToScreen(ClientRectangle),Font=Font,AutoScaleMode=AutoScaleMode.None,KeyPreview=true}){overlay.BackgroundImage=shot;overlay.BackgroundImageLayout=ImageLayout.Stretch;Panel d=new Panel{Size=new Size(Math.Min(420,overlay.Width-20),Math.Min(412,overlay.Height-16)),BackColor=Color.White};d.Location=new Point((overlay.Width-d.Width)/2,(overlay.Height-d.Height)/2);overlay.Controls.Add(d);
-    LabelAt(d,"清除浏览数据",26,15,268,44,20,true);Symbol(d,"关闭","\uE711",d.Width-36,5,30,28,Color.White,overlay.Close);LabelAt(d,"时间范围",26,62,240,27);ComboBox time=new ComboBox {AccessibleName="时间范围",Bounds=new Rectangle(26,94,d.Width-52,31),DropDownStyle=ComboBoxStyle.DropDownList};time.Items.AddRange(Times);time.SelectedItem=reference?Preference("上次时间范围",Times[0]):previous[0];d.Controls.Add(time);Panel list=new Panel{Bounds=new Rectangle(23,139,d.Width-44,d.Height-218),AutoScroll=true};d.Controls.Add(list);string[] details={"无","无","无","释放的空间小于 36.8 MB。下次访问时，有些网站的加载速度可能会变慢。","已保存的密码","包括表单和卡片","网站的访问权限"};var checks=new CheckBox[ClearItems.Length];
+      using(Form overlay=new Form{Text="清除浏览数据",FormBorderStyle=FormBorderStyle.None,ShowInTaskbar=false,StartPosition=FormStartPosition.Manual,Bounds=RectangleToScreen(ClientRectangle),Font=Font,AutoScaleMode=AutoScaleMode.None,KeyPreview=true}){overlay.BackgroundImage=shot;overlay.BackgroundImageLayout=ImageLayout.Stretch;Panel dialog=new Panel{Size=new Size(Math.Min(420,overlay.Width-20),Math.Min(412,overlay.Height-16)),BackColor=Color.White};dialog.Location=new Point((overlay.Width-dialog.Width)/2,(overlay.Height-dialog.Height)/2);overlay.Controls.Add(dialog);
+    LabelAt(dialog,"清除浏览数据",26,15,268,44,20,true);Symbol(dialog,"关闭","\uE711",dialog.Width-36,5,30,28,Color.White,overlay.Close);LabelAt(dialog,"时间范围",26,62,240,27);ComboBox time=new ComboBox {AccessibleName="时间范围",Bounds=new Rectangle(26,94,dialog.Width-52,31),DropDownStyle=ComboBoxStyle.DropDownList};time.Items.AddRange(TimeRanges);time.SelectedItem=reference?Preference("上次时间范围",TimeRanges[0]):previous[0];dialog.Controls.Add(time);Panel list=new Panel{Bounds=new Rectangle(23,139,dialog.Width-44,dialog.Height-218),AutoScroll=true};dialog.Controls.Add(list);string[] details={"无","无","无","释放的空间小于 36.8 MB。下次访问时，有些网站的加载速度可能会变慢。","已保存的密码","包括表单和卡片","网站的访问权限"};var checks=new CheckBox[ClearItems.Length];
     for(int i=0;i<checks.Length;i++){CheckBox c=new CheckBox{Text=ClearItems[i],AccessibleName=ClearItems[i],Bounds=new Rectangle(5,i*48,list.Width-35,24)};list.Controls.Add(c);checks[i]=c;LabelAt(list,details[i],24,23 + i*48,list.Width-50,24,11);}
-    int buttonWidth=(d.Width-75)/2;Button ok=ButtonAt(d,"立即清除",new Rectangle(26,d.Height-56,buttonWidth,35),delegate{if(reference){Save("上次时间范围",time.Text);Save("清除浏览数据",string.Join("、",checks.Where(c=>c.Checked).Select(c=>c.Text)));overlay.DialogResult=DialogResult.OK;}else{string[] selected={time.Text,checks[0].Checked?"已清除":"未清除",checks.Where((c,i)=>i!=0&&i!=3).All(c=>!c.Checked)&&checks[3].Checked?"仅缓存的图像和文件":"其他选择"};string target=Path.Combine(directory,"设置.json"),temporary=target+".tmp";File.WriteAllText(temporary,json.Serialize(selected),new UTF8Encoding(false));if(File.Exists(target))File.Replace(temporary,target,null);else File.Move(temporary,target);Array.Copy(selected,previous,3);overlay.DialogResult=DialogResult.OK;}},Blue);ok.ForeColor=Color.White;Button cancel=ButtonAt(d,"取消",new Rectangle(d.Width-buttonWidth-26,d.Height-56,buttonWidth,35),overlay.Close,Color.FromArgb(237,237,237));overlay.CancelButton=cancel;
+    int buttonWidth=(dialog.Width-75)/2;Button ok=ButtonAt(dialog,"立即清除",new Rectangle(26,dialog.Height-56,buttonWidth,35),delegate{if(reference){Save("上次时间范围",time.Text);Save("清除浏览数据",string.Join("、",checks.Where(c=>c.Checked).Select(c=>c.Text)));overlay.DialogResult=DialogResult.OK;}else{string[] selected={time.Text,checks[0].Checked?"已清除":"未清除",checks.Where((c,i)=>i!=0&&i!=3).All(c=>!c.Checked)&&checks[3].Checked?"仅缓存的图像和文件":"其他选择"};string target=Path.Combine(directory,"设置.json"),temporary=target+".tmp";File.WriteAllText(temporary,json.Serialize(selected),new UTF8Encoding(false));if(File.Exists(target))File.Replace(temporary,target,null);else File.Move(temporary,target);Array.Copy(selected,previous,3);overlay.DialogResult=DialogResult.OK;}},Blue);ok.ForeColor=Color.White;Button cancel=ButtonAt(dialog,"取消",new Rectangle(dialog.Width-buttonWidth-26,dialog.Height-56,buttonWidth,35),overlay.Close,Color.FromArgb(237,237,237));overlay.CancelButton=cancel;
     Action validate=delegate{ok.Enabled=(reference||time.SelectedIndex>=0)&&checks.Any(c=>c.Checked);};validate();time.SelectedIndexChanged+=delegate{validate();};foreach(CheckBox c in checks)c.CheckedChanged+=delegate{validate();};
     overlay.ShowDialog(this);}}
   }
@@ -556,8 +556,8 @@ internal sealed class EdgePrivacyWindow : Form {
   void BuildChrome(Panel windowButtons){
     DragSurface(tabs);Glyph(tabs,"\uE8A5",4,0,31,39,16);Panel pill=new Panel {BackColor=Canvas,Bounds=new Rectangle(40,5,238,34)};tabs.Controls.Add(pill);Glyph(pill,"\uE713",6,0,28,32,16);Label title=LabelAt(pill,"设置",38,0,150,32);DragSurface(title);DragSurface(pill);Symbol(pill,"关闭标签页","\uE711",209,1,28,30,Canvas,Close);
     Glyph(tabs,"\uE710",279,2,27,34,16);
-    Action[] caption={delegate{WindowState=FormWindowState.Minimized;},ToggleSize,Close};string[] captionNames={"最小化","最大化或还原","关闭窗口"},glyphs={"\uE921","\uE922","\uE8BB"};
-    for(int n=0;n<3;n++){Button button=Symbol(windowButtons,captionNames[n],glyphs[n],windowButtons.Width-(3-n)*45,0,45,qualemexPages==null?33:29,windowButtons.BackColor,caption[n]);button.Anchor=AnchorStyles.Top|AnchorStyles.Right;if(n==2)button.FlatAppearance.MouseOverBackColor=Color.Salmon;}
+    Action[] captionActions={delegate{WindowState=FormWindowState.Minimized;},ToggleSize,Close};string[] captionNames={"最小化","最大化或还原","关闭窗口"},glyphs={"\uE921","\uE922","\uE8BB"};
+    for(int n=0;n<3;n++){Button button=Symbol(windowButtons,captionNames[n],glyphs[n],windowButtons.Width-(3-n)*45,0,45,qualemexPages==null?33:29,windowButtons.BackColor,captionActions[n]);button.Anchor=AnchorStyles.Top|AnchorStyles.Right;if(n==2)button.FlatAppearance.MouseOverBackColor=Color.Salmon;}
     back=Symbol(toolbar,"后退","\uE72B",3,2,38,34,Canvas,delegate{MoveHistory(-1);});forward=Symbol(toolbar,"前进","\uE72A",43,2,38,34,Canvas,delegate{MoveHistory(1);});Symbol(toolbar,"刷新","\uE72C",87,2,35,34,Canvas,Render);
     Panel url=new Panel {Bounds=new Rectangle(135,4,Math.Max(50,toolbar.Width-327),31),BackColor=Color.White,Anchor=AnchorStyles.Top|AnchorStyles.Left|AnchorStyles.Right};
     toolbar.Controls.Add(url);toolbar.Resize+=delegate{url.Width=Math.Max(100,toolbar.Width-330);};
@@ -593,7 +593,7 @@ internal sealed class EdgePrivacyWindow : Form {
     sidebar.Resize+=delegate{fit();};fit();
     search.TextChanged+=delegate{navList.AutoScrollPosition=Point.Empty;int visible=0;foreach(int n in order){Button b=links[n];b.Visible=b.Text.Contains(search.Text.Trim());if(b.Visible)b.Top=32*visible++;}};
   }
-  void OpenClearData(){Navigate(1);if(qualemexPages==null)Choose();else OpenQualemexSection("清除浏览数据");}
+  void OpenClearData(){Navigate(1);if(qualemexPages==null)ShowClearDataDialog();else OpenQualemexSection("清除浏览数据");}
   void Navigate(int n){
     if(n!=page){if(cursor+1<history.Count)history.RemoveRange(cursor+1,history.Count-cursor-1);history.Add(n);cursor=history.Count-1;}
     page=n;qualemexPage=null;Render();

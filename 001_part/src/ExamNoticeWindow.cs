@@ -4,7 +4,7 @@ internal class ExamNoticeWindow : ExamWindow {
     /// <summary>
     /// minutes changes only the first note's text.
     /// </summary>
-    public ExamNoticeWindow(int minutes = 120) {
+    public ExamNoticeWindow(int minutes = PracticePaper.Minutes) {
         Text = "考前须知"; ClientSize = new Size(656, 365); StartPosition = FormStartPosition.CenterParent;
         FormBorderStyle = FormBorderStyle.FixedDialog; MaximizeBox = false; MinimizeBox = false; BackColor = White;
         var heading = new Panel { Dock = DockStyle.Top, Height = 60, BackColor = Navy };

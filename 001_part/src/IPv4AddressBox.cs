@@ -14,7 +14,7 @@ internal sealed class IPv4AddressBox:Control{
  /// The common-controls class must be registered before base.CreateParams leads to window creation.
  /// Size 8 is the byte size of the two-int struct.
  /// </summary>
- protected override CreateParams CreateParams{get{var c=base.CreateParams;if(Native)c.ClassName="SysIPAddress32";return c;}}
+ protected override CreateParams CreateParams{get{var parameters=base.CreateParams;if(Native)parameters.ClassName="SysIPAddress32";return parameters;}}
  /// <summary>
  /// Registered once, before any box exists. Where the common controls are unavailable (Mono), a plain
  /// text entry of the dotted address stands in.
@@ -68,7 +68,7 @@ internal static class QualemexScrollChrome{
  [DllImport("user32.dll")]static extern bool GetScrollBarInfo(IntPtr window,int objectId,ref ScrollBarInfo info);
  [DllImport("user32.dll")]static extern IntPtr GetWindowDC(IntPtr window);[DllImport("user32.dll")]static extern int ReleaseDC(IntPtr window,IntPtr dc);
  [DllImport("dwmapi.dll")]static extern int DwmSetWindowAttribute(IntPtr window,int attribute,ref int value,int bytes);
- static readonly System.Drawing.Color Thumb=System.Drawing.Color.FromArgb(0x8a,0x8a,0x8a);
+ static readonly System.Drawing.Color ThumbColor=System.Drawing.Color.FromArgb(0x8a,0x8a,0x8a);
  const int DwmColourBorder=34;
  /// <summary>
  /// The colour is in BGR order, so an equal-channel grey reads the same either way.
@@ -99,10 +99,10 @@ internal static class QualemexScrollChrome{
    if(rail.Width<=0||available<=0)return;
    // The native thumb is scaled from the space between the arrows to the full rail. With a rail of
    // 200, arrows of 17 and a thumb of 40, that gives 40*200/166 = 48.
-   int grip=Math.Min(rail.Height,Math.Max(width,(info.ThumbBottom-info.ThumbTop)*rail.Height/available));
-   int thumb=Math.Max(0,Math.Min(rail.Height-grip,(info.ThumbTop-info.ArrowSize)*rail.Height/available));
+   int thumbHeight=Math.Min(rail.Height,Math.Max(width,(info.ThumbBottom-info.ThumbTop)*rail.Height/available));
+   int thumbTop=Math.Max(0,Math.Min(rail.Height-thumbHeight,(info.ThumbTop-info.ArrowSize)*rail.Height/available));
    // The thumb is right-aligned and never wider than the rail.
-   using(var background=new System.Drawing.SolidBrush(track))using(var bar=new System.Drawing.SolidBrush(Thumb)){graphics.FillRectangle(background,rail);graphics.FillRectangle(bar,rail.Right-Math.Min(width,rail.Width),rail.Top+thumb,Math.Min(width,rail.Width),grip);}
+   using(var background=new System.Drawing.SolidBrush(track))using(var bar=new System.Drawing.SolidBrush(ThumbColor)){graphics.FillRectangle(background,rail);graphics.FillRectangle(bar,rail.Right-Math.Min(width,rail.Width),rail.Top+thumbTop,Math.Min(width,rail.Width),thumbHeight);}
    }}finally{if(!printing)ReleaseDC(window,dc);}
  }
 }

@@ -85,10 +85,10 @@ internal sealed partial class WindowsTaskWindow : Form
         save.Padding = cancel.Padding = Padding.Empty;
     }
 
-    private TextBox BlueNetworkInput(Control parent, string title, string value, int top, bool password = false, int width = 340, int left = 0, Color? caption = null)
+    private TextBox BlueNetworkInput(Control parent, string title, string value, int top, bool password = false, int width = 340, int left = 0, Color? captionColor = null)
     {
         Label heading = BlueDialogText(parent, title, left, top, 10f);
-        heading.ForeColor = caption ?? Color.White;
+        heading.ForeColor = captionColor ?? Color.White;
         // Declared before the frame so the frame's EnabledChanged and Paint handlers can capture
         // it. It is assigned right after the frame is created, before those handlers can run.
         TextBox input = null;
@@ -545,7 +545,7 @@ internal sealed partial class WindowsTaskWindow : Form
         page.AutoScrollMinSize = new Size(0, 1700);
     }
 
-    private void ShowDeveloperOptionGroup(Panel page, string title, string description, int top, string[] options, int disabled)
+    private void ShowDeveloperOptionGroup(Panel page, string title, string description, int top, string[] options, int disabledIndex)
     {
         QualemexSideHeading(page, title, top);
         QualemexSideText(page, description, top + 45, false, 20);
@@ -563,7 +563,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 AccessibleName = caption,
                 Bounds = new Rectangle(20, y, 375, 30),
                 Checked = Setting(UpdateSettings, key, "开") == "开",
-                Enabled = i != disabled
+                Enabled = i != disabledIndex
             };
             checks[i] = check;
             page.Controls.Add(check);

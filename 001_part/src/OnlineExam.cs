@@ -87,10 +87,10 @@ internal sealed class OnlineExam : IDisposable {
 			}
 			using (WebResponse response = request.GetResponse()) using (Stream responseStream = response.GetResponseStream()) read(responseStream);
 		} catch (WebException error) {
-			HttpWebResponse temporary = error.Response as HttpWebResponse;
+			HttpWebResponse failedResponse = error.Response as HttpWebResponse;
 			// Only a 426 on login becomes an update requirement.
-			if (route == "login" && temporary != null && temporary.StatusCode == HttpStatusCode.UpgradeRequired) {
-				temporary.Dispose();
+			if (route == "login" && failedResponse != null && failedResponse.StatusCode == HttpStatusCode.UpgradeRequired) {
+				failedResponse.Dispose();
 				throw new ClientUpdate.RequiredException();
 			}
 			string description = "连接考务管理端失败，请检查网络。";
@@ -171,7 +171,7 @@ internal sealed class OnlineExam : IDisposable {
 					// token, notices and papers come from a login made after those uploads.
 					result = serializer.Deserialize<LoginResult>(Post("login", body, null));
 					if (result == null || string.IsNullOrWhiteSpace(result.token)) throw new IOException("考务管理端未确认登录。");
-					access.Release();
+					access.LogOut();
 					access = new OnlineExam(account, result.token);
 				}
 			}
@@ -189,7 +189,7 @@ internal sealed class OnlineExam : IDisposable {
 			// Any failure after the server accepted the login logs the session out before
 			// rethrowing.
 			if (access.heartbeat != null) access.heartbeat.Dispose();
-			access.Release();
+			access.LogOut();
 			throw;
 		}
 	}
@@ -206,7 +206,7 @@ internal sealed class OnlineExam : IDisposable {
 		}
 	}
 
-	void Release() {
+	void LogOut() {
 		try {
 			Post("logout", "{}", token, 3000);
 		} catch (IOException) {
@@ -218,7 +218,7 @@ internal sealed class OnlineExam : IDisposable {
 		Timer timer = Interlocked.Exchange(ref heartbeat, null);
 		if (timer == null) return;
 		timer.Dispose();
-		Release();
+		LogOut();
 	}
 
 	internal static Announcement[] GetAnnouncements() {
@@ -251,12 +251,12 @@ internal sealed class OnlineExam : IDisposable {
 		return result.marks;
 	}
 
-	public MarkItem[][] Submit(Question[] paper, string[][] answers, MarkItem[][] marks) {
+	public MarkItem[][] Submit(Question[] questions, string[][] answers, MarkItem[][] marks) {
 		Directory.CreateDirectory(pending);
 		string path = Path.Combine(pending, AttemptId + ".dat");
 		// Only choice and settings answers are sent; other questions send an empty array. answers
-		// is read by the same index as paper.
-		string[][] objective = paper.Select((q, i) => q.type == "choice" || q.type == "settings" ? answers[i] : new string[0]).ToArray();
+		// is read by the same index as questions.
+		string[][] objective = questions.Select((q, i) => q.type == "choice" || q.type == "settings" ? answers[i] : new string[0]).ToArray();
 		string text = Serializer().Serialize(new { id = AttemptId, answers = objective, marks = marks.Select(row => row.Select(m => new { score = m.earned }).ToArray()).ToArray() });
 		// The payload goes to a uniquely named temporary file and is then moved or swapped into
 		// place, so the pending file is never left half-written.

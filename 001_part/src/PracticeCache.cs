@@ -10,7 +10,7 @@ using System.Web.Script.Serialization;
 
 internal sealed class PracticeCache
 {
-    private static readonly Regex VersionPattern = new Regex(@"\A[0-9a-f]{64}\z");
+    private static readonly Regex RevisionPattern = new Regex(@"\A[0-9a-f]{64}\z");
     private const long MaxBytes = 64L * 1024 * 1024;
     private readonly string root;
     private readonly JavaScriptSerializer serializer = new JavaScriptSerializer { MaxJsonLength = 8388608 };
@@ -19,29 +19,29 @@ internal sealed class PracticeCache
 
     internal PracticeCache(string root) { this.root = root; }
 
-    internal PracticePaper[] Refresh(Func<string, string> manifest, Action<string, Stream> download)
+    internal PracticePaper[] Refresh(Func<string, string> fetchManifest, Action<string, Stream> download)
     {
         // The last accepted revision is passed in, or null on the first call. A reply without
         // packs means the previous catalog still stands.
-        Manifest value = serializer.Deserialize<Manifest>(manifest(revision));
-        if (value == null || !ValidRevision(value.revision))
+        Manifest manifest = serializer.Deserialize<Manifest>(fetchManifest(revision));
+        if (manifest == null || !ValidRevision(manifest.revision))
         {
             throw new InvalidDataException("题库目录无效，请稍后重试。");
         }
-        if (value.packs != null)
+        if (manifest.packs != null)
         {
             // Rejects the whole catalog for null entries, ids below 1, blank titles, malformed
             // revisions or duplicate ids. Nothing is assigned until the check passes, so the
             // previous catalog survives a rejection.
-            if (value.packs.Any(pack => pack == null || pack.id < 1 || string.IsNullOrWhiteSpace(pack.title) || !ValidRevision(pack.revision)) ||
-                value.packs.Select(pack => pack.id).Distinct().Count() != value.packs.Length)
+            if (manifest.packs.Any(pack => pack == null || pack.id < 1 || string.IsNullOrWhiteSpace(pack.title) || !ValidRevision(pack.revision)) ||
+                manifest.packs.Select(pack => pack.id).Distinct().Count() != manifest.packs.Length)
             {
                 throw new InvalidDataException("题库目录包含无效试卷。");
             }
-            catalog = value.packs;
-            revision = value.revision;
+            catalog = manifest.packs;
+            revision = manifest.revision;
         }
-        else if (catalog == null || value.revision != revision)
+        else if (catalog == null || manifest.revision != revision)
         {
             throw new InvalidDataException("题库目录版本不匹配。");
         }
@@ -89,7 +89,7 @@ internal sealed class PracticeCache
     /// The same 64-character lowercase hex form is later compared with the package's SHA-256, so a
     /// pack revision doubles as its content hash.
     /// </summary>
-    private static bool ValidRevision(string value) { return value != null && VersionPattern.IsMatch(value); }
+    private static bool ValidRevision(string value) { return value != null && RevisionPattern.IsMatch(value); }
 
     private sealed class Manifest
     {

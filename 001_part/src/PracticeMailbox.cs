@@ -14,7 +14,7 @@ internal sealed class PracticeMailbox : Form {
     private const string MailSettingsFile = "邮箱设置.json";
     private readonly string folder;
     private readonly bool importedMailbox;
-    private readonly Func<string, Message[]> readSent;
+    private readonly Func<string, Message[]> readFolder;
     private readonly Panel page = new Panel { Dock = DockStyle.Fill, BackColor = Color.White };
     private readonly Color frame = Color.FromArgb(139, 183, 231), ink = Color.FromArgb(13, 44, 82), toolbar = Color.FromArgb(195, 217, 240);
     private readonly Label accountCaption;
@@ -46,11 +46,11 @@ internal sealed class PracticeMailbox : Form {
     private static extern IntPtr SendMessage(IntPtr handle, int message, IntPtr wParam, string text);
 
     /// <summary>
-    /// readSent returns the messages of a named folder. imported selects the classic look and
+    /// readFolder returns the messages of a named folder. imported selects the classic look and
     /// enables the stored settings.
     /// </summary>
-    internal PracticeMailbox(string folder, Func<string, Message[]> readSent, bool imported) {
-        this.folder = folder; this.readSent = readSent; importedMailbox = imported;
+    internal PracticeMailbox(string folder, Func<string, Message[]> readFolder, bool imported) {
+        this.folder = folder; this.readFolder = readFolder; importedMailbox = imported;
         LoadMailboxPreferences();
         Text = imported ? "QQ邮箱" : "QQ邮箱（模拟环境）";
         ClientSize = imported ? new Size(1008, 615) : new Size(1030, 650);
@@ -125,11 +125,11 @@ internal sealed class PracticeMailbox : Form {
 
         var content = new Panel { Dock = DockStyle.Fill, BackColor = imported ? Color.FromArgb(205, 205, 205) : frame, Padding = imported ? new Padding(0, 0, 6, 5) : new Padding(6, 6, 4, 4) };
         var left = new Panel { Dock = DockStyle.Left, Width = imported ? 187 : 197, Padding = imported ? new Padding(0, 0, 1, 0) : new Padding(0, 0, 10, 0), BackColor = content.BackColor };
-        var NavList = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 110, Padding = imported ? new Padding(0, 5, 0, 0) : Padding.Empty, FlowDirection = FlowDirection.TopDown, WrapContents = false, BackColor = imported ? classicSidebar : Color.White };
+        var mainList = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 110, Padding = imported ? new Padding(0, 5, 0, 0) : Padding.Empty, FlowDirection = FlowDirection.TopDown, WrapContents = false, BackColor = imported ? classicSidebar : Color.White };
         var folders = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true, BackColor = imported ? classicSidebar : Color.White, Padding = imported ? new Padding(17, 5, 0, 0) : new Padding(3, 5, 0, 0) };
-        AddMain(NavList, "写信", "\uE70F", Compose);
-        AddMain(NavList, "收信", "\uE896", () => ListFolder("收件箱"));
-        AddMain(NavList, "通讯录", "\uE77B", Contacts);
+        AddMain(mainList, "写信", "\uE70F", Compose);
+        AddMain(mainList, "收信", "\uE896", () => ListFolder("收件箱"));
+        AddMain(mainList, "通讯录", "\uE77B", Contacts);
         foreach (string name in new[] { "收件箱", "星标邮件", "群邮件", "草稿箱", "已发送", "已删除", "垃圾箱" }) {
             var button = Nav(name, () => ListFolder(name));
             button.Size = new Size(161, imported ? 25 : 24);
@@ -157,7 +157,7 @@ internal sealed class PracticeMailbox : Form {
         left.Controls.Add(folders);
         // The spacer keeps a gap between the main buttons and the folder list.
         left.Controls.Add(new Panel { Dock = DockStyle.Top, Height = imported ? 1 : 5, BackColor = content.BackColor });
-        left.Controls.Add(NavList);
+        left.Controls.Add(mainList);
         // The same docking order applies here: content fills the space under the header, which is
         // added after it.
         content.Controls.Add(page); content.Controls.Add(left);
@@ -730,7 +730,7 @@ internal sealed class PracticeMailbox : Form {
         if (!BeginPage()) return;
         var list = new ListBox { Dock = DockStyle.Fill, BorderStyle = BorderStyle.None, AccessibleName = "往来联系人" };
         var people = importedMailbox ? ReadHistory() :
-            readSent("已发送").SelectMany(m => new[] { m.to, m.cc }).Where(v => !string.IsNullOrWhiteSpace(v)).Distinct();
+            readFolder("已发送").SelectMany(m => new[] { m.to, m.cc }).Where(v => !string.IsNullOrWhiteSpace(v)).Distinct();
         foreach (string person in people) list.Items.Add(person);
         // Compose builds the editor first. The chosen address then replaces whatever the draft
         // held as recipient.
@@ -753,7 +753,7 @@ internal sealed class PracticeMailbox : Form {
         Message[] records;
         // Only the four fixed folders and the drafts folder have a source. Any other folder name
         // lists as empty, and a read failure is reported and shown as an empty list.
-        try { records = filter != null ? readSent("已发送") : new[] { "已发送", "收件箱", "已删除", "垃圾箱" }.Contains(name) ? readSent(name) : name == "草稿箱" && File.Exists(DraftFile) ? new[] { LoadDraft() } : new Message[0]; }
+        try { records = filter != null ? readFolder("已发送") : new[] { "已发送", "收件箱", "已删除", "垃圾箱" }.Contains(name) ? readFolder(name) : name == "草稿箱" && File.Exists(DraftFile) ? new[] { LoadDraft() } : new Message[0]; }
         catch (Exception exception) { MessageBox.Show(this, exception.Message, "读取邮箱"); records = new Message[0]; }
         // Search compares recipient, copy, subject and body without case, and only in the sent
         // folder. An empty filter matches every message, because IndexOf of "" returns 0.
@@ -805,7 +805,7 @@ internal sealed class PracticeMailbox : Form {
             item.Tag = m;
             if (tableMode) {
                 string day = m.day ?? "";
-                bool wanted(Message msg) => msg.day == day;
+                bool sameDay(Message msg) => msg.day == day;
                 var group = grid.Groups[day];
                 if (group == null) {
                     // The '/' in this format is the current culture's date separator, so a stored
@@ -813,7 +813,7 @@ internal sealed class PracticeMailbox : Form {
                     string heading = day == DateTime.Now.ToString("yyyy/MM/dd") ? "今天" : day;
                     // The count covers the whole folder and not just this page, so the group
                     // heading shows the same number on every page.
-                    group = new ListViewGroup(day, heading + "（" + records.Count(wanted) + "封）");
+                    group = new ListViewGroup(day, heading + "（" + records.Count(sameDay) + "封）");
                     grid.Groups.Add(group);
                 }
                 item.Group = group;
@@ -823,7 +823,7 @@ internal sealed class PracticeMailbox : Form {
             }
             grid.Items.Add(item);
         }
-        if (classicTable) StyleArchiveRows(grid);
+        if (classicTable) StyleClassicRows(grid);
         // Drafts open in the editor, which reloads the draft file itself, so the selected row is
         // only a trigger there.
         Action open = () => { if (grid.SelectedItems.Count == 0) return; if (name == "草稿箱") Compose(); else Detail((Message)grid.SelectedItems[0].Tag, name, filter, pageIndex); };
@@ -863,13 +863,13 @@ internal sealed class PracticeMailbox : Form {
                 if (name != "已删除") Command(owner, "删除", () => update(selected(), "已删除"));
                 Command(owner, "彻底删除", () => update(selected(), "彻底删除"));
                 Command(owner, "全部标记为已读", () => update(records, "已读"));
-                foreach (string confirm in new[] { "标记为…", "移动到…" }) {
+                foreach (string menuCaption in new[] { "标记为…", "移动到…" }) {
                     var menu = new ContextMenuStrip();
-                    string[] targets = confirm == "标记为…" ? new[] { "已读", "未读" } : new[] { "收件箱", "已发送", "已删除", "垃圾箱" }.Where(x => x != name).ToArray();
+                    string[] targets = menuCaption == "标记为…" ? new[] { "已读", "未读" } : new[] { "收件箱", "已发送", "已删除", "垃圾箱" }.Where(x => x != name).ToArray();
                     foreach (var target in targets) menu.Items.Add(target, null, (_, __) => update(selected(), target));
                     // menuButton is declared first so the click lambda can capture it. The menu
                     // has no parent control, so it is disposed together with the button.
-                    Button menuButton = null; menuButton = Command(owner, confirm, () => menu.Show(menuButton, new Point(0, menuButton.Height)));
+                    Button menuButton = null; menuButton = Command(owner, menuCaption, () => menu.Show(menuButton, new Point(0, menuButton.Height)));
                     menuButton.Disposed += (_, __) => menu.Dispose();
                 }
             };
@@ -891,7 +891,7 @@ internal sealed class PracticeMailbox : Form {
                     selection.Controls.Add(choose);
                 }
                 page.Controls.Add(selection);
-                page.Controls.Add(ArchiveBar(bottom, pageIndex, pages));
+                page.Controls.Add(ClassicPageBar(bottom, pageIndex, pages));
             }
         }
         if (pages > 1) {
@@ -907,24 +907,24 @@ internal sealed class PracticeMailbox : Form {
         if (name == "已发送" && classicTable) {
             // The white spacer appears only when the list has rows.
             if (records.Length > 0) page.Controls.Add(new Panel { Dock = DockStyle.Top, Height = 9, BackColor = Color.White });
-            var confirm = Nav("查询发信投递状态", () => {
+            var deliveryStatus = Nav("查询发信投递状态", () => {
                 // Without a notice, the status reports how many messages the sent folder holds.
                 string status = string.IsNullOrEmpty(notice) ? records.Length + " 封练习邮件已保存到已发送。" : notice + "。";
                 MessageBox.Show(this, status, "发信投递状态", MessageBoxButtons.OK, MessageBoxIcon.Information);
             });
-            confirm.Dock = DockStyle.Top; confirm.Height = 27; confirm.BackColor = Color.FromArgb(255, 255, 233);
-            confirm.TextAlign = ContentAlignment.MiddleCenter; page.Controls.Add(confirm);
+            deliveryStatus.Dock = DockStyle.Top; deliveryStatus.Height = 27; deliveryStatus.BackColor = Color.FromArgb(255, 255, 233);
+            deliveryStatus.TextAlign = ContentAlignment.MiddleCenter; page.Controls.Add(deliveryStatus);
         }
         // The native header is hidden in the classic table, so this panel paints the column titles
         // from the live widths.
-        if (classicTable) page.Controls.Add(ArchiveColumns(grid));
+        if (classicTable) page.Controls.Add(ClassicColumnHeader(grid));
         string pageInfo = pages <= 1 ? "" : " · 第 " + (pageIndex + 1) + "／" + pages + " 页";
-        page.Controls.Add(importedMailbox ? ArchiveBar(actions, pageIndex, pages) : actions);
+        page.Controls.Add(importedMailbox ? ClassicPageBar(actions, pageIndex, pages) : actions);
         // Added last so it docks above the toolbar. The grid added earlier fills whatever space
         // the bars leave.
         page.Controls.Add(Heading(name + "（共" + records.Length + "封）" + pageInfo));
     }
-    private Control ArchiveBar(FlowLayoutPanel actions, int pageIndex, int pages) {
+    private Control ClassicPageBar(FlowLayoutPanel actions, int pageIndex, int pages) {
         var bar = new Panel { Dock = actions.Dock, Height = actions.Height, BackColor = actions.BackColor };
         var pageInfo = new Label { Text = (pageIndex + 1) + "/" + pages + " 页", Dock = DockStyle.Right, Width = 74, BackColor = Color.Transparent, TextAlign = ContentAlignment.MiddleRight, Padding = new Padding(0, 0, 8, 0) };
         actions.Dock = DockStyle.Fill; actions.BackColor = Color.Transparent; Gradient(bar, Color.FromArgb(224, 224, 224), Color.FromArgb(184, 184, 184));
@@ -971,9 +971,9 @@ internal sealed class PracticeMailbox : Form {
             var links = new FlowLayoutPanel { Dock = DockStyle.Fill, WrapContents = false, Margin = Padding.Empty, Padding = new Padding(3, 0, 0, 0) };
             headers.RowStyles.Add(new RowStyle(SizeType.Absolute, 26));
             headers.Controls.Add(links, 1, 3);
-            CopyControl(headers, links, 1, cc, "抄送", draft.cc);
+            AddCopyRowToggle(headers, links, 1, cc, "抄送", draft.cc);
             links.Controls.Add(new Label { Text = "·", AutoSize = true, Margin = new Padding(0, 5, 2, 0) });
-            CopyControl(headers, links, 2, bcc, "密送", draft.bcc);
+            AddCopyRowToggle(headers, links, 2, bcc, "密送", draft.bcc);
             links.Controls.Add(new Label { Text = "| 分别发送", AutoSize = true, Margin = new Padding(4, 5, 0, 0) });
         }
         subject = Field(headers, next, "主题", draft.subject);
@@ -983,9 +983,9 @@ internal sealed class PracticeMailbox : Form {
         var fileName = new Label { AutoSize = true, Padding = new Padding(4, 6, 0, 0), Text = Path.GetFileName(attachment), AccessibleName = "附件名称" };
         Action chooseFile = () => { using (var dialog = new OpenFileDialog { Title = importedMailbox ? "选择文本" : "选择文件", InitialDirectory = folder, Filter = "所有文件 (*.*)|*.*" }) if (dialog.ShowDialog(this) == DialogResult.OK) { attachment = dialog.FileName; fileName.Text = Path.GetFileName(attachment); } };
         if (importedMailbox) {
-            var uploadBattery = Nav("添加附件", chooseFile);
-            uploadBattery.Size = new Size(98, 26); uploadBattery.Padding = new Padding(20, 0, 0, 0); uploadBattery.BackColor = classicSurface;
-            DrawClassicTool(uploadBattery, 0, 1); attachments.Controls.Add(uploadBattery);
+            var addAttachment = Nav("添加附件", chooseFile);
+            addAttachment.Size = new Size(98, 26); addAttachment.Padding = new Padding(20, 0, 0, 0); addAttachment.BackColor = classicSurface;
+            DrawClassicTool(addAttachment, 0, 1); attachments.Controls.Add(addAttachment);
             foreach (string name in new[] { "超大附件", "照片", "文档", "截屏", "表情", "更多", "格式" }) {
                 var item = new Label { Text = name, Size = new Size(name == "超大附件" ? 83 : 55, 26), TextAlign = ContentAlignment.MiddleLeft, Padding = new Padding(19, 0, 0, 0), Margin = Padding.Empty, AutoEllipsis = true };
                 DrawClassicTool(item, attachments.Controls.Count, 1); attachments.Controls.Add(item); secondaryTools.Add(item);
@@ -1034,7 +1034,7 @@ internal sealed class PracticeMailbox : Form {
         page.Controls.Add(importedMailbox ? ClassicTabs(new[] { "普通邮件", "群邮件", "贺卡", "明信片", "音视频邮件" }, 0) : Heading("普通邮件"));
         composing = true; to.Focus();
     }
-    private void CopyControl(TableLayoutPanel headers, Control links, int row, TextBox field, string text, string value) {
+    private void AddCopyRowToggle(TableLayoutPanel headers, Control links, int row, TextBox field, string text, string value) {
         var caption = headers.GetControlFromPosition(0, row);
         var toggle = Nav("添加" + text, () => { });
         toggle.AutoSize = true; toggle.MinimumSize = new Size(74, 24); toggle.BackColor = classicSurface; toggle.Padding = new Padding(2, 0, 2, 0);
@@ -1140,7 +1140,7 @@ internal sealed class PracticeMailbox : Form {
     /// Indicators sit 20 pixels apart in a single sprite row, and index picks which one is drawn.
     /// </summary>
     private void DrawIndicator(Graphics graphics, int index, int x, int y, int size) => graphics.DrawImage(classicIndicators, new Rectangle(x, y, size, size), new Rectangle(index * 20, 0, 20, 20), GraphicsUnit.Pixel);
-    private Panel ArchiveColumns(ListView grid) {
+    private Panel ClassicColumnHeader(ListView grid) {
         var header = new Panel { Dock = DockStyle.Top, Height = 27, BackColor = Color.FromArgb(246, 244, 242), AccessibleName = "邮件列表表头" };
         var all = new CheckBox { Size = new Size(19, 19), Location = new Point(6, 4), AccessibleName = "全选本页邮件", FlatStyle = FlatStyle.Flat, BackColor = header.BackColor };
         all.Click += (_, __) => { foreach (ListViewItem item in grid.Items) item.Checked = all.Checked; };
@@ -1162,7 +1162,7 @@ internal sealed class PracticeMailbox : Form {
         };
         return header;
     }
-    private void StyleArchiveRows(ListView grid) {
+    private void StyleClassicRows(ListView grid) {
         // Owner drawing is turned on so the rows can show sprite icons and a hand-drawn check box
         // in place of the native ones.
         grid.OwnerDraw = true;

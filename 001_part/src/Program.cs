@@ -28,7 +28,7 @@ using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 
 /// <summary>
-/// Holds all state of one attempt; paper, answers, flags, numbers, touched, usePython and
+/// Holds all state of one attempt; questions, answers, flags, numbers, touched, usePython and
 /// questionCaptions are parallel arrays indexed by the question's position n in the paper.
 /// </summary>
 class PracticeWindow:ExamWindow
@@ -81,7 +81,7 @@ class PracticeWindow:ExamWindow
  /// </summary>
  readonly JavaScriptSerializer json=new JavaScriptSerializer{MaxJsonLength=8<<20};
  readonly PracticePaper selectedPaper;readonly ScorerModule scorer;
- readonly Question[]paper;readonly string[][]answers;readonly bool[]flags;
+ readonly Question[]questions;readonly string[][]answers;readonly bool[]flags;
  readonly Button[]numbers;
  readonly string[]questionCaptions;
  readonly static Color CardBlue=Color.FromArgb(0,113,197);
@@ -209,8 +209,8 @@ class PracticeWindow:ExamWindow
  /// </summary>
  void PrepareBookmarkPages(int n)
  {
-  var exercise=paper[n].bookmark;
-  if(paper[n].wz2026||exercise.page=="美食文化"&&exercise.site=="校园生活站")
+  var exercise=questions[n].bookmark;
+  if(questions[n].wz2026||exercise.page=="美食文化"&&exercise.site=="校园生活站")
   {
    var source=Path.Combine(root,"wuhan-site");var folder=Folder(n);
    Directory.CreateDirectory(Path.Combine(folder,"img"));
@@ -309,8 +309,8 @@ class PracticeWindow:ExamWindow
  /// </summary>
  string[]ReadBookmarkAnswer(int n)
  {
-  if(!paper[n].wz2026)return ReadBookmarkEntries(n,false);
-  var entries=ReadBookmarkEntries(n,true);var exercise=paper[n].bookmark;
+  if(!questions[n].wz2026)return ReadBookmarkEntries(n,false);
+  var entries=ReadBookmarkEntries(n,true);var exercise=questions[n].bookmark;
   var folder=Folder(n);var saveName=exercise.saveAs??"wuhan.html";
   var imageName=exercise.imageAs??"he.jpg";
   // File names with directory parts are rejected so both checks stay inside the question folder;
@@ -398,10 +398,10 @@ class PracticeWindow:ExamWindow
  /// </summary>
  string[]ReadBookmarkEntries(int n,bool reference)
  {
-  var empty=new string[paper[n].steps.Length];
-  for(int i=0;i<empty.Length;i++)empty[i]="";
+  var entries=new string[questions[n].steps.Length];
+  for(int i=0;i<entries.Length;i++)entries[i]="";
   var path=Path.Combine(BookmarkProfile(n),"Default","Bookmarks");
-  if(!File.Exists(path))return empty;
+  if(!File.Exists(path))return entries;
   BrowserBookmarks data;
   try
   {
@@ -410,14 +410,14 @@ class PracticeWindow:ExamWindow
    using(var stream=new FileStream(path,FileMode.Open,FileAccess.Read,FileShare.ReadWrite|FileShare.Delete))
    using(var reader=new StreamReader(stream))
    {
-    if(stream.Length>json.MaxJsonLength)return empty;
+    if(stream.Length>json.MaxJsonLength)return entries;
     data=json.Deserialize<BrowserBookmarks>(reader.ReadToEnd());
    }
   }
-  catch(ArgumentException){return empty;}
-  catch(InvalidOperationException){return empty;}
+  catch(ArgumentException){return entries;}
+  catch(InvalidOperationException){return entries;}
   BookmarkNode bar;
-  if(data==null||data.roots==null||!data.roots.TryGetValue(reference&&paper[n].bookmark.otherFavorites?"other":"bookmark_bar",out bar)||bar==null||bar.children==null)return empty;
+  if(data==null||data.roots==null||!data.roots.TryGetValue(reference&&questions[n].bookmark.otherFavorites?"other":"bookmark_bar",out bar)||bar==null||bar.children==null)return entries;
   var candidates=new List<string[]>();
   // Candidates come from top-level links with folder "" and from links one folder deep; deeper
   // nesting is not scanned.
@@ -426,18 +426,18 @@ class PracticeWindow:ExamWindow
    AddBookmarkEntries(candidates,node.children,node.name,Folder(n));
   if(reference)
   {
-   var exercise=paper[n].bookmark;
+   var exercise=questions[n].bookmark;
    var group=exercise.group??"武汉";var page=exercise.name??"美食文化";
    // Reference mode only needs one candidate whose folder, name and target file all match; slot 0
    // then holds "group/page" and the other slots stay empty.
    Func<string[],int>score=c=>c[0]==group&&c[1]==page&&c[2]==(exercise.target??"detail.html")?10:0;
-   if(candidates.Any(c=>score(c)>0))empty[0]=group+"/"+page;
-   return empty;
+   if(candidates.Any(c=>score(c)>0))entries[0]=group+"/"+page;
+   return entries;
   }
   // Steps are matched by position to folder, name and file; e.g. wants "学习","课表","detail.html"
   // worth 2,2,1 against candidate "学习","课表","index.html" score 4, and the highest scorer wins.
-  Func<string[],int>scoreForSite=candidate=>paper[n].steps.Where((step,i)=>candidate[i]==step.want).Sum(step=>step.points);
-  return candidates.OrderByDescending(scoreForSite).FirstOrDefault()??empty;
+  Func<string[],int>scoreForSite=candidate=>questions[n].steps.Where((step,i)=>candidate[i]==step.want).Sum(step=>step.points);
+  return candidates.OrderByDescending(scoreForSite).FirstOrDefault()??entries;
  }
  /// <summary>
  /// Keeps only file: links whose directory is exactly the question folder, so pages in subfolders
@@ -478,7 +478,7 @@ class PracticeWindow:ExamWindow
  /// </summary>
  void PrepareImportedMaterial(int n)
  {
-  var question=paper[n];var folder=Folder(n);
+  var question=questions[n];var folder=Folder(n);
   if(question.importedMaterial!=null)
   {
    // 外部题源可以携带多个文件和多级文件夹，不能只复制 index.html。
@@ -546,7 +546,7 @@ class PracticeWindow:ExamWindow
  /// </summary>
  void OpenImportedQuestion(int n)
  {
-  var main=paper[n].primaryFile;
+  var main=questions[n].primaryFile;
   if(main!=null)
   {
    var file=PathInside(Folder(n),main);
@@ -564,8 +564,8 @@ class PracticeWindow:ExamWindow
      break;
    }
   }
-  else if(paper[n].importedMaterial!=null)OpenTaskFolder(n);
-  var question=paper[n];
+  else if(questions[n].importedMaterial!=null)OpenTaskFolder(n);
+  var question=questions[n];
   // The prompt text is fixed for sourceWeb, taken from the first step's review note for source,
   // and omitted for sourceFiles.
   ShowTaskPrompt(n,question.type=="sourceWeb"?"在本题的 Edge 窗口中按 Ctrl+S。展开「保存类型」，按题目选择「网页，全部」「网页，仅 HTML」或「网页，单个文件」，再保存到本题文件夹。":
@@ -577,9 +577,9 @@ class PracticeWindow:ExamWindow
  /// </summary>
  internal string MaterialRoot{get{return Path.Combine(session,"初始素材");}}
  TimeSpan Remaining{get{
-  // 7200 seconds (two hours) offline or the online paper's limit, minus time since the window was
-  // shown; it becomes negative after expiry.
-  return TimeSpan.FromSeconds(selectedPaper.Online==null?7200:selectedPaper.Online.Seconds)-elapsed.Elapsed;}}
+  // PracticePaper.Minutes (two hours) offline or the online paper's limit, minus time since the
+  // window was shown; it becomes negative after expiry.
+  return TimeSpan.FromSeconds(selectedPaper.Online==null?PracticePaper.Minutes*60:selectedPaper.Online.Seconds)-elapsed.Elapsed;}}
  public PracticeWindow(string account,PracticePaper selectedPaper,ScorerModule scorer=null)
  {
   this.account=account;this.selectedPaper=selectedPaper;
@@ -587,14 +587,14 @@ class PracticeWindow:ExamWindow
   // copied or controls are built.
   this.scorer=scorer??ScorerModule.BuiltIn;this.scorer.Require(selectedPaper.MinimumScorerVersion);
   if(selectedPaper.Materials!=null)PracticeCache.CopyMaterials(selectedPaper.Materials,MaterialRoot);
-  paper=selectedPaper.Questions;
+  questions=selectedPaper.Questions;
   // Slot shapes: a python question gets code and language, sql and settings questions one slot per
   // step, everything else one slot; e.g. an sql question with three steps starts as three empty
   // strings.
-  answers=paper.Select(q=>Enumerable.Repeat("",q.type=="python"?2:(q.type=="sql"||q.type=="settings")?q.steps.Length:1).ToArray()).ToArray();
-  touched=new bool[paper.Length];usePython=new bool[paper.Length];
-  flags=new bool[paper.Length];numbers=new Button[paper.Length];
-  questionCaptions=new string[paper.Length];
+  answers=questions.Select(q=>Enumerable.Repeat("",q.type=="python"?2:(q.type=="sql"||q.type=="settings")?q.steps.Length:1).ToArray()).ToArray();
+  touched=new bool[questions.Length];usePython=new bool[questions.Length];
+  flags=new bool[questions.Length];numbers=new Button[questions.Length];
+  questionCaptions=new string[questions.Length];
   Text="技考云 · "+selectedPaper.Title;BackColor=Canvas;KeyPreview=true;
   MinimumSize=new Size(840,560);ClientSize=new Size(1120,690);
   var top=new Panel{Dock=DockStyle.Top,Height=64,BackColor=Navy};Controls.Add(top);
@@ -771,17 +771,17 @@ class PracticeWindow:ExamWindow
   var order=new Dictionary<string,int>{{"计算机基础知识",0},{"操作系统的使用",1},{"计算机网络应用",2},{"WPS办公软件",3},{"程序设计",4},{"数据库应用",5},{"图像处理",6}};
   // Sections follow the order table; unknown sections sort last with int.MaxValue, and the stable
   // OrderBy keeps them in first-appearance order.
-  var sections=Enumerable.Range(0,paper.Length).GroupBy(n=>CardSection(paper[n].module)).OrderBy(section=>{int position;return order.TryGetValue(section.Key,out position)?position:int.MaxValue;});
+  var sections=Enumerable.Range(0,questions.Length).GroupBy(n=>CardSection(questions[n].module)).OrderBy(section=>{int position;return order.TryGetValue(section.Key,out position)?position:int.MaxValue;});
   int sectionIndex=0;
   foreach(var section in sections)
   {
    var group=section.ToArray();
    // The kind shown in the label comes from the section's first question only.
-   string type=paper[group[0]].type=="choice"?"单选题":section.Key=="程序设计"?"编程题":"操作题";
-   string roomanSection=sectionIndex<roman.Length?roman[sectionIndex]:(sectionIndex+1).ToString();sectionIndex++;
+   string type=questions[group[0]].type=="choice"?"单选题":section.Key=="程序设计"?"编程题":"操作题";
+   string sectionNumeral=sectionIndex<roman.Length?roman[sectionIndex]:(sectionIndex+1).ToString();sectionIndex++;
    // Imported papers present the point total as a cap on automatic scoring instead of a plain
    // total.
-   string label=roomanSection+"、"+section.Key+"（"+type+(selectedPaper.IsImported?"，自动判分上限 ":"，共")+group.Sum(n=>paper[n].Points)+"分）";
+   string label=sectionNumeral+"、"+section.Key+"（"+type+(selectedPaper.IsImported?"，自动判分上限 ":"，共")+group.Sum(n=>questions[n].Points)+"分）";
    // Rows are rounded up: 12 questions need 2 rows, giving 6+2*27=60 pixels.
    var grid=new FlowLayoutPanel{Width=CardContentWidth,Height=6+((group.Length+CardColumns-1)/CardColumns)*27,BackColor=CardSurface,Margin=new Padding(0,0,0,7),Padding=new Padding(0,3,0,0)};
    var header=ActionButton(card,label,new Rectangle(0,0,CardContentWidth,28),CardHeader,13,()=>{grid.Visible=!grid.Visible;},null);
@@ -810,8 +810,8 @@ class PracticeWindow:ExamWindow
     string display=(x+1).ToString();
     // Office questions are labelled by module in 40-pixel buttons instead of a number in 23-pixel
     // buttons.
-    if(section.Key=="WPS办公软件")display=paper[n].module=="文字处理"?"文字":paper[n].module=="电子表格"?"表格":"演示";
-    questionCaptions[n]=label+" （当前第"+(x+1)+"题，共"+group.Length+"题） -- "+paper[n].Points+"分";
+    if(section.Key=="WPS办公软件")display=questions[n].module=="文字处理"?"文字":questions[n].module=="电子表格"?"表格":"演示";
+    questionCaptions[n]=label+" （当前第"+(x+1)+"题，共"+group.Length+"题） -- "+questions[n].Points+"分";
     var button=new QuestionNumberButton{Text=display,Size=new Size(section.Key=="WPS办公软件"?40:23,23),FlatStyle=FlatStyle.Flat,Cursor=Cursors.Hand,Font=new Font("Microsoft YaHei",11,GraphicsUnit.Pixel)};
     grid.Controls.Add(button);
     // n is a fresh variable each iteration, so every button opens its own question.
@@ -829,11 +829,11 @@ class PracticeWindow:ExamWindow
  /// </summary>
  void ShowQuestion(int n)
  {
-  if(n<0||n>=paper.Length||grading)return;
+  if(n<0||n>=questions.Length||grading)return;
   if(n!=index)CloseTaskPrompt(true);
   index=n;fieldList.SuspendLayout();
   while(fieldList.Controls.Count>0)fieldList.Controls[0].Dispose();
-  var question=paper[n];
+  var question=questions[n];
   while(taskTools.Controls.Count>0)taskTools.Controls[0].Dispose();taskTools.Visible=question.type!="choice";
   title.Text="  "+questionCaptions[n];
   AddText(question.title,19);
@@ -852,7 +852,7 @@ class PracticeWindow:ExamWindow
    }
   }
   else ShowPractical(n);
-  prev.Enabled=n>0;next.Enabled=n<paper.Length-1;
+  prev.Enabled=n>0;next.Enabled=n<questions.Length-1;
   ResizeFields();fieldList.ResumeLayout();fieldList.AutoScrollPosition=Point.Empty;
   // The section grid is shown again in case it was collapsed, otherwise the scroll position below
   // could not reach the button.
@@ -871,17 +871,17 @@ class PracticeWindow:ExamWindow
  /// </summary>
  bool Answered(int n)
  {
-  if(paper[n].type=="python")
+  if(questions[n].type=="python")
   {
    string current=answers[n][0].Replace("\r","").Trim();
-   return current!=""&&current!=paper[n].starter.Trim()&&current!=paper[n].cStarter.Trim();
+   return current!=""&&current!=questions[n].starter.Trim()&&current!=questions[n].cStarter.Trim();
   }
   return answers[n].Any(v=>!string.IsNullOrWhiteSpace(v));
  }
  void UpdateCard()
  {
   int answered=0;
-  for(int i=0;i<paper.Length;i++)
+  for(int i=0;i<questions.Length;i++)
   {
    bool done=Answered(i);if(done)answered++;
    var button=numbers[i];
@@ -894,7 +894,7 @@ class PracticeWindow:ExamWindow
    button.FlatAppearance.BorderSize=1;
    button.AccessibleDescription=(done?"已作答":"未作答")+(flags[i]?"，已标记":"");
   }
-  summary.Text="  已答 "+answered+"  │  未答 "+(paper.Length-answered)+"  │  标记 "+flags.Count(f=>f);
+  summary.Text="  已答 "+answered+"  │  未答 "+(questions.Length-answered)+"  │  标记 "+flags.Count(f=>f);
   mark.Text=flags[index]?"取消标记 F3":"标记 F3";
  }
  /// <summary>
@@ -909,7 +909,7 @@ class PracticeWindow:ExamWindow
   {
    CloseTaskPrompt(false);
    RefreshSavedAnswers();
-   int missing=Enumerable.Range(0,paper.Length).Count(n=>!Answered(n));
+   int missing=Enumerable.Range(0,questions.Length).Count(n=>!Answered(n));
    if(!expired)
    {
     bool confirmed=ConfirmSubmission(missing);
@@ -922,7 +922,7 @@ class PracticeWindow:ExamWindow
    var remaining=Remaining;
    // The scorer needs a live database for mysql answers; StartDatabase returns early when a helper
    // is already running.
-   for(int i=0;i<paper.Length;i++)if(paper[i].type=="mysql"&&answers[i][0].Length>0)StartDatabase(i);
+   for(int i=0;i<questions.Length;i++)if(questions[i].type=="mysql"&&answers[i][0].Length>0)StartDatabase(i);
    grading=true;timer.Stop();Enabled=false;submit.Text="判分中";
    Directory.CreateDirectory(session);
    // The scorer reads these frozen copies from the session folder instead of the live answers
@@ -932,7 +932,7 @@ class PracticeWindow:ExamWindow
    finalMarks=await Task.Run(()=>Grade());
    // Online upload may return null; the result is then kept for later upload and no local practice
    // record is written.
-   if(selectedPaper.Online!=null)finalMarks=await Task.Run(()=>selectedPaper.Online.Submit(paper,answers,finalMarks));
+   if(selectedPaper.Online!=null)finalMarks=await Task.Run(()=>selectedPaper.Online.Submit(questions,answers,finalMarks));
    if(finalMarks==null)MessageBox.Show(this,"成绩已加密保存在本机。下次用同一考生账号登录在线考试时会自动补传。","成绩待同步");
    if(selectedPaper.Online==null&&finalMarks!=null)
    {
@@ -964,14 +964,14 @@ class PracticeWindow:ExamWindow
  // 确认码只是防误触机制，不是防止拍摄或远程控制的真实防作弊方案。
  bool ConfirmSubmission(int missing)
  {
-  string warning="已答 "+(paper.Length-missing)+" 题，未答 "+missing+" 题。继续交卷？";
+  string warning="已答 "+(questions.Length-missing)+" 题，未答 "+missing+" 题。继续交卷？";
   // The upper bound is exclusive, so codes run from 1000 to 9999.
   string code=new Random().Next(1000,10000).ToString();
   using(var dialog=new Form{Text="核对答题进度",ClientSize=new Size(438,196),
    StartPosition=FormStartPosition.CenterParent,Font=new Font("Microsoft YaHei",10),
    FormBorderStyle=FormBorderStyle.FixedDialog,BackColor=Surface,
    MaximizeBox=false,MinimizeBox=false,ShowInTaskbar=false})
-  using(var timerAlive=new System.Windows.Forms.Timer{Interval=250})
+  using(var expiryTimer=new System.Windows.Forms.Timer{Interval=250})
   {
    var dialogHeader=new Panel{Dock=DockStyle.Top,Height=47,BackColor=Navy};
    dialog.Controls.Add(dialogHeader);
@@ -997,8 +997,8 @@ class PracticeWindow:ExamWindow
    input.TextChanged+=(sender,e)=>{submitNow.Enabled=input.Text==code;submitNow.BackColor=submitNow.Enabled?Gold:Line;};
    dialog.CancelButton=cancel;dialog.ActiveControl=cancel;
    // When time runs out the dialog cancels itself; Submit then sees the expiry and grades anyway.
-   timerAlive.Tick+=(sender,e)=>{if(Remaining<=TimeSpan.Zero)dialog.DialogResult=DialogResult.Cancel;};
-   timerAlive.Start();
+   expiryTimer.Tick+=(sender,e)=>{if(Remaining<=TimeSpan.Zero)dialog.DialogResult=DialogResult.Cancel;};
+   expiryTimer.Start();
    return dialog.ShowDialog(this)==DialogResult.OK;
   }
  }
@@ -1028,12 +1028,12 @@ class PracticeWindow:ExamWindow
  /// Two-digit, 1-based folder names: n=0 gives "第01题", n=99 gives "第100题".
  /// </summary>
  string Folder(int n){return Path.Combine(session,"第"+(n+1).ToString("00")+"题");}
- string Work(int n){return Path.Combine(Folder(n),"作答."+paper[n].type);}
+ string AnswerFile(int n){return Path.Combine(Folder(n),"作答."+questions[n].type);}
  /// <summary>
  /// Without paper materials every question shares the bundled material folder; otherwise each has a
  /// numbered subfolder, e.g. n=0 uses "1".
  /// </summary>
- string Template(int n){string material=selectedPaper.Materials==null?Path.Combine(root,"素材"):Path.Combine(MaterialRoot,(n+1).ToString());return Path.Combine(material,"作答."+paper[n].type);}
+ string TemplateFile(int n){string material=selectedPaper.Materials==null?Path.Combine(root,"素材"):Path.Combine(MaterialRoot,(n+1).ToString());return Path.Combine(material,"作答."+questions[n].type);}
  string CodeFile(int n){return Path.Combine(Folder(n),usePython[n]?"answer.py":"answer.c");}
  /// <summary>
  /// k=0 gives tj01.sql, k=1 tj02.sql.
@@ -1045,8 +1045,8 @@ class PracticeWindow:ExamWindow
  /// </summary>
  string Skeleton(int n)
  {
-  if(usePython[n])return paper[n].starter.TrimEnd()+"\n    # Program\n    pass\n    # End\n";
-  return paper[n].cStarter.Replace("    \n","    /* Program */\n    return 0;\n    /* End */\n");
+  if(usePython[n])return questions[n].starter.TrimEnd()+"\n    # Program\n    pass\n    # End\n";
+  return questions[n].cStarter.Replace("    \n","    /* Program */\n    return 0;\n    /* End */\n");
  }
  /// <summary>
  /// Different lengths fail fast; otherwise SHA-256 of both files is compared, with the first opened
@@ -1081,9 +1081,9 @@ class PracticeWindow:ExamWindow
  /// </summary>
  void RefreshSavedAnswers()
  {
-  for(int n=0;n<paper.Length;n++)
+  for(int n=0;n<questions.Length;n++)
   {
-   if(!touched[n])continue;var q=paper[n];
+   if(!touched[n])continue;var q=questions[n];
    try
    {
     // The snapshot exists here because Prepare stores it before setting touched for sourceFiles
@@ -1100,17 +1100,17 @@ class PracticeWindow:ExamWindow
      // Each type uses a fixed sign of progress: new folders, a missing starting file, a summary
      // workbook or a read-only presentation for wz2026 files, a draft or any sent .eml for mail,
      // and a ready marker for mysql.
-     bool writeDone=q.fileRules!=null?VariantFilesChanged(folder):
+     bool workFound=q.fileRules!=null?VariantFilesChanged(folder):
       q.type=="files"&&q.wz2026?Directory.Exists(Path.Combine(folder,"Source","Target"))||!Directory.Exists(Path.Combine(folder,"Target"))||File.Exists(Path.Combine(folder,"创新汇总.xlsx"))||File.Exists(pptx)&&(File.GetAttributes(pptx)&FileAttributes.ReadOnly)!=0:
       q.type=="files"?Directory.Exists(Path.Combine(folder,"归档"))||File.Exists(Path.Combine(folder,"核对结果.txt"))||!File.Exists(Path.Combine(folder,"待整理","设备.txt")):
       q.type=="mail"&&q.mailFolder=="草稿箱"?File.Exists(Path.Combine(folder,"草稿.json")):q.type=="mail"?new[]{"已发送",".交卷邮件"}.Any(box=>Directory.Exists(Path.Combine(folder,box))&&Directory.GetFiles(Path.Combine(folder,box),"*.eml").Length>0)||q.environment=="qualemex-mail"&&File.Exists(Path.Combine(folder,"邮箱设置.json")):File.Exists(Path.Combine(folder,".mysql","ready"));
-     answers[n][0]=writeDone?folder:"";
+     answers[n][0]=workFound?folder:"";
     }
     else if(q.type=="python"){string py=CodeFile(n);string code=File.Exists(py)?File.ReadAllText(py).Replace("\r",""):"";answers[n][0]=code.Trim()==Skeleton(n).Trim()?"":code;answers[n][1]=usePython[n]?"Python":"C";}
     else if(q.type=="sql"){for(int k=0;k<answers[n].Length;k++){string p=QueryFile(n,k);answers[n][k]=File.Exists(p)?File.ReadAllText(p):"";}}
     else if(q.bookmark!=null)answers[n]=ReadBookmarkAnswer(n);
     else if(q.type=="settings"){string p=Path.Combine(Folder(n),"设置.json");if(File.Exists(p)){try{string[]v=json.Deserialize<string[]>(File.ReadAllText(p));if(v!=null&&v.Length==q.steps.Length)answers[n]=v.Select(value=>value??"").ToArray();}catch(ArgumentException){}catch(InvalidOperationException){}}}
-    else{string w=Work(n);answers[n][0]=File.Exists(w)&&!SameFile(w,Template(n))?w:"";}
+    else{string w=AnswerFile(n);answers[n][0]=File.Exists(w)&&!SameFile(w,TemplateFile(n))?w:"";}
    }
    catch(IOException){}
   }
@@ -1131,7 +1131,7 @@ class PracticeWindow:ExamWindow
  }
  void ShowPractical(int n)
  {
-  var question=paper[n];
+  var question=questions[n];
   if(question.type=="source")
   {
    AddText(question.steps[0].review,15,Muted);
@@ -1143,17 +1143,17 @@ class PracticeWindow:ExamWindow
   else if(question.type=="sourceFiles")AddText("点击“答题”打开真实资源管理器。"+(question.steps.Any(s=>s.review!=null)?"部分要求需要人工核对。":"文件操作结果自动判分。"),15,Muted);
   else if(question.type=="python")
   {
-   var typeSelector=new ComboBox{DropDownStyle=ComboBoxStyle.DropDownList,
+   var languageSelector=new ComboBox{DropDownStyle=ComboBoxStyle.DropDownList,
     AccessibleName="本题编程语言",Font=new Font("Microsoft YaHei",15,GraphicsUnit.Pixel)};
-   typeSelector.Items.AddRange(new[]{"C 语言 · Dev-C++","Python · PyCharm"});
-   typeSelector.SelectedIndex=usePython[n]?1:0;
-   typeSelector.SelectedIndexChanged+=(sender,e)=>
+   languageSelector.Items.AddRange(new[]{"C 语言 · Dev-C++","Python · PyCharm"});
+   languageSelector.SelectedIndex=usePython[n]?1:0;
+   languageSelector.SelectedIndexChanged+=(sender,e)=>
    {
-    usePython[n]=typeSelector.SelectedIndex==1;
+    usePython[n]=languageSelector.SelectedIndex==1;
     CloseTaskPrompt(true);
     RefreshSavedAnswers();UpdateCard();
    };
-   fieldList.Controls.Add(typeSelector);
+   fieldList.Controls.Add(languageSelector);
    AddText("点击“答题”打开所选编程软件。填写 Program 与 End 之间的内容，在编辑器中运行样例并保存。判分读取本题所选语言的源文件。",15,Muted);
   }
   else if(question.type=="mysql")AddText("点击“答题”查看连接参数，再从 Windows 开始菜单自行打开 Navicat 16 for MySQL。在 Navicat 中用“另存为外部文件”保存查询。",15,Muted);
@@ -1189,7 +1189,7 @@ class PracticeWindow:ExamWindow
  void ResetTask(int n)
  {
   CloseTaskPrompt(true);
-  if(paper[n].type=="mysql")StopDatabase();
+  if(questions[n].type=="mysql")StopDatabase();
   if(!ClosePracticeBrowser(n))throw new IOException("请关闭本题的 Edge 窗口，再重答。");
   var current=Folder(n);
   foreach(var key in practiceSettings.Keys.Where(k=>k.StartsWith(current+"/",StringComparison.Ordinal)).ToArray())practiceSettings.Remove(key);
@@ -1207,7 +1207,7 @@ class PracticeWindow:ExamWindow
  /// </summary>
  void Prepare(int n)
  {
-  var question=paper[n];
+  var question=questions[n];
   Directory.CreateDirectory(Folder(n));
   if(question.type=="source"||question.type=="sourceFiles"||question.type=="sourceWeb")
   {
@@ -1248,7 +1248,7 @@ class PracticeWindow:ExamWindow
    if(question.bookmark!=null){if(!touched[n])PrepareBookmarkPages(n);}
    else if(question.type=="python"){if(!File.Exists(CodeFile(n)))File.WriteAllText(CodeFile(n),Skeleton(n),new UTF8Encoding(false));}
    else if(question.type=="sql"){for(int i=0;i<question.steps.Length;i++)if(!File.Exists(QueryFile(n,i)))File.WriteAllText(QueryFile(n,i),"");}
-   else if(question.type!="settings"){if(!touched[n]&&question.importedMaterial!=null)PrepareImportedMaterial(n);if(!File.Exists(Work(n)))File.Copy(Template(n),Work(n));}
+   else if(question.type!="settings"){if(!touched[n]&&question.importedMaterial!=null)PrepareImportedMaterial(n);if(!File.Exists(AnswerFile(n)))File.Copy(TemplateFile(n),AnswerFile(n));}
    touched[n]=true;
   }
  }
@@ -1259,7 +1259,7 @@ class PracticeWindow:ExamWindow
  void OpenTask(int n)
  {
   Prepare(n);
-  var question=paper[n];
+  var question=questions[n];
   if(question.type=="settings"&&(question.module=="操作系统"||question.environment!=null))
   {
    if(question.environment=="edgePrivacy"||question.environment=="qualemex-edge")
@@ -1269,22 +1269,22 @@ class PracticeWindow:ExamWindow
    else
    {
     // The window keeps its settings under bare keys; here they carry the folder prefix ResetTask drops.
-    var prefix=Folder(n)+"/";var own=practiceSettings.Where(p=>p.Key.StartsWith(prefix,StringComparison.Ordinal)).ToDictionary(p=>p.Key.Substring(prefix.Length),p=>p.Value);
-    using(var window=new WindowsTaskWindow(question,Folder(n),answers[n],json,own))
+    var prefix=Folder(n)+"/";var questionSettings=practiceSettings.Where(p=>p.Key.StartsWith(prefix,StringComparison.Ordinal)).ToDictionary(p=>p.Key.Substring(prefix.Length),p=>p.Value);
+    using(var window=new WindowsTaskWindow(question,Folder(n),answers[n],json,questionSettings))
     {
      // Saved answers are re-read first so the nested dialog starts from the latest settings file.
      window.OpenIPv4Properties=owner=>
      {
       RefreshSavedAnswers();
-      using(var f=IPv4Window(n))
+      using(var dialog=IPv4Window(n))
       {
-       f.StartPosition=FormStartPosition.CenterParent;
-       f.ShowDialog(owner);
+       dialog.StartPosition=FormStartPosition.CenterParent;
+       dialog.ShowDialog(owner);
       }
      };
      RunPracticeDialog(window,n);
     }
-    foreach(var p in own)practiceSettings[prefix+p.Key]=p.Value;
+    foreach(var p in questionSettings)practiceSettings[prefix+p.Key]=p.Value;
    }
   }
   else if(question.type=="source"||question.type=="sourceFiles"||question.type=="sourceWeb")OpenImportedQuestion(n);
@@ -1309,7 +1309,7 @@ class PracticeWindow:ExamWindow
   {
    var app=question.type=="docx"?ExamApps.Word:question.type=="xlsx"?ExamApps.Excel:question.type=="pptx"?ExamApps.Slides:ExamApps.Photoshop;
    if(app==null)throw new IOException("找不到本题所需的编辑软件，请检查 WPS 或 Photoshop 的安装。");
-   Process.Start(app,"\""+Work(n)+"\"");ShowTaskPrompt(n);
+   Process.Start(app,"\""+AnswerFile(n)+"\"");ShowTaskPrompt(n);
   }
  }
  /// <summary>
@@ -1318,7 +1318,7 @@ class PracticeWindow:ExamWindow
  /// </summary>
  TaskPromptWindow CreateTaskPrompt(int n,string instructions,Action answer)
  {
-  var question=paper[n];
+  var question=questions[n];
   var prompt=new TaskPromptWindow(questionCaptions[n],question,clock.Text,Folder(n),
    instructions,answer,()=>OpenTaskFolder(n),taskPromptPlacement,Screen.FromControl(this));
   EventHandler keepLocation=(sender,e)=>{if(prompt.Visible)taskPromptPlacement=prompt.ExpandedBounds;};
@@ -1359,7 +1359,7 @@ class PracticeWindow:ExamWindow
   bool python=usePython[n];string language=python?"PyCharm":"Dev-C++";
   string editor=python?ExamApps.PyCharm:ExamApps.DevCpp;
   if(editor==null)throw new IOException("没有找到 "+language+"。请安装配套环境后重新打开本题。");
-  string folder=Folder(n);bool wide=paper[n].steps.Length==5;
+  string folder=Folder(n);bool wide=questions[n].steps.Length==5;
   if(selectedPaper.Materials!=null)
   {
    string name=python?"run_sample.py":"run_sample.c";var source=Path.Combine(MaterialRoot,(n+1).ToString(),name);var destination=Path.Combine(folder,name);
@@ -1440,7 +1440,7 @@ class PracticeWindow:ExamWindow
  /// </summary>
  Form SettingsWindow(int n)
  {
-  var q=paper[n];
+  var q=questions[n];
   if(settingNames[n-50]=="Internet 协议版本 4 属性")return IPv4Window(n);
   var form=new Form{Text=settingNames[n-50]+"（模拟环境）",Size=new Size(630,395),MinimumSize=new Size(560,380),Font=new Font("Microsoft YaHei",10)};
   var table=new TableLayoutPanel{Dock=DockStyle.Fill,ColumnCount=2,Padding=new Padding(18,12,18,8),AutoScroll=true};
@@ -1473,7 +1473,7 @@ class PracticeWindow:ExamWindow
  }
  Form SqlWindow(int n)
  {
-  var q=paper[n];
+  var q=questions[n];
   var form=new Form{Text="数据库查询 · SQLite 练习库",Size=new Size(810,570),MinimumSize=new Size(600,400),Font=new Font("Microsoft YaHei",10),KeyPreview=true};
   var notes=new Label{Dock=DockStyle.Top,Height=65,Padding=new Padding(8)};
   // originals tracks the last saved text of each tab so save writes only changed files and closing
@@ -1508,9 +1508,9 @@ class PracticeWindow:ExamWindow
     string file=paths[tabs.SelectedIndex];
     // The sample runner gets the saved query file and the number of steps, and has 6 seconds
     // before it is killed.
-    var psi=new ProcessStartInfo(Path.Combine(root,"runtime","python.exe"),"-B \""+Path.Combine(root,"运行样例.py")+"\" \""+file+"\" "+q.steps.Length)
+    var startInfo=new ProcessStartInfo(Path.Combine(root,"runtime","python.exe"),"-B \""+Path.Combine(root,"运行样例.py")+"\" \""+file+"\" "+q.steps.Length)
     {UseShellExecute=false,CreateNoWindow=true,RedirectStandardOutput=true,StandardOutputEncoding=Encoding.UTF8};
-    using(var process=Process.Start(psi))
+    using(var process=Process.Start(startInfo))
     {
      // Output is read asynchronously before waiting, so a full pipe cannot stall the child
      // process.
@@ -1538,7 +1538,7 @@ class PracticeWindow:ExamWindow
  }
  Form MailboxWindow(int n)
  {
-  var folder=Folder(n);var webMail=paper[n].environment=="qualemex-mail";
+  var folder=Folder(n);var webMail=questions[n].environment=="qualemex-mail";
   return new PracticeMailbox(folder,box=>ReadMailboxFolder(root,folder,box),webMail);
  }
  /// <summary>
@@ -1562,9 +1562,9 @@ class PracticeWindow:ExamWindow
  {
   var tabs=new TabControl{Bounds=new Rectangle(10,10,455,429)};
   var general=new TabPage("常规");tabs.TabPages.Add(general);
-  var f=new Form{Text="Internet 协议版本 4 (TCP/IPv4) 属性 · 模拟网卡",ClientSize=new Size(475,490),FormBorderStyle=FormBorderStyle.FixedDialog,MaximizeBox=false,MinimizeBox=false,Font=new Font("Microsoft YaHei",10)};
-  f.Controls.Add(tabs);
-  bool alternate=paper[n].environment=="adapter";
+  var form=new Form{Text="Internet 协议版本 4 (TCP/IPv4) 属性 · 模拟网卡",ClientSize=new Size(475,490),FormBorderStyle=FormBorderStyle.FixedDialog,MaximizeBox=false,MinimizeBox=false,Font=new Font("Microsoft YaHei",10)};
+  form.Controls.Add(tabs);
+  bool alternate=questions[n].environment=="adapter";
   RadioButton custom=null;bool manualRequired=alternate;Panel fieldsPage=general;
   string extraFile=Path.Combine(Folder(n),"备用网络参数.txt");
   var extra=File.Exists(extraFile)?File.ReadAllLines(extraFile):new string[0];
@@ -1625,18 +1625,18 @@ class PracticeWindow:ExamWindow
     // From index 2 on a field may be left blank; IP address and subnet mask must be filled.
     if(text==""&&i>=2)continue;
     var parts=text.Split('.');
-    if(parts.Length!=4||parts.Any(part=>part.Length==0||part.Any(c=>c<'0'||c>'9')||!byte.TryParse(part,out byte num)))
-    {MessageBox.Show(f,"请输入四段十进制 IPv4 地址。",inputs[i].AccessibleName);inputs[i].Focus();return;}
+    if(parts.Length!=4||parts.Any(part=>part.Length==0||part.Any(c=>c<'0'||c>'9')||!byte.TryParse(part,out byte octet)))
+    {MessageBox.Show(form,"请输入四段十进制 IPv4 地址。",inputs[i].AccessibleName);inputs[i].Focus();return;}
     values[i]=string.Join(".",parts.Select(part=>byte.Parse(part).ToString()));
    }
    // Values after the fourth (alternate DNS and both WINS fields) go to the extra text file, one
    // per line.
    if(alternate)File.WriteAllLines(extraFile,values.Skip(4));
    File.WriteAllText(Path.Combine(Folder(n),"设置.json"),json.Serialize(values.Take(4).ToArray()));
-   f.DialogResult=DialogResult.OK;
+   form.DialogResult=DialogResult.OK;
   };
-  f.Controls.Add(ok);f.Controls.Add(cancel);f.AcceptButton=ok;f.CancelButton=cancel;
-  return f;
+  form.Controls.Add(ok);form.Controls.Add(cancel);form.AcceptButton=ok;form.CancelButton=cancel;
+  return form;
  }
  /// <summary>
  /// Both radios share one panel, so choosing one clears the other; manual starts checked when any

@@ -223,8 +223,8 @@ internal static class QualemexSettings
       cancel.Click+=(sender,e)=>close();
       if(footer!=null)
       {
-        Color border=vpn?Color.FromArgb(0,120,212):ip?Color.FromArgb(204,204,204):Color.FromArgb(215,215,215);
-        foreach(Button button in new[]{save,cancel}){button.Width=vpn?86:ip?166:148;button.Height=31;button.AutoSize=false;button.FlatStyle=FlatStyle.Flat;button.FlatAppearance.BorderSize=0;button.BackColor=border;button.ForeColor=vpn?Color.White:Color.Black;} }
+        Color buttonColor=vpn?Color.FromArgb(0,120,212):ip?Color.FromArgb(204,204,204):Color.FromArgb(215,215,215);
+        foreach(Button button in new[]{save,cancel}){button.Width=vpn?86:ip?166:148;button.Height=31;button.AutoSize=false;button.FlatStyle=FlatStyle.Flat;button.FlatAppearance.BorderSize=0;button.BackColor=buttonColor;button.ForeColor=vpn?Color.White:Color.Black;} }
       // With RightToLeft flow, the control added first sits rightmost, so save ends up left of
       // cancel.
       if(vpn){footerBlock.Controls.Add(cancel);footerBlock.Controls.Add(save);}

@@ -9,7 +9,7 @@ internal class ScoreWindow:ExamWindow{
   header.Controls.Add(new Panel{Dock=DockStyle.Left,Width=6,BackColor=Gold});
   Caption(header,"交卷成功",24,10,142,37,25,Navy);
   Caption(header,selectedPaper.Title,173,10,300,37,14,Muted);
-  var paper=selectedPaper.Questions;
+  var questions=selectedPaper.Questions;
   // A negative remaining time shows as 00:00:00. hh prints only the hours component.
   string remainingTime=(remaining>TimeSpan.Zero?remaining:TimeSpan.Zero).ToString("hh\\:mm\\:ss");
   Caption(header,"练习账号  "+account,25,49,420,20,14,Ink);
@@ -23,7 +23,7 @@ internal class ScoreWindow:ExamWindow{
   // Esc closes the window through the finish button.
   CancelButton=finish;
   // There is one tab per distinct subject, in first-appearance order.
-  foreach(string subject in paper.Select(q=>q.subject).Distinct()){
+  foreach(string subject in questions.Select(q=>q.subject).Distinct()){
    var page=new TabPage(subject);tabs.TabPages.Add(page);
    var list=new ListView{Dock=DockStyle.Fill,View=View.Details,FullRowSelect=true,GridLines=true,BackColor=White,ForeColor=Ink,ShowItemToolTips=true,AccessibleName=subject+"评分明细"};
    page.Controls.Add(list);list.Columns.Add("题号",56);list.Columns.Add("模块",104);list.Columns.Add("评分点",310);list.Columns.Add("得分",72);list.Columns.Add("判定",304);
@@ -31,9 +31,9 @@ internal class ScoreWindow:ExamWindow{
    // scrollbar of 17, 551 remains: 330 for 评分点 and 221 for 判定.
    list.ClientSizeChanged+=delegate{int width=list.ClientSize.Width-SystemInformation.VerticalScrollBarWidth-list.Columns[0].Width-list.Columns[1].Width-list.Columns[3].Width;if(width>0){list.Columns[2].Width=width*3/5;list.Columns[4].Width=width-list.Columns[2].Width;}};
    int earned=0,possible=0;
-   // marks[i] must belong to paper[i]; the lists are parallel.
-   for(int i=0;i<paper.Length;i++)if(paper[i].subject==subject)foreach(var s in marks[i]){earned+=s.earned;possible+=s.possible;
-   var item=new ListViewItem(new[]{(i+1).ToString(),paper[i].module,paper[i].type=="choice"?paper[i].title:s.label,s.possible==0?"—":s.earned+" / "+s.possible,s.possible==0?s.note:(s.earned==s.possible?"通过":s.note)});
+   // marks[i] must belong to questions[i]; the lists are parallel.
+   for(int i=0;i<questions.Length;i++)if(questions[i].subject==subject)foreach(var s in marks[i]){earned+=s.earned;possible+=s.possible;
+   var item=new ListViewItem(new[]{(i+1).ToString(),questions[i].module,questions[i].type=="choice"?questions[i].title:s.label,s.possible==0?"—":s.earned+" / "+s.possible,s.possible==0?s.note:(s.earned==s.possible?"通过":s.note)});
    item.ToolTipText=item.SubItems[2].Text+"\n"+item.SubItems[4].Text;
    // Shading uses the count before adding, so every second row is tinted; rows that lose points
    // turn maroon.

@@ -30,13 +30,11 @@ internal sealed partial class WindowsTaskWindow : Form {
             if (ReferenceEquals(wallpaper, bitmap)) return;
             if (wallpaper != null) wallpaper.Dispose();
             wallpaper=bitmap;
-            int preset = Array.IndexOf(BackgroundPresets, path);
             generated=null;
             preview.Invalidate();
         };
         Action<string> choosePreset = path => {
-            int index = Array.IndexOf(BackgroundPresets, path);
-            SaveQualemexDateField(BackgroundImageKey, path);
+            SaveQualemexSetting(BackgroundImageKey, path);
             navigate("背景");
         };
         preview.Disposed += (sender, arguments) => { if (generated != null) generated.Dispose(); };
@@ -58,7 +56,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             else {
                 // An unknown image path maps to artwork 0 through Math.Max. The artwork is drawn
                 // once and reused until showImage resets it.
-                if (generated == null) using (Graphics gallery = Graphics.FromImage(generated = new Bitmap(640, 400))) PaintThemePreview(gallery, new Rectangle(0, 0, 640, 400), BackgroundArtwork[Math.Max(0, Array.IndexOf(BackgroundPresets, selectedImage))], false);
+                if (generated == null) using (Graphics artworkGraphics = Graphics.FromImage(generated = new Bitmap(640, 400))) PaintThemePreview(artworkGraphics, new Rectangle(0, 0, 640, 400), BackgroundArtwork[Math.Max(0, Array.IndexOf(BackgroundPresets, selectedImage))], false);
                 PaintPracticeBackgroundImage(e.Graphics, canvas, generated, fit);
             }
         };
@@ -80,7 +78,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             using(var dialog=new OpenFileDialog{Filter="图像(*.jpg;*.jpeg;*.png;*.bmp;*.gif)|*.jpg;*.jpeg;*.png;*.bmp;*.gif|所有文件(*.*)|*.*",Title="浏览"}){
                 if(dialog.ShowDialog(this)!=DialogResult.OK)return;
                 using(Bitmap image=LoadPracticeBackgroundImage(dialog.FileName))if(image==null){MessageBox.Show(this,"无法读取所选图片。","浏览图片");return;}
-                SaveQualemexDateField(BackgroundImageKey,dialog.FileName);
+                SaveQualemexSetting(BackgroundImageKey,dialog.FileName);
             }
             navigate("背景");
         };
@@ -99,7 +97,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             row.EnabledChanged += delegate { row.Visible = row.Enabled; };
         }
         fitRow = columns.Controls["row-fit"];
-        var backgroundRow = (Control)columns.Controls["row-background"];
+        var backgroundRow = columns.Controls["row-background"];
         // Single throws unless the row holds exactly one ComboBox.
         var modeCombo = backgroundRow.Controls.OfType<ComboBox>().Single();
         backgroundRow.Controls.OfType<Label>().First().Text="背景类型";
@@ -169,7 +167,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         panel.Text=ReadQualemexSetting(key) ?? initial;
         // Invalidating the grid's children moves the highlight, and the preview repaints with the
         // new colour.
-        Action<string> choose = name => {panel.Text=name;SaveQualemexDateField(key,name);grid.Invalidate(true);preview.Invalidate();};
+        Action<string> choose = name => {panel.Text=name;SaveQualemexSetting(key,name);grid.Invalidate(true);preview.Invalidate();};
         for (int i = 0; i < names.Length; i++) {
             string name = names[i];
             Color color = PaletteColor(name, names, values, values[0]);
@@ -182,11 +180,11 @@ internal sealed partial class WindowsTaskWindow : Form {
         Button custom = new Button{Text="自定义颜色…",AccessibleName="自定义颜色",AutoSize=true,MinimumSize=new Size(106,30)};
         panel.Controls.Add(custom);
         custom.Click += delegate {
-            using (var color=new ColorDialog{FullOpen=true}){
-                if(color.ShowDialog(this)!=DialogResult.OK)return;
+            using (var dialog=new ColorDialog{FullOpen=true}){
+                if(dialog.ShowDialog(this)!=DialogResult.OK)return;
                 // Stored as lowercase "#rrggbb", for example R=31 G=59 B=102 gives "#1f3b66",
                 // which PaletteColor parses back.
-                choose("#"+color.Color.R.ToString("x2")+color.Color.G.ToString("x2")+color.Color.B.ToString("x2"));
+                choose("#"+dialog.Color.R.ToString("x2")+dialog.Color.G.ToString("x2")+dialog.Color.B.ToString("x2"));
             }
         };
         return panel;
@@ -241,7 +239,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             if(files.Length>0){index=random.Next(files.Length);display();}
         };
         // The folder is saved before update so the new list is read from it.
-        browse.Click += delegate {using(var dialog=new FolderBrowserDialog{Description="选择一个包含图像的文件夹"}){if(dialog.ShowDialog(this)!=DialogResult.OK)return;folder=dialog.SelectedPath;SaveQualemexDateField("practiceBackgroundAlbum",folder);} update();};
+        browse.Click += delegate {using(var dialog=new FolderBrowserDialog{Description="选择一个包含图像的文件夹"}){if(dialog.ShowDialog(this)!=DialogResult.OK)return;folder=dialog.SelectedPath;SaveQualemexSetting("practiceBackgroundAlbum",folder);} update();};
         refresh=update;return panel;
     }
 
@@ -270,8 +268,8 @@ internal sealed partial class WindowsTaskWindow : Form {
         columns.Location = new Point(24, 75);
         columns.Padding = Padding.Empty;
         content.Controls.Add(columns);
-        WindowsPersonalizationDialogs dialogs = new WindowsPersonalizationDialogs { pages = pages, read = read, owner = this }; Action advanced = dialogs.showSlideshowSettings;
-        AddSettingsLink(columns, "高级幻灯片放映设置", advanced);
+        WindowsPersonalizationDialogs dialogs = new WindowsPersonalizationDialogs { pages = pages, read = read, owner = this };
+        AddSettingsLink(columns, "高级幻灯片放映设置", dialogs.showSlideshowSettings);
         AddSettingsLink(columns, "屏幕超时设置", power);
         AddSettingsLink(columns, "屏幕保护程序设置", dialogs.showScreenSaverSettings);
     }
@@ -339,9 +337,9 @@ internal sealed partial class WindowsTaskWindow : Form {
         // The seventh toggle sits 17 px lower, and the sixth gets 430 px for its long label.
         // Legacy pages get their own label text.
         for (int i = 0; i < settings.Length; i++) PersonalizationToggle(content, settings[i], labels[i], 20, i * 65 + (i == 6 ? 17 : 0), i == 5 ? 430 : 0, legacy?i==6?"在任务栏按钮上显示徽章":labels[i]:null);
-        QualemexSettingField first = page.fields.Single(field => field.key == "taskPos"), second = page.fields.Single(field => field.key == "combine");
-        PersonalizationChoice(content, first.key, first.label, 490, 338, new[] {"靠左", "顶部", "靠右", "底部"}, "底部", legacy);
-        PersonalizationChoice(content, second.key, second.label, 575, 440, new[] {"始终合并按钮", "任务栏已满时", "从不"}, "始终合并按钮", legacy);
+        QualemexSettingField positionField = page.fields.Single(field => field.key == "taskPos"), combineField = page.fields.Single(field => field.key == "combine");
+        PersonalizationChoice(content, positionField.key, positionField.label, 490, 338, new[] {"靠左", "顶部", "靠右", "底部"}, "底部", legacy);
+        PersonalizationChoice(content, combineField.key, combineField.label, 575, 440, new[] {"始终合并按钮", "任务栏已满时", "从不"}, "始终合并按钮", legacy);
         DisplayLink(content, "如何自定义任务栏？", 20, 650, null);
         DisplayCaption(content, "通知区域", 20, 712, true, 0, false);
         foreach (var destination in page.links.Select((label, linkIndex) => new { label, index = linkIndex })) {

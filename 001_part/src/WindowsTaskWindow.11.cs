@@ -45,11 +45,11 @@ internal sealed partial class WindowsTaskWindow : Form
             bool oldStorage = legacy && all;
             // In legacy mode the whole-list page takes its initial state from the "taskbar"
             // setting keyed by display name; the security row uses its shorter legacy name there.
-            NetworkToggle button = new NetworkToggle { Bounds = new Rectangle(303, y + (all ? 1 : 8), 86, 27), BackColor = Color.White, AccessibleName = oldStorage ? legacyName : label, Name = "field-" + key, Checked = (oldStorage ? Setting("taskbar", legacyName, "关") : ReadQualemexSetting(key)) == "开" };
+            NetworkToggle toggle = new NetworkToggle { Bounds = new Rectangle(303, y + (all ? 1 : 8), 86, 27), BackColor = Color.White, AccessibleName = oldStorage ? legacyName : label, Name = "field-" + key, Checked = (oldStorage ? Setting("taskbar", legacyName, "关") : ReadQualemexSetting(key)) == "开" };
             // The handler is attached after Checked is set in the initializer, so building the
             // page never writes a setting.
-            button.CheckedChanged += new WindowsTaskbarIconToggleState { icons = new WindowsTaskbarIconsState { owner = this }, key = key, legacyName = legacyName, oldStorage = oldStorage, toggle = button }.save;
-            list.Controls.Add(button);
+            toggle.CheckedChanged += new WindowsTaskbarIconToggleState { icons = new WindowsTaskbarIconsState { owner = this }, key = key, legacyName = legacyName, oldStorage = oldStorage, toggle = toggle }.save;
+            list.Controls.Add(toggle);
         }
         if (all)
         {
@@ -73,7 +73,7 @@ internal sealed partial class WindowsTaskWindow : Form
         NetworkToggle toggle = new NetworkToggle { Bounds = new Rectangle(x, y + (wrapWidth == 0 ? 23 : 42), 94, 28), BackColor = Color.White, AccessibleName = legacyLabel ?? label, Name = "field-" + key, Checked = (legacyLabel == null ? ReadQualemexSetting(key) : Setting("taskbar", legacyLabel, "关")) == "开" };
         // A legacyLabel switches both the read and the write to the "taskbar" setting under that
         // label. Otherwise the keyed storage is used.
-        toggle.CheckedChanged += (sender, arguments) => (legacyLabel == null ? (Action)(() => SaveQualemexDateField(key, toggle.Checked ? "开" : "关")) : () => Set("taskbar", legacyLabel, toggle.Checked ? "开" : "关"))();
+        toggle.CheckedChanged += (sender, arguments) => (legacyLabel == null ? (Action)(() => SaveQualemexSetting(key, toggle.Checked ? "开" : "关")) : () => Set("taskbar", legacyLabel, toggle.Checked ? "开" : "关"))();
         parent.Controls.Add(toggle);
         return toggle;
     }
@@ -169,9 +169,9 @@ internal sealed partial class WindowsTaskWindow : Form
                     // A family with a Chinese name of its own, such as 宋体 for SimSun, counts as Chinese.
                     bool chineseFont = font.GetName(2052) != font.GetName(1033);
                     if (englishOnly == chineseFont || (query.Length > 0 && !font.Name.ToLowerInvariant().Contains(query))) continue;
-                    string regularSample = font.IsStyleAvailable(FontStyle.Regular) ? font.GetName(0) : font.GetName(0);
+                    string sample = font.IsStyleAvailable(FontStyle.Regular) ? font.GetName(0) : font.GetName(0);
                     // Arial families show six style squares and all other families show four.
-                    AddFontPreview(cards, font.Name, font, regularSample, font.Name.Contains("Arial") ? 6 : 4);
+                    AddFontPreview(cards, font.Name, font, sample, font.Name.Contains("Arial") ? 6 : 4);
                 }
             }
             finally { cards.ResumeLayout(); }
@@ -188,8 +188,8 @@ internal sealed partial class WindowsTaskWindow : Form
             }
             // DragEnter accepts the drag if any path has a font extension. The drop handler checks
             // every file again and also requires that it exists.
-            bool fonts = ((string[])arguments.Data.GetData(DataFormats.FileDrop)).Any(path => allowed.Contains(Path.GetExtension(path), StringComparer.OrdinalIgnoreCase));
-            arguments.Effect = fonts ? DragDropEffects.Copy : DragDropEffects.None;
+            bool hasFont = ((string[])arguments.Data.GetData(DataFormats.FileDrop)).Any(path => allowed.Contains(Path.GetExtension(path), StringComparer.OrdinalIgnoreCase));
+            arguments.Effect = hasFont ? DragDropEffects.Copy : DragDropEffects.None;
         };
         DragEventHandler dragDrop = (sender, arguments) =>
         {
@@ -250,39 +250,39 @@ internal sealed partial class WindowsTaskWindow : Form
     /// <summary>
     /// The first option becomes the default, so options must not be empty.
     /// </summary>
-    private ComboBox Selector(Control owner, string env, string label, int y, params string[] options) => Selector(owner, env, label, y, options, options[0]);
+    private ComboBox Selector(Control parent, string environment, string label, int y, params string[] options) => Selector(parent, environment, label, y, options, options[0]);
 
-    private ComboBox Selector(Control owner, string env, string label, int y, string[] options, string initial)
+    private ComboBox Selector(Control parent, string environment, string label, int y, string[] options, string initial)
     {
-        TextAt(owner, label, 24, y);
+        TextAt(parent, label, 24, y);
         ComboBox field = new ComboBox { AccessibleName = label, Bounds = new Rectangle(24, y + 28, 335, 32), DropDownStyle = ComboBoxStyle.DropDownList };
         field.Items.AddRange(options);
         // A saved value that is not in the list leaves the box with no selection.
-        field.SelectedItem = Setting(env, label, initial);
+        field.SelectedItem = Setting(environment, label, initial);
         // The handler is attached after the initial selection, so loading the value does not save
         // it.
-        field.SelectedIndexChanged += (sender, arguments) => Set(env, label, (string)field.SelectedItem);
-        owner.Controls.Add(field);
+        field.SelectedIndexChanged += (sender, arguments) => Set(environment, label, (string)field.SelectedItem);
+        parent.Controls.Add(field);
         return field;
     }
 
-    private CheckBox PreferenceCheck(Panel p, string environment, string label, string caption, int y)
+    private CheckBox PreferenceCheck(Panel parent, string environment, string label, string caption, int y)
     {
         CheckBox box = new CheckBox { Text = caption, AccessibleName = label, Bounds = new Rectangle(24, y, 595, 34), Checked = Setting(environment, label, "关") == "开" };
         box.CheckedChanged += (sender, arguments) => Set(environment, label, box.Checked ? "开" : "关");
-        p.Controls.Add(box); return box;
+        parent.Controls.Add(box); return box;
     }
 
     /// <summary>
     /// Returns false for page names it does not build, and true once one of the listed pages has
     /// been drawn.
     /// </summary>
-    private bool ReferencePage(Panel p, string category, string current)
+    private bool ReferencePage(Panel content, string category, string current)
     {
-        WindowsSystemSubpagesState pages = new WindowsSystemSubpagesState { owner = this, p = p, category = category, current = current }; Action back = pages.back = pages.showGroup;
+        WindowsSystemSubpagesState pages = new WindowsSystemSubpagesState { owner = this, content = content, category = category, current = current }; pages.back = pages.showGroup;
         switch (current)
         {
-            case "锁屏界面": TextAt(p, "相关设置", 24, 98); Link(p, "屏幕超时设置", 132, pages.showPowerSettings); Link(p, "屏幕保护程序设置", 168, () =>
+            case "锁屏界面": TextAt(content, "相关设置", 24, 98); Link(content, "屏幕超时设置", 132, pages.showPowerSettings); Link(content, "屏幕保护程序设置", 168, () =>
             {
                 using (Form dialog = EditorDialog("屏幕保护程序设置", new Size(425, 310)))
                 {
@@ -295,33 +295,33 @@ internal sealed partial class WindowsTaskWindow : Form
                     dialog.ShowDialog(this);
                 }
             }); break;
-            case "颜色": TextAt(p, "在以下区域显示主题色", 24, 112); PreferenceCheck(p, "taskbar", "开始菜单、任务栏和操作中心", "“开始”菜单、任务栏和操作中心", 151); PreferenceCheck(p, "taskbar", "标题栏和窗口边框", "标题栏和窗口边框", 192); break;
+            case "颜色": TextAt(content, "在以下区域显示主题色", 24, 112); PreferenceCheck(content, "taskbar", "开始菜单、任务栏和操作中心", "“开始”菜单、任务栏和操作中心", 151); PreferenceCheck(content, "taskbar", "标题栏和窗口边框", "标题栏和窗口边框", 192); break;
             // The time is captured once, when the page is built, and does not update afterwards.
-            case "日期和时间": TextAt(p, "当前日期和时间", 24, 87); TextAt(p, DateTime.Now.ToString("yyyy年M月d日，HH:mm"), 24, 118); Switch(p, "region", "自动设置时间", 165, null, null, null, false, "关"); Switch(p, "region", "自动调整夏令时", 228, null, null, null, false, "关"); break;
+            case "日期和时间": TextAt(content, "当前日期和时间", 24, 87); TextAt(content, DateTime.Now.ToString("yyyy年M月d日，HH:mm"), 24, 118); Switch(content, "region", "自动设置时间", 165, null, null, null, false, "关"); Switch(content, "region", "自动调整夏令时", 228, null, null, null, false, "关"); break;
             case "区域":
-                TextAt(p, "区域格式", 24, 99);
-                TextAt(p, MainlandRegionFormat, 24, 140);
-                Link(p, "更改数据格式", 199, pages.showDateFormats); break;
-            case "语音": Selector(p, "region", "语音", 105, "Microsoft Huihui", "Microsoft Yaoyao", "Microsoft Kangkang"); break;
+                TextAt(content, "区域格式", 24, 99);
+                TextAt(content, MainlandRegionFormat, 24, 140);
+                Link(content, "更改数据格式", 199, pages.showDateFormats); break;
+            case "语音": Selector(content, "region", "语音", 105, "Microsoft Huihui", "Microsoft Yaoyao", "Microsoft Kangkang"); break;
             case "多任务处理":
-                CheckBox snap = Switch(p, "system", "贴靠窗口", 86, null, null, null, true, "开");
+                CheckBox snap = Switch(content, "system", "贴靠窗口", 86, null, null, null, true, "开");
                 CheckBox[] snapOptions = {
-                    PreferenceCheck(p, "system", "贴靠时自动调整窗口大小", "贴靠窗口时，自动调整窗口的大小以填满可用空间", 154),
-                    PreferenceCheck(p, "system", "贴靠窗口时显示可贴靠的内容", "贴靠窗口时，显示可以贴靠在其旁边的内容", 196),
-                    PreferenceCheck(p, "system", "贴靠相邻窗口时同时调整大小", "调整贴靠窗口的大小时，同时调整相邻贴靠窗口的大小", 238)
+                    PreferenceCheck(content, "system", "贴靠时自动调整窗口大小", "贴靠窗口时，自动调整窗口的大小以填满可用空间", 154),
+                    PreferenceCheck(content, "system", "贴靠窗口时显示可贴靠的内容", "贴靠窗口时，显示可以贴靠在其旁边的内容", 196),
+                    PreferenceCheck(content, "system", "贴靠相邻窗口时同时调整大小", "调整贴靠窗口的大小时，同时调整相邻贴靠窗口的大小", 238)
                 };
                 foreach (CheckBox option in snapOptions) option.Enabled = snap.Checked;
-                snap.CheckedChanged += (sender, arguments) => { foreach (CheckBox option in snapOptions) option.Enabled = snap.Checked; }; TextAt(p, "时间线", 24, 312); Switch(p, "system", "在时间线中显示建议", 355, null, null, null, false, "关");
-                TextAt(p, "虚拟桌面", 24, 417); Selector(p, "system", "在任务栏上显示打开的窗口", 468, "仅限我正在使用的桌面", "所有桌面");
-                Selector(p, "system", "按 Alt+Tab 显示打开的窗口", 548, "仅限我正在使用的桌面", "所有桌面"); break;
-            case "平板电脑": Selector(p, "system", "当我登录时", 92, "使用适合我的硬件的模式", "始终使用平板模式", "从不使用平板模式"); break;
-            case "声音": TextAt(p, "输入", 24, 102); TextAt(p, "选择输入设备", 24, 140); Link(p, "管理声音设备", 186, pages.showSoundDevices); break;
+                snap.CheckedChanged += (sender, arguments) => { foreach (CheckBox option in snapOptions) option.Enabled = snap.Checked; }; TextAt(content, "时间线", 24, 312); Switch(content, "system", "在时间线中显示建议", 355, null, null, null, false, "关");
+                TextAt(content, "虚拟桌面", 24, 417); Selector(content, "system", "在任务栏上显示打开的窗口", 468, "仅限我正在使用的桌面", "所有桌面");
+                Selector(content, "system", "按 Alt+Tab 显示打开的窗口", 548, "仅限我正在使用的桌面", "所有桌面"); break;
+            case "平板电脑": Selector(content, "system", "当我登录时", 92, "使用适合我的硬件的模式", "始终使用平板模式", "从不使用平板模式"); break;
+            case "声音": TextAt(content, "输入", 24, 102); TextAt(content, "选择输入设备", 24, 140); Link(content, "管理声音设备", 186, pages.showSoundDevices); break;
             default: return false;
         }
         return true;
     }
 
-    private void VirusProtection(Panel p, Action back)
+    private void VirusProtection(Panel view, Action back)
     {
         Action home = null;
         Action manage = null;
@@ -329,10 +329,10 @@ internal sealed partial class WindowsTaskWindow : Form
         // The three actions start as null and are assigned later so each lambda can call the
         // others; captured variables are read when invoked, and all three are set before home()
         // runs.
-        exclusions = () => PersonalizationSubpage(p, "排除项", "返回病毒和威胁防护", manage, home);
+        exclusions = () => PersonalizationSubpage(view, "排除项", "返回病毒和威胁防护", manage, home);
         manage = () =>
         {
-            Panel page = PersonalizationSubpage(p, "管理设置", "返回病毒和威胁防护", back, home);
+            Panel page = PersonalizationSubpage(view, "管理设置", "返回病毒和威胁防护", back, home);
             DisplayCaption(page, "实时保护", 20, 0, true);
             TextAt(page, "在技能高考客户端中始终保持开启。", 20, 38);
             Switch(page, "security", "实时保护", 86, null, null, null, false, "开");
@@ -340,7 +340,7 @@ internal sealed partial class WindowsTaskWindow : Form
         };
         home = () =>
         {
-            Panel page = PersonalizationSubpage(p, "病毒和威胁防护", "返回 Windows 安全中心", back, home);
+            Panel page = PersonalizationSubpage(view, "病毒和威胁防护", "返回 Windows 安全中心", back, home);
             DisplayCaption(page, "防护状态", 20, 108, true);
             Panel content = QualemexSettingsRightPanel(page);
             Panel status = new Panel { Bounds = new Rectangle(0, 28, 470, 325), BackColor = WindowsBlue };
@@ -368,7 +368,7 @@ internal sealed partial class WindowsTaskWindow : Form
         };
         // The main protection page is shown first. The other pages are reached only through links
         // on it.
-        WindowsVirusProtectionPages pages = new WindowsVirusProtectionPages { owner = this, p = p, back = back };
+        WindowsVirusProtectionPages pages = new WindowsVirusProtectionPages { owner = this, view = view, back = back };
         pages.home = pages.showOverview; pages.manage = pages.showSettings; pages.exclusions = pages.showExclusions;
         pages.home();
     }
@@ -420,9 +420,9 @@ internal sealed partial class WindowsTaskWindow : Form
             }
             DisplayCaption(dialog, "另请参阅", 29, 419, false, 0, true);
             TextAt(dialog, "安全和维护", 29, 444).ForeColor = Color.FromArgb(0, 70, 140);
-            Label h = TextAt(dialog, "查看有关计算机的基础信息", 220, 58);
-            h.Font = new Font(Font.FontFamily, 12f);
-            h.ForeColor = Color.FromArgb(0, 78, 146);
+            Label heading = TextAt(dialog, "查看有关计算机的基础信息", 220, 58);
+            heading.Font = new Font(Font.FontFamily, 12f);
+            heading.ForeColor = Color.FromArgb(0, 78, 146);
 
             ClassicSystemSection(dialog, "Windows 版本", 99);
             DisplayCaption(dialog, "Windows 10 教育版", 237, 126);

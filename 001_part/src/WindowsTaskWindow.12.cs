@@ -25,47 +25,47 @@ internal sealed partial class WindowsTaskWindow : Form
         // Only "开" means on; a missing value shows remote desktop as off.
         bool enabled = ReadQualemexSetting("rdp") == "开";
         // The body is taller when enabled to hold the extra options.
-        Panel s = SystemPreferencesBody(content, "远程桌面", enabled ? 585 : 270);
-        AddQualemexSettingsHelp(QualemexSettingsRightPanel(s), 0, 94);
-        DisplayCaption(s, "远程桌面允许你使用远程桌面客户端(适用于 Windows、Android、iOS 和 macOS)从远程设备连接到这台电脑并加以控制。这样，你就可以通过其他设备工作，如同直接在这台电脑上工作一样。", 17, 0, false, 420, false);
-        DisplayCaption(s, "启用远程桌面", 17, 80, false);
+        Panel body = SystemPreferencesBody(content, "远程桌面", enabled ? 585 : 270);
+        AddQualemexSettingsHelp(QualemexSettingsRightPanel(body), 0, 94);
+        DisplayCaption(body, "远程桌面允许你使用远程桌面客户端(适用于 Windows、Android、iOS 和 macOS)从远程设备连接到这台电脑并加以控制。这样，你就可以通过其他设备工作，如同直接在这台电脑上工作一样。", 17, 0, false, 420, false);
+        DisplayCaption(body, "启用远程桌面", 17, 80, false);
         // AutoCheck is off, so a click does not flip Checked itself. The saved value is inverted
         // and the whole page is rebuilt from it instead.
         NetworkToggle toggle = new NetworkToggle { Bounds = new Rectangle(18, 103, 94, 28), BackColor = Color.White, AccessibleName = "启用远程桌面", Checked = enabled, AutoCheck = false };
-        s.Controls.Add(toggle);
+        body.Controls.Add(toggle);
         // enabled is the value captured when the page was built. Each click saves its opposite and
         // redraws, so the toggle shows the new state.
-        toggle.Click += delegate { SaveQualemexDateField("rdp", enabled ? "关" : "开"); Clear(content); ShowRemoteDesktopSettings(content, view, back); };
+        toggle.Click += delegate { SaveQualemexSetting("rdp", enabled ? "关" : "开"); Clear(content); ShowRemoteDesktopSettings(content, view, back); };
         if (enabled)
         {
-            NoticeCheck(s, "rdpWake", "接通电源时，让我的电脑保持唤醒状态以进行连接", 18, 154, false).Enabled = false;
-            NoticeCheck(s, "rdpDiscover", "使我的电脑在专用网络上可被发现，以支持从远程设备进\r\n行自我连接", 18, 211, true, 42).Enabled = false;
-            DisplayLink(s, "高级设置", 17, 266, delegate { ShowRemoteDesktopAdvanced(view, back); });
-            DisplayCaption(s, "如何连接到这台电脑", 17, 332, true); DisplayCaption(s, "使用这台电脑的名称从远程设备进行连接:", 17, 379); DisplayCaption(s, SimulatedComputerName, 17, 404, false, 0, true);
-            DisplayLink(s, "远程设备上还未安装远程桌面客户端？", 17, 433, null);
+            NoticeCheck(body, "rdpWake", "接通电源时，让我的电脑保持唤醒状态以进行连接", 18, 154, false).Enabled = false;
+            NoticeCheck(body, "rdpDiscover", "使我的电脑在专用网络上可被发现，以支持从远程设备进\r\n行自我连接", 18, 211, true, 42).Enabled = false;
+            DisplayLink(body, "高级设置", 17, 266, delegate { ShowRemoteDesktopAdvanced(view, back); });
+            DisplayCaption(body, "如何连接到这台电脑", 17, 332, true); DisplayCaption(body, "使用这台电脑的名称从远程设备进行连接:", 17, 379); DisplayCaption(body, SimulatedComputerName, 17, 404, false, 0, true);
+            DisplayLink(body, "远程设备上还未安装远程桌面客户端？", 17, 433, null);
         }
         // The user-account section moves up when the enabled-only block is hidden.
-        DisplayCaption(s, "用户账户", 17, enabled ? 503 : 160, true); DisplayLink(s, "选择可远程访问这台电脑的用户", 17, enabled ? 541 : 196, null);
+        DisplayCaption(body, "用户账户", 17, enabled ? 503 : 160, true); DisplayLink(body, "选择可远程访问这台电脑的用户", 17, enabled ? 541 : 196, null);
     }
 
     void ShowRemoteDesktopAdvanced(Panel view, Action back)
     {
-        Clear(view); Panel s = SystemPreferencesBody(view, "高级设置", 500);
+        Clear(view); Panel body = SystemPreferencesBody(view, "高级设置", 500);
         // This assumes the header is the last Panel in view and its title the first Label; Last
         // and First throw if none exists. The header is grown to 108 to fit the back arrow and the
         // "设置" line above the moved title.
         Panel header = view.Controls.OfType<Panel>().Last(); header.Height = 108; Label heading = header.Controls.OfType<Label>().First(); heading.Location = new Point(61, 46);
         ButtonAt(header, "←", new Rectangle(12, 0, 37, 32), Color.White, Color.Black, back).AccessibleName = "返回远程桌面"; DisplayCaption(header, "设置", 61, 5); SoundGlyph(header, "\uE80F", 20, 52, 15);
-        DisplayCaption(s, "配置网络级别身份验证", 21, 6, true);
-        CheckBox nla = NoticeCheck(s, "nla", "需要计算机使用网络级别身份验证进行连接(建议)", 22, 50, true, 30);
+        DisplayCaption(body, "配置网络级别身份验证", 21, 6, true);
+        CheckBox nla = NoticeCheck(body, "nla", "需要计算机使用网络级别身份验证进行连接(建议)", 22, 50, true, 30);
         nla.AccessibleName = "需要使用网络级别身份验证";
-        DisplayLink(s, "为何允许仅使用网络级别身份验证的连接？", 20, 100, null);
-        DisplayCaption(s, "外部连接", 21, 167, true);
-        DisplayLink(s, "了解如何允许来自你的本地网络外部的远程连接", 20, 205, null);
-        DisplayCaption(s, "远程桌面接口", 21, 272, true);
-        DisplayCaption(s, "当前远程桌面", 21, 321); DisplayCaption(s, "3389", 128, 321, false, 0, true);
-        DisplayLink(s, "了解如何更改远程桌面的侦听端口", 20, 335, null);
-        Panel help = QualemexSettingsRightPanel(s); help.Left = 1072; AddQualemexSettingsHelp(help, 6, 100);
+        DisplayLink(body, "为何允许仅使用网络级别身份验证的连接？", 20, 100, null);
+        DisplayCaption(body, "外部连接", 21, 167, true);
+        DisplayLink(body, "了解如何允许来自你的本地网络外部的远程连接", 20, 205, null);
+        DisplayCaption(body, "远程桌面接口", 21, 272, true);
+        DisplayCaption(body, "当前远程桌面", 21, 321); DisplayCaption(body, "3389", 128, 321, false, 0, true);
+        DisplayLink(body, "了解如何更改远程桌面的侦听端口", 20, 335, null);
+        Panel help = QualemexSettingsRightPanel(body); help.Left = 1072; AddQualemexSettingsHelp(help, 6, 100);
     }
 
     bool AudioDisabled(string key)
@@ -94,7 +94,7 @@ internal sealed partial class WindowsTaskWindow : Form
         Label number = TextAt(panel, value.ToString(), x + width + 38, y + 4); number.Font = new Font(Font.FontFamily, 14.0f); if (!enabled) number.ForeColor = Color.Gray;
         DisplayStrengthSlider slider = new DisplayStrengthSlider(0) { Bounds = new Rectangle(x, y, width, 31), Value = value, Enabled = enabled, AccessibleName = name };
         // Every slider move is saved at once.
-        slider.ValueChanged += delegate { number.Text = slider.Value.ToString(); SaveQualemexDateField(key, slider.Value.ToString()); };
+        slider.ValueChanged += delegate { number.Text = slider.Value.ToString(); SaveQualemexSetting(key, slider.Value.ToString()); };
         panel.Controls.Add(slider);
     }
 
@@ -167,7 +167,7 @@ internal sealed partial class WindowsTaskWindow : Form
     void SetAudioDisabled(string key, bool disabled)
     {
         string value = disabled ? "禁用" : "启用";
-        SaveQualemexDateField(key, value);
+        SaveQualemexSetting(key, value);
         // The microphone state is also written to the system entry, so the AudioDisabled fallback
         // agrees with it.
         if (key == "microphone") Set("system", "输入设备状态", value);
@@ -255,7 +255,7 @@ internal sealed partial class WindowsTaskWindow : Form
             // one saves.
             RadioButton radio = new RadioButton { Text = value, AccessibleName = value, Bounds = new Rectangle(9, y, 190, 26), Checked = (ReadQualemexSetting("profile") ?? "公用") == value };
             PaintNoticeChoice(radio, delegate { return (ReadQualemexSetting("profile") ?? "公用") == value; }, true);
-            radio.CheckedChanged += delegate { if (radio.Checked) SaveQualemexDateField("profile", value); };
+            radio.CheckedChanged += delegate { if (radio.Checked) SaveQualemexSetting("profile", value); };
             body.Controls.Add(radio); DisplayCaption(body, notes[index], 8, y + 31, false, 426, false);
         }
         AddNetworkDetailsHelp(body);

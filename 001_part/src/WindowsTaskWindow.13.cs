@@ -92,24 +92,24 @@ internal sealed partial class WindowsTaskWindow : Form
 
     private void RenameSimulatedComputer(Label name)
     {
-        using (Form shade = BlueSettingsDialog("重命名你的电脑", new Size(683, 259)))
+        using (Form dialog = BlueSettingsDialog("重命名你的电脑", new Size(683, 259)))
         {
-            BlueDialogText(shade, "重命名你的电脑", 26, 17, 18f);
-            BlueDialogText(shade, "你可以使用字母，连字符和数字的组合", 26, 65, 11f);
-            BlueDialogText(shade, "当前的电脑名称： " + SimulatedComputerName, 26, 105, 11f);
-            Panel line = new Panel { Bounds = new Rectangle(27, 131, 280, 32), BackColor = WindowsBlue };
+            BlueDialogText(dialog, "重命名你的电脑", 26, 17, 18f);
+            BlueDialogText(dialog, "你可以使用字母，连字符和数字的组合", 26, 65, 11f);
+            BlueDialogText(dialog, "当前的电脑名称： " + SimulatedComputerName, 26, 105, 11f);
+            Panel frame = new Panel { Bounds = new Rectangle(27, 131, 280, 32), BackColor = WindowsBlue };
             TextBox input = new TextBox { Bounds = new Rectangle(5, 6, 248, 24), AccessibleName = "电脑名称", BorderStyle = BorderStyle.None, MaxLength = 63 };
-            Button clear = ButtonAt(line, "×", new Rectangle(251, 2, 27, 28), Color.White, Color.DimGray, delegate(){ input.Clear(); input.Focus(); });
+            Button clear = ButtonAt(frame, "×", new Rectangle(251, 2, 27, 28), Color.White, Color.DimGray, delegate(){ input.Clear(); input.Focus(); });
             clear.AccessibleName = "清空名称"; clear.Padding = Padding.Empty; clear.TextAlign = ContentAlignment.MiddleCenter;
             // The white inner panel leaves a 2-pixel blue margin that forms the box border. The
             // input and clear button are then brought in front of it.
-            line.Controls.Add(new Panel { Bounds = new Rectangle(2, 2, 276, 28), BackColor = Color.White });
-            line.Controls.Add(input); input.BringToFront(); clear.BringToFront(); clear.Hide();
+            frame.Controls.Add(new Panel { Bounds = new Rectangle(2, 2, 276, 28), BackColor = Color.White });
+            frame.Controls.Add(input); input.BringToFront(); clear.BringToFront(); clear.Hide();
             // The clear button shows only when there is text and it differs from the current name.
             input.TextChanged += delegate { clear.Visible = input.Text.Length > 0 && input.Text != SimulatedComputerName; };
-            shade.Controls.Add(line);
-            Label error = BlueDialogText(shade, "", 26, 171, 10f);
-            AddBlueDialogButtons(shade, "下一步", delegate {
+            dialog.Controls.Add(frame);
+            Label error = BlueDialogText(dialog, "", 26, 171, 10f);
+            AddBlueDialogButtons(dialog, "下一步", delegate {
                 // The name is trimmed before every check, so surrounding spaces pass and the
                 // trimmed value is what gets stored.
                 string value = input.Text.Trim();
@@ -123,20 +123,20 @@ internal sealed partial class WindowsTaskWindow : Form
                 if (value.Length > 15){ error.Text = "最多可包含 15 个字符"; return; }
                 // The label captured from the About page is updated in place, so that page shows
                 // the new name.
-                SaveQualemexDateField("computer", value); name.Text = value; shade.Close();
+                SaveQualemexSetting("computer", value); name.Text = value; dialog.Close();
                 Info("电脑重命名成功", "重新启动你的电脑以应用更改。");
             });
             // Setting ActiveControl before ShowDialog puts the caret in the name box when the
             // dialog opens.
-            shade.ActiveControl = input;
-            shade.ShowDialog(this);
+            dialog.ActiveControl = input;
+            dialog.ShowDialog(this);
         }
     }
 
     private void OpenSettings(string target)
     {
         // Links to other settings stay inside the simulation and only show its notice.
-        new ab { aox = this, text = target }.aoy(null, null);
+        new SimulatedLinkNotice { owner = this, text = target }.ShowNotice(null, null);
     }
 
     private void OpenDeviceInformation()
@@ -332,7 +332,7 @@ internal sealed partial class WindowsTaskWindow : Form
         EventHandler update = delegate {
             RadioButton selected = limits.First(delegate(RadioButton item){ return item.Checked; });
             bool unlimited = (selected.Tag as string) == "不限";
-            bool days_only = (selected.Tag as string) == "按流量预付费";
+            bool daysOnly = (selected.Tag as string) == "按流量预付费";
             resetLabel.Visible = reset.Visible = !unlimited && resetLabel.Text == "每月重置日期";
             daysLabel.Visible = days.Visible = !unlimited && daysLabel.Text == "数据过期前的剩余天数";
             // When unlimited is chosen the date row and the cap group are hidden, so both buttons
@@ -342,7 +342,7 @@ internal sealed partial class WindowsTaskWindow : Form
             // The inactive date field and its label are parked at Top -100, outside the modal,
             // rather than hidden. Both fields share the same x and y, so moving one away keeps
             // them from overlapping.
-            if (days_only){ daysLabel.Top = 206; days.Top = 235; resetLabel.Top = reset.Top = -100; }
+            if (daysOnly){ daysLabel.Top = 206; days.Top = 235; resetLabel.Top = reset.Top = -100; }
             else { resetLabel.Top = 206; reset.Top = 235; daysLabel.Top = days.Top = -100; capGroup.Top = 308; }
         };
         foreach (RadioButton item in limits) item.CheckedChanged += update;
@@ -384,28 +384,28 @@ internal sealed partial class WindowsTaskWindow : Form
         TextBox bypass = new TextBox { Multiline = true, AcceptsReturn = true, BorderStyle = BorderStyle.None, BackColor = Color.White,
             Bounds = new Rectangle(2, 2, 276, 57), AccessibleName = "代理例外地址", Text = ReadQualemexSetting("proxyBypass") ?? "" };
         bypassFrame.Controls.Add(bypass); page.Controls.Add(bypassFrame);
-        CheckBox local = new CheckBox { Text = "请勿将代理服务器用于本地（Intranet）地址", Name = "field-localProxy", AccessibleName = "请勿将代理服务器用于本地（Intranet）地址", Bounds = new Rectangle(18, 709, 406, 26), Checked = ReadQualemexSetting("localProxy") == "开" };
-        PaintNoticeChoice(local, delegate { return local.Checked; }, false); page.Controls.Add(local);
+        CheckBox bypassLocal = new CheckBox { Text = "请勿将代理服务器用于本地（Intranet）地址", Name = "field-localProxy", AccessibleName = "请勿将代理服务器用于本地（Intranet）地址", Bounds = new Rectangle(18, 709, 406, 26), Checked = ReadQualemexSetting("localProxy") == "开" };
+        PaintNoticeChoice(bypassLocal, delegate { return bypassLocal.Checked; }, false); page.Controls.Add(bypassLocal);
         Label manualSaved = TextAt(page, "", 117, 765); Button saveManual = DisplayButton(page, "保存", 18, 761, delegate(){
             // Unlike the script section, the manual fields are saved even while the proxy toggle
             // is off.
-            SaveQualemexSettings(new Dictionary<string, string> { { "manualProxy", manual.Checked ? "开" : "关" }, { "proxyAddress", address.Text.Trim() }, { "proxyPort", port.Text.Trim() }, { "proxyBypass", bypass.Text.Trim() }, { "localProxy", local.Checked ? "开" : "关" } });
+            SaveQualemexSettings(new Dictionary<string, string> { { "manualProxy", manual.Checked ? "开" : "关" }, { "proxyAddress", address.Text.Trim() }, { "proxyPort", port.Text.Trim() }, { "proxyBypass", bypass.Text.Trim() }, { "localProxy", bypassLocal.Checked ? "开" : "关" } });
             manualSaved.Text = "已保存"; });
         saveManual.AccessibleName = "保存手动代理";
         // The address, port, bypass list and local checkbox are editable only while manual proxy
         // is on. Any edit clears the saved note.
-        EventHandler updateManual = delegate { address.Enabled = port.Enabled = bypass.Enabled = manual.Checked; local.Enabled = manual.Checked; manualSaved.Text = ""; };
-        manual.CheckedChanged += updateManual; address.TextChanged += updateManual; port.TextChanged += updateManual; bypass.TextChanged += updateManual; local.CheckedChanged += updateManual;
+        EventHandler updateManual = delegate { address.Enabled = port.Enabled = bypass.Enabled = manual.Checked; bypassLocal.Enabled = manual.Checked; manualSaved.Text = ""; };
+        manual.CheckedChanged += updateManual; address.TextChanged += updateManual; port.TextChanged += updateManual; bypass.TextChanged += updateManual; bypassLocal.CheckedChanged += updateManual;
         updateManual(page, EventArgs.Empty);
         AddQualemexSettingsHelp(QualemexSettingsRightPanel(page), 0, 94);
     }
     internal static string QualemexTimeZoneCaption(string stored)
     {
-        int score;
+        int index;
         // Stored keys found in the graded table are mapped to their display caption. Null or
         // unknown values are returned unchanged.
-        return stored != null && QualemexGradedTimeZones.TryGetValue(stored, out score)
-            ? QualemexTimeZones[score] : stored;
+        return stored != null && QualemexGradedTimeZones.TryGetValue(stored, out index)
+            ? QualemexTimeZones[index] : stored;
     }
     internal static bool TryReadQualemexDate(string value, out DateTime date)
     {
@@ -417,7 +417,7 @@ internal sealed partial class WindowsTaskWindow : Form
         return DateTime.TryParseExact(value, formats, System.Globalization.CultureInfo.InvariantCulture,
             System.Globalization.DateTimeStyles.AllowWhiteSpaces, out date);
     }
-    private void SaveQualemexDateField(string key, string value)
+    private void SaveQualemexSetting(string key, string value)
     {
         // This saves a single key and leaves all other stored settings untouched.
         SaveQualemexSettings(new Dictionary<string, string>{{ key, value }});

@@ -142,7 +142,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         using (Form dialog = EditorDialog(title, new Size(625, 146))) {
             dialog.BackColor = Color.FromArgb(0, 102, 176); dialog.ForeColor = Color.White;
             // Process exclusions ask for a process name, not a path.
-            Label ancestor = TextAt(dialog, label == "排除进程" ? "输入进程名" : hint, 17, 16); ancestor.ForeColor = Color.White;
+            Label prompt = TextAt(dialog, label == "排除进程" ? "输入进程名" : hint, 17, 16); prompt.ForeColor = Color.White;
             TextBox input = new TextBox { AccessibleName = label, Bounds = new Rectangle(18, 52, 589, 27) };
             dialog.Controls.Add(input);
             Button confirm = AddDialogButtons(dialog, "添加", delegate {
@@ -204,21 +204,21 @@ internal sealed partial class WindowsTaskWindow : Form {
         LayoutQualemexSecurityHelp(view, securityHelp);
     }
 
-    private void ShowSecurityHistorySubpage(Action<Panel> open) { open((Panel)securityHelp.Parent); }
+    private void OpenInSecurityContent(Action<Panel> open) { open((Panel)securityHelp.Parent); }
 
     private void AddSecurityHelp(Panel panel, int y, string caption, string text) {
         TextAt(panel, caption, 12, y);
-        LinkLabel copy = new LinkLabel { Text = text, Location = new Point(12, y + 27), AutoSize = true, LinkColor = WindowsBlue };
-        copy.LinkClicked += delegate { switch (text) {
+        LinkLabel link = new LinkLabel { Text = text, Location = new Point(12, y + 27), AutoSize = true, LinkColor = WindowsBlue };
+        link.LinkClicked += delegate { switch (text) {
             // The text of the help link picks the page to open. Any text not listed here does
             // nothing.
-            case "添加或删除排除项": case "管理受控文件夹访问权限": case "添加或删除受保护文件夹": ShowSecurityHistorySubpage(back => ShowQualemexVirusProtection(back)); break;
-            case "病毒和威胁防护设置": ShowSecurityHistorySubpage(back => ShowQualemexProtectionSettings(back)); break;
-            case "实时保护": ShowSecurityHistorySubpage(back => ShowQualemexVirusProtection(back)); break;
-            case "查看设备安全设置": ShowSecurityHistorySubpage(back => ShowQualemexFirewall(back)); break;
-            case "管理设置": ShowSecurityHistorySubpage(back => ShowQualemexProtectionSettings(back)); break;
-            case "添加或删除受保护的文件夹": ShowSecurityHistorySubpage(back => ShowQualemexVirusProtection(back)); break;
-        } }; panel.Controls.Add(copy);
+            case "添加或删除排除项": case "管理受控文件夹访问权限": case "添加或删除受保护文件夹": OpenInSecurityContent(content => ShowQualemexVirusProtection(content)); break;
+            case "病毒和威胁防护设置": OpenInSecurityContent(content => ShowQualemexProtectionSettings(content)); break;
+            case "实时保护": OpenInSecurityContent(content => ShowQualemexVirusProtection(content)); break;
+            case "查看设备安全设置": OpenInSecurityContent(content => ShowQualemexFirewall(content)); break;
+            case "管理设置": OpenInSecurityContent(content => ShowQualemexProtectionSettings(content)); break;
+            case "添加或删除受保护的文件夹": OpenInSecurityContent(content => ShowQualemexVirusProtection(content)); break;
+        } }; panel.Controls.Add(link);
     }
 
     private CheckBox SecurityToggle(Panel view, string key, int y) {

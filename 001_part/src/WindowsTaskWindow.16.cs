@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 internal sealed partial class WindowsTaskWindow : Form
 {
-    private sealed partial class ag
+    private sealed partial class LauncherRowPainter
     {
         public void PaintRow(object sender, System.Windows.Forms.PaintEventArgs e)
         {
@@ -18,20 +18,20 @@ internal sealed partial class WindowsTaskWindow : Form
             {
                 if (title == "Cortana")
                 {
-                    using (Pen p = new Pen(icon, 2))
-                        e.Graphics.DrawEllipse(p, 20, 15, 20, 20);
+                    using (Pen ring = new Pen(icon, 2))
+                        e.Graphics.DrawEllipse(ring, 20, 15, 20, 20);
                 }
                 else
                 {
                     // The glyph grows from 12 to 17 points when a detail line makes the row
                     // taller.
-                    using (Font f = new Font("Segoe MDL2 Assets", detail == null ? 12F : 17F))
-                        TextRenderer.DrawText(e.Graphics, glyph, f, new Rectangle(14, 0, 30, detail == null ? row.Height : 51), icon, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+                    using (Font glyphFont = new Font("Segoe MDL2 Assets", detail == null ? 12F : 17F))
+                        TextRenderer.DrawText(e.Graphics, glyph, glyphFont, new Rectangle(14, 0, 30, detail == null ? row.Height : 51), icon, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
                 }
             }
-            TextRenderer.DrawText(e.Graphics, title, api.Font, new Rectangle(55, 0, row.Width - 55, textHeight), Color.Black, TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+            TextRenderer.DrawText(e.Graphics, title, owner.Font, new Rectangle(55, 0, row.Width - 55, textHeight), Color.Black, TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
             if (detail != null)
-                TextRenderer.DrawText(e.Graphics, detail, api.Font, new Rectangle(55, textHeight - 2, row.Width - 59, row.Height - textHeight), Color.FromArgb(96, 96, 96), TextFormatFlags.EndEllipsis | TextFormatFlags.NoPadding);
+                TextRenderer.DrawText(e.Graphics, detail, owner.Font, new Rectangle(55, textHeight - 2, row.Width - 59, row.Height - textHeight), Color.FromArgb(96, 96, 96), TextFormatFlags.EndEllipsis | TextFormatFlags.NoPadding);
 
         }
     }
@@ -65,58 +65,58 @@ internal sealed partial class WindowsTaskWindow : Form
         /// <summary>
         /// The value is saved before the preview repaints, so the preview reads the new value.
         /// </summary>
-        public void ChoiceChanged(object sender, EventArgs e) { owner.SaveQualemexDateField(key, choice.Text); preview.Invalidate(); }
+        public void ChoiceChanged(object sender, EventArgs e) { owner.SaveQualemexSetting(key, choice.Text); preview.Invalidate(); }
     }
     private sealed class DateToggle { public CheckBox choice; public WindowsTaskWindow owner; public string key; public System.Windows.Forms.Control preview;
-        public void ToggleChanged(object sender, EventArgs e) { owner.SaveQualemexDateField(key, choice.Checked ? "开" : "关"); preview.Invalidate(); }
+        public void ToggleChanged(object sender, EventArgs e) { owner.SaveQualemexSetting(key, choice.Checked ? "开" : "关"); preview.Invalidate(); }
     }
     private sealed class SettingsNavigator
     {
         public QualemexScrollPanel side; public QualemexScrollPanel content; public Panel heading; public System.Collections.Generic.Dictionary<string, QualemexSettingPage> pagesByTitle; public System.Collections.Generic.List<Button> buttons; public QualemexSettingPage selectedPage; public Action<QualemexSettingPage, QualemexSettingPage> navigate; public string[] secondary; public WindowsTaskWindow owner; public Panel view;
         public void BackToLauncher() { owner.ShowQualemexSettingsLauncher(view, true); }
         public void CloseToLauncher() { owner.ShowQualemexSettingsLauncher(view, true); }
-        public void ShowPage(QualemexSettingPage p, QualemexSettingPage parent)
+        public void ShowPage(QualemexSettingPage page, QualemexSettingPage parent)
         {
-            PageContext page = new PageContext { navigator = this, p = p, parent = parent };
+            PageContext context = new PageContext { navigator = this, current = page, parent = parent };
             // Sub-pages opened with a parent keep the parent highlighted in the side list, and the
             // marker follows selectedPage.
-            selectedPage = parent ?? p;
+            selectedPage = parent ?? page;
             foreach (Button row in buttons) row.BackColor = row.AccessibleName == selectedPage.title ? Color.FromArgb(204, 204, 204) : side.BackColor;
             // The scroll is reset before the controls are cleared, so the next page starts at the
             // top and keeps no old minimum size.
             content.AutoScrollPosition = Point.Empty; WindowsTaskWindow.Clear(content); content.AutoScrollMinSize = Size.Empty;
-            WindowsTaskWindow.Clear(heading); WindowsTaskWindow.Heading(heading, p.title, 20, 19);
-            if (p.group == "时间和语言" && p.title == "日期和时间")
+            WindowsTaskWindow.Clear(heading); WindowsTaskWindow.Heading(heading, page.title, 20, 19);
+            if (page.group == "时间和语言" && page.title == "日期和时间")
             {
                 // The date page gets a fixed 668 px scroll height.
                 content.AutoScrollMinSize = new Size(0, 668);
-                owner.ShowQualemexDateTimePage(content, view, p, page.OpenRegion);
+                owner.ShowQualemexDateTimePage(content, view, page, context.OpenRegion);
             } 
-            else if (p.group == "时间和语言" && p.title == "区域") { RegionFormatsLink region = new RegionFormatsLink { page = page, navigator = this, formats = pagesByTitle["更改数据格式"] }; owner.ShowQualemexRegionPage(content, p, region.formats, region.Open); }
-            else if (p.group == "时间和语言" && p.title == "更改数据格式") owner.ShowQualemexRegionFormats(view, p);
-            else if (p.group == "时间和语言" && p.title == "语言") owner.ShowQualemexLanguagePage(content, page.OpenLanguageOptions, page.OpenRegionFromLanguage, page.OpenTyping);
-            else if (p.title == "背景" && p.group == "个性化") owner.ShowPracticeBackground(content, false, page.OpenFromBackground);
-            else if (p.title == "颜色" && p.group == "个性化") owner.ShowPracticeColors(content, false, page.OpenFromColors);
-            else if (p.title == "主题" && p.group == "个性化") owner.ShowPersonalizationTheme(content, view, page.OpenFromTheme, page.Reopen, pagesByTitle["桌面图标设置"]);
-            else if (p.title == "字体" && p.group == "个性化") owner.ShowPersonalizationFonts(content);
-            else if (p.title == "开始" && p.group == "个性化") owner.ShowPersonalizationStart(content, page.OpenStartFolders);
-            else if (p.title == "任务栏" && p.group == "个性化") owner.ShowPersonalizationTaskbar(content, p, page.OpenTaskbarIcon, false);
+            else if (page.group == "时间和语言" && page.title == "区域") { RegionFormatsLink region = new RegionFormatsLink { context = context, navigator = this, formats = pagesByTitle["更改数据格式"] }; owner.ShowQualemexRegionPage(content, page, region.formats, region.Open); }
+            else if (page.group == "时间和语言" && page.title == "更改数据格式") owner.ShowQualemexRegionFormats(view, page);
+            else if (page.group == "时间和语言" && page.title == "语言") owner.ShowQualemexLanguagePage(content, context.OpenLanguageOptions, context.OpenRegionFromLanguage, context.OpenTyping);
+            else if (page.title == "背景" && page.group == "个性化") owner.ShowPracticeBackground(content, false, context.OpenFromBackground);
+            else if (page.title == "颜色" && page.group == "个性化") owner.ShowPracticeColors(content, false, context.OpenFromColors);
+            else if (page.title == "主题" && page.group == "个性化") owner.ShowPersonalizationTheme(content, view, context.OpenFromTheme, context.Reopen, pagesByTitle["桌面图标设置"]);
+            else if (page.title == "字体" && page.group == "个性化") owner.ShowPersonalizationFonts(content);
+            else if (page.title == "开始" && page.group == "个性化") owner.ShowPersonalizationStart(content, context.OpenStartFolders);
+            else if (page.title == "任务栏" && page.group == "个性化") owner.ShowPersonalizationTaskbar(content, page, context.OpenTaskbarIcon, false);
             else
             {
-                if (p.group == "系统" && p.title == "显示") owner.ShowQualemexDisplayNotes(content);
+                if (page.group == "系统" && page.title == "显示") owner.ShowQualemexDisplayNotes(content);
                 // The controls' width is the content width minus 44, clamped to 400..640. For
                 // example 500 gives 456, 300 gives 400 and 900 gives 640.
-                FlowLayoutPanel controls = QualemexSettings.ControlsFor(p, Math.Min(640, Math.Max(400, content.ClientSize.Width - 44)), owner.ReadQualemexSetting, owner.SaveQualemexSettings, page.Refresh, null, false, false, false);
+                FlowLayoutPanel controls = QualemexSettings.ControlsFor(page, Math.Min(640, Math.Max(400, content.ClientSize.Width - 44)), owner.ReadQualemexSetting, owner.SaveQualemexSettings, context.Refresh, null, false, false, false);
                 controls.Padding = new Padding(0, 6, 14, 12); controls.Location = new Point(20, 0); content.Controls.Add(controls);
-                if (p.title == "锁屏界面") { WindowsTaskWindow.AddSettingsLink(controls, "屏幕超时设置", page.OpenScreenTimeout); WindowsTaskWindow.AddSettingsLink(controls, "屏幕保护程序设置", page.OpenScreenSaver); }
+                if (page.title == "锁屏界面") { WindowsTaskWindow.AddSettingsLink(controls, "屏幕超时设置", context.OpenScreenTimeout); WindowsTaskWindow.AddSettingsLink(controls, "屏幕保护程序设置", context.OpenScreenSaver); }
                 // A return link appears only on pages opened with a parent.
-                if (parent != null) WindowsTaskWindow.AddSettingsLink(controls, "返回" + parent.title, page.ReturnToParent);
+                if (parent != null) WindowsTaskWindow.AddSettingsLink(controls, "返回" + parent.title, context.ReturnToParent);
                 // A page with null links is treated as having none.
-                foreach (string related in p.links ?? new string[0])
+                foreach (string related in page.links ?? new string[0])
                 {
                     // The related page opens with this page as its parent. That gives it a return
                     // link and keeps this page highlighted.
-                    RelatedLink link = new RelatedLink { page = page, navigator = this, target = pagesByTitle[related] };
+                    RelatedLink link = new RelatedLink { context = context, navigator = this, target = pagesByTitle[related] };
                     WindowsTaskWindow.AddSettingsLink(controls, "打开" + link.target.title, link.Open);
                 }
             }
@@ -124,7 +124,7 @@ internal sealed partial class WindowsTaskWindow : Form
         /// <summary>
         /// Any title listed in secondary is not a primary page.
         /// </summary>
-        public bool IsPrimary(QualemexSettingPage p) { return !System.Linq.Enumerable.Contains(secondary, p.title); }
+        public bool IsPrimary(QualemexSettingPage page) { return !System.Linq.Enumerable.Contains(secondary, page.title); }
         public void OpenByTitle(string title) { navigate(pagesByTitle[title], null); }
         /// <summary>
         /// Widths are only assigned when they differ, so an unchanged width triggers no extra
@@ -133,12 +133,12 @@ internal sealed partial class WindowsTaskWindow : Form
         public void FitButtons(object sender, EventArgs e) { int width = side.ClientSize.Width; foreach (Button row in buttons) if (row.Width != width) row.Width = width; }
         internal sealed class PageContext
         {
-            public WindowsTaskWindow.SettingsNavigator navigator; public QualemexSettingPage p; public QualemexSettingPage parent;
+            public WindowsTaskWindow.SettingsNavigator navigator; public QualemexSettingPage current; public QualemexSettingPage parent;
             public void OpenRegion() { navigator.navigate(navigator.pagesByTitle["区域"], null); }
             /// <summary>
             /// Language options open with the language page as parent, so they get a way back.
             /// </summary>
-            public void OpenLanguageOptions() { navigator.navigate(navigator.pagesByTitle["语言选项"], p); }
+            public void OpenLanguageOptions() { navigator.navigate(navigator.pagesByTitle["语言选项"], current); }
             public void OpenRegionFromLanguage() { navigator.navigate(navigator.pagesByTitle["区域"], null); }
             public void OpenTyping() { navigator.owner.OpenTypingFromLanguage(navigator.view, ReturnToLanguage); }
             public void OpenFromBackground(string title) { navigator.navigate(navigator.pagesByTitle[title], null); }
@@ -147,7 +147,7 @@ internal sealed partial class WindowsTaskWindow : Form
             /// <summary>
             /// Navigating to the same page rebuilds it from the current settings.
             /// </summary>
-            public void Reopen() { navigator.navigate(p, null); }
+            public void Reopen() { navigator.navigate(current, null); }
             /// <summary>
             /// The folder list is the first field's options on that page. The page must have at
             /// least one field.
@@ -158,18 +158,18 @@ internal sealed partial class WindowsTaskWindow : Form
             /// Refresh rebuilds the parent when there is one, so refreshing a sub-page lands on its
             /// parent.
             /// </summary>
-            public void Refresh() { navigator.navigate(parent ?? p, null); }
+            public void Refresh() { navigator.navigate(parent ?? current, null); }
             /// <summary>
             /// AutoScrollPosition.Y is zero or negative when scrolled, so it is negated to store a
             /// positive offset. Return hands that offset back to restore the lock screen page's
             /// position.
             /// </summary>
-            public void OpenScreenTimeout() { ScrollReturn back = new ScrollReturn { page = this, navigator = navigator, offset = -navigator.content.AutoScrollPosition.Y }; navigator.owner.ShowSystemSettings(navigator.view, "电源和睡眠", back.Return, "返回锁屏界面"); }
+            public void OpenScreenTimeout() { ScrollReturn back = new ScrollReturn { context = this, navigator = navigator, offset = -navigator.content.AutoScrollPosition.Y }; navigator.owner.ShowSystemSettings(navigator.view, "电源和睡眠", back.Return, "返回锁屏界面"); }
             /// <summary>
             /// The screen saver page opens with the lock screen page as parent, so it gets a return
             /// link.
             /// </summary>
-            public void OpenScreenSaver() { navigator.navigate(navigator.pagesByTitle["屏幕保护程序设置"], p); }
+            public void OpenScreenSaver() { navigator.navigate(navigator.pagesByTitle["屏幕保护程序设置"], current); }
             /// <summary>
             /// This is only wired up when parent is non-null.
             /// </summary>
@@ -179,30 +179,30 @@ internal sealed partial class WindowsTaskWindow : Form
             public void ReturnToLauncher() { navigator.owner.ShowQualemexSettingsLauncher(navigator.view, true); }
             internal sealed class ScrollReturn
             {
-                public WindowsTaskWindow.SettingsNavigator.PageContext page; public WindowsTaskWindow.SettingsNavigator navigator; public int offset;
-                public void Return() { navigator.owner.ShowQualemexSettings(navigator.view, page.p.title, offset); }
+                public WindowsTaskWindow.SettingsNavigator.PageContext context; public WindowsTaskWindow.SettingsNavigator navigator; public int offset;
+                public void Return() { navigator.owner.ShowQualemexSettings(navigator.view, context.current.title, offset); }
             }
         }
         internal sealed class RegionFormatsLink
         {
-            public WindowsTaskWindow.SettingsNavigator.PageContext page; public WindowsTaskWindow.SettingsNavigator navigator; public QualemexSettingPage formats;
+            public WindowsTaskWindow.SettingsNavigator.PageContext context; public WindowsTaskWindow.SettingsNavigator navigator; public QualemexSettingPage formats;
             public void Open() { navigator.owner.ShowQualemexRegionFormats(navigator.view, formats); }
         }
         internal sealed class RelatedLink
         {
-            public WindowsTaskWindow.SettingsNavigator.PageContext page; public WindowsTaskWindow.SettingsNavigator navigator; public QualemexSettingPage target;
-            public void Open() { navigator.navigate(target, page.p); }
+            public WindowsTaskWindow.SettingsNavigator.PageContext context; public WindowsTaskWindow.SettingsNavigator navigator; public QualemexSettingPage target;
+            public void Open() { navigator.navigate(target, context.current); }
         }
     }
     private sealed class SideEntry
     {
-        public WindowsTaskWindow.SettingsNavigator navigator; public QualemexSettingPage p;
-        public void Open() { navigator.navigate(p, null); }
+        public WindowsTaskWindow.SettingsNavigator navigator; public QualemexSettingPage page;
+        public void Open() { navigator.navigate(page, null); }
         public void PaintMarker(object sender, System.Windows.Forms.PaintEventArgs e)
         {
             // This compares references, so only the page object stored as selectedPage gets the 4
             // px marker.
-            if (navigator.selectedPage != p) return;
+            if (navigator.selectedPage != page) return;
             using (SolidBrush blue = new SolidBrush(WindowsBlue)) e.Graphics.FillRectangle(blue, 0, 12, 4, 22);
         }
     }
@@ -210,14 +210,14 @@ internal sealed partial class WindowsTaskWindow : Form
         public void Clicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e) { action(); }
     }
     private sealed class KeyMatch { public string key;
-        public bool Matches(Criterion s) { return s.key == key; }
+        public bool Matches(Criterion criterion) { return criterion.key == key; }
     }
     private sealed class UpdateMatch { public System.Collections.Generic.KeyValuePair<string, string> update;
-        public bool Matches(Criterion s) { return s.key == update.Key; }
+        public bool Matches(Criterion criterion) { return criterion.key == update.Key; }
     }
     private sealed class NotificationPage
     {
-        public CheckBox master; public CheckBox lockScreen; public CheckBox calls; public CheckBox sound; public Func<bool, string> status; public Button sender; public CheckBox senderToggle; public Action sync; public WindowsTaskWindow owner; public Panel view; public Action back;
+        public CheckBox master; public CheckBox lockScreen; public CheckBox calls; public CheckBox sound; public Func<bool, string> status; public Button senderTile; public CheckBox senderToggle; public Action sync; public WindowsTaskWindow owner; public Panel view; public Action back;
         public void OpenSender() { owner.ShowNotificationSender(view, back); }
         public void PaintSender(object s, System.Windows.Forms.PaintEventArgs e)
         {
@@ -229,9 +229,9 @@ internal sealed partial class WindowsTaskWindow : Form
         /// Every child toggle is enabled only while the master toggle is checked. The sender tile
         /// is repainted because its status text depends on the toggle.
         /// </summary>
-        public void Sync() { lockScreen.Enabled = calls.Enabled = sound.Enabled = senderToggle.Enabled = master.Checked; sender.Invalidate(); }
+        public void Sync() { lockScreen.Enabled = calls.Enabled = sound.Enabled = senderToggle.Enabled = master.Checked; senderTile.Invalidate(); }
         public void ToggleChanged(object sender, EventArgs e) { sync(); }
-        public void SenderChanged(object sender, EventArgs e) { this.sender.Invalidate(); }
+        public void SenderChanged(object sender, EventArgs e) { this.senderTile.Invalidate(); }
     }
     private sealed class SenderPage
     {
@@ -251,11 +251,11 @@ internal sealed partial class WindowsTaskWindow : Form
         /// CheckedChanged also fires on the radio being cleared. Saving only the newly checked one
         /// stops the old choice from overwriting the new one.
         /// </summary>
-        public void Changed(object sender, EventArgs e) { if (radio.Checked) state.owner.SaveQualemexDateField("priority", key); }
+        public void Changed(object sender, EventArgs e) { if (radio.Checked) state.owner.SaveQualemexSetting("priority", key); }
     }
     private sealed class ToggleChoice { public CheckBox box; public WindowsTaskWindow owner; public string key;
         public bool IsSelected() { return box.Checked; }
-        public void Changed(object sender, EventArgs e) { owner.SaveQualemexDateField(key, box.Checked ? "开" : "关"); }
+        public void Changed(object sender, EventArgs e) { owner.SaveQualemexSetting(key, box.Checked ? "开" : "关"); }
     }
     private sealed class ChoicePainter { public System.Windows.Forms.ButtonBase control; public System.Func<bool> selected; public bool radio;
         public void Paint(object sender, System.Windows.Forms.PaintEventArgs e)
@@ -308,8 +308,8 @@ internal sealed partial class WindowsTaskWindow : Form
             g.FillRectangle(Brushes.DimGray, 192, 134, 4, 4);
             // With the centre pane shown, five cards are stacked at these y values. Otherwise
             // there is a single card at 108.
-            int[] columns = center ? new[] {13, 32, 51, 89, 108} : new[] {108};
-            foreach (int y in columns) { g.FillRectangle(Brushes.Silver, 140, y, 52, 16); g.FillRectangle(Brushes.Gainsboro, 143, y + 3, 10, 10); g.FillRectangle(Brushes.Gainsboro, 156, y + 3, 11, 2); g.FillRectangle(Brushes.Gainsboro, 156, y + 7, 33, 2); g.FillRectangle(Brushes.Gainsboro, 156, y + 11, 21, 2); }
+            int[] cardTops = center ? new[] {13, 32, 51, 89, 108} : new[] {108};
+            foreach (int y in cardTops) { g.FillRectangle(Brushes.Silver, 140, y, 52, 16); g.FillRectangle(Brushes.Gainsboro, 143, y + 3, 10, 10); g.FillRectangle(Brushes.Gainsboro, 156, y + 3, 11, 2); g.FillRectangle(Brushes.Gainsboro, 156, y + 7, 33, 2); g.FillRectangle(Brushes.Gainsboro, 156, y + 11, 21, 2); }
         }
     }
     private sealed class FocusChoice { public string mode; public RadioButton choice; public WindowsTaskWindow owner;
@@ -318,14 +318,14 @@ internal sealed partial class WindowsTaskWindow : Form
         /// Like the priority radios, only the newly checked radio saves, so the one being cleared
         /// does not overwrite it.
         /// </summary>
-        public void Changed(object sender, EventArgs e) { if (choice.Checked) owner.SaveQualemexDateField("focus", mode); }
+        public void Changed(object sender, EventArgs e) { if (choice.Checked) owner.SaveQualemexSetting("focus", mode); }
     }
     private sealed class DurationChoice { public string key; public QualemexDateComboBox choice; public WindowsTaskWindow owner;
         /// <summary>
         /// A space goes before a trailing two-character unit, so "5分钟" is saved as "5 分钟". Other
         /// values are saved unchanged.
         /// </summary>
-        public void Changed(object sender, EventArgs e) { string value = choice.Text; if (value.EndsWith("分钟") || value.EndsWith("小时")) value = value.Insert(value.Length - 2, " "); owner.SaveQualemexDateField(key, value); }
+        public void Changed(object sender, EventArgs e) { string value = choice.Text; if (value.EndsWith("分钟") || value.EndsWith("小时")) value = value.Insert(value.Length - 2, " "); owner.SaveQualemexSetting(key, value); }
     }
     private sealed class StorageLink { public WindowsTaskWindow owner; public Panel view; public Action back;
         public void Open() { owner.ShowStorageConfiguration(view, back); }
@@ -344,7 +344,7 @@ internal sealed partial class WindowsTaskWindow : Form
         /// SelectedIndex indexes both arrays. They must match the combo's items, and an index of -1
         /// throws.
         /// </summary>
-        public void Changed(object sender, EventArgs e) { if (builtIn) owner.Set("system", "当我登录时", legacy[login.SelectedIndex]); else owner.SaveQualemexDateField("signMode", loginValues[login.SelectedIndex]); }
+        public void Changed(object sender, EventArgs e) { if (builtIn) owner.Set("system", "当我登录时", legacy[login.SelectedIndex]); else owner.SaveQualemexSetting("signMode", loginValues[login.SelectedIndex]); }
     }
     private sealed class MultitaskingPage { public CheckBox snap; public CheckBox[] options; public Action update; public CheckBox timelineToggle; public WindowsTaskWindow owner;
         /// <summary>
@@ -363,10 +363,10 @@ internal sealed partial class WindowsTaskWindow : Form
         public void Changed(object sender, EventArgs e) { state.owner.Set("system", label, choice.Text); }
     }
     private sealed class LabelMatch { public string label;
-        public bool Matches(Criterion s) { return s.label == label; }
+        public bool Matches(Criterion criterion) { return criterion.label == label; }
     }
     private sealed class LabelFilter { public string label;
-        public bool Matches(Criterion s) { return s.label == label; }
+        public bool Matches(Criterion criterion) { return criterion.label == label; }
     }
-    private sealed partial class bm { public System.Windows.Forms.CheckBox control; public WindowsTaskWindow ata; public string environment; public string label; public string caption; public string detail; public string icon; public bool stacked; }
+    private sealed partial class BooleanToggleState { public System.Windows.Forms.CheckBox control; public WindowsTaskWindow owner; public string environment; public string label; public string caption; public string detail; public string icon; public bool stacked; }
 }

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 internal sealed partial class WindowsTaskWindow : Form
 {
-    private Action<string> SetTaskbarIconState(Panel view)
+    private Action<string> TaskbarIconPageOpener(Panel view)
     {
         return title => ShowTaskbarIconPage(view, title, delegate { ShowGroup(view, "个性化", "任务栏"); }, delegate { ShowHome(view); }, true);
     }
@@ -101,7 +101,7 @@ internal sealed partial class WindowsTaskWindow : Form
         parent.Controls.Add(control);
     }
 
-    void Security(Panel panel)
+    void ShowSecurityOverview(Panel panel)
     {
         // Starts as null so the controls page can hold a back action that refers to it. It is
         // assigned before anything calls it.
@@ -175,7 +175,7 @@ internal sealed partial class WindowsTaskWindow : Form
         }
     }
 
-    void Region(Panel panel)
+    void ShowRegionOptions(Panel panel)
     {
         Subpage(panel, "区域", delegate { ShowGroup((Panel)panel.Parent, "时间和语言", "区域"); });
         string[] labels = { "国家或地区", "区域格式" };
@@ -476,7 +476,7 @@ internal sealed partial class WindowsTaskWindow : Form
                     if (question.steps[indices[index]].options != null || fields[index].Text.Trim() == "") continue;
                     int number;
                     // On the printer page values must be 1 or more; elsewhere 0 is allowed.
-                    int minimum = page == "打印机和扫描仪" ? 1 : 0;
+                    int minimum = exercisePage == "打印机和扫描仪" ? 1 : 0;
                     // NumberStyles.None accepts digits only: no sign, spaces or separators. Values
                     // beyond int range also fail.
                     if (!int.TryParse(fields[index].Text.Trim(), NumberStyles.None, CultureInfo.InvariantCulture, out number) || number < minimum)

@@ -12,7 +12,7 @@ using System.Windows.Forms;
 internal sealed partial class WindowsTaskWindow : Form
 {
     /// <summary>
-    /// The add-printer wizard of stages 0 to 5 (class dn). refresh runs after the dialog closes,
+    /// The add-printer wizard of stages 0 to 5. refresh runs after the dialog closes,
     /// however it closed.
     /// </summary>
     private void PrinterWizard(Action refresh)
@@ -21,35 +21,35 @@ internal sealed partial class WindowsTaskWindow : Form
         {
             dialog.FormBorderStyle = FormBorderStyle.None;
             dialog.BackColor = Color.White;
-            dn wizard = new dn { formScope = new FormBorder { form = dialog }, owner = this, port = "LPT1:", existingPort = PrinterPortCaptions[0], newPortType = "Local Port", host = "", portName = "", maker = "Generic", displayName = "", shareName = "", location = "", comment = "" };
+            AddPrinterWizard wizard = new AddPrinterWizard { formScope = new FormBorder { form = dialog }, owner = this, port = "LPT1:", existingPort = PrinterPortCaptions[0], newPortType = "Local Port", host = "", portName = "", maker = "Generic", displayName = "", shareName = "", location = "", comment = "" };
             dialog.Paint += wizard.formScope.Paint;
             wizard.body = new Panel { Bounds = new Rectangle(1, 78, 610, 371), BackColor = Color.White };
             wizard.icon = new Panel { Bounds = new Rectangle(31, 31, 29, 29) };
             wizard.icon.Paint += wizard.PaintIcon;
             Panel actions = new Panel { Bounds = new Rectangle(1, 449, 610, 44), BackColor = Color.FromArgb(240, 240, 240) };
             wizard.next = new PracticeMailbox.ClassicMailButton { Bounds = new Rectangle(435, 11, 90, 23) };
-            wizard.next.Click += wizard.ayq;
+            wizard.next.Click += wizard.OnNext;
             Button cancel = new PracticeMailbox.ClassicMailButton { Text = "取消", Bounds = new Rectangle(534, 11, 67, 23), DialogResult = DialogResult.Cancel };
             actions.Controls.AddRange(new Control[] { wizard.next, cancel });
             dialog.Controls.AddRange(new Control[] { wizard.body, wizard.icon, actions });
             ButtonAt(dialog, "×", new Rectangle(582, 2, 28, 27), Color.White, Color.Black, dialog.Close).AccessibleName = "关闭";
-            wizard.back = ButtonAt(dialog, "←", new Rectangle(4, 32, 29, 29), Color.White, Color.Black, wizard.ayr);
+            wizard.back = ButtonAt(dialog, "←", new Rectangle(4, 32, 29, 29), Color.White, Color.Black, wizard.GoBack);
             wizard.back.AccessibleName = "上一步";
             TextAt(dialog, "添加打印机", 70, 38);
             dialog.AcceptButton = wizard.next; dialog.CancelButton = cancel;
-            wizard.show = wizard.ayp;
+            wizard.show = wizard.ShowStage;
             wizard.show();
             dialog.ShowDialog(this);
         }
         refresh();
     }
 
-    private sealed partial class dn
+    private sealed partial class AddPrinterWizard
     {
-        public void ayp()
+        public void ShowStage()
         {
             Clear(body);
-            // Back works only on stages 1 to 4. ayr does no bounds check, so this rule is what
+            // Back works only on stages 1 to 4. GoBack does no bounds check, so this rule is what
             // keeps the stage from going below 0 or back from the finish page.
             back.Enabled = stage > 0 && stage < 5;
             next.Text = stage == 5 ? "完成" : "下一步(&N)";
@@ -58,21 +58,21 @@ internal sealed partial class WindowsTaskWindow : Form
             if (stage == 0)
             {
                 owner.PrinterWizardHeading(body, "按其他选项查找打印机");
-                string[] ok = new[] { "我的打印机有点老。请帮我找到它。 (R)", "按名称选择共享打印机(S)", "使用 TCP/IP 地址或主机名添加打印机(I)", "添加可检测到蓝牙、无线或网络的打印机(L)", "通过手动设置添加本地打印机或网络打印机(O)" };
+                string[] options = new[] { "我的打印机有点老。请帮我找到它。 (R)", "按名称选择共享打印机(S)", "使用 TCP/IP 地址或主机名添加打印机(I)", "添加可检测到蓝牙、无线或网络的打印机(L)", "通过手动设置添加本地打印机或网络打印机(O)" };
                 // These are the vertical positions of the options, in the same order as the texts.
                 // The gap between 114 and 226 leaves room for the disabled path box and the two
                 // example lines at 143 to 200.
-                int[] ay0 = new[] { 82, 114, 226, 258, 290 };
+                int[] tops = new[] { 82, 114, 226, 258, 290 };
                 next.Enabled = manual;
-                for (int i = 0; i < ok.Length; i++)
+                for (int i = 0; i < options.Length; i++)
                 {
                     var choice = new PrinterLocateOption();
                     choice.wizard = this;
                     choice.context = formScope;
-                    choice.isManual = i == ok.Length - 1;
+                    choice.isManual = i == options.Length - 1;
                     // When the stage is rebuilt, the manual option is checked if it was chosen
                     // before. Otherwise the first option is checked.
-                    choice.option = new RadioButton { Text = ok[i], AutoSize = true, Location = new Point(34, ay0[i]), Checked = choice.isManual ? manual : i == 0 && !manual };
+                    choice.option = new RadioButton { Text = options[i], AutoSize = true, Location = new Point(34, tops[i]), Checked = choice.isManual ? manual : i == 0 && !manual };
                     choice.option.CheckedChanged += choice.OnOptionChanged;
                     body.Controls.Add(choice.option);
                 }
@@ -83,27 +83,27 @@ internal sealed partial class WindowsTaskWindow : Form
             }
             else if (stage == 1)
             {
-                var p = new PortSelection();
-                p.wizard = this;
-                p.context = formScope;
+                var portChoice = new PortSelection();
+                portChoice.wizard = this;
+                portChoice.context = formScope;
                 owner.PrinterWizardHeading(body, "选择打印机端口");
                 WindowsTaskWindow.TextAt(body, "打印机端口是一种允许你的计算机与打印机交换信息的连接类型。", 34, 50);
-                p.existing = new RadioButton { Text = "使用现有的端口(U):", AutoSize = true, Checked = !creatingPort, Location = new Point(34, 96) };
+                portChoice.existing = new RadioButton { Text = "使用现有的端口(U):", AutoSize = true, Checked = !creatingPort, Location = new Point(34, 96) };
                 createPort = new RadioButton { Text = "创建新端口(C):", AutoSize = true, AccessibleName = "创建新端口", Location = new Point(34, 132), Checked = creatingPort };
-                p.typeLabel = WindowsTaskWindow.TextAt(body, "端口类型:", 70, 166);
+                portChoice.typeLabel = WindowsTaskWindow.TextAt(body, "端口类型:", 70, 166);
                 portType = new QualemexDateComboBox(true, true) { AccessibleName = "端口类型", Bounds = new Rectangle(207, 161, 380, 25) };
                 portType.Items.AddRange(new[] { "Local Port", "Standard TCP/IP Port" });
                 portType.SelectedItem = newPortType;
                 ports = new QualemexDateComboBox(true, true) { AccessibleName = "端口", Bounds = new Rectangle(207, 94, 380, 25) };
                 ports.Items.AddRange(PrinterPortCaptions);
                 ports.SelectedItem = existingPort;
-                p.portFields = p.UpdatePortFields;
-                p.existing.CheckedChanged += p.OnExistingChanged;
-                createPort.CheckedChanged += p.OnCreateChanged;
-                body.Controls.AddRange(new Control[] { p.existing, createPort, portType, ports });
+                portChoice.portFields = portChoice.UpdatePortFields;
+                portChoice.existing.CheckedChanged += portChoice.OnExistingChanged;
+                createPort.CheckedChanged += portChoice.OnCreateChanged;
+                body.Controls.AddRange(new Control[] { portChoice.existing, createPort, portType, ports });
                 // CheckedChanged fires only on a change, so this call sets the field states for
                 // the initial radio selection.
-                p.portFields();
+                portChoice.portFields();
             }
             else if (stage == 2)
             {
@@ -203,7 +203,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 body.Controls.Add(testPage);
             }
         }
-        public void ayq(object sender, EventArgs e)
+        public void OnNext(object sender, EventArgs e)
         {
             // On the finish page, Next closes the host form with OK instead of advancing.
             if (stage == 5) { formScope.form.DialogResult = DialogResult.OK; return; }
@@ -255,11 +255,11 @@ internal sealed partial class WindowsTaskWindow : Form
             stage++; show();
         }
 
-        public void ayr() { stage--; show(); }
+        public void GoBack() { stage--; show(); }
 
         internal sealed class PrinterLocateOption
         {
-            public WindowsTaskWindow.dn wizard;
+            public WindowsTaskWindow.AddPrinterWizard wizard;
             public WindowsTaskWindow.FormBorder context;
             public bool isManual;
             public RadioButton option;
@@ -277,7 +277,7 @@ internal sealed partial class WindowsTaskWindow : Form
 
         internal sealed class PortSelection
         {
-            public WindowsTaskWindow.dn wizard;
+            public WindowsTaskWindow.AddPrinterWizard wizard;
             public WindowsTaskWindow.FormBorder context;
             public RadioButton existing;
             public Label typeLabel;
@@ -298,7 +298,7 @@ internal sealed partial class WindowsTaskWindow : Form
 
         internal sealed class DriverSelection
         {
-            public WindowsTaskWindow.dn wizard;
+            public WindowsTaskWindow.AddPrinterWizard wizard;
             public WindowsTaskWindow.FormBorder context;
             public Panel printerIcon;
 
@@ -310,14 +310,14 @@ internal sealed partial class WindowsTaskWindow : Form
 
         internal sealed class SharingOptions
         {
-            public WindowsTaskWindow.dn wizard;
+            public WindowsTaskWindow.AddPrinterWizard wizard;
             public WindowsTaskWindow.FormBorder context;
             public Panel parameters;
         }
 
         internal sealed class CompletionOptions
         {
-            public WindowsTaskWindow.dn wizard;
+            public WindowsTaskWindow.AddPrinterWizard wizard;
             public WindowsTaskWindow.FormBorder context;
             public CheckBox byDefault;
 
@@ -328,12 +328,12 @@ internal sealed partial class WindowsTaskWindow : Form
         }
     }
 
-    private sealed class du
+    private sealed class DriverListPainter
     {
         public ListBox list;
         public string accessibleName;
 
-        public void azn(object sender, DrawItemEventArgs e)
+        public void DrawItem(object sender, DrawItemEventArgs e)
         {
             // An index of -1 is passed when there is no item to draw.
             if (e.Index < 0) return;
@@ -355,7 +355,7 @@ internal sealed partial class WindowsTaskWindow : Form
         }
     }
 
-    private sealed class dv
+    private sealed class PortNameCheck
     {
         public TextBox input;
         public TextBox name;
@@ -364,33 +364,33 @@ internal sealed partial class WindowsTaskWindow : Form
         /// <summary>
         /// OK is enabled only when both boxes hold non-blank text.
         /// </summary>
-        public void azo(object sender, EventArgs e) { ok.Enabled = !string.IsNullOrWhiteSpace(input.Text) && !string.IsNullOrWhiteSpace(name.Text); }
+        public void UpdateOk(object sender, EventArgs e) { ok.Enabled = !string.IsNullOrWhiteSpace(input.Text) && !string.IsNullOrWhiteSpace(name.Text); }
     }
 
-    private sealed class dw
+    private sealed class ThemePage
     {
         public string current;
         public string savedName;
         public Panel preview;
-        public WindowsTaskWindow azp;
+        public WindowsTaskWindow owner;
         public Panel view;
         public Action<string> navigate;
         public Action refresh;
         public QualemexSettingPage desktop;
 
-        public void azq(object sender, PaintEventArgs e) { WindowsTaskWindow.PaintThemePreview(e.Graphics, preview.ClientRectangle, current, true); }
+        public void PaintPreview(object sender, PaintEventArgs e) { WindowsTaskWindow.PaintThemePreview(e.Graphics, preview.ClientRectangle, current, true); }
 
-        public void azr() { navigate("背景"); }
+        public void OpenBackground() { navigate("背景"); }
 
-        public void azs() { navigate("颜色"); }
+        public void OpenColors() { navigate("颜色"); }
 
-        public void azt() { azp.ShowSystemSettings(view, "声音", refresh, "返回主题"); }
+        public void ShowSounds() { owner.ShowSystemSettings(view, "声音", refresh, "返回主题"); }
 
-        public void azu() { azp.ShowDeviceMouseProperties("指针"); refresh(); }
+        public void ShowMousePointers() { owner.ShowDeviceMouseProperties("指针"); refresh(); }
 
-        public void azv()
+        public void SaveTheme()
         {
-            var dialog = azp.EditorDialog("保存主题", new Size(374, 151));
+            var dialog = owner.EditorDialog("保存主题", new Size(374, 151));
             try
             {
                 WindowsTaskWindow.TextAt(dialog, "主题名称", 18, 17);
@@ -398,22 +398,22 @@ internal sealed partial class WindowsTaskWindow : Form
                 dialog.Controls.Add(entry);
                 var ok = WindowsTaskWindow.AddDialogButtons(dialog, "保存", () =>
                 {
-                    string n = entry.Text.Trim();
+                    string themeName = entry.Text.Trim();
                     // Blank names are ignored even though the button is disabled for them, so
                     // Enter or a direct call cannot save an empty name.
-                    if (n.Length == 0) return;
-                    azp.SaveQualemexSettings(new Dictionary<string, string>
-                    { { "savedThemeName", n }, { "savedThemePreset", current }, { "activeThemeName", n }, { "themeSaved", "已执行" } });
+                    if (themeName.Length == 0) return;
+                    owner.SaveQualemexSettings(new Dictionary<string, string>
+                    { { "savedThemeName", themeName }, { "savedThemePreset", current }, { "activeThemeName", themeName }, { "themeSaved", "已执行" } });
                     dialog.DialogResult = DialogResult.OK;
                 }, "取消");
                 ok.Enabled = false;
                 entry.TextChanged += (_, __) => ok.Enabled = entry.Text.Trim().Length > 0;
                 // The view is refreshed only when the theme was actually saved.
-                if (dialog.ShowDialog(azp) == DialogResult.OK) refresh();
+                if (dialog.ShowDialog(owner) == DialogResult.OK) refresh();
             }
             finally
             {
-                if (dialog != null) ((IDisposable)dialog).Dispose();
+                if (dialog != null) dialog.Dispose();
             }
         }
 
@@ -421,62 +421,62 @@ internal sealed partial class WindowsTaskWindow : Form
         /// Single requires the desktop page to have exactly one field. Any other count throws
         /// before the dialog opens.
         /// </summary>
-        public void azw() { azp.ShowDesktopIconsDialog(System.Linq.Enumerable.Single(desktop.fields).options); }
+        public void ShowDesktopIcons() { owner.ShowDesktopIconsDialog(System.Linq.Enumerable.Single(desktop.fields).options); }
     }
 
-    private sealed class dz
+    private sealed class ThemeChoice
     {
-        public dw bab;
+        public ThemePage theme;
         public string name;
         public string key;
 
-        public void bac()
+        public void Apply()
         {
-            bab.azp.SaveQualemexSettings(new Dictionary<string, string> { { "theme", key }, { "activeThemeName", name } });
-            bab.refresh();
+            theme.owner.SaveQualemexSettings(new Dictionary<string, string> { { "theme", key }, { "activeThemeName", name } });
+            theme.refresh();
         }
     }
 
-    private sealed class ea
+    private sealed class SavedThemeChoice
     {
-        public dw bad;
+        public ThemePage theme;
         public string preset;
 
-        public void bae()
+        public void Apply()
         {
             // Reapplying the saved theme restores its preset and shows the saved name as the
             // active theme.
-            bad.azp.SaveQualemexSettings(new Dictionary<string, string> { { "theme", preset }, { "activeThemeName", bad.savedName } });
-            bad.refresh();
+            theme.owner.SaveQualemexSettings(new Dictionary<string, string> { { "theme", preset }, { "activeThemeName", theme.savedName } });
+            theme.refresh();
         }
     }
 
-    private sealed class eb
+    private sealed class ThemeCard
     {
-        public WindowsTaskWindow baf;
+        public WindowsTaskWindow owner;
         public string caption;
         public string preset;
         public int imageCount;
         public Action apply;
 
-        public void bag(object sender, PaintEventArgs e)
+        public void Paint(object sender, PaintEventArgs e)
         {
             WindowsTaskWindow.PaintThemePreview(e.Graphics, new Rectangle(8, 8, 135, 66), preset, false);
-            TextRenderer.DrawText(e.Graphics, caption, baf.Font, new Rectangle(8, 78, 139, 17), Color.Black, TextFormatFlags.EndEllipsis | TextFormatFlags.SingleLine);
-            TextRenderer.DrawText(e.Graphics, $"{imageCount} 个图像", baf.Font, new Point(8, 95), Color.DimGray);
+            TextRenderer.DrawText(e.Graphics, caption, owner.Font, new Rectangle(8, 78, 139, 17), Color.Black, TextFormatFlags.EndEllipsis | TextFormatFlags.SingleLine);
+            TextRenderer.DrawText(e.Graphics, $"{imageCount} 个图像", owner.Font, new Point(8, 95), Color.DimGray);
         }
 
-        public void bah(object sender, EventArgs e) { apply(); }
+        public void OnClick(object sender, EventArgs e) { apply(); }
     }
 
-    private sealed class ec
+    private sealed class DesktopIconsDialogScope
     {
         public Form dialog;
     }
 
-    private sealed class ee
+    private sealed class DesktopIconState
     {
-        public ec bai;
+        public DesktopIconsDialogScope dialogScope;
         public string[] existing;
         public CheckBox[] boxes;
         public ListView icons;
@@ -487,94 +487,94 @@ internal sealed partial class WindowsTaskWindow : Form
         /// Boxes are laid out in two columns 190 px apart and 28 px per row. For example, i = 3
         /// goes to (202, 49).
         /// </summary>
-        public CheckBox baj(string name, int i) => new CheckBox { Text = name, AccessibleName = name, Checked = existing.Contains(name), Bounds = new Rectangle(12 + i % 2 * 190, 21 + i / 2 * 28, 177, 24) };
+        public CheckBox CreateBox(string name, int i) => new CheckBox { Text = name, AccessibleName = name, Checked = existing.Contains(name), Bounds = new Rectangle(12 + i % 2 * 190, 21 + i / 2 * 28, 177, 24) };
 
         /// <summary>
         /// A selection is required here, and the caller's button state enforces it. The item's
         /// chosen icon goes back to its default.
         /// </summary>
-        public void bak(object sender, EventArgs e) { int i = icons.SelectedIndices[0]; icons.Items[i].ImageIndex = chosen[i] = defaults[i]; }
+        public void RestoreDefault(object sender, EventArgs e) { int i = icons.SelectedIndices[0]; icons.Items[i].ImageIndex = chosen[i] = defaults[i]; }
     }
 
-    private sealed class ef
+    private sealed class DesktopIconPicker
     {
-        public ee bal;
-        public ec bam;
+        public DesktopIconState iconState;
+        public DesktopIconsDialogScope dialogScope;
         public ImageList images;
-        public WindowsTaskWindow ban;
+        public WindowsTaskWindow owner;
 
-        public void bao(object sender, EventArgs e)
+        public void ChangeIcon(object sender, EventArgs e)
         {
-            var i = bal.icons.SelectedIndices[0]; var picker = ban.EditorDialog("更改图标", new Size(340, 190));
+            var i = iconState.icons.SelectedIndices[0]; var picker = owner.EditorDialog("更改图标", new Size(340, 190));
             try
             {
                 var choices = new ListView { AccessibleName = "图标选项", View = View.LargeIcon, MultiSelect = false, LargeImageList = images, Bounds = new Rectangle(12, 12, 316, 112) };
-                foreach (var g in Enumerable.Range(0, DesktopIconGlyphs.Length))
-                    choices.Items.Add(new ListViewItem($"图标 {g + 1}", g));
+                foreach (var glyph in Enumerable.Range(0, DesktopIconGlyphs.Length))
+                    choices.Items.Add(new ListViewItem($"图标 {glyph + 1}", glyph));
                 // The current choice is preselected. chosen[i] must be lower than the number of
                 // glyphs.
-                picker.Controls.Add(choices); choices.Items[bal.chosen[i]].Selected = true;
+                picker.Controls.Add(choices); choices.Items[iconState.chosen[i]].Selected = true;
                 // OK with nothing selected leaves the picker open and keeps the old icon.
                 AddDialogButtons(picker, "确定", () => { if (choices.SelectedIndices.Count == 0) return;
-                    bal.icons.Items[i].ImageIndex = bal.chosen[i] = choices.SelectedIndices[0]; picker.DialogResult = DialogResult.OK; }, "取消");
-                picker.ShowDialog(bam.dialog);
+                    iconState.icons.Items[i].ImageIndex = iconState.chosen[i] = choices.SelectedIndices[0]; picker.DialogResult = DialogResult.OK; }, "取消");
+                picker.ShowDialog(dialogScope.dialog);
             }
             finally
             {
-                if (picker != null) ((IDisposable)picker).Dispose();
+                if (picker != null) picker.Dispose();
             }
         }
     }
 
-    private sealed class ej
+    private sealed class DesktopIconsSettings
     {
-        public ef baw;
-        public ee bax;
-        public ec bay;
+        public DesktopIconPicker picker;
+        public DesktopIconState iconState;
+        public DesktopIconsDialogScope dialogScope;
         public PracticeMailbox.ClassicMailButton change;
         public PracticeMailbox.ClassicMailButton restore;
         public CheckBox allow;
 
-        public void bbb(object sender, EventArgs e) { change.Enabled = restore.Enabled = bax.icons.SelectedIndices.Count > 0; }
+        public void UpdateButtons(object sender, EventArgs e) { change.Enabled = restore.Enabled = iconState.icons.SelectedIndices.Count > 0; }
 
-        public bool bbc()
+        public bool Save()
         {
             // The checked names are joined with '|'; for example, "计算机" and "回收站" give "计算机|回收站".
             // If none are checked, the value is an empty string.
-            var values = new Dictionary<string, string> { { "desktop", string.Join("|", bax.boxes.Where(box => box.Checked).Select(box => box.Text)) }, { "themeCanChangeIcons", allow.Checked ? "开" : "关" } };
+            var values = new Dictionary<string, string> { { "desktop", string.Join("|", iconState.boxes.Where(box => box.Checked).Select(box => box.Text)) }, { "themeCanChangeIcons", allow.Checked ? "开" : "关" } };
             // One key is written per icon slot, from desktopIcon0 upward, holding the chosen glyph
             // index.
-            for (int i = 0; i < bax.chosen.Length; i++) values["desktopIcon" + i] = bax.chosen[i].ToString();
-            baw.ban.SaveQualemexSettings(values);
+            for (int i = 0; i < iconState.chosen.Length; i++) values["desktopIcon" + i] = iconState.chosen[i].ToString();
+            picker.owner.SaveQualemexSettings(values);
             // This always reports success, so the dialog closes after every save.
             return true;
         }
     }
 
-    private sealed class ek
+    private sealed class IconBitmapCleanup
     {
-        public ej bbf;
-        public ef bbg;
-        public ee bbh;
-        public ec bbi;
+        public DesktopIconsSettings settings;
+        public DesktopIconPicker picker;
+        public DesktopIconState iconState;
+        public DesktopIconsDialogScope dialogScope;
         public Bitmap bmp;
 
         /// <summary>
         /// The bitmap is disposed when this event fires. It must not be drawn after that.
         /// </summary>
-        public void bbj(object sender, EventArgs e) { bmp.Dispose(); }
+        public void OnDisposed(object sender, EventArgs e) { bmp.Dispose(); }
     }
 
-    private sealed class el
+    private sealed class PreferencesContext
     {
-        public WindowsTaskWindow bbk;
+        public WindowsTaskWindow owner;
         public Question question;
         public JavaScriptSerializer json;
     }
 
     private sealed partial class PreferencesSaver
     {
-        public el bbl;
+        public PreferencesContext context;
         public string preferences;
     }
 }

@@ -15,10 +15,10 @@ internal sealed partial class WindowsTaskWindow : Form {
         /// mode, 2 collects the account, and every other value shows the finished page. Choices are
         /// kept in wizard fields rather than controls, so they survive each rebuild.
         /// </summary>
-        public void bfh(int step) {
+        public void ShowStep(int step) {
             Button back; Panel stepIcon, choices; WindowsTaskWindow.WirelessSignIn.ModeStep modeStep; LinkLabel noIsp; WindowsTaskWindow.WirelessSignIn.AccountStep accountStep; Panel diagram; Button connectNow; Action pickInternet = null, pickBroadband = null;
             WindowsTaskWindow.WirelessSignIn.Step state = new WindowsTaskWindow.WirelessSignIn.Step();
-            state.wizard = this; state.dialogState = frame; state.hostState = this.state; state.step = step;
+            state.wizard = this; state.frame = frame; state.hostState = this.state; state.step = step;
             WindowsTaskWindow.Clear(area);
             // The Connect button sits in the footer rather than in area, so clearing area leaves
             // it behind. It is disposed here so it never shows on steps other than 2.
@@ -43,12 +43,12 @@ internal sealed partial class WindowsTaskWindow : Form {
                 this.state.window.DialRow(choices, "设置新网络", "设置新的路由器和接入点。", "computer", 60, null);
                 this.state.window.DialRow(choices, "连接到工作区", "设置到你的工作区的拨号或 VPN 连接。", "office", 120, null);
             } else if (state.step == 1) {
-                modeStep = new WindowsTaskWindow.WirelessSignIn.ModeStep(); modeStep.step = state; modeStep.wizard = this; modeStep.dialogState = frame; modeStep.hostState = this.state;
+                modeStep = new WindowsTaskWindow.WirelessSignIn.ModeStep(); modeStep.step = state; modeStep.wizard = this; modeStep.frame = frame; modeStep.hostState = this.state;
                 this.state.window.DialHeading(area, "你希望如何连接？");
                 this.state.window.DialRow(area, DialBroadband, "使用需要用户名和密码的 DSL 或电缆连接。", "modem", 101, pickBroadband ?? (pickBroadband = new Action(state.ChooseBroadband)), new Rectangle(42, 101, 534, 60)).AccessibleName = "宽带（PPPoE）";
                 modeStep.options = WindowsTaskWindow.DialCheck(area, "显示此计算机设置使用的连接选项(S)", DialShowOptions, 65, 366, extraOptions); modeStep.options.CheckedChanged += new EventHandler(modeStep.OptionsChanged);
             } else if (state.step == 2) {
-                accountStep = new WindowsTaskWindow.WirelessSignIn.AccountStep(); accountStep.step = state; accountStep.wizard = this; accountStep.dialogState = frame; accountStep.hostState = this.state;
+                accountStep = new WindowsTaskWindow.WirelessSignIn.AccountStep(); accountStep.step = state; accountStep.wizard = this; accountStep.frame = frame; accountStep.hostState = this.state;
                 this.state.window.DialHeading(area, "键入你的 Internet 服务提供商(ISP)提供的信息");
                 accountStep.account = this.state.window.DialInput(area, "用户名(U):", "用户名", user, 89);
                 // The mask follows the stored reveal flag, so returning to this step restores the
@@ -73,7 +73,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             } else {
                 this.state.window.DialHeading(area, "连接已经可用");
                 diagram = new Panel { Bounds = new Rectangle(106, 106, 310, 47) };
-                diagram.Paint += new PaintEventHandler(WindowsTaskWindow.WirelessSignIn.bfi); area.Controls.Add(diagram);
+                diagram.Paint += new PaintEventHandler(WindowsTaskWindow.WirelessSignIn.PaintConnectionDiagram); area.Controls.Add(diagram);
                 connectNow = this.state.window.DisplayLink(area, "→  立即连接(N)", 34, 291, new Action(this.frame.dialog.Close));
                 connectNow.AccessibleName = "立即连接";
                 connectNow.Font = new Font(this.state.window.Font.FontFamily, 12);
@@ -84,14 +84,14 @@ internal sealed partial class WindowsTaskWindow : Form {
         /// 251, leaving a gap of about 12 to 16 pixels at each icon, at y 27 near the middle of the
         /// 47-pixel panel.
         /// </summary>
-        private static void bfi(object sender, PaintEventArgs e) {
+        private static void PaintConnectionDiagram(object sender, PaintEventArgs e) {
             WindowsTaskWindow.DrawDialIcon(e.Graphics, "computer", 0, 0, 46);
             WindowsTaskWindow.DrawDialIcon(e.Graphics, "world", 263, 0, 46);
             e.Graphics.DrawLine(Pens.DimGray, 62, 27, 251, 27);
         }
         internal sealed class Step {
             public WindowsTaskWindow.WirelessSignIn wizard;
-            public WindowsTaskWindow.DialogFrame dialogState;
+            public WindowsTaskWindow.DialogFrame frame;
             public WindowsTaskWindow.DialogState hostState;
             public int step;
             public Step() {
@@ -113,7 +113,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         internal sealed class ModeStep {
             public WindowsTaskWindow.WirelessSignIn.Step step;
             public WindowsTaskWindow.WirelessSignIn wizard;
-            public WindowsTaskWindow.DialogFrame dialogState;
+            public WindowsTaskWindow.DialogFrame frame;
             public WindowsTaskWindow.DialogState hostState;
             public CheckBox options;
             public ModeStep() {
@@ -125,7 +125,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         internal sealed class AccountStep {
             public WindowsTaskWindow.WirelessSignIn.Step step;
             public WindowsTaskWindow.WirelessSignIn wizard;
-            public WindowsTaskWindow.DialogFrame dialogState;
+            public WindowsTaskWindow.DialogFrame frame;
             public WindowsTaskWindow.DialogState hostState;
             public TextBox account;
             public TextBox secret;
@@ -177,59 +177,59 @@ internal sealed partial class WindowsTaskWindow : Form {
             }
         }
     }
-    private sealed class fs {
+    private sealed class DialEditorState {
         public TextBox connection;
         public TextBox host;
         public TextBox user;
         public TextBox password;
         public CheckBox remember;
-        public WindowsTaskWindow bgh;
+        public WindowsTaskWindow owner;
         public Action close;
-        public fs() {
+        public DialEditorState() {
         }
         /// <summary>
         /// Same rule as the wizard: a connection name is required, every field except the password
         /// is trimmed, and the dialog closes only after the save.
         /// </summary>
-        public void bgi() {
+        public void Save() {
             if (string.IsNullOrWhiteSpace(this.connection.Text)) this.connection.Focus();
             else {
-                this.bgh.SaveQualemexSettings(new Dictionary<string, string> { { "dialName", this.connection.Text.Trim() }, { "dialHost", this.host.Text.Trim() }, { "dialUser", this.user.Text.Trim() }, { "dialPass", this.password.Text }, { "dialRemember", this.remember.Checked ? "开" : "关" } });
+                this.owner.SaveQualemexSettings(new Dictionary<string, string> { { "dialName", this.connection.Text.Trim() }, { "dialHost", this.host.Text.Trim() }, { "dialUser", this.user.Text.Trim() }, { "dialPass", this.password.Text }, { "dialRemember", this.remember.Checked ? "开" : "关" } });
                 this.close();
             }
         }
     }
-    private sealed class ft {
+    private sealed class BlueEditorLayout {
         public QualemexScrollPanel scroll;
         public Panel fields;
         public Action align;
-        public ft() {
+        public BlueEditorLayout() {
         }
         /// <summary>
         /// Centres the fields in the spare width, pushed 45 pixels right and clamped to 0..room.
         /// With a client width of 900 and fields 500 wide, room is 400 and Left becomes 245. When
         /// the fields are wider than the client, room is negative and Left becomes 0.
         /// </summary>
-        public void bgj() {
+        public void Align() {
             int room = this.scroll.ClientSize.Width - this.fields.Width;
             this.fields.Left = Math.Max(0, Math.Min(room, room / 2 + 45));
         }
-        public void bgk(object sender, EventArgs e) {
+        public void ScrollSizeChanged(object sender, EventArgs e) {
             this.align();
         }
     }
-    private sealed class fu {
+    private sealed class BlueRememberState {
         public CheckBox remember;
-        public WindowsTaskWindow bgl;
+        public WindowsTaskWindow owner;
         public Control fields;
-        public fu() {
+        public BlueRememberState() {
         }
         /// <summary>
         /// Paints the whole checkbox by hand. The background is cleared first so an old tick does
         /// not linger after unchecking. The caption is drawn in white, so it relies on a dark
         /// fields background.
         /// </summary>
-        public void bgm(object sender, PaintEventArgs e) {
+        public void PaintRemember(object sender, PaintEventArgs e) {
             e.Graphics.Clear(this.fields.BackColor);
             Rectangle box = new Rectangle(0, 2, 20, 20);
             if (this.remember.Checked) {
@@ -239,117 +239,117 @@ internal sealed partial class WindowsTaskWindow : Form {
                 e.Graphics.FillRectangle(Brushes.White, box);
                 ControlPaint.DrawBorder(e.Graphics, box, Color.FromArgb(48, 48, 48), ButtonBorderStyle.Solid);
             }
-            TextRenderer.DrawText(e.Graphics, "记住我的登录信息", this.bgl.Font, new Rectangle(29, 0, 310, 24), Color.White, TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+            TextRenderer.DrawText(e.Graphics, "记住我的登录信息", this.owner.Font, new Rectangle(29, 0, 310, 24), Color.White, TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
             if (this.remember.Focused) ControlPaint.DrawFocusRectangle(e.Graphics, this.remember.ClientRectangle);
         }
     }
-    private sealed class fv {
+    private sealed class BlueInputState {
         public Panel frame;
         public TextBox input;
         public Button clear;
         public int width;
-        public fv() {
+        public BlueInputState() {
         }
-        public void bgn(object sender, EventArgs e) {
+        public void RepaintFrame(object sender, EventArgs e) {
             this.frame.Invalidate();
         }
-        public void bgo(object sender, PaintEventArgs e) {
+        public void PaintFrame(object sender, PaintEventArgs e) {
             // The border turns blue while anything inside the frame has focus. The focus handlers
             // only invalidate so this repaint can pick up the change.
             using (Pen border = new Pen(this.frame.ContainsFocus ? WindowsTaskWindow.WindowsBlue : Color.FromArgb(155, 155, 155), 2f)) e.Graphics.DrawRectangle(border, 1, 1, this.width - 2, 30);
         }
-        public void bgp(object sender, EventArgs e) {
+        public void InputGotFocus(object sender, EventArgs e) {
             this.frame.Invalidate();
         }
-        public void bgq(object sender, EventArgs e) {
+        public void InputLostFocus(object sender, EventArgs e) {
             this.frame.Invalidate();
         }
-        public void bgr() {
+        public void ClearInput() {
             this.input.Clear();
             this.input.Focus();
         }
-        public void bgs(object sender, EventArgs e) {
+        public void InputTextChanged(object sender, EventArgs e) {
             // The clear button shows only while there is text.
             this.clear.Visible = this.input.Text.Length > 0;
         }
     }
-    private sealed class fw {
+    private sealed class ConfirmDialogState {
         public Form dialog;
-        public fw() {
+        public ConfirmDialogState() {
         }
-        public void bgt() {
+        public void Confirm() {
             this.dialog.DialogResult = DialogResult.OK;
         }
     }
-    private sealed class fx {
-        public WindowsTaskWindow bgu;
+    private sealed class DialRowState {
+        public WindowsTaskWindow owner;
         public string title;
         public string detail;
         public string symbol;
-        public fx() {
+        public DialRowState() {
         }
-        public void bgv(object sender, PaintEventArgs e) {
+        public void PaintRow(object sender, PaintEventArgs e) {
             WindowsTaskWindow.DrawDialIcon(e.Graphics, this.symbol, 15, 14, 32);
-            TextRenderer.DrawText(e.Graphics, this.title, this.bgu.Font, new Point(61, 13), Color.Black, TextFormatFlags.NoPadding);
-            TextRenderer.DrawText(e.Graphics, this.detail, this.bgu.Font, new Point(61, 32), Color.Gray, TextFormatFlags.NoPadding);
+            TextRenderer.DrawText(e.Graphics, this.title, this.owner.Font, new Point(61, 13), Color.Black, TextFormatFlags.NoPadding);
+            TextRenderer.DrawText(e.Graphics, this.detail, this.owner.Font, new Point(61, 32), Color.Gray, TextFormatFlags.NoPadding);
         }
     }
-    private sealed class fy {
+    private sealed class DialButtonState {
         public Action action;
-        public fy() {
+        public DialButtonState() {
         }
-        public void bgw(object sender, EventArgs e) {
+        public void OnClick(object sender, EventArgs e) {
             this.action();
         }
     }
-    private sealed class fz {
+    private sealed class DeliveryState {
         public CheckBox toggle;
         public Panel sources;
-        public WindowsTaskWindow bgx;
-        public fz() {
+        public WindowsTaskWindow owner;
+        public DeliveryState() {
         }
-        public void bgy(object sender, EventArgs e) {
+        public void ToggleChanged(object sender, EventArgs e) {
             // The source choices can only be changed while the toggle is on.
             this.sources.Enabled = this.toggle.Checked;
         }
     }
-    private sealed class ga {
-        public WindowsTaskWindow.fz bgz;
+    private sealed class DeliverySourceState {
+        public WindowsTaskWindow.DeliveryState delivery;
         public string label;
         public RadioButton source;
-        public ga() {
+        public DeliverySourceState() {
         }
-        public void bha(object sender, EventArgs e) {
+        public void SourceChanged(object sender, EventArgs e) {
             // CheckedChanged fires on the radio being cleared as well as on the one being set.
             // Only the newly checked source writes, so the stored value is the final choice.
-            if (this.source.Checked) this.bgz.bgx.Set(UpdateSettings, "传递优化下载来源", this.label);
+            if (this.source.Checked) this.delivery.owner.Set(UpdateSettings, "传递优化下载来源", this.label);
         }
     }
-    private sealed class gb {
+    private sealed class TroubleshooterListState {
         public string[] labels;
         public string[] details;
         public string[] icons;
         public Panel list;
         public Action<int> render;
-        public WindowsTaskWindow bhb;
-        public gb() {
+        public WindowsTaskWindow owner;
+        public TroubleshooterListState() {
         }
-        public void bhd(int selected) {
+        public void RenderList(int selected) {
             // selected is -1 when no row is open. The list height does not depend on the number of
             // labels: it is 240, plus 58 when one row is open for its button strip.
             WindowsTaskWindow.Clear(this.list); this.list.Height = 240 + (selected >= 0 ? 58 : 0);
             int top = 0;
             for (int i = 0; i < this.labels.Length; i++) {
                 // A closed row is 59 tall. An open row is 118 tall, with a grey background.
-                WindowsTaskWindow.gb.Row row = new WindowsTaskWindow.gb.Row(); row.owner = this; row.index = i; row.expanded = i == selected; Panel panel = new Panel { Bounds = new Rectangle(0, top, 454, row.expanded ? 118 : 59), BackColor = row.expanded ? Color.FromArgb(241, 241, 241) : Color.White }; this.list.Controls.Add(panel);
-                Button launcher = this.bhb.QualemexLauncherRow(panel, this.labels[i], this.details[i], this.icons[i], new Rectangle(0, 0, 454, 57), panel.BackColor, Color.Black, new Action(row.Toggle), -1);
+                WindowsTaskWindow.TroubleshooterListState.Row row = new WindowsTaskWindow.TroubleshooterListState.Row(); row.owner = this; row.index = i; row.expanded = i == selected; Panel panel = new Panel { Bounds = new Rectangle(0, top, 454, row.expanded ? 118 : 59), BackColor = row.expanded ? Color.FromArgb(241, 241, 241) : Color.White }; this.list.Controls.Add(panel);
+                Button launcher = this.owner.QualemexLauncherRow(panel, this.labels[i], this.details[i], this.icons[i], new Rectangle(0, 0, 454, 57), panel.BackColor, Color.Black, new Action(row.Toggle), -1);
                 launcher.AccessibleName = "疑难解答：" + this.labels[i];
                 if (row.expanded) WindowsTaskWindow.ButtonAt(panel, "运行疑难解答", new Rectangle(326, 76, 114, 31), Color.FromArgb(204, 204, 204), Color.Black, delegate {});
                 top += panel.Height;
             }
         }
         internal sealed class Row {
-            public WindowsTaskWindow.gb owner;
+            public WindowsTaskWindow.TroubleshooterListState owner;
             public int index;
             public bool expanded;
             public Row() {
@@ -361,131 +361,131 @@ internal sealed partial class WindowsTaskWindow : Form {
             }
         }
     }
-    private sealed class gd {
+    private sealed class DeveloperModeState {
         public string label;
         public RadioButton mode;
-        public WindowsTaskWindow bhh;
-        public gd() {
+        public WindowsTaskWindow owner;
+        public DeveloperModeState() {
         }
-        public void bhi(object sender, EventArgs e) {
+        public void ModeChanged(object sender, EventArgs e) {
             // Fires for both radios in the group. Only the checked one records its label.
-            if (mode.Checked) bhh.Set(UpdateSettings, "开发人员功能", label);
+            if (mode.Checked) owner.Set(UpdateSettings, "开发人员功能", label);
         }
     }
-    private sealed class ge {
+    private sealed class DeveloperGroupState {
         public CheckBox[] checks;
-        public WindowsTaskWindow bhj;
+        public WindowsTaskWindow owner;
         public string title;
-        public ge() {
+        public DeveloperGroupState() {
         }
         /// <summary>
         /// Every enabled box is written under "title/caption". A disabled box keeps whatever value
         /// was stored before.
         /// </summary>
-        public void bhk(object sender, EventArgs e) {
+        public void Apply(object sender, EventArgs e) {
             foreach (CheckBox check in this.checks) {
-                if (check.Enabled) this.bhj.Set(UpdateSettings, this.title + "/" + check.Text, check.Checked ? "开" : "关");
+                if (check.Enabled) this.owner.Set(UpdateSettings, this.title + "/" + check.Text, check.Checked ? "开" : "关");
             }
         }
     }
-    private sealed class gf {
-        public WindowsTaskWindow.ge bhl;
+    private sealed class DeveloperOptionState {
+        public WindowsTaskWindow.DeveloperGroupState group;
         public string caption;
         public string key;
-        public gf() {
+        public DeveloperOptionState() {
         }
-        public void bhm(object sender, LinkLabelLinkClickedEventArgs e) {
+        public void ShowStoredValue(object sender, LinkLabelLinkClickedEventArgs e) {
             // A key that was never stored reads as "开".
-            string value = bhl.bhj.Setting(UpdateSettings, key, "开");
-            MessageBox.Show(bhl.bhj, (caption + "：" + value), bhl.title, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+            string value = group.owner.Setting(UpdateSettings, key, "开");
+            MessageBox.Show(group.owner, (caption + "：" + value), group.title, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         }
     }
-    private sealed class gg {
-        public NetworkToggle field;
-        public WindowsTaskWindow bhn;
+    private sealed class SideToggleState {
+        public NetworkToggle toggle;
+        public WindowsTaskWindow owner;
         public string name;
-        public gg() {
+        public SideToggleState() {
         }
-        public void bho(object sender, EventArgs e) {
-            this.bhn.Set(UpdateSettings, this.name, this.field.Checked ? "开" : "关");
+        public void ToggleChanged(object sender, EventArgs e) {
+            this.owner.Set(UpdateSettings, this.name, this.toggle.Checked ? "开" : "关");
             // The toggle is drawn by hand, so it is repainted after the value is stored.
-            this.field.Invalidate();
+            this.toggle.Invalidate();
         }
     }
-    private sealed class gh {
+    private sealed class NetworkConnectionsState {
         public Form connections;
-        public WindowsTaskWindow bhp;
-        public gh() {
+        public WindowsTaskWindow owner;
+        public NetworkConnectionsState() {
         }
-        public void bhq() {
-            using (Form f = this.bhp.EditorDialog("以太网 状态", new Size(395, 330))) {
-                WindowsTaskWindow.TextAt(f, "连接", 20, 23);
-                WindowsTaskWindow.TextAt(f, "IPv4 连接         Internet", 25, 60);
-                WindowsTaskWindow.TextAt(f, "媒体状态         已启用", 25, 100);
-                WindowsTaskWindow.ActionAt(f, "属性", 22, 211, new Action(delegate() { this.bhp.AdapterProperties(f); }));
-                WindowsTaskWindow.AddDialogButtons(f, "关闭", new Action(f.Close), null); f.ShowDialog(this.connections);
+        public void ShowStatus() {
+            using (Form dialog = this.owner.EditorDialog("以太网 状态", new Size(395, 330))) {
+                WindowsTaskWindow.TextAt(dialog, "连接", 20, 23);
+                WindowsTaskWindow.TextAt(dialog, "IPv4 连接         Internet", 25, 60);
+                WindowsTaskWindow.TextAt(dialog, "媒体状态         已启用", 25, 100);
+                WindowsTaskWindow.ActionAt(dialog, "属性", 22, 211, new Action(delegate() { this.owner.AdapterProperties(dialog); }));
+                WindowsTaskWindow.AddDialogButtons(dialog, "关闭", new Action(dialog.Close), null); dialog.ShowDialog(this.connections);
             }
         }
-        public void bhr(object sender, EventArgs e) {
-            this.bhp.AdapterProperties(this.connections);
+        public void OpenProperties(object sender, EventArgs e) {
+            this.owner.AdapterProperties(this.connections);
         }
     }
-    private sealed class gj {
-        public WindowsTaskWindow.gh bhu;
+    private sealed class EthernetMenuState {
+        public WindowsTaskWindow.NetworkConnectionsState connectionsState;
         public Action status;
         public ContextMenuStrip menu;
-        public gj() {
+        public EthernetMenuState() {
         }
-        public void bhv(object sender, EventArgs e) {
+        public void EthernetClicked(object sender, EventArgs e) {
             this.status();
         }
-        public void bhw(object sender, EventArgs e) {
+        public void StatusClicked(object sender, EventArgs e) {
             this.status();
         }
-        public void bhx(object sender, EventArgs e) {
+        public void DisposeMenu(object sender, EventArgs e) {
             this.menu.Dispose();
         }
     }
-    private sealed class gk {
-        public Form f;
-        public gk() {
+    private sealed class AdapterDialogState {
+        public Form form;
+        public AdapterDialogState() {
         }
     }
-    private sealed class gl {
-        public WindowsTaskWindow.gk bhy;
+    private sealed class AdapterProtocolState {
+        public WindowsTaskWindow.AdapterDialogState dialog;
         public ListBox protocols;
         public Button open;
-        public WindowsTaskWindow bhz;
-        public gl() {
+        public WindowsTaskWindow owner;
+        public AdapterProtocolState() {
         }
-        public void bia() {
-            this.bhz.ProtocolProperties(this.bhy.f, this.protocols.SelectedIndex == 1);
+        public void OpenProtocol() {
+            this.owner.ProtocolProperties(this.dialog.form, this.protocols.SelectedIndex == 1);
         }
-        public void bib(object sender, EventArgs e) {
+        public void SelectionChanged(object sender, EventArgs e) {
             // Row 0 and no selection (-1) cannot be opened. Row 1 opens with the flag true, and
             // any later row opens with it false.
             this.open.Enabled = this.protocols.SelectedIndex > 0;
         }
-        public void bic(object sender, EventArgs e) {
+        public void ListDoubleClicked(object sender, EventArgs e) {
             // A double-click honours the same rule as the button, because it only clicks when the
             // button is enabled.
             if (this.open.Enabled) this.open.PerformClick();
         }
     }
-    private sealed class gm {
-        public WindowsTaskWindow bid;
+    private sealed class ProtocolRequest {
+        public WindowsTaskWindow owner;
         public bool ipv4;
-        public gm() {
+        public ProtocolRequest() {
         }
     }
-    private sealed class gn {
-        public Form f;
-        public gn() {
+    private sealed class ProtocolDialogState {
+        public Form form;
+        public ProtocolDialogState() {
         }
     }
-    private sealed class go {
-        public WindowsTaskWindow.gn bie;
-        public WindowsTaskWindow.gm bif;
+    private sealed class ProtocolFieldsState {
+        public WindowsTaskWindow.ProtocolDialogState dialog;
+        public WindowsTaskWindow.ProtocolRequest request;
         public TabControl tabs;
         public TabPage general;
         public RadioButton auto;
@@ -495,71 +495,71 @@ internal sealed partial class WindowsTaskWindow : Form {
         public string[] names;
         public IPv4AddressBox[] boxes;
         public RadioButton custom;
-        public go() {
+        public ProtocolFieldsState() {
         }
-        public void bii(object sender, EventArgs e) {
+        public void CustomChanged(object sender, EventArgs e) {
             // The address boxes are editable only while custom is checked.
             foreach (IPv4AddressBox box in this.boxes) box.Enabled = this.custom.Checked;
         }
-        public void bij() {
-            if (this.bif.ipv4) {
+        public void Save() {
+            if (this.request.ipv4) {
                 // A box still showing "…" counts as incomplete. It blocks the save and leaves the
                 // dialog open.
-                if (this.custom.Checked && this.boxes.Any(delegate(IPv4AddressBox b) { return b.Text == "…"; })) { MessageBox.Show(this.bie.f, "请输入完整的四段地址。"); return; }
+                if (this.custom.Checked && this.boxes.Any(delegate(IPv4AddressBox b) { return b.Text == "…"; })) { MessageBox.Show(this.dialog.form, "请输入完整的四段地址。"); return; }
                 // names and boxes are paired by index, so they must have the same length. Every
                 // address is stored as empty unless both auto and custom are checked.
-                for (int i = 0; i < this.names.Length; i++) this.bif.bid.Set("adapter", this.names[i], this.auto.Checked && this.custom.Checked ? this.boxes[i].Text : "");
+                for (int i = 0; i < this.names.Length; i++) this.request.owner.Set("adapter", this.names[i], this.auto.Checked && this.custom.Checked ? this.boxes[i].Text : "");
             } else {
                 int length;
                 // The prefix is checked only in manual mode and only when something is typed. An
                 // empty prefix is accepted and stored as "". "64" passes, while "129" or "abc"
                 // keeps the dialog open.
-                if (this.manual.Checked && this.prefix.Text.Length > 0 && (!int.TryParse(this.prefix.Text, out length) || length < 0 || length > 128)) { MessageBox.Show(this.bie.f, "前缀长度须在 0 到 128 之间。"); return; }
-                this.bif.bid.Set("adapter", "子网前缀长度", this.manual.Checked ? this.prefix.Text.Trim() : "");
-                this.bif.bid.Set("adapter", "退出时验证设置", this.validation.Checked ? "是" : "否");
+                if (this.manual.Checked && this.prefix.Text.Length > 0 && (!int.TryParse(this.prefix.Text, out length) || length < 0 || length > 128)) { MessageBox.Show(this.dialog.form, "前缀长度须在 0 到 128 之间。"); return; }
+                this.request.owner.Set("adapter", "子网前缀长度", this.manual.Checked ? this.prefix.Text.Trim() : "");
+                this.request.owner.Set("adapter", "退出时验证设置", this.validation.Checked ? "是" : "否");
                 // Manual mode requires at least one TextBox with a non-null Tag on the general
                 // tab. First throws when there is none.
-                this.bif.bid.Set("adapter", "IPv6 地址", this.manual.Checked ? this.general.Controls.OfType<TextBox>().First(delegate(TextBox c) { return c.Tag != null; }).Text.Trim() : "");
+                this.request.owner.Set("adapter", "IPv6 地址", this.manual.Checked ? this.general.Controls.OfType<TextBox>().First(delegate(TextBox c) { return c.Tag != null; }).Text.Trim() : "");
             }
             // Reached only after every check passes. Each early return above leaves the dialog
             // open with nothing marked OK.
-            this.bie.f.DialogResult = DialogResult.OK;
+            this.dialog.form.DialogResult = DialogResult.OK;
         }
     }
-    private sealed class gp {
-        public WindowsTaskWindow.go bim;
-        public WindowsTaskWindow.gn bin;
-        public WindowsTaskWindow.gm bio;
+    private sealed class AlternateTabState {
+        public WindowsTaskWindow.ProtocolFieldsState fields;
+        public WindowsTaskWindow.ProtocolDialogState dialog;
+        public WindowsTaskWindow.ProtocolRequest request;
         public TabPage alternate;
-        public gp() {
+        public AlternateTabState() {
         }
-        public void bip(object sender, EventArgs e) {
+        public void ManualChanged(object sender, EventArgs e) {
             // The alternate tab is hidden while manual is chosen. The Contains check stops
             // repeated toggles from adding a second copy. A re-added tab goes to the end of the
             // tab row.
-            if (this.bim.manual.Checked) this.bim.tabs.TabPages.Remove(this.alternate); else if (!this.bim.tabs.TabPages.Contains(this.alternate)) this.bim.tabs.TabPages.Add(this.alternate);
+            if (this.fields.manual.Checked) this.fields.tabs.TabPages.Remove(this.alternate); else if (!this.fields.tabs.TabPages.Contains(this.alternate)) this.fields.tabs.TabPages.Add(this.alternate);
         }
     }
-    private sealed class gq {
-        public WindowsTaskWindow.go biq;
-        public WindowsTaskWindow.gn bir;
-        public WindowsTaskWindow.gm bis;
+    private sealed class Ipv6FieldState {
+        public WindowsTaskWindow.ProtocolFieldsState fields;
+        public WindowsTaskWindow.ProtocolDialogState dialog;
+        public WindowsTaskWindow.ProtocolRequest request;
         public TextBox ip;
-        public gq() {
+        public Ipv6FieldState() {
         }
-        public void bit(object sender, EventArgs e) {
+        public void ManualChanged(object sender, EventArgs e) {
             // The address box and the prefix box are enabled together, only in manual mode.
-            this.ip.Enabled = this.biq.prefix.Enabled = this.biq.manual.Checked;
+            this.ip.Enabled = this.fields.prefix.Enabled = this.fields.manual.Checked;
         }
     }
-    private sealed partial class gr {
+    private sealed partial class NetworkNavigation {
         public Panel nav;
         public Panel body;
         public Panel rail;
         public Action returnToOverview;
         public Label subpageTitle;
         public QualemexSettingPage[] networkPages;
-        public QualemexSettingPage ip;
+        public QualemexSettingPage ipPage;
         public Action<QualemexSettingPage> open;
         public Action profile;
         public Action overview;
@@ -574,24 +574,24 @@ internal sealed partial class WindowsTaskWindow : Form {
         public string selected;
         public Action<string> select;
         public Action<bool> reset;
-        public WindowsTaskWindow biu;
+        public WindowsTaskWindow window;
         public Panel view;
         public bool imported;
-        public gr() {
+        public NetworkNavigation() {
         }
-        public void biy() {
-            this.biu.ShowQualemexSettingsLauncher(this.view, this.imported);
+        public void ReturnToLauncher() {
+            this.window.ShowQualemexSettingsLauncher(this.view, this.imported);
         }
-        public void biz() {
+        public void GoBack() {
             // Pages opened from the top level set this to null, so going back from them does
             // nothing.
             if (this.returnToOverview != null) this.returnToOverview();
         }
-        public void bja(string name) {
+        public void SelectEntry(string name) {
             // Every row is repainted so the previous selection loses its highlight.
             this.selected = name; foreach (Button row in this.rows) row.Invalidate();
         }
-        public void bjb(bool showNav) {
+        public void ResetBody(bool showNav) {
             // The shared rail is detached first so it is not among the controls cleared from body
             // and can be shown again.
             if (this.rail.Parent == this.body) this.body.Controls.Remove(this.rail);
@@ -601,21 +601,21 @@ internal sealed partial class WindowsTaskWindow : Form {
             this.body.BackColor = Color.White;
             this.nav.Visible = showNav;
         }
-        public void bjc(object sender, EventArgs e) {
+        public void DisposeRail(object sender, EventArgs e) {
             this.rail.Dispose();
         }
-        public void bjd() {
-            WindowsTaskWindow.gr.StatusPage page = new WindowsTaskWindow.gr.StatusPage(); page.owner = this;
+        public void ShowStatus() {
+            WindowsTaskWindow.NetworkNavigation.StatusPage page = new WindowsTaskWindow.NetworkNavigation.StatusPage(); page.owner = this;
             // This is a top-level page, so there is no overview to return to.
             this.reset(true); this.select("状态"); this.returnToOverview = null;
-            page.content = this.biu.SystemPreferencesBody(this.body, "状态", 756); this.biu.ShowNetworkStatusPage(page.content, new Action(page.OpenProfile), new Action(page.ShowProperties), new Action(page.OpenAdapters));
+            page.content = this.window.SystemPreferencesBody(this.body, "状态", 756); this.window.ShowNetworkStatusPage(page.content, new Action(page.OpenProfile), new Action(page.ShowProperties), new Action(page.OpenAdapters));
         }
-        public void bje() {
+        public void ShowEthernet() {
             this.reset(true); this.select("以太网"); this.returnToOverview = null;
-            Panel content = this.biu.SystemPreferencesBody(this.body, "以太网", 420);
+            Panel content = this.window.SystemPreferencesBody(this.body, "以太网", 420);
             // Back from the profile page goes to the overview rather than to this page.
-            this.biu.QualemexLauncherRow(content, "网络", "已连接", "\uE839", new Rectangle(22, 0, 325, 58), Color.White, Color.Black, delegate { this.profileBack = this.overview; this.profile(); }, -1);
-            this.biu.AddEthernetRelated(content);
+            this.window.QualemexLauncherRow(content, "网络", "已连接", "\uE839", new Rectangle(22, 0, 325, 58), Color.White, Color.Black, delegate { this.profileBack = this.overview; this.profile(); }, -1);
+            this.window.AddEthernetRelated(content);
         }
     }
 }

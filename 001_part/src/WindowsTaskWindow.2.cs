@@ -39,7 +39,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         CheckBox transparency = ColorSwitch(modes, "transparent", "透明效果", preview, true);
         FlowLayoutPanel accent = BackgroundOptions("主题色");
         modes.Controls.Add(accent);
-        CheckBox auto = ColorSwitch(accent, "accentAuto", "从我的背景自动选择一种主题色", preview, false);
+        CheckBox autoAccentSwitch = ColorSwitch(accent, "accentAuto", "从我的背景自动选择一种主题色", preview, false);
         FlowLayoutPanel palette = PracticeColorPalette("accent", "预设主题色", "Windows 颜色", "默认蓝色", AccentNames, AccentValues, preview);
         accent.Controls.Add(palette);
         FlowLayoutPanel locations = BackgroundOptions("应用主题色的位置");
@@ -61,13 +61,13 @@ internal sealed partial class WindowsTaskWindow : Form {
             PaintColorPreview(e.Graphics, preview.ClientRectangle, previewAccent, darkApp, darkSurface, (ReadQualemexSetting("transparent") ?? "关") == "开", start.Checked, frame.Checked);
         };
         content.Controls.Add(preview); content.Controls.Add(modes);
-        Button back = DisplayLink(content, "调整桌面背景", 470, preview.Top + 12, delegate { navigate("背景"); });
+        Button backgroundLink = DisplayLink(content, "调整桌面背景", 470, preview.Top + 12, delegate { navigate("背景"); });
         // The link spans x 470–610, so it is shown only when the content is at least 630 wide.
-        back.Width = 140; back.Visible = content.ClientSize.Width >= 630;
-        EventHandler position = delegate { if (!back.IsDisposed) back.Visible = content.ClientSize.Width >= 630; };
+        backgroundLink.Width = 140; backgroundLink.Visible = content.ClientSize.Width >= 630;
+        EventHandler updateLinkVisibility = delegate { if (!backgroundLink.IsDisposed) backgroundLink.Visible = content.ClientSize.Width >= 630; };
         // The resize handler is removed when the link is disposed, so content no longer refers to
         // a disposed button.
-        content.ClientSizeChanged += position; back.Disposed += delegate { content.ClientSizeChanged -= position; };
+        content.ClientSizeChanged += updateLinkVisibility; backgroundLink.Disposed += delegate { content.ClientSizeChanged -= updateLinkVisibility; };
         if (legacy) {
             start.CheckedChanged += delegate { Set("taskbar", start.AccessibleName, start.Checked ? "开" : "关"); };
             frame.CheckedChanged += delegate { Set("taskbar", frame.AccessibleName, frame.Checked ? "开" : "关"); };
@@ -98,7 +98,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         }
         // A toggle gets its own titled group and a NetworkToggle. Otherwise the title becomes the
         // plain checkbox's text.
-        CheckBox choice = toggle ? (CheckBox)new NetworkToggle { Width = 90, Height = 28 } : new CheckBox { Text = title, AutoSize = true, Margin = new Padding(3, 5, 3, 9) };
+        CheckBox choice = toggle ? new NetworkToggle { Width = 90, Height = 28 } : new CheckBox { Text = title, AutoSize = true, Margin = new Padding(3, 5, 3, 9) };
         choice.Name = "field-" + key;
         choice.AccessibleName = title;
         string value = ReadQualemexSetting(key);
@@ -209,10 +209,10 @@ internal sealed partial class WindowsTaskWindow : Form {
         string[] secondary = new[] { "桌面图标设置", "选择在开始菜单上显示的文件夹", "选择哪些图标显示在任务栏上", "打开或关闭系统图标", "更改数据格式", "语言选项" };
         // This list is built once, while selectedPage is still pages[0], so later navigation never
         // changes which rows appear. When the first page is titled "设置", the secondary titles are
-        // dropped. When it is titled "个性化", the rows depend on the page member: for "volume",
-        // "sounds" or "enhance" only secondary titles stay, otherwise only pages in the first
-        // page's group stay.
-        QualemexSettingPage[] results = pages.Where(p => (selectedPage.title != "设置" || !secondary.Contains(p.title)) && (selectedPage.title != "个性化" || ((page == "volume" || page == "sounds" || page == "enhance") && secondary.Contains(p.title)) || (page != "volume" && page != "sounds" && page != "enhance" && p.group == selectedPage.group))).ToArray();
+        // dropped. When it is titled "个性化", the rows depend on the exercisePage member: for
+        // "volume", "sounds" or "enhance" only secondary titles stay, otherwise only pages in the
+        // first page's group stay.
+        QualemexSettingPage[] results = pages.Where(p => (selectedPage.title != "设置" || !secondary.Contains(p.title)) && (selectedPage.title != "个性化" || ((exercisePage == "volume" || exercisePage == "sounds" || exercisePage == "enhance") && secondary.Contains(p.title)) || (exercisePage != "volume" && exercisePage != "sounds" && exercisePage != "enhance" && p.group == selectedPage.group))).ToArray();
         AddQualemexLauncherSearch(sideHeader, new Rectangle(16, 103, 290, 31), results.Select(p => p.title).ToArray(), delegate (string title) {
             QualemexSettingPage match = pages.FirstOrDefault(p => p.title == title);
             if (match != null) navigate(match, match);
@@ -335,17 +335,17 @@ internal sealed partial class WindowsTaskWindow : Form {
             if (ReadQualemexSetting("noticeSenderSound") != "关") displayed.Add("声音");
             return displayed.Count == 0 ? "开" : "开:" + string.Join("、", displayed);
         };
-        Button sender = ButtonAt(body, "", new Rectangle(18, 725, 282, 60), Color.White, Color.Black, delegate { ShowNotificationSender(view, back); }); sender.AccessibleName = "设置发送者";
+        Button senderRow = ButtonAt(body, "", new Rectangle(18, 725, 282, 60), Color.White, Color.Black, delegate { ShowNotificationSender(view, back); }); senderRow.AccessibleName = "设置发送者";
         CheckBox senderToggle = DisplayToggle(body, SenderNotifications, "settingsNotice", 314, 729, "开");
-        sender.Paint += delegate (object s, PaintEventArgs e) {
-            using (SolidBrush pen = new SolidBrush(Color.FromArgb(32, 32, 32))) using (Font font = new Font(Font.FontFamily, 9.25F)) e.Graphics.DrawString(SenderNotifications + "\r\n" + status(ReadQualemexSetting("settingsNotice") != "关"), font, pen, 43, 14);
+        senderRow.Paint += delegate (object s, PaintEventArgs e) {
+            using (SolidBrush textBrush = new SolidBrush(Color.FromArgb(32, 32, 32))) using (Font font = new Font(Font.FontFamily, 9.25F)) e.Graphics.DrawString(SenderNotifications + "\r\n" + status(ReadQualemexSetting("settingsNotice") != "关"), font, textBrush, 43, 14);
             using (SolidBrush bar = new SolidBrush(Color.FromArgb(207, 112, 0))) e.Graphics.FillRectangle(bar, 18, 12, 3, 37);
         };
         Action sync = delegate {
             bool enabled = ReadQualemexSetting("notifications") != "关";
             // This loop also disables master, since it is a CheckBox, so master is re-enabled
             // afterwards to let the candidate switch notifications back on.
-            foreach (Control control in body.Controls) if (control is CheckBox || control == sender || control is Button || control is LinkLabel) control.Enabled = enabled;
+            foreach (Control control in body.Controls) if (control is CheckBox || control == senderRow || control is Button || control is LinkLabel) control.Enabled = enabled;
             master.Enabled = true;
             // Only the last control in the right panel follows the global switch. Everything else
             // there stays enabled.
@@ -353,17 +353,17 @@ internal sealed partial class WindowsTaskWindow : Form {
         };
         master.CheckedChanged += delegate {
             bool enabled = master.Checked;
-            foreach (Control control in body.Controls) if (control is CheckBox || control == sender || control is Button || control is LinkLabel) control.Enabled = enabled;
+            foreach (Control control in body.Controls) if (control is CheckBox || control == senderRow || control is Button || control is LinkLabel) control.Enabled = enabled;
             master.Enabled = true;
             foreach (Control control in right.Controls) if (control == right.Controls[right.Controls.Count - 1]) control.Enabled = enabled;
             // Saving happens only when the value differs from the stored one, which defaults to
             // "开".
             if ((enabled ? "开" : "关") != (ReadQualemexSetting("notifications") ?? "开")) SaveQualemexSettings(new Dictionary<string, string> { { "notifications", enabled ? "开" : "关" } });
-            sender.Invalidate();
+            senderRow.Invalidate();
         };
         senderToggle.CheckedChanged += delegate {
             if ((senderToggle.Checked ? "开" : "关") != (ReadQualemexSetting("settingsNotice") ?? "开")) SaveQualemexSettings(new Dictionary<string, string> { { "settingsNotice", senderToggle.Checked ? "开" : "关" } });
-            sender.Invalidate();
+            senderRow.Invalidate();
         };
         // This applies the stored global switch once when the page is built.
         sync();

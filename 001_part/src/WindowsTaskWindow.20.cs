@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 internal sealed partial class WindowsTaskWindow : Form
 {
-    private sealed partial class gr
+    private sealed partial class NetworkNavigation
     {
         public void ShowProfile()
         {
@@ -17,7 +17,7 @@ internal sealed partial class WindowsTaskWindow : Form
             QualemexScrollPanel page = new QualemexScrollPanel { Dock = DockStyle.Fill, Name = "network-profile", BackColor = Color.White, AutoScrollMinSize = new Size(0, 1130) };
             body.Controls.Add(page);
             body.Controls.Add(rail);
-            biu.ShowEthernetProfileDetails(page, OpenIpSettings, dataUsage);
+            window.ShowEthernetProfileDetails(page, OpenIpSettings, dataUsage);
         }
 
         public void ShowVpn()
@@ -27,19 +27,19 @@ internal sealed partial class WindowsTaskWindow : Form
             reset(true);
             select("VPN");
             returnToOverview = overview;
-            Panel page = biu.SystemPreferencesBody(body, "VPN", 425);
+            Panel page = window.SystemPreferencesBody(body, "VPN", 425);
             // Single throws unless networkPages holds exactly one page with each title.
             pages.add = networkPages.Single(p => p.title == "添加 VPN 连接");
             pages.advanced = networkPages.Single(p => p.title == "VPN 高级选项");
-            biu.AddVpnOverview(page, pages.OpenAdd, pages.OpenAdvanced, pages.EditConnection, vpnOverview);
+            window.AddVpnOverview(page, pages.OpenAdd, pages.OpenAdvanced, pages.EditConnection, vpnOverview);
         }
 
-        public void OpenPage(QualemexSettingPage p)
+        public void OpenPage(QualemexSettingPage page)
         {
             // Casting to object forces a reference comparison, so only the exact ip page instance
             // opens the inline editor.
-            bool isIp = (object)p == (object)ip;
-            bool isAddVpn = p.title == "添加 VPN 连接";
+            bool isIp = (object)page == (object)ipPage;
+            bool isAddVpn = page.title == "添加 VPN 连接";
             if (isIp)
             {
                 IpEditor editor = new IpEditor();
@@ -60,7 +60,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 Panel panel = new Panel { Width = 379, BackColor = Color.White, BorderStyle = BorderStyle.FixedSingle, Name = "ip-editor" };
                 Panel footer = new Panel { Dock = DockStyle.Bottom, Height = 57, BackColor = Color.White };
                 QualemexScrollPanel scroll = new QualemexScrollPanel { Dock = DockStyle.Fill, BackColor = Color.White };
-                FlowLayoutPanel fields = QualemexSettings.ControlsFor(p, 348, biu.ReadQualemexSetting, biu.SaveQualemexSettings, editor.Close, footer, true, false, false);
+                FlowLayoutPanel fields = QualemexSettings.ControlsFor(page, 348, window.ReadQualemexSetting, window.SaveQualemexSettings, editor.Close, footer, true, false, false);
                 fields.Location = new Point(18, 0);
                 fields.Padding = Padding.Empty;
                 scroll.Controls.Add(fields);
@@ -82,20 +82,20 @@ internal sealed partial class WindowsTaskWindow : Form
             {
                 reset(false);
                 returnToOverview = vpnOverview;
-                biu.ShowVpnConnectionEditor(body, p, vpnOverview, false);
+                window.ShowVpnConnectionEditor(body, page, vpnOverview, false);
             }
             else
             {
                 reset(true);
                 // Data usage and VPN advanced map to their own entries and any proxy page to 代理.
                 // Every other page falls through to 拨号.
-                select(p.title == "数据用量" ? "数据用量" : p.title == "VPN 高级选项" ? "VPN" : p.title.Contains("代理") ? "代理" : "拨号");
+                select(page.title == "数据用量" ? "数据用量" : page.title == "VPN 高级选项" ? "VPN" : page.title.Contains("代理") ? "代理" : "拨号");
                 // VPN advanced returns to the VPN overview, and all other pages return to the
                 // network overview.
-                Action back = p.title == "VPN 高级选项" ? vpnOverview : overview;
+                Action back = page.title == "VPN 高级选项" ? vpnOverview : overview;
                 returnToOverview = back;
-                FlowLayoutPanel stack = NetworkStack(body, p.title);
-                stack.Controls.Add(QualemexSettings.ControlsFor(p, 525, biu.ReadQualemexSetting, biu.SaveQualemexSettings, back, null, true, false, false));
+                FlowLayoutPanel stack = NetworkStack(body, page.title);
+                stack.Controls.Add(QualemexSettings.ControlsFor(page, 525, window.ReadQualemexSetting, window.SaveQualemexSettings, back, null, true, false, false));
             }
         }
 
@@ -105,8 +105,8 @@ internal sealed partial class WindowsTaskWindow : Form
             select("数据使用量");
             // Undoes the nav lockout set by EditDataLimit.
             nav.Enabled = true;
-            Panel page = biu.SystemPreferencesBody(body, "数据使用量", 541);
-            biu.ShowNetworkUsage(page, usageDetails, EditDataLimit);
+            Panel page = window.SystemPreferencesBody(body, "数据使用量", 541);
+            window.ShowNetworkUsage(page, usageDetails, EditDataLimit);
         }
 
         public void ShowUsageDetailsPage()
@@ -117,14 +117,14 @@ internal sealed partial class WindowsTaskWindow : Form
             QualemexScrollPanel page = new QualemexScrollPanel { Dock = DockStyle.Fill, BackColor = Color.White, AutoScrollMinSize = new Size(0, 375) };
             body.Controls.Add(page);
             body.Controls.Add(rail);
-            biu.ShowUsageDetails(page, usageDetails);
+            window.ShowUsageDetails(page, usageDetails);
         }
 
         public void ShowProxy()
         {
             reset(true);
             select("代理");
-            biu.ShowProxySettings(biu.SystemPreferencesBody(body, "代理", 815));
+            window.ShowProxySettings(window.SystemPreferencesBody(body, "代理", 815));
         }
 
         public void ShowDial()
@@ -135,22 +135,22 @@ internal sealed partial class WindowsTaskWindow : Form
             select("拨号");
             // The dial page has no back target.
             returnToOverview = null;
-            Panel page = biu.SystemPreferencesBody(body, "拨号", 220);
-            connection.dialName = biu.ReadQualemexSetting("dialName");
+            Panel page = window.SystemPreferencesBody(body, "拨号", 220);
+            connection.dialName = window.ReadQualemexSetting("dialName");
             // A null or blank stored name means no connection, so no card is drawn and the link
             // moves to the top.
             bool hasConnection = !string.IsNullOrWhiteSpace(connection.dialName);
             if (hasConnection)
-                biu.AddDialConnectionCard(page, connection.dialName, dialConnected, connection.ToggleConnection, connection.EditConnection, connection.RemoveConnection);
+                window.AddDialConnectionCard(page, connection.dialName, dialConnected, connection.ToggleConnection, connection.EditConnection, connection.RemoveConnection);
             // Moved 126 pixels down to clear the connection card when there is one.
-            biu.DisplayLink(page, "设置新连接", 18, hasConnection ? 126 : 0, connection.CreateConnection);
-            Panel related = biu.QualemexSettingsRightPanel(page);
+            window.DisplayLink(page, "设置新连接", 18, hasConnection ? 126 : 0, connection.CreateConnection);
+            Panel related = window.QualemexSettingsRightPanel(page);
             related.Height = 324;
-            biu.DisplayCaption(related, "相关的设置", 0, 4, false, 0, false);
-            biu.DisplayLink(related, "更改适配器选项", 0, 24, biu.OpenConnections);
-            biu.DisplayLink(related, "网络和共享中心", 0, 63, null);
-            biu.DisplayLink(related, "Windows 防火墙", 0, 102, null);
-            biu.AddQualemexSettingsHelp(related, 175, 269);
+            window.DisplayCaption(related, "相关的设置", 0, 4, false, 0, false);
+            window.DisplayLink(related, "更改适配器选项", 0, 24, window.OpenConnections);
+            window.DisplayLink(related, "网络和共享中心", 0, 63, null);
+            window.DisplayLink(related, "Windows 防火墙", 0, 102, null);
+            window.AddQualemexSettingsHelp(related, 175, 269);
         }
 
         public void ShowOverviewFromProfile()
@@ -169,7 +169,7 @@ internal sealed partial class WindowsTaskWindow : Form
 
         public void OpenIpSettings()
         {
-            open(ip);
+            open(ipPage);
         }
 
         public void EditDataLimit()
@@ -179,12 +179,12 @@ internal sealed partial class WindowsTaskWindow : Form
             DimNetworkEditorBackground(body);
             body.Enabled = true;
             nav.Enabled = false;
-            biu.ShowDataLimitEditor(body, dataUsage);
+            window.ShowDataLimitEditor(body, dataUsage);
         }
 
         internal sealed class StatusPage
         {
-            public gr owner;
+            public NetworkNavigation owner;
             public Panel content;
 
             public void OpenProfile()
@@ -201,28 +201,28 @@ internal sealed partial class WindowsTaskWindow : Form
                 QualemexScrollPanel page = new QualemexScrollPanel { Dock = DockStyle.Fill, Name = "network-properties", BackColor = Color.White, AutoScrollMinSize = new Size(0, 650) };
                 owner.body.Controls.Add(page);
                 owner.body.Controls.Add(owner.rail);
-                owner.biu.ShowNetworkPropertiesPage(page);
+                owner.window.ShowNetworkPropertiesPage(page);
             }
 
             public void OpenAdapters()
             {
                 // The legacy adapter list is shown only for the adapter environment outside
                 // wz2026.
-                if (owner.biu.question.environment == "adapter" && !owner.biu.question.wz2026) owner.biu.ShowLegacyAdapterConnections(content, owner.status);
-                else owner.biu.OpenConnections();
+                if (owner.window.question.environment == "adapter" && !owner.window.question.wz2026) owner.window.ShowLegacyAdapterConnections(content, owner.status);
+                else owner.window.OpenConnections();
             }
         }
 
         internal sealed class VpnPages
         {
-            public gr owner;
+            public NetworkNavigation owner;
             public QualemexSettingPage add;
             public QualemexSettingPage advanced;
 
             public void EditConnection()
             {
                 owner.reset(false);
-                owner.biu.ShowVpnConnectionEditor(owner.body, add, owner.vpnOverview, true);
+                owner.window.ShowVpnConnectionEditor(owner.body, add, owner.vpnOverview, true);
             }
 
             public void OpenAdd()
@@ -238,7 +238,7 @@ internal sealed partial class WindowsTaskWindow : Form
 
         internal sealed class IpEditor
         {
-            public gr owner;
+            public NetworkNavigation owner;
             public int scrollOffset;
 
             public void Close()
@@ -253,7 +253,7 @@ internal sealed partial class WindowsTaskWindow : Form
 
         internal sealed class DialConnection
         {
-            public gr owner;
+            public NetworkNavigation owner;
             public string dialName;
 
             public void ToggleConnection()
@@ -266,13 +266,13 @@ internal sealed partial class WindowsTaskWindow : Form
             public void EditConnection()
             {
                 owner.reset(false);
-                owner.biu.ShowDialConnectionEditor(owner.body, dialName, owner.dial);
+                owner.window.ShowDialConnectionEditor(owner.body, dialName, owner.dial);
             }
 
             public void RemoveConnection()
             {
                 // Nothing changes unless the removal is confirmed.
-                if (!owner.biu.RemoveDialConnection()) return;
+                if (!owner.window.RemoveDialConnection()) return;
                 owner.dialConnected = false;
                 owner.dial();
             }
@@ -281,7 +281,7 @@ internal sealed partial class WindowsTaskWindow : Form
             {
                 // A new connection always starts disconnected, and nothing changes if the wizard
                 // is cancelled.
-                if (!owner.biu.ShowDialWizard()) return;
+                if (!owner.window.ShowDialWizard()) return;
                 owner.dialConnected = false;
                 owner.dial();
             }
@@ -290,7 +290,7 @@ internal sealed partial class WindowsTaskWindow : Form
 
     private sealed class NavigationMarker
     {
-        public gr navigation;
+        public NetworkNavigation navigation;
         public string name;
 
         public void Paint(object sender, PaintEventArgs e)
@@ -317,8 +317,7 @@ internal sealed partial class WindowsTaskWindow : Form
             // Every key that Save writes is overwritten with an empty string rather than left with
             // the old value.
             string[] fields = { "vpnProvider", "vpnName", "vpnHost", "vpnType", "vpnLogin", "vpnKey", "vpnUser", "vpnPass", "vpnRemember" };
-            Dictionary<string, string> values = fields.ToDictionary(key => key, key => "");
-            window.SaveQualemexSettings(values);
+            window.SaveQualemexSettings(fields.ToDictionary(key => key, key => ""));
             refresh();
         }
     }
@@ -437,7 +436,7 @@ internal sealed partial class WindowsTaskWindow : Form
         public QualemexDateComboBox choice;
         public string key;
 
-        public bool Matches(QualemexSettingField f) { return f.key == key; }
+        public bool Matches(QualemexSettingField field) { return field.key == key; }
         public void InvalidateChoice(object sender, EventArgs e) { choice.Invalidate(); }
     }
 
@@ -513,7 +512,7 @@ internal sealed partial class WindowsTaskWindow : Form
         public void ChoosePreset(string name)
         {
             showImage(name, null);
-            window.SaveQualemexDateField(BackgroundImageKey, name);
+            window.SaveQualemexSetting(BackgroundImageKey, name);
         }
 
         public void DisposeImages(object sender, EventArgs e)
@@ -570,7 +569,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 Bitmap image = LoadPracticeBackgroundImage(dialog.FileName);
                 if (image == null) { MessageBox.Show(window, "无法读取所选图片。", "浏览图片"); return; }
                 showImage(dialog.FileName, image);
-                window.SaveQualemexDateField(BackgroundImageKey, dialog.FileName);
+                window.SaveQualemexSetting(BackgroundImageKey, dialog.FileName);
             }
         }
 
@@ -677,7 +676,7 @@ internal sealed partial class WindowsTaskWindow : Form
         public void Choose(string value)
         {
             panel.Text = value;
-            window.SaveQualemexDateField(key, value);
+            window.SaveQualemexSetting(key, value);
             grid.Invalidate(true);
             preview.Invalidate();
         }
@@ -801,7 +800,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 if (Directory.Exists(folder)) dialog.SelectedPath = folder;
                 if (dialog.ShowDialog(window) != DialogResult.OK) return;
                 folder = dialog.SelectedPath;
-                window.SaveQualemexDateField("practiceBackgroundAlbum", folder);
+                window.SaveQualemexSetting("practiceBackgroundAlbum", folder);
                 update();
             }
         }

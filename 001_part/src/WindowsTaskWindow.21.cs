@@ -17,18 +17,18 @@ internal sealed partial class WindowsTaskWindow : Form {
                 // The page is looked up by the dialog's caption rather than by the literal title.
                 // The caption must equal exactly one page title, because Single throws both when
                 // none matches and when several do.
-                QualemexSettingPage p = pages.Single(item => item.title == dialog.Text);
-                dialog.Controls.Add(QualemexSettings.ControlsFor(p, 415, read, owner.SaveQualemexSettings, dialog.Close, null, false, false, false));
+                QualemexSettingPage page = pages.Single(item => item.title == dialog.Text);
+                dialog.Controls.Add(QualemexSettings.ControlsFor(page, 415, read, owner.SaveQualemexSettings, dialog.Close, null, false, false, false));
                 dialog.ShowDialog(owner);
-            } finally { if (dialog != null)((IDisposable)dialog).Dispose(); }
+            } finally { if (dialog != null) dialog.Dispose(); }
         }
         public void showScreenSaverSettings() {
-            QualemexSettingPage setting = pages.Single(item => item.title == "屏幕保护程序设置");
-            Form dialog = owner.EditorDialog(setting.title, new Size(460, 330));
+            QualemexSettingPage page = pages.Single(item => item.title == "屏幕保护程序设置");
+            Form dialog = owner.EditorDialog(page.title, new Size(460, 330));
             try {
                 // "resume" falls back to the taskbar setting "在恢复时显示登录屏幕" (default "关") when the
                 // settings store has no value for it. Every other missing key stays null.
-                FlowLayoutPanel panel = QualemexSettings.ControlsFor(setting, 415, key =>
+                FlowLayoutPanel panel = QualemexSettings.ControlsFor(page, 415, key =>
                     owner.ReadQualemexSetting(key) ?? (key == "resume" ? owner.Setting("taskbar", "在恢复时显示登录屏幕", "关") : null),
                     updates => {
                         owner.SaveQualemexSettings(updates);
@@ -39,7 +39,7 @@ internal sealed partial class WindowsTaskWindow : Form {
                     }, dialog.Close, null, false, false, false);
                 dialog.Controls.Add(panel);
                 dialog.ShowDialog(owner);
-            } finally { if (dialog != null)((IDisposable)dialog).Dispose(); }
+            } finally { if (dialog != null) dialog.Dispose(); }
         }
     }
     sealed class WindowsStartFoldersState {
@@ -53,15 +53,15 @@ internal sealed partial class WindowsTaskWindow : Form {
         public NetworkToggle folderToggle(string name, int i) {
             // Each row is 65 px tall, with the toggle placed 23 px below its caption.
             owner.DisplayCaption(group, name, 0, i * 65, false, 0, false);
-            // AccessibleName carries the folder name that save reads back, so it must stay the
+            // AccessibleName carries the folder name that Save reads back, so it must stay the
             // exact name.
-            NetworkToggle t = new NetworkToggle { Bounds = new Rectangle(0, i * 65 + 23, 90, 28), BackColor = Color.White, AccessibleName = name, Checked = selected.Contains(name) };
-            group.Controls.Add(t);
-            return t;
+            NetworkToggle toggle = new NetworkToggle { Bounds = new Rectangle(0, i * 65 + 23, 90, 28), BackColor = Color.White, AccessibleName = name, Checked = selected.Contains(name) };
+            group.Controls.Add(toggle);
+            return toggle;
         }
         public void save(object sender, EventArgs e) {
             // Checked names are joined with "|". When nothing is checked an empty string is saved.
-            owner.SaveQualemexDateField("startFolders", string.Join("|", choices.Where(toggle => toggle.Checked).Select(toggle => toggle.AccessibleName)));
+            owner.SaveQualemexSetting("startFolders", string.Join("|", choices.Where(toggle => toggle.Checked).Select(toggle => toggle.AccessibleName)));
         }
     }
     sealed class WindowsGlyphFontState {
@@ -109,7 +109,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             string value = toggle.Checked ? "开" : "关";
             // oldStorage selects the taskbar setting under legacyName. Otherwise the value goes to
             // the settings store under key.
-            if (oldStorage) icons.owner.Set("taskbar", legacyName, value); else icons.owner.SaveQualemexDateField(key, value);
+            if (oldStorage) icons.owner.Set("taskbar", legacyName, value); else icons.owner.SaveQualemexSetting(key, value);
         }
     }
     sealed class WindowsTaskbarIconsMasterState {
@@ -134,7 +134,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public void save(object sender, EventArgs e) {
             string value = checkbox.Checked ? "开" : "关";
             // A null legacyLabel means the value belongs in the settings store under key.
-            if (legacyLabel == null) owner.SaveQualemexDateField(key, value); else owner.Set("taskbar", legacyLabel, value);
+            if (legacyLabel == null) owner.SaveQualemexSetting(key, value); else owner.Set("taskbar", legacyLabel, value);
         }
     }
     sealed class WindowsTaskbarChoiceState {
@@ -147,7 +147,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             // The display text "始终合并按钮" is stored as "始终合并". Every other choice is stored exactly
             // as shown.
             string value = choice.Text == "始终合并按钮" ? "始终合并" : choice.Text;
-            if (legacy) owner.Set("taskbar", label, value); else owner.SaveQualemexDateField(key, value);
+            if (legacy) owner.Set("taskbar", label, value); else owner.SaveQualemexSetting(key, value);
         }
     }
     sealed class WindowsMasterFontPageHandlerState {
@@ -258,9 +258,9 @@ internal sealed partial class WindowsTaskWindow : Form {
     sealed class WindowsSettingFieldState {
         public ComboBox field;
         public WindowsTaskWindow owner;
-        public string env;
+        public string environment;
         public string label;
-        public void save(object sender, EventArgs e) { owner.Set(env, label, field.Text); }
+        public void save(object sender, EventArgs e) { owner.Set(environment, label, field.Text); }
     }
     sealed class WindowsSettingCheckState {
         public CheckBox box;
@@ -272,36 +272,36 @@ internal sealed partial class WindowsTaskWindow : Form {
     sealed class WindowsSystemSubpagesState {
         public Action back;
         public WindowsTaskWindow owner;
-        public Panel p;
+        public Panel content;
         public string category;
         public string current;
         public void showGroup() {
-            // p must be hosted directly in a Panel, or this cast throws.
-            owner.ShowGroup((Panel)p.Parent, category, current);
+            // content must be hosted directly in a Panel, or this cast throws.
+            owner.ShowGroup((Panel)content.Parent, category, current);
         }
         public void showPowerSettings() {
-            Panel view = (Panel)p.Parent;
+            Panel view = (Panel)content.Parent;
             owner.ShowSystemSettings(view, "电源和睡眠", () => owner.ShowGroup(view, category, current), "返回锁屏界面");
         }
         public void showDateFormats() {
-            owner.Subpage(p, "更改数据格式", back);
-            owner.Selector(p, "region", "长日期", 125, new string[] { "2017年4月5日", "2017年4月5日，星期三", "2017/4/5" });
-            owner.Selector(p, "region", "每周的第一天", 205, new string[] { "星期一", "星期日", "星期六" });
-            owner.Selector(p, "region", "短日期", 285, new string[] { "2017/04/05", "2017/4/5", "2017-04-05" });
-            owner.Selector(p, "region", "短时间", 365, new string[] { "H:mm", "HH:mm" });
-            owner.Selector(p, "region", "长时间", 445, new string[] { "H:mm:ss", "HH:mm:ss" });
+            owner.Subpage(content, "更改数据格式", back);
+            owner.Selector(content, "region", "长日期", 125, new string[] { "2017年4月5日", "2017年4月5日，星期三", "2017/4/5" });
+            owner.Selector(content, "region", "每周的第一天", 205, new string[] { "星期一", "星期日", "星期六" });
+            owner.Selector(content, "region", "短日期", 285, new string[] { "2017/04/05", "2017/4/5", "2017-04-05" });
+            owner.Selector(content, "region", "短时间", 365, new string[] { "H:mm", "HH:mm" });
+            owner.Selector(content, "region", "长时间", 445, new string[] { "H:mm:ss", "HH:mm:ss" });
         }
         public void showSoundDevices() {
-            owner.Subpage(p, "管理声音设备", back);
-            TextAt(p, "输入设备", 24, 115);
-            owner.Link(p, "麦克风", 156, showMicrophone);
+            owner.Subpage(content, "管理声音设备", back);
+            TextAt(content, "输入设备", 24, 115);
+            owner.Link(content, "麦克风", 156, showMicrophone);
         }
         public void showMicrophone() {
-            owner.Subpage(p, "麦克风", back);
+            owner.Subpage(content, "麦克风", back);
             string state = owner.Setting("system", "输入设备状态", "启用");
             // The button shows the opposite of the current state. For example, the stored state
             // "启用" gives a "禁用" button.
-            Button action = ActionAt(p, state == "启用" ? "禁用" : "启用", 24, 150, () => { });
+            Button action = ActionAt(content, state == "启用" ? "禁用" : "启用", 24, 150, () => { });
             action.Click += (sender, e) => {
                 // The button text is saved as the new state before the button flips. Clicking "禁用"
                 // stores "禁用", and the button then reads "启用".
@@ -335,14 +335,14 @@ internal sealed partial class WindowsTaskWindow : Form {
         public Action manage;
         public Action exclusions;
         public WindowsTaskWindow owner;
-        public Panel p;
+        public Panel view;
         public Action back;
         public void showExclusions() {
             WindowsExclusionMenuState menuState = new WindowsExclusionMenuState();
             menuState.pages = this;
-            owner.Subpage(p, "排除项", manage);
+            owner.Subpage(view, "排除项", manage);
             menuState.menu = new ContextMenuStrip();
-            menuState.add = ActionAt(p, "＋ 添加排除项", 24, 116, () => { });
+            menuState.add = ActionAt(view, "＋ 添加排除项", 24, 116, () => { });
             // The menu belongs to no control's Controls collection, so it is disposed together
             // with the button.
             menuState.add.ContextMenuStrip = menuState.menu;
@@ -364,33 +364,33 @@ internal sealed partial class WindowsTaskWindow : Form {
                     WindowsExclusionRemovalState removal = new WindowsExclusionRemovalState();
                     removal.menuState = menuState;
                     removal.pages = this;
-                    TextAt(p, key + "     " + value, 24, y);
+                    TextAt(view, key + "     " + value, 24, y);
                     removal.key = key;
-                    ActionAt(p, "删除", 290, y, removal.remove);
+                    ActionAt(view, "删除", 290, y, removal.remove);
                     y += 45;
                 }
             }
         }
         public void showSettings() {
-            owner.Subpage(p, "病毒和威胁防护设置", home);
-            TextAt(p, "排除项", 24, 120);
-            owner.Link(p, "添加或删除排除项", 160, exclusions);
-            TextAt(p, ControlledAccess, 24, 230);
-            owner.Link(p, "管理受控文件夹访问", 270, showControlledAccess);
+            owner.Subpage(view, "病毒和威胁防护设置", home);
+            TextAt(view, "排除项", 24, 120);
+            owner.Link(view, "添加或删除排除项", 160, exclusions);
+            TextAt(view, ControlledAccess, 24, 230);
+            owner.Link(view, "管理受控文件夹访问", 270, showControlledAccess);
         }
         public void showOverview() {
-            owner.Subpage(p, "病毒和威胁防护", back);
-            TextAt(p, "病毒和威胁防护设置", 24, 135);
-            owner.Link(p, "管理设置", 165, manage);
+            owner.Subpage(view, "病毒和威胁防护", back);
+            TextAt(view, "病毒和威胁防护设置", 24, 135);
+            owner.Link(view, "管理设置", 165, manage);
         }
         public void showControlledAccess() {
             WindowsControlledAccessState state = new WindowsControlledAccessState();
             state.pages = this;
-            owner.Subpage(p, ControlledAccess, manage);
+            owner.Subpage(view, ControlledAccess, manage);
             // An unset value counts as "开启", so the box starts checked.
             state.option = new CheckBox { AccessibleName = ControlledAccess, Text = ControlledAccess, Bounds = new Rectangle(24, 134, 280, 40), Checked = owner.Setting("security", ControlledAccess, "开启") == "开启" };
             state.option.CheckedChanged += state.toggled;
-            p.Controls.Add(state.option);
+            view.Controls.Add(state.option);
         }
         internal sealed class WindowsExclusionMenuState {
             public WindowsVirusProtectionPages pages;
@@ -433,12 +433,12 @@ internal sealed partial class WindowsTaskWindow : Form {
                     dialog.form.Controls.Add(entryState.entry);
                     if (kindState.kind == "文件夹") ActionAt(dialog.form, "浏览…", 272, 53, entryState.browse);
                     entryState.ok = AddDialogButtons(dialog.form, "添加", entryState.addEntry, "取消");
-                    // Add starts disabled. entryChanged is wired to the text box so edits can
+                    // Add starts disabled. OnEntryChanged is wired to the text box so edits can
                     // change it.
                     entryState.ok.Enabled = false;
                     entryState.entry.TextChanged += entryState.entryChanged;
                     dialog.form.ShowDialog(pages.owner);
-                } finally { if (dialog.form != null)((IDisposable)dialog.form).Dispose(); }
+                } finally { if (dialog.form != null) dialog.form.Dispose(); }
                 // The exclusions page is rebuilt after the dialog closes, whether or not anything
                 // was added, so new entries appear.
                 pages.exclusions();

@@ -47,8 +47,8 @@ internal sealed partial class WindowsTaskWindow : Form {
         /// </summary>
         public void OnTabPaint(object sender, PaintEventArgs e) {
             if (tab.Tag is bool && (bool)tab.Tag)
-                using (var linebrush = new SolidBrush(WindowsTaskWindow.WindowsBlue))
-                    e.Graphics.FillRectangle(linebrush, 0, 9, 4, 23);
+                using (var lineBrush = new SolidBrush(WindowsTaskWindow.WindowsBlue))
+                    e.Graphics.FillRectangle(lineBrush, 0, 9, 4, 23);
             // When the drawn settings symbol succeeds, the font glyph is skipped. The 32 px box is
             // centred vertically, so a 40 px tab gives a top of 4.
             if (WindowsTaskWindow.DrawQualemexSettingsSymbol(
@@ -107,8 +107,8 @@ internal sealed partial class WindowsTaskWindow : Form {
                 "某些恶意软件可能特别难以从设备中删除。Windows Defender 脱机版可帮助你使用最新的威胁定义查找并删除它们。这将重启设备，所需时间约为 15 分钟。"
             };
             var tops = new[] { 0, 80, 177, 256 };
-            var options_panel = new Panel { Bounds = new Rectangle(24, 300, 510, 357) };
-            view.Controls.Add(options_panel);
+            var optionsPanel = new Panel { Bounds = new Rectangle(24, 300, 510, 357) };
+            view.Controls.Add(optionsPanel);
             for (var i = 0; i < options.Length; i++) {
                 var option = options[i];
                 var top = tops[i];
@@ -125,8 +125,8 @@ internal sealed partial class WindowsTaskWindow : Form {
                 radio.Click += delegate(object sender, EventArgs e) {
                     if (radio.Checked) owner.Set(QualemexSecurityEnvironment, "扫描选项", option);
                 };
-                options_panel.Controls.Add(radio);
-                options_panel.Controls.Add(new Label {
+                optionsPanel.Controls.Add(radio);
+                optionsPanel.Controls.Add(new Label {
                     Text = details[i], ForeColor = Color.DimGray, AutoSize = true,
                     MaximumSize = new Size(484, 0), Location = new Point(30, top + 30)
                 });

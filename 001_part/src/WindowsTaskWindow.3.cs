@@ -18,7 +18,7 @@ for(int i=0;i<choices.Length;i++)
 // Checked is set before the handler is attached, so building the page writes nothing. The radios
 // share one container and unchecking also raises CheckedChanged, so only the newly checked one
 // writes. With no saved value, "关" is selected.
-string mode=choices[i];int y=tops[i];RadioButton choice=new RadioButton{Text=mode,AccessibleName=mode,Bounds=new Rectangle(17,y,280,25),Checked=(ReadQualemexSetting("focus")??"关")==mode};PaintNoticeChoice(choice,()=>choice.Checked,true);choice.CheckedChanged+=delegate{if(choice.Checked)SaveQualemexDateField("focus",mode);};body.Controls.Add(choice);DisplayCaption(body,notes[i],45,y+25,false,440,true);
+string mode=choices[i];int y=tops[i];RadioButton choice=new RadioButton{Text=mode,AccessibleName=mode,Bounds=new Rectangle(17,y,280,25),Checked=(ReadQualemexSetting("focus")??"关")==mode};PaintNoticeChoice(choice,()=>choice.Checked,true);choice.CheckedChanged+=delegate{if(choice.Checked)SaveQualemexSetting("focus",mode);};body.Controls.Add(choice);DisplayCaption(body,notes[i],45,y+25,false,440,true);
 }
 DisplayLink(body,"自定义优先列表",45,148,null);
 DisplayCaption(body,"自动规则",16,257,true);DisplayCaption(body,"选择不想被打扰的时间和活动，并且专注助手会自动打开。",16,292,false,0,true);
@@ -43,7 +43,7 @@ for(int group=0;group<2;group++)
 bool sleep=group==1;int basey=group*153;string key=sleep?"sleep":"screen";string chooser=sleep?"接通电源时进入睡眠状态":"接通电源时关闭屏幕";DisplayCaption(body,sleep?"睡眠":"屏幕",16,basey+2,true);
 // Spaces are removed before the lookup so that a saved "30 分钟" still matches "30分钟". A value not
 // found in labels gives index -1, which Math.Max turns into 0, the "1分钟" entry.
-DisplayCaption(body,sleep?"在接通电源的情况下，电脑在经过以下时间后进入睡眠状态":"在接通电源的情况下，经过以下时间后关闭",16,basey+46);QualemexDateComboBox combo=new QualemexDateComboBox(true,false){ClosedSelectionHeight=24,Bounds=new Rectangle(17,basey+71,180,33),AccessibleName=chooser};combo.Items.AddRange(labels);string initial=(ReadQualemexSetting(key)??(sleep?"30分钟":"15分钟")).Replace(" ","");combo.SelectedIndex=Math.Max(0,Array.IndexOf(labels,initial));combo.SelectedIndexChanged+=delegate{SaveQualemexDateField(key,combo.SelectedItem.ToString());};body.Controls.Add(combo);
+DisplayCaption(body,sleep?"在接通电源的情况下，电脑在经过以下时间后进入睡眠状态":"在接通电源的情况下，经过以下时间后关闭",16,basey+46);QualemexDateComboBox combo=new QualemexDateComboBox(true,false){ClosedSelectionHeight=24,Bounds=new Rectangle(17,basey+71,180,33),AccessibleName=chooser};combo.Items.AddRange(labels);string initial=(ReadQualemexSetting(key)??(sleep?"30分钟":"15分钟")).Replace(" ","");combo.SelectedIndex=Math.Max(0,Array.IndexOf(labels,initial));combo.SelectedIndexChanged+=delegate{SaveQualemexSetting(key,combo.SelectedItem.ToString());};body.Controls.Add(combo);
 }
 }
 /// <summary>
@@ -97,7 +97,7 @@ string[]loginValues={"使用平板模式","使用桌面模式","使用适合我�
 // The built-in system question stores the legacy wording, while other questions store loginValues.
 // An unknown or missing value selects index 2, the hardware-based mode.
 string current=builtIn?Setting("system","当我登录时",legacyLabels[2]):ReadQualemexSetting("signMode");int selected=Array.IndexOf(builtIn?legacyLabels:loginValues,current);if(selected<0)selected=2;
-DisplayCaption(body,"当我登录时",19,0);QualemexDateComboBox login=new QualemexDateComboBox(true,false){ClosedSelectionHeight=24,Bounds=new Rectangle(20,25,280,33),AccessibleName="当我登录时"};login.Items.AddRange(choices);login.SelectedIndex=selected;login.SelectedIndexChanged+=delegate{if(builtIn){Set("system","当我登录时",legacyLabels[login.SelectedIndex]);return;}SaveQualemexDateField("signMode",loginValues[login.SelectedIndex]);};body.Controls.Add(login);
+DisplayCaption(body,"当我登录时",19,0);QualemexDateComboBox login=new QualemexDateComboBox(true,false){ClosedSelectionHeight=24,Bounds=new Rectangle(20,25,280,33),AccessibleName="当我登录时"};login.Items.AddRange(choices);login.SelectedIndex=selected;login.SelectedIndexChanged+=delegate{if(builtIn){Set("system","当我登录时",legacyLabels[login.SelectedIndex]);return;}SaveQualemexSetting("signMode",loginValues[login.SelectedIndex]);};body.Controls.Add(login);
 DisplayCaption(body,"当此设备自动开启或关闭平板模式时",19,87);DisplayPick(body,"当此设备自动开启或关闭平板模式时","tabletSwitchPrompt",20,112,new[]{"不询问我，不进行切换","切换前始终询问我","不询问我，始终进行切换"},"切换前始终询问我").Width=340;DisplayCaption(body,"在平板模式下隐藏任务栏上的应用图标",19,174);DisplayToggle(body,"在平板模式下隐藏任务栏上的应用图标","hideApps",20,197,"开");DisplayCaption(body,"在平板模式下自动隐藏任务栏",19,239);DisplayToggle(body,"在平板模式下自动隐藏任务栏","hideTablet",20,262,"关");
 Panel right=QualemexSettingsRightPanel(body);DisplayCaption(right,"什么是平板模式？",0,0);DisplayCaption(right,"平板模式可使设备便于触控，而无需借助键盘和鼠标。打开平板模式时，应用会以全屏方式打开，且任务栏和桌面图标会减少。",0,28,false,213,true);AddQualemexSettingsHelp(right,157,251);
 }
@@ -168,19 +168,19 @@ void ShowTaskbar(Panel panel)
 Panel host=(Panel)panel.Parent;QualemexScrollPanel scroll=new QualemexScrollPanel{Dock=DockStyle.Fill,BackColor=Color.White};panel.Padding=new Padding(0,72,0,0);panel.Controls.Add(scroll);scroll.BringToFront();panel.AutoScroll=false;
 // Single throws unless exactly one wallpaper page is titled "任务栏".
 QualemexSettingPage page=QualemexSettings.Pages("qualemex-wallpaper").Single(item=>item.title=="任务栏");
-ShowPersonalizationTaskbar(scroll,page,SetTaskbarIconState(host),true);
+ShowPersonalizationTaskbar(scroll,page,TaskbarIconPageOpener(host),true);
 }
 void ShowSecurity(Panel panel)
 {
-Action overview=null;Action settings=null;Action controls=null;
+Action overview=null;Action showVirusProtection=null;Action showAppControl=null;
 // The actions are declared as null first so each delegate can refer to the others. overview
 // rebuilds this page from scratch.
-settings=delegate{Subpage(panel,"病毒和威胁防护",overview);};controls=delegate{Subpage(panel,"应用和浏览器控制",overview);};overview=delegate{Clear(panel);ShowSecurity(panel);};
+showVirusProtection=delegate{Subpage(panel,"病毒和威胁防护",overview);};showAppControl=delegate{Subpage(panel,"应用和浏览器控制",overview);};overview=delegate{Clear(panel);ShowSecurity(panel);};
 TextAt(panel,"查看和管理模拟设备的安全性和运行状况。",24,83);ButtonAt(panel,"打开 Windows 安全中心",new Rectangle(24,120,228,38),SystemColors.Control,Color.Black,overview);
 // The virus protection link only appears for wz2026 questions. When it does, the app control link
 // moves down 48 pixels.
-Heading(panel,"保护区域",24,189);int y=240;if(question.wz2026){Link(panel,"病毒和威胁防护",y,delegate{settings();});y+=48;}
-Link(panel,"应用和浏览器控制",y,controls);
+Heading(panel,"保护区域",24,189);int y=240;if(question.wz2026){Link(panel,"病毒和威胁防护",y,delegate{showVirusProtection();});y+=48;}
+Link(panel,"应用和浏览器控制",y,showAppControl);
 }
 void ShowRegion(Panel panel)
 {
@@ -194,8 +194,8 @@ void ShowLegacyAdapterConnections(Panel panel,Action back)
 {
 // For selection questions, the system environment ticks only the IPv6 box. Otherwise every
 // checkbox on the panel is ticked. WanFields runs again whenever the connection method changes.
-Action connections=null;connections=delegate{Clear(panel);Subpage(panel,"WAN 微型端口",back);DisplayCaption(panel,"已选中的项目:",26,120,false,0,true);CheckBox identity=DisplayCheck(panel,"\uE7B3  Internet(TCP/IPv6)","wanIPv6",25,143,true,true,"一种传输控制协议/Internet协议版本6提供了在支持多个节点的可路由的网络架构内传输数据的方法。该版本提供不可共享的、基于软件的WAN，用于从一个公司的IP微型端口连接到另一个公司的IP微型端口。",null,'\uE7B3');if(question.competency=="selection"){if(question.environment=="system")identity.Checked=true;else{foreach(Control child in panel.Controls)if(child is CheckBox)((CheckBox)child).Checked=true;}}QualemexDateComboBox choice=DisplayPick(panel,"连接方式","wanMethod",25,221,new[]{"使用 PPPoE 的低速 Internet","使用 L2TP/IPSec 的 VPN","使用 PPTP 的 VPN","通过 Wi-Fi 连接的 LEAP Internet"},"使用 PPPoE 的低速 Internet");WanFields(panel);choice.SelectedIndexChanged+=delegate{WanFields(panel);};};
-connections();
+Action showConnections=null;showConnections=delegate{Clear(panel);Subpage(panel,"WAN 微型端口",back);DisplayCaption(panel,"已选中的项目:",26,120,false,0,true);CheckBox ipv6Check=DisplayCheck(panel,"\uE7B3  Internet(TCP/IPv6)","wanIPv6",25,143,true,true,"一种传输控制协议/Internet协议版本6提供了在支持多个节点的可路由的网络架构内传输数据的方法。该版本提供不可共享的、基于软件的WAN，用于从一个公司的IP微型端口连接到另一个公司的IP微型端口。",null,'\uE7B3');if(question.competency=="selection"){if(question.environment=="system")ipv6Check.Checked=true;else{foreach(Control child in panel.Controls)if(child is CheckBox)((CheckBox)child).Checked=true;}}QualemexDateComboBox choice=DisplayPick(panel,"连接方式","wanMethod",25,221,new[]{"使用 PPPoE 的低速 Internet","使用 L2TP/IPSec 的 VPN","使用 PPTP 的 VPN","通过 Wi-Fi 连接的 LEAP Internet"},"使用 PPPoE 的低速 Internet");WanFields(panel);choice.SelectedIndexChanged+=delegate{WanFields(panel);};};
+showConnections();
 }
 /// <summary>
 /// The state comes from key (initial when nothing is stored) and each change is saved there as "开" or
@@ -204,7 +204,7 @@ connections();
 CheckBox DisplayCheck(Panel panel,string text,string key,int x,int y,bool initial,bool enabled,string description,Action<bool> changed,char glyph)
 {
 CheckBox check=new CheckBox{Text=text,AccessibleName=text.Replace(glyph.ToString(),"").Trim(),Bounds=new Rectangle(x,y,440,26),Enabled=enabled,Checked=(ReadQualemexSetting(key)??(initial?"开":"关"))=="开"};
-check.CheckedChanged+=delegate{SaveQualemexDateField(key,check.Checked?"开":"关");if(changed!=null)changed(check.Checked);};panel.Controls.Add(check);DisplayCaption(panel,description,x+20,y+26,false,560,true);return check;
+check.CheckedChanged+=delegate{SaveQualemexSetting(key,check.Checked?"开":"关");if(changed!=null)changed(check.Checked);};panel.Controls.Add(check);DisplayCaption(panel,description,x+20,y+26,false,560,true);return check;
 }
 /// <summary>
 /// Rebuilds the fields below the wanMethod picker for the stored method: the VPN methods ask for a
@@ -214,6 +214,6 @@ void WanFields(Panel panel)
 {
 foreach(Control old in panel.Controls.Cast<Control>().Where(child=>"wan".Equals(child.Tag)).ToArray())old.Dispose();
 string method=ReadQualemexSetting("wanMethod")??"使用 PPPoE 的低速 Internet";List<string[]> fields=new List<string[]>();if(method.Contains("VPN"))fields.Add(new[]{"wanServer","服务器名称或地址"});if(method.Contains("L2TP"))fields.Add(new[]{"wanKey","预共享密钥"});fields.Add(new[]{"wanUser","用户名"});fields.Add(new[]{"wanPassword","密码"});
-for(int i=0;i<fields.Count;i++){string key=fields[i][0];int y=270+i*56;TextAt(panel,fields[i][1],25,y).Tag="wan";TextBox box=new TextBox{Bounds=new Rectangle(26,y+22,280,26),AccessibleName=fields[i][1],Text=ReadQualemexSetting(key)??"",UseSystemPasswordChar=key=="wanPassword",Tag="wan"};box.TextChanged+=delegate{SaveQualemexDateField(key,box.Text.Trim());};panel.Controls.Add(box);}
+for(int i=0;i<fields.Count;i++){string key=fields[i][0];int y=270+i*56;TextAt(panel,fields[i][1],25,y).Tag="wan";TextBox box=new TextBox{Bounds=new Rectangle(26,y+22,280,26),AccessibleName=fields[i][1],Text=ReadQualemexSetting(key)??"",UseSystemPasswordChar=key=="wanPassword",Tag="wan"};box.TextChanged+=delegate{SaveQualemexSetting(key,box.Text.Trim());};panel.Controls.Add(box);}
 }
 }

@@ -23,10 +23,10 @@ internal sealed partial class WindowsTaskWindow : Form {
             // The button text is empty because the title is painted. AccessibleName carries the
             // name instead.
             Button card=ButtonAt(view,"",new Rectangle(20+i%4*232,144+i/4*232,226,226),Color.White,Color.White,delegate{OpenQualemexSecurityPage(view,name);});card.AccessibleName=name;
-            card.FlatAppearance.MouseOverBackColor=Color.FromArgb(244,244,244);string glyph=SecurityAreaGlyphs[i];PaintEventHandler paint=delegate(object sender,PaintEventArgs e){Control c=(Control)sender;e.Graphics.SmoothingMode=System.Drawing.Drawing2D.SmoothingMode.HighQuality;
-                using(Font symbol=new Font("Segoe Fluent Icons",42)){DrawQualemexCenteredText(e.Graphics,glyph,symbol,Color.FromArgb(0,120,215),new Rectangle(c.Width/2-48,20,96,96));}
-                using(Font title=new Font("Segoe UI",11.8f)) DrawQualemexCenteredText(e.Graphics,name,title,Color.Black,new Rectangle(16,c.Height-66,c.Width-32,44));
-            };card.Paint+=paint;}
+            card.FlatAppearance.MouseOverBackColor=Color.FromArgb(244,244,244);string glyph=SecurityAreaGlyphs[i];card.Paint+=delegate(object sender,PaintEventArgs e){Control control=(Control)sender;e.Graphics.SmoothingMode=System.Drawing.Drawing2D.SmoothingMode.HighQuality;
+                using(Font symbol=new Font("Segoe Fluent Icons",42)){DrawQualemexCenteredText(e.Graphics,glyph,symbol,WindowsBlue,new Rectangle(control.Width/2-48,20,96,96));}
+                using(Font title=new Font("Segoe UI",11.8f)) DrawQualemexCenteredText(e.Graphics,name,title,Color.Black,new Rectangle(16,control.Height-66,control.Width-32,44));
+            };}
     }
     private void ShowQualemexProtectionSidePage(Panel page,string name){
         if(name=="帐户保护"){
@@ -81,7 +81,7 @@ internal sealed partial class WindowsTaskWindow : Form {
     }
 
     private void ShowExercise(Panel content) {
-        switch (page) {
+        switch (exercisePage) {
             case "显示":
                 DisplaySettings(content);
                 break;
@@ -101,7 +101,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         Button create=null,edit=null,toggle=null;
         // The library shows at most one task, built from stored settings. With no task name the
         // list is empty, and properties and toggle are disabled.
-        Action refresh=delegate{tasks.Items.Clear();string state=values[0];if(!string.IsNullOrWhiteSpace(state)){var item=new ListViewItem(state);item.SubItems.Add((values[1]+" "+values[2]).Trim());item.SubItems.Add(values[3]);tasks.Items.Add(item);}
+        Action refresh=delegate{tasks.Items.Clear();string taskName=values[0];if(!string.IsNullOrWhiteSpace(taskName)){var item=new ListViewItem(taskName);item.SubItems.Add((values[1]+" "+values[2]).Trim());item.SubItems.Add(values[3]);tasks.Items.Add(item);}
             if(edit!=null)edit.Enabled=tasks.Items.Count>0;if(toggle!=null){toggle.Text=values[3]=="启用"?"禁用任务":"启用任务";toggle.Enabled=tasks.Items.Count>0;}
         };
         create=ActionAt(content,"创建基本任务…",24,276,delegate{EditScheduledTask(false);refresh();});edit=ActionAt(content,"任务属性…",162,276,delegate{EditScheduledTask(true);refresh();});
@@ -123,7 +123,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             namePage.Visible=false;trigger.Visible=true;back.Enabled=true;next.Text="完成";});back=new Button{Text="上一步",AutoSize=true,Enabled=false};back.Click+=delegate{trigger.Visible=false;namePage.Visible=true;back.Enabled=false;next.Text="下一步";};next.Parent.Controls.Add(back);
         dialog.ShowDialog(this);
     }}
-    private static bool TimesAreEquivalent(string entered,string recorded){DateTime a,b;return DateTime.TryParse(entered,out a)&&DateTime.TryParse(recorded,out b)&&a.TimeOfDay==b.TimeOfDay;}
+    private static bool TimesAreEquivalent(string entered,string recorded){DateTime enteredTime,recordedTime;return DateTime.TryParse(entered,out enteredTime)&&DateTime.TryParse(recorded,out recordedTime)&&enteredTime.TimeOfDay==recordedTime.TimeOfDay;}
     private void ShowPower(Panel content) {
         TextAt(content, "接通电源", 24, 85);
         ActionAt(content, "屏幕和睡眠…", 24, 116, delegate { EditOptions(this, "屏幕和睡眠", 1, 2); });
@@ -134,9 +134,9 @@ internal sealed partial class WindowsTaskWindow : Form {
     /// label sits at y=160, below the last field.
     /// </summary>
     private void EditOptions(Form owner,string title,params int[] indices){using(Form dialog=EditorDialog(title,new Size(450,105+66*indices.Length))){
-        // The Select overload's second argument is the field's position, not a count. It places
-        // fields at y=22, 88 and so on.
-        Control[] fields=indices.Select(delegate(int index,int count){return AddField(dialog,index,20,22+66*count);}).ToArray();Label error=TextAt(dialog,"",20,28+66*indices.Length);
+        // The Select overload's second argument is the field's position, not its step index. It
+        // places fields at y=22, 88 and so on.
+        Control[] fields=indices.Select(delegate(int index,int position){return AddField(dialog,index,20,22+66*position);}).ToArray();Label error=TextAt(dialog,"",20,28+66*indices.Length);
         AddDialogButtons(dialog,"确定",delegate{
             // Every field is checked before anything is recorded, so one bad entry saves none of
             // them. Lists only need a selection. Text fields must parse as a whole number of zero
@@ -144,15 +144,15 @@ internal sealed partial class WindowsTaskWindow : Form {
             foreach(Control field in fields){string text=field.Text.Trim();int value;bool valid=field is ComboBox?!string.IsNullOrEmpty(text):int.TryParse(text,out value)&&value>=0;if(!valid){error.Text="请输入有效数值。";field.Focus();return;}}
             for(int i=0;i<fields.Length;i++)Record(indices[i],fields[i].Text.Trim());dialog.DialogResult=DialogResult.OK;});dialog.ShowDialog(owner);
     }}
-    private Control AddField(Control owner, int index, int x, int y, string initial = null) {
-        Criterion setting = question.steps[index];
-        TextAt(owner, setting.label, x, y);
+    private Control AddField(Control parent, int index, int x, int y, string initial = null) {
+        Criterion step = question.steps[index];
+        TextAt(parent, step.label, x, y);
         // Only null falls through to values[index]. An empty initial, as the task wizard passes
         // when creating, gives a blank field even when a value is already recorded.
         Control field; string value = initial ?? values[index] ?? "";
-        if (setting.options == null) field = new TextBox { Text=value, MaxLength=80 };
-        else { var combo = new ComboBox { DropDownStyle=ComboBoxStyle.DropDownList }; combo.Items.AddRange(setting.options); combo.SelectedIndex=combo.FindStringExact(value); field=combo; }
-        field.AccessibleName=setting.label; field.Location=new Point(x,y+24); field.Width=310; owner.Controls.Add(field); return field;
+        if (step.options == null) field = new TextBox { Text=value, MaxLength=80 };
+        else { var combo = new ComboBox { DropDownStyle=ComboBoxStyle.DropDownList }; combo.Items.AddRange(step.options); combo.SelectedIndex=combo.FindStringExact(value); field=combo; }
+        field.AccessibleName=step.label; field.Location=new Point(x,y+24); field.Width=310; parent.Controls.Add(field); return field;
     }
     /// <summary>
     /// Null counts as "" and the comparison is ordinal. Re-entering the same text leaves dirty
@@ -171,40 +171,40 @@ internal sealed partial class WindowsTaskWindow : Form {
         // Parent.
         dialog.AcceptButton=ok;dialog.Controls.Add(row);return ok;
     }
-    private static Button ActionAt(Control owner,string caption,int x,int y,Action action){
-        return ButtonAt(owner,caption,new Rectangle(x,y,128,33),SystemColors.Control,SystemColors.ControlText,action);
+    private static Button ActionAt(Control parent,string caption,int x,int y,Action action){
+        return ButtonAt(parent,caption,new Rectangle(x,y,128,33),SystemColors.Control,SystemColors.ControlText,action);
     }
-    private static Label TextAt(Control owner,string caption,int x,int y){Label label=new Label{Text=caption,Location=new Point(x,y),AutoSize=true};owner.Controls.Add(label);return label;}
+    private static Label TextAt(Control parent,string caption,int x,int y){Label label=new Label{Text=caption,Location=new Point(x,y),AutoSize=true};parent.Controls.Add(label);return label;}
     private void PrinterPreferences(string device){
-        // These local values shadow the field this.values. The defaults apply when no source below
-        // supplies one.
-        string[] labels={"纸张","方向","单双面","份数"},values={"A4","纵向","单面","1"};
+        // preferences starts from these defaults, which apply when no source below supplies one.
+        // The recorded answers are read from the field this.values.
+        string[] labels={"纸张","方向","单双面","份数"},preferences={"A4","纵向","单面","1"};
         bool graded=IsPreferencesQuestion&&device==HandoutPrinter;
         for(int i=0;i<labels.Length;i++){
             // The device counts as the configured printer when it matches the stored name, or the
             // stored model if no name is set. For that printer, saved "printer" settings take
             // precedence over graded answers and practice settings.
-            if(question.wz2026&&device==Setting("printer","打印机名称",Setting("printer","打印机型号","")))values[i]=Setting("printer",labels[i],values[i]);
-            else if(graded&&!string.IsNullOrEmpty(this.values[i]))values[i]=this.values[i];
-            else if(!graded&&practiceSettings.TryGetValue(device+"/"+labels[i],out string saved))values[i]=saved;
+            if(question.wz2026&&device==Setting("printer","打印机名称",Setting("printer","打印机型号","")))preferences[i]=Setting("printer",labels[i],preferences[i]);
+            else if(graded&&!string.IsNullOrEmpty(this.values[i]))preferences[i]=this.values[i];
+            else if(!graded&&practiceSettings.TryGetValue(device+"/"+labels[i],out string saved))preferences[i]=saved;
         }
         using(Form dialog=EditorDialog(device+" 打印首选项",new Size(488,348))){
-            TabControl tabs=new TabControl{Dock=DockStyle.Fill,AccessibleName="打印设置选项卡"};TabPage first=new TabPage("布局"){UseVisualStyleBackColor=true};TabPage paper=new TabPage("纸张/质量"){UseVisualStyleBackColor=true};
-            tabs.TabPages.Add(first);tabs.TabPages.Add(paper);dialog.Controls.Add(tabs);
-            GroupBox orientation=new GroupBox{Text="方向",Bounds=new Rectangle(14,12,231,97)};first.Controls.Add(orientation);
+            TabControl tabs=new TabControl{Dock=DockStyle.Fill,AccessibleName="打印设置选项卡"};TabPage layoutTab=new TabPage("布局"){UseVisualStyleBackColor=true};TabPage paperTab=new TabPage("纸张/质量"){UseVisualStyleBackColor=true};
+            tabs.TabPages.Add(layoutTab);tabs.TabPages.Add(paperTab);dialog.Controls.Add(tabs);
+            GroupBox orientation=new GroupBox{Text="方向",Bounds=new Rectangle(14,12,231,97)};layoutTab.Controls.Add(orientation);
             RadioButton portrait=new RadioButton{Text="纵向",AccessibleName="纵向",Bounds=new Rectangle(16,26,175,28)},landscape=new RadioButton{Text="横向",AccessibleName="横向",Bounds=new Rectangle(16,56,175,28)};
             // Portrait is set as the complement, so exactly one orientation is always checked,
             // even for an unexpected stored value.
-            orientation.Controls.AddRange(new Control[]{portrait,landscape});landscape.Checked=values[1]=="横向";portrait.Checked=!landscape.Checked;
+            orientation.Controls.AddRange(new Control[]{portrait,landscape});landscape.Checked=preferences[1]=="横向";portrait.Checked=!landscape.Checked;
             ComboBox duplex=new ComboBox{AccessibleName="单双面",Bounds=new Rectangle(16,160,228,30),DropDownStyle=ComboBoxStyle.DropDownList};
             // A stored value missing from the list leaves duplex with no selection, and save then
             // writes null.
-            duplex.Items.AddRange(new[]{"单面","双面长边翻转","双面短边翻转"});duplex.SelectedItem=values[2];
-            TextAt(first,"双面打印",16,132);first.Controls.Add(duplex);
-            TextAt(paper,"纸张大小",20,24);ComboBox paperBox=new ComboBox{AccessibleName="纸张",Bounds=new Rectangle(20,56,225,30),DropDownStyle=ComboBoxStyle.DropDownList};paperBox.Items.AddRange(new[]{"A3","A4","A5"});paperBox.SelectedItem=values[0];paper.Controls.Add(paperBox);
+            duplex.Items.AddRange(new[]{"单面","双面长边翻转","双面短边翻转"});duplex.SelectedItem=preferences[2];
+            TextAt(layoutTab,"双面打印",16,132);layoutTab.Controls.Add(duplex);
+            TextAt(paperTab,"纸张大小",20,24);ComboBox paperBox=new ComboBox{AccessibleName="纸张",Bounds=new Rectangle(20,56,225,30),DropDownStyle=ComboBoxStyle.DropDownList};paperBox.Items.AddRange(new[]{"A3","A4","A5"});paperBox.SelectedItem=preferences[0];paperTab.Controls.Add(paperBox);
             // Copies are parsed with the current culture and clamped: "0" gives 1 and "1500" gives
             // 999. Unparsable text keeps the minimum of 1.
-            TextAt(paper,"份数",20,121);NumericUpDown copies=new NumericUpDown{AccessibleName="份数",Bounds=new Rectangle(20,153,93,30),Minimum=1,Maximum=999};decimal parsedCopies;if(decimal.TryParse(values[3],out parsedCopies))copies.Value=Math.Max(1,Math.Min(999,parsedCopies));paper.Controls.Add(copies);
+            TextAt(paperTab,"份数",20,121);NumericUpDown copies=new NumericUpDown{AccessibleName="份数",Bounds=new Rectangle(20,153,93,30),Minimum=1,Maximum=999};decimal parsedCopies;if(decimal.TryParse(preferences[3],out parsedCopies))copies.Value=Math.Max(1,Math.Min(999,parsedCopies));paperTab.Controls.Add(copies);
             Panel preview=new Panel{Bounds=new Rectangle(265,24,175,190),BackColor=Color.FromArgb(243,243,243),AccessibleName="纸张方向预览"};
             preview.Paint+=delegate(object sender,PaintEventArgs e){Control p=(Control)sender;e.Graphics.SmoothingMode=System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
                 // The sheet is centered in the 175×190 panel. Portrait (92×130) lands at (41,30)
@@ -213,17 +213,17 @@ internal sealed partial class WindowsTaskWindow : Form {
                 Rectangle bounds=new Rectangle((p.Width-sheet.Width)/2,(p.Height-sheet.Height)/2,sheet.Width,sheet.Height);
                 e.Graphics.FillRectangle(Brushes.White,bounds);e.Graphics.DrawRectangle(Pens.DimGray,bounds);
             };
-            first.Controls.Add(preview);
+            layoutTab.Controls.Add(preview);
             EventHandler refresh=delegate{
                 if(question.wz2026){
-                    bool w=landscape.Checked,doubleSided = duplex.SelectedItem as string != "单面";
-                    preview.AccessibleName="纸张方向预览 $c="+(w?"3,6,9":"2,5,8")+"$"+(doubleSided?"(幅面1800×1200)":"(幅面1500×1050)")+"2026年188DH项目";
+                    bool isLandscape=landscape.Checked,doubleSided = duplex.SelectedItem as string != "单面";
+                    preview.AccessibleName="纸张方向预览 $c="+(isLandscape?"3,6,9":"2,5,8")+"$"+(doubleSided?"(幅面1800×1200)":"(幅面1500×1050)")+"2026年188DH项目";
                 }else preview.AccessibleName="纸张方向预览 $c="+(landscape.Checked?"3,6,9":"2,5,8")+"$ 2026年115HE项目";
                 preview.Refresh();};
             landscape.CheckedChanged+=refresh;
-            if(question.wz2026)ActionAt(first,"高级",263,221,delegate{
-                    using(Form shortWindow=new Form{Owner=dialog,StartPosition=FormStartPosition.CenterParent,Text="高级打印设置",ClientSize=new Size(390,300),MinimizeBox=false,MaximizeBox=false,ShowInTaskbar=false,FormBorderStyle=FormBorderStyle.FixedDialog})using(PrintOrientationPreview shortPreview=new PrintOrientationPreview(){Landscape=landscape.Checked,Bounds=new Rectangle(104,14,182,177),AccessibleName="纸张方向预览 $c="+(landscape.Checked?"2,7":"1,6")+"$"})using(Button closeShort=new Button{Text="关闭",Enabled=false,Location=new Point(298,246),ClientSize=new Size(72,28)}){
-                        shortWindow.Controls.Add(shortPreview);shortWindow.Controls.Add(closeShort);shortWindow.AcceptButton=closeShort;shortWindow.ShowDialog(dialog);
+            if(question.wz2026)ActionAt(layoutTab,"高级",263,221,delegate{
+                    using(Form advancedWindow=new Form{Owner=dialog,StartPosition=FormStartPosition.CenterParent,Text="高级打印设置",ClientSize=new Size(390,300),MinimizeBox=false,MaximizeBox=false,ShowInTaskbar=false,FormBorderStyle=FormBorderStyle.FixedDialog})using(PrintOrientationPreview advancedPreview=new PrintOrientationPreview(){Landscape=landscape.Checked,Bounds=new Rectangle(104,14,182,177),AccessibleName="纸张方向预览 $c="+(landscape.Checked?"2,7":"1,6")+"$"})using(Button closeAdvanced=new Button{Text="关闭",Enabled=false,Location=new Point(298,246),ClientSize=new Size(72,28)}){
+                        advancedWindow.Controls.Add(advancedPreview);advancedWindow.Controls.Add(closeAdvanced);advancedWindow.AcceptButton=closeAdvanced;advancedWindow.ShowDialog(dialog);
                     }
                 });
             // Copies are written in the invariant culture. Every save marks the session dirty.
@@ -272,7 +272,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             Button row=QualemexLauncherRow(side,title,null,icons[i],new Rectangle(0,201+i*48,324,48),side.BackColor,Color.Black,delegate{open(title);},40+i);
             // The accent bar appears only on the highlighted row: 3 px wide, inset 12 px top and
             // bottom, so 24 px tall on a 48 px row.
-            row.Paint+=delegate(object sender,PaintEventArgs e){if(row.BackColor!=side.BackColor)using(Brush accent=new SolidBrush(Color.FromArgb(0,120,215)))e.Graphics.FillRectangle(accent,0,12,3,row.Height-24);};
+            row.Paint+=delegate(object sender,PaintEventArgs e){if(row.BackColor!=side.BackColor)using(Brush accent=new SolidBrush(WindowsBlue))e.Graphics.FillRectangle(accent,0,12,3,row.Height-24);};
             rows[title]=row;}
         AddQualemexLauncherSearch(side,new Rectangle(16,104,291,32),choices,open);
         // An explicit selection wins. Otherwise printer and preferences questions open the printer

@@ -127,7 +127,7 @@ sealed partial class WindowsTaskWindow : Form
         DeviceHelp(page);
         // This takes the last Panel on the page and relies on DeviceHelp having just added the
         // right-hand panel. Any Panel added after DeviceHelp would be moved instead.
-        Panel portrait = page.Controls.OfType<Panel>().Last(); portrait.Left = 1067; portrait.Top = 39;
+        Panel helpPanel = page.Controls.OfType<Panel>().Last(); helpPanel.Left = 1067; helpPanel.Top = 39;
     }
 
     void ShowDeviceLanguageBar(bool advanced)
@@ -256,12 +256,12 @@ sealed partial class WindowsTaskWindow : Form
         // leaves a 12 px margin.
         PracticeMailbox.ClassicMailButton ok = new PracticeMailbox.ClassicMailButton { Text = "确定", Bounds = new Rectangle(dialog.ClientSize.Width - 281, dialog.ClientSize.Height - 36, 85, 28) };
         PracticeMailbox.ClassicMailButton cancel = new PracticeMailbox.ClassicMailButton { Text = "取消", Bounds = new Rectangle(ok.Right + 7, ok.Top, 85, 28), DialogResult = DialogResult.Cancel };
-        PracticeMailbox.ClassicMailButton appy = new PracticeMailbox.ClassicMailButton { Text = "应用(A)", Bounds = new Rectangle(cancel.Right + 7, ok.Top, 85, 28) };
+        PracticeMailbox.ClassicMailButton applyButton = new PracticeMailbox.ClassicMailButton { Text = "应用(A)", Bounds = new Rectangle(cancel.Right + 7, ok.Top, 85, 28) };
         // OK closes only when apply returns true. Apply runs the same delegate but leaves the
         // dialog open.
         ok.Click += delegate { if (!apply()) return; dialog.DialogResult = DialogResult.OK; dialog.Close(); };
-        appy.Click += delegate { if (!apply()) return; };
-        dialog.AcceptButton = ok; dialog.CancelButton = cancel; dialog.Controls.AddRange(new Control[] { ok, cancel, appy });
+        applyButton.Click += delegate { if (!apply()) return; };
+        dialog.AcceptButton = ok; dialog.CancelButton = cancel; dialog.Controls.AddRange(new Control[] { ok, cancel, applyButton });
     }
 
     ComboBox DeviceChoice(Panel page, string key, string caption, int y, params string[] options)
@@ -338,8 +338,8 @@ sealed partial class WindowsTaskWindow : Form
         if (links.Length > 0) TextAt(right, "相关设置", 0, 83);
         // Help block y is 79 with no links, 212 for one or two links, and 252 for three. Its
         // second y is 95 or 94 below that.
-        int title = links.Length == 0 ? 79 : links.Length == 3 ? 252 : 212;
-        AddQualemexSettingsHelp(right, title, title + (links.Length == 0 ? 95 : 94));
+        int helpY = links.Length == 0 ? 79 : links.Length == 3 ? 252 : 212;
+        AddQualemexSettingsHelp(right, helpY, helpY + (links.Length == 0 ? 95 : 94));
         return labels;
     }
 

@@ -30,11 +30,11 @@ internal sealed partial class WindowsTaskWindow : Form
             bool installed = (ReadQualemexSetting("printerName") ?? Setting("printer", "打印机名称", "")) == nameSnapshot;
             if (installed) e.Graphics.FillRectangle(Brushes.LightGray, 0, 0, 14, button.Height);
             using (Font font = new Font("Sitka Text", 18F, installed ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel))
-            using (Font state = new Font("Segoe UI", 10.5F))
+            using (Font statusFont = new Font("Segoe UI", 10.5F))
             {
                 e.Graphics.DrawString(nameSnapshot, font, Brushes.Black, new RectangleF(45, 18, 330, 28));
-                if (installed) e.Graphics.DrawString("已安装", state, Brushes.Black, new RectangleF(333, 18, 45, 28));
-                e.Graphics.DrawString("联机/离线   状态：可用   就绪", state, Brushes.Black, new RectangleF(45, 41, 330, 22));
+                if (installed) e.Graphics.DrawString("已安装", statusFont, Brushes.Black, new RectangleF(333, 18, 45, 28));
+                e.Graphics.DrawString("联机/离线   状态：可用   就绪", statusFont, Brushes.Black, new RectangleF(45, 41, 330, 22));
             }
             entry.PaintIcon(sender, e);
         };
@@ -230,7 +230,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 {
                     dialog.Text = "添加打印机";
                     body.Controls.Add(TextAt(body, "选择本地打印机或网络打印机。", 20, 12));
-                    CheckBox local = ToggleAt(body, "连接到此计算机的本地打印机(&L)", true, 20, 42);
+                    CheckBox localPrinter = ToggleAt(body, "连接到此计算机的本地打印机(&L)", true, 20, 42);
                     ToggleAt(body, "自动检测并安装即插即用打印机(&A)", false, 20, 74);
                     TextAt(body, "自动检测可发现大多数已连接的打印机。但是，您可能需要手动设置打印端口。", 41, 112);
                     CheckBox network = ToggleAt(body, "网络打印机，或连接到其他计算机的打印机(&W)", false, 20, 155);
@@ -249,7 +249,7 @@ internal sealed partial class WindowsTaskWindow : Form
                     {
                         portTypes.Visible = network.Checked; shared.Visible = network.Checked;
                     };
-                    local.CheckedChanged += delegate { checkPrinterChoice(); };
+                    localPrinter.CheckedChanged += delegate { checkPrinterChoice(); };
                     network.CheckedChanged += delegate { checkPrinterChoice(); };
                 }
                 else if (stage == 1)
@@ -376,14 +376,14 @@ internal sealed partial class WindowsTaskWindow : Form
                 else if (stage == 4)
                 {
                     dialog.Text = "安装打印机向导";
-                    TextBox name = null;
+                    TextBox shareNameInput = null;
                     PrinterWizardHeading(body, "要打印机使用默认设置吗?");
-                    CheckBox predefined = ToggleAt(body, "使用这台打印机作为默认打印机(&Y)", true, 38, 77);
-                    CheckBox print = ToggleAt(body, "打印测试页(&P)", false, 38, 137);
+                    CheckBox useAsDefault = ToggleAt(body, "使用这台打印机作为默认打印机(&Y)", true, 38, 77);
+                    CheckBox printTestPage = ToggleAt(body, "打印测试页(&P)", false, 38, 137);
                     body.Controls.Add(TextAt(body, "\"打印机\"文件夹中会显示一个共享图标, 确保远程用户可以连接上这个打印机。", 59, 157));
                     CheckBox sharing = ToggleAt(body, "共享这台打印机, 以便公司局域网上的其他人都可以找到并使用它(&S):", false, 20, 196);
                     body.Controls.Add(TextAt(body, "共享名称:", 59, 228));
-                    name = PrinterWizardInput(body, "共享名称", shareName, new Rectangle(181, 224, 290, 26)); body.Controls.Add(name);
+                    shareNameInput = PrinterWizardInput(body, "共享名称", shareName, new Rectangle(181, 224, 290, 26)); body.Controls.Add(shareNameInput);
                     body.Controls.Add(TextAt(body, "位置:", 59, 262));
                     TextBox inputLocation = PrinterWizardInput(body, "位置", location, new Rectangle(181, 259, 290, 26));
                     body.Controls.Add(inputLocation);
@@ -391,16 +391,16 @@ internal sealed partial class WindowsTaskWindow : Form
                     TextBox inputComment = PrinterWizardInput(body, "注释", comment, new Rectangle(181, 293, 290, 26));
                     body.Controls.Add(inputComment);
                     ToggleAt(body, "要在打印机上列出驱动程序吗?", false, 20, 332);
-                    Button windows = new PracticeMailbox.ClassicMailButton { Text = "Windows 更新...(&U)", Bounds = new Rectangle(59, 353, 125, 24) };
+                    Button windowsUpdate = new PracticeMailbox.ClassicMailButton { Text = "Windows 更新...(&U)", Bounds = new Rectangle(59, 353, 125, 24) };
                     Button others = new PracticeMailbox.ClassicMailButton { Text = "其他...(&O)", Bounds = new Rectangle(186, 353, 105, 24), Enabled = false };
-                    body.Controls.AddRange(new Control[] { windows, others });
-                    sharing.CheckedChanged += delegate { name.Enabled = sharing.Checked; share = sharing.Checked; };
+                    body.Controls.AddRange(new Control[] { windowsUpdate, others });
+                    sharing.CheckedChanged += delegate { shareNameInput.Enabled = sharing.Checked; share = sharing.Checked; };
                     // The default-printer box is checked when displayName equals printerName. The
                     // test-page box is checked only when displayName is printerName plus " V4",
                     // and it is never left checked without the default box.
-                    predefined.Checked = displayName == printerName;
-                    print.Checked = displayName == printerName + " V4";
-                    if (!predefined.Checked) print.Checked = false;
+                    useAsDefault.Checked = displayName == printerName;
+                    printTestPage.Checked = displayName == printerName + " V4";
+                    if (!useAsDefault.Checked) printTestPage.Checked = false;
                     sharing.Checked = share;
                     inputLocation.Text = location;
                     inputComment.Text = comment;
@@ -411,8 +411,8 @@ internal sealed partial class WindowsTaskWindow : Form
                     dialog.Text = "安装打印机向导";
                     PrinterWizardHeading(body, "共享打印机");
                     body.Controls.Add(TextAt(body, "为了让其他网络用户可随时使用此共享的打印机, 它必须始终打开并联机。", 20, 40));
-                    CheckBox current = ToggleAt(body, "不更改共享名称(&C)", true, 59, 80);
-                    CheckBox type = ToggleAt(body, "输入共享选项(&T):", false, 59, 112);
+                    CheckBox keepShareName = ToggleAt(body, "不更改共享名称(&C)", true, 59, 80);
+                    CheckBox enterShareOptions = ToggleAt(body, "输入共享选项(&T):", false, 59, 112);
                     body.Controls.Add(TextAt(body, "共享名称(&H):", 101, 144));
                     TextBox shareInput = new TextBox { BorderStyle = BorderStyle.FixedSingle, Bounds = new Rectangle(219, 141, 162, 26) };
                     body.Controls.Add(shareInput);
@@ -421,20 +421,20 @@ internal sealed partial class WindowsTaskWindow : Form
                     body.Controls.Add(TextAt(body, "注释(&M):", 101, 208));
                     TextBox commentInput = PrinterWizardInput(body, "注释", sharedComment, new Rectangle(219, 205, 162, 26));
                     ToggleAt(body, "您可以在网络上共享打印机, 以便网络上其他计算机可以使用它。例如共享打印机", false, 20, 241);
-                    current.AccessibleName = "不更改共享名称"; type.AccessibleName = "输入共享选项"; shareInput.AccessibleName = "共享名称"; locationInput.AccessibleName = "位置"; commentInput.AccessibleName = "注释";
+                    keepShareName.AccessibleName = "不更改共享名称"; enterShareOptions.AccessibleName = "输入共享选项"; shareInput.AccessibleName = "共享名称"; locationInput.AccessibleName = "位置"; commentInput.AccessibleName = "注释";
                     shareInput.TextChanged += delegate { sharedName = shareInput.Text; };
                     locationInput.TextChanged += delegate { sharedLocation = locationInput.Text; };
                     commentInput.TextChanged += delegate { sharedComment = commentInput.Text; };
                     // While "不更改共享名称" is checked, each toggle resets the share name to its derived
                     // form and blanks location and comment. The three inputs are enabled only
                     // while "输入共享选项" is checked.
-                    Action updateShare = delegate { shareInput.Enabled = type.Checked; locationInput.Enabled = type.Checked; commentInput.Enabled = type.Checked; if (current.Checked) { sharedName = printerName.Replace(" ", "").Replace("dague", "Daigue"); sharedLocation = ""; sharedComment = ""; } };
-                    current.CheckedChanged += delegate { updateShare(); };
-                    type.CheckedChanged += delegate { updateShare(); };
+                    Action updateShare = delegate { shareInput.Enabled = enterShareOptions.Checked; locationInput.Enabled = enterShareOptions.Checked; commentInput.Enabled = enterShareOptions.Checked; if (keepShareName.Checked) { sharedName = printerName.Replace(" ", "").Replace("dague", "Daigue"); sharedLocation = ""; sharedComment = ""; } };
+                    keepShareName.CheckedChanged += delegate { updateShare(); };
+                    enterShareOptions.CheckedChanged += delegate { updateShare(); };
                     // Assigning shareInput.Text fires its TextChanged handler and overwrites
                     // sharedName. The updateShare call after it then rewrites the name to the
                     // derived form while the "不更改共享名称" box is checked.
-                    current.Checked = true; shareInput.Text = sharedName ?? printerName.Replace(" ", "").Replace("dague", "Daigue"); locationInput.Text = sharedLocation ?? ""; commentInput.Text = sharedComment ?? ""; updateShare(); next.Visible = true; next.Enabled = true;
+                    keepShareName.Checked = true; shareInput.Text = sharedName ?? printerName.Replace(" ", "").Replace("dague", "Daigue"); locationInput.Text = sharedLocation ?? ""; commentInput.Text = sharedComment ?? ""; updateShare(); next.Visible = true; next.Enabled = true;
                 }
                 else if (stage == 11)
                 {
@@ -442,15 +442,15 @@ internal sealed partial class WindowsTaskWindow : Form
                     PrinterWizardHeading(body, "您已成功添加打印机");
                     body.Controls.Add(TextPaneAt(body, "您可以共享此打印机, 或将其设置为默认打印机。", 35, 44, 480, 44));
                     CheckBox finish = ToggleAt(body, "完成(&F)", true, 35, 107);
-                    CheckBox print = ToggleAt(body, "打印测试页(&P)", false, 35, 146);
-                    print.CheckedChanged += delegate
+                    CheckBox printTestPage = ToggleAt(body, "打印测试页(&P)", false, 35, 146);
+                    printTestPage.CheckedChanged += delegate
                     {
-                        if (print.Checked) TestPage(dialog);
+                        if (printTestPage.Checked) TestPage(dialog);
                         body.Parent.Visible = false; MessageBox.Show(dialog, "You do not have sufficient privilege to perform this operation.", "Add Printer", MessageBoxButtons.OK, MessageBoxIcon.Error); dialog.Close();
                     };
                     // Assigning Checked here fires the handler above at once. Reaching stage 11
                     // therefore runs the test page, the error box and the close without any click.
-                    print.Checked = true;
+                    printTestPage.Checked = true;
                     next.Visible = false;
                 }
             };
@@ -516,18 +516,18 @@ internal sealed partial class WindowsTaskWindow : Form
     /// Returns false on cancel and leaves host and portName untouched. A local port asks for one
     /// field, which becomes portName; host is written only for TCP/IP.
     /// </summary>
-    private bool ReadNewPrinterPort(Form owner, string type, ref string host, ref string portName)
+    private bool ReadNewPrinterPort(Form owner, string portType, ref string host, ref string portName)
     {
-        bool local = type == "Local Port";
-        using (Form dialog = EditorDialog(local ? "端口名" : "添加端口", new Size(375, local ? 90 : 158)))
+        bool localPort = portType == "Local Port";
+        using (Form dialog = EditorDialog(localPort ? "端口名" : "添加端口", new Size(375, localPort ? 90 : 158)))
         {
             dialog.BackColor = Color.FromArgb(239, 239, 239);
-            TextAt(dialog, local ? "输入端口名(E):" : "主机名或 IP 地址:", 23, 12);
-            TextBox value = PrinterWizardInput(dialog, local ? "端口名称" : "主机名或 IP 地址", local ? portName : host, new Rectangle(20, 37, 234, 26));
+            TextAt(dialog, localPort ? "输入端口名(E):" : "主机名或 IP 地址:", 23, 12);
+            TextBox value = PrinterWizardInput(dialog, localPort ? "端口名称" : "主机名或 IP 地址", localPort ? portName : host, new Rectangle(20, 37, 234, 26));
             // For a local port, name aliases value, so the check and portName both read the one
             // box.
             TextBox name = value;
-            if (!local)
+            if (!localPort)
             {
                 TextAt(dialog, "端口名称:", 23, 78);
                 name = PrinterWizardInput(dialog, "端口名称", portName, new Rectangle(20, 103, 234, 26));
@@ -540,7 +540,7 @@ internal sealed partial class WindowsTaskWindow : Form
             dialog.Controls.AddRange(new Control[] { ok, cancel });
             dialog.AcceptButton = ok; dialog.CancelButton = cancel; check(dialog, EventArgs.Empty);
             if (dialog.ShowDialog(owner) != DialogResult.OK) return false;
-            if (!local) host = value.Text.Trim();
+            if (!localPort) host = value.Text.Trim();
             portName = name.Text.Trim();
             return true;
         }
@@ -560,14 +560,14 @@ internal sealed partial class WindowsTaskWindow : Form
         Panel preview = new Panel { Bounds = new Rectangle(0, 45, 320, 178), AccessibleName = "当前主题预览" };
         preview.Paint += (sender, paint) => PaintThemePreview(paint.Graphics, preview.ClientRectangle, current == "风景" ? "风景" : "Windows", false);
         page.Controls.Add(preview);
-        dw theme = new dw { current = current, savedName = savedName, preview = preview, azp = this, view = view, navigate = navigate, refresh = refresh, desktop = desktop };
+        ThemePage theme = new ThemePage { current = current, savedName = savedName, preview = preview, owner = this, view = view, navigate = navigate, refresh = refresh, desktop = desktop };
 
         ThemeShortcut(page, "背景", ReadQualemexSetting("background") ?? "图片", "\uEB9F", 24, () => navigate("背景"));
         ThemeShortcut(page, "颜色", ReadQualemexSetting("accent") ?? "默认蓝色", "\uE790", 78, () => navigate("颜色"));
         ThemeShortcut(page, "声音", "Windows 默认", "\uE767", 132, () => navigate("声音"));
         // The scheme name is cut at its first '(', e.g. "Windows 默认 (大)" becomes "Windows 默认 ".
-        ThemeShortcut(page, "鼠标光标", (ReadQualemexSetting("mousePointerScheme") ?? "Windows 默认").Split('(')[0], "\uE962", 186, theme.azu);
-        Button save = ActionAt(page, "保存主题", 0, 241, theme.azv);
+        ThemeShortcut(page, "鼠标光标", (ReadQualemexSetting("mousePointerScheme") ?? "Windows 默认").Split('(')[0], "\uE962", 186, theme.ShowMousePointers);
+        Button save = ActionAt(page, "保存主题", 0, 241, theme.SaveTheme);
         save.AccessibleName = "保存主题"; save.Name = "field-themeSaved";
 
         DisplayCaption(page, "更改主题", 0, 303, true);
@@ -578,13 +578,13 @@ internal sealed partial class WindowsTaskWindow : Form
             // The third theme always uses the key "风景", whatever its display name. The first two
             // cards show 1 image block, the third 5, the rest 6.
             string name = ThemeNames[i]; string key = i == 2 ? "风景" : name;
-            AddThemeCard(cards, name, key, i < 2 ? 1 : i == 2 ? 5 : 6, active == name, new dz { bab = theme, name = name, key = key }.bac);
+            AddThemeCard(cards, name, key, i < 2 ? 1 : i == 2 ? 5 : 6, active == name, new ThemeChoice { theme = theme, name = name, key = key }.Apply);
         }
         if (!string.IsNullOrEmpty(savedName))
         {
             string preset = ReadQualemexSetting("savedThemePreset") ?? "Windows";
             // The saved theme's card applies its stored preset key and shows a single image block.
-            AddThemeCard(cards, savedName, preset, 1, active == savedName, new ea { bad = theme, preset = preset }.bae);
+            AddThemeCard(cards, savedName, preset, 1, active == savedName, new SavedThemeChoice { theme = theme, preset = preset }.Apply);
         }
 
         Panel related = new Panel { Bounds = new Rectangle(723, 0, 215, 340) };
@@ -664,8 +664,8 @@ internal sealed partial class WindowsTaskWindow : Form
             // The stored list is pipe-separated. A missing setting splits to a single empty entry,
             // so no box starts checked.
             string[] existing = (ReadQualemexSetting("desktop") ?? "").Split('|');
-            ee iconState = new ee { bai = new ec { dialog = dialog }, existing = existing };
-            CheckBox[] boxes = options.Select(iconState.baj).ToArray();
+            DesktopIconState iconState = new DesktopIconState { dialogScope = new DesktopIconsDialogScope { dialog = dialog }, existing = existing };
+            CheckBox[] boxes = options.Select(iconState.CreateBox).ToArray();
             group.Controls.AddRange(boxes);
             ListView icons = new ListView { AccessibleName = "桌面图标预览", View = View.LargeIcon, MultiSelect = false, HideSelection = false, Bounds = new Rectangle(15, 143, 430, 197) };
             dialog.Controls.Add(icons);
@@ -692,13 +692,13 @@ internal sealed partial class WindowsTaskWindow : Form
                 dialog.Controls.AddRange(new Control[] { change, restore });
                 icons.SelectedIndexChanged += delegate { change.Enabled = icons.SelectedItems.Count == 1; restore.Enabled = icons.SelectedItems.Count == 1; };
                 // An item's default image index equals its position.
-                restore.Click += iconState.bak;
-                ef picker = new ef { bal = iconState, bam = iconState.bai, images = images, ban = this };
-                change.Click += picker.bao;
+                restore.Click += iconState.RestoreDefault;
+                DesktopIconPicker picker = new DesktopIconPicker { iconState = iconState, dialogScope = iconState.dialogScope, images = images, owner = this };
+                change.Click += picker.ChangeIcon;
                 CheckBox allow = new CheckBox { Text = "允许主题更改桌面图标(L)", AccessibleName = "允许主题更改桌面图标", Checked = ReadQualemexSetting("themeCanChangeIcons") == "开", Bounds = new Rectangle(15, 397, 340, 24) };
                 dialog.Controls.Add(allow);
                 UseClassicMouseControls(dialog);
-                AddDeviceDialogButtons(dialog, new ej { bax = iconState, bay = iconState.bai, change = change, restore = restore, allow = allow, baw = picker }.bbc);
+                AddDeviceDialogButtons(dialog, new DesktopIconsSettings { iconState = iconState, dialogScope = iconState.dialogScope, change = change, restore = restore, allow = allow, picker = picker }.Save);
                 dialog.ShowDialog(this);
             }
         }
@@ -712,13 +712,13 @@ internal sealed partial class WindowsTaskWindow : Form
         // absent; other questions use the passed settings. The answers are cloned so edits here
         // never touch the caller's array.
         this.practiceSettings = question.wz2026 ? File.Exists(preferences) ? json.Deserialize<Dictionary<string, string>>(File.ReadAllText(preferences)) : new Dictionary<string, string>() : practiceSettings; values = (string[])answers.Clone();
-        // The first step's label picks the settings page; other labels leave group and page
-        // unchanged.
+        // The first step's label picks the settings page; other labels leave exerciseGroup and
+        // exercisePage unchanged.
         switch (question.steps[0].label)
         {
-            case "分辨率": group = "系统"; page = "显示"; break;
-            case "任务名": group = "系统"; page = "任务计划程序"; break;
-            case "模式": group = "系统"; page = "电源和睡眠"; break;
+            case "分辨率": exerciseGroup = "系统"; exercisePage = "显示"; break;
+            case "任务名": exerciseGroup = "系统"; exercisePage = "任务计划程序"; break;
+            case "模式": exerciseGroup = "系统"; exercisePage = "电源和睡眠"; break;
         }
         Text = "Windows 10 设置 · 模拟操作环境"; StartPosition = FormStartPosition.CenterParent;
         ClientSize = new Size(1336, 676); MinimumSize = new Size(760, 500);
@@ -728,7 +728,7 @@ internal sealed partial class WindowsTaskWindow : Form
         else if (question.environment != null && question.environment.StartsWith("qualemex-")) { if (question.environment == "qualemex-ethernet" || question.environment == "qualemex-network") ShowQualemexSettings(view, null, 0); else { ClientSize = new Size(1336, 676); ShowQualemexSettingsLauncher(view, true); } }
         else if (question.environment == "security") { ClientSize = new Size(1336, 676); ShowQualemexUpdateLauncher(view, "Windows 更新"); }
         else ShowHome(view);
-        FormClosing += new PreferencesSaver { bbl = new el { bbk = this, question = question, json = json }, preferences = preferences }.OnFormClosing;
+        FormClosing += new PreferencesSaver { context = new PreferencesContext { owner = this, question = question, json = json }, preferences = preferences }.OnFormClosing;
     }
 
     private void ShowHome(Panel view) { ShowQualemexSettingsLauncher(view, false); }

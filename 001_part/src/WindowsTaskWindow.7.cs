@@ -35,25 +35,25 @@ internal sealed partial class WindowsTaskWindow : Form
             return;
         }
         Clear(view);
-        bool practice = category == "个性化";
-        var menu = new Panel { Dock = DockStyle.Left, Width = 234, BackColor = practice ? Color.FromArgb(241, 245, 251) : Color.FromArgb(240, 240, 240) };
+        bool personalization = category == "个性化";
+        var menu = new Panel { Dock = DockStyle.Left, Width = 234, BackColor = personalization ? Color.FromArgb(241, 245, 251) : Color.FromArgb(240, 240, 240) };
         var content = new Panel { Dock = DockStyle.Fill, AutoScroll = true };
         // Fill must be added before the Left-docked menu: docking runs in reverse order, so the
         // menu takes the left edge first and content fills what remains.
         view.Controls.Add(content); view.Controls.Add(menu);
         ButtonAt(menu, "‹  主页", new Rectangle(9, 9, 215, 34), menu.BackColor, SystemColors.ControlText, () => ShowHome(view));
-        string[] items = practice ? new[] { "背景", "颜色", "锁屏界面", "主题", "字体", "开始", "任务栏" } : Pages[category].Select(section => section[0]).ToArray();
+        string[] items = personalization ? new[] { "背景", "颜色", "锁屏界面", "主题", "字体", "开始", "任务栏" } : Pages[category].Select(section => section[0]).ToArray();
         string current = selected ?? items[0];
-        if (practice) AddQualemexLauncherSearch(menu, new Rectangle(12, 53, 210, 31), items, item => { current = item; ShowGroup(view, category, item); });
-        Heading(menu, category, 12, practice ? 101 : 52);
+        if (personalization) AddQualemexLauncherSearch(menu, new Rectangle(12, 53, 210, 31), items, item => { current = item; ShowGroup(view, category, item); });
+        Heading(menu, category, 12, personalization ? 101 : 52);
         for (int index = 0; index < items.Length; index++)
         {
             string item = items[index];
             bool active = item == current;
-            // Rows sit 42 px apart starting at 150 (practice) or 101. Practice item 2 lands at y =
-            // 234.
-            Button button = ButtonAt(menu, item, new Rectangle(9, (practice ? 150 : 101) + 42 * index, 215, 36), active ? Color.FromArgb(211, 228, 245) : menu.BackColor, practice && active ? Color.FromArgb(0, 76, 153) : SystemColors.ControlText, () => { current = item; ShowGroup(view, category, item); });
-            if (practice) button.Padding = new Padding(15, 0, 0, 0);
+            // Rows sit 42 px apart starting at 150 (personalization) or 101. Personalization item 2
+            // lands at y = 234.
+            Button button = ButtonAt(menu, item, new Rectangle(9, (personalization ? 150 : 101) + 42 * index, 215, 36), active ? Color.FromArgb(211, 228, 245) : menu.BackColor, personalization && active ? Color.FromArgb(0, 76, 153) : SystemColors.ControlText, () => { current = item; ShowGroup(view, category, item); });
+            if (personalization) button.Padding = new Padding(15, 0, 0, 0);
         }
         Heading(content, current, 24, 20);
         if (category == "时间和语言" && current == "日期和时间")
@@ -68,7 +68,7 @@ internal sealed partial class WindowsTaskWindow : Form
             regionLink.LinkClicked += (_, _) => { current = "区域"; ShowGroup(view, category, current); };
         }
         if (category == "时间和语言" && current == "语言") AddLanguageTypingLink(content, 211, 24, () => { current = "区域"; ShowGroup(view, category, current); });
-        if (practice)
+        if (personalization)
         {
             Action<string> navigate = item => { current = item; ShowGroup(view, category, item); };
             if (current == "背景")
@@ -106,13 +106,13 @@ internal sealed partial class WindowsTaskWindow : Form
         // A reference page, when it handles the section, takes precedence over every page below.
         if (question.wz2026 && ReferencePage(content, category, current)) return;
         if (current == "任务栏") ShowTaskbar(content);
-        else if (current == "Windows 安全中心") Security(content);
+        else if (current == "Windows 安全中心") ShowSecurityOverview(content);
         else if (current == "区域")
         {
             ShowPracticeSettings(content, category, Pages[category].First(section => section[0] == current));
             Link(content, "更改数据格式", 210, () => ShowRegion(content));
         }
-        else if (category == group && current == page) ShowExercise(content); else ShowPracticeSettings(content, category, Pages[category].First(section => section[0] == current));
+        else if (category == exerciseGroup && current == exercisePage) ShowExercise(content); else ShowPracticeSettings(content, category, Pages[category].First(section => section[0] == current));
     }
     private void ShowPracticeSettings(Panel content, string category, string[] section)
     {
@@ -174,20 +174,20 @@ internal sealed partial class WindowsTaskWindow : Form
         string[] roles = { "正常选择", "帮助选择", "后台运行", "忙", "精确选择", "文本选择", "手写", "不可用", "垂直调整大小", "水平调整大小", "沿对角线调整大小 1", "沿对角线调整大小 2", "移动", "候选选择", "链接选择", "位置选择", "人员选择" };
         // This array is parallel to roles, one cursor per row, and the scheme handler overwrites
         // it in place.
-        Cursor[] icons = { Cursors.Arrow, Cursors.Help, Cursors.AppStarting, Cursors.WaitCursor, Cursors.Cross, Cursors.IBeam, Cursors.UpArrow, Cursors.No, Cursors.SizeNS, Cursors.SizeWE, Cursors.SizeNWSE, Cursors.SizeNESW, Cursors.SizeAll, Cursors.UpArrow, Cursors.Hand, Cursors.Cross, Cursors.Hand };
-        pointers.Items.AddRange((object[])roles);
+        Cursor[] cursors = { Cursors.Arrow, Cursors.Help, Cursors.AppStarting, Cursors.WaitCursor, Cursors.Cross, Cursors.IBeam, Cursors.UpArrow, Cursors.No, Cursors.SizeNS, Cursors.SizeWE, Cursors.SizeNWSE, Cursors.SizeNESW, Cursors.SizeAll, Cursors.UpArrow, Cursors.Hand, Cursors.Cross, Cursors.Hand };
+        pointers.Items.AddRange(roles);
         // Rows narrower than 96 px are drawn in the classic layout with smaller icons. Otherwise a
         // text ending in "<...>" shows only what is inside the brackets, so "x<y>" gives
         // Substring(2, 1) = "y". The icon bitmap is disposed after every row.
-        pointers.DrawItem += (_, e) => { if (e.Index < 0) return; string raw = pointers.Items[e.Index].ToString(); var rowBounds = e.Bounds; bool classic = rowBounds.Width < 96; int iconSize = classic ? 22 : 30; int y = rowBounds.Y + 2; using (var icon = new Bitmap(iconSize, iconSize)) { using (Graphics graphics = Graphics.FromImage(icon)) icons[e.Index].Draw(graphics, new Rectangle(0, 0, iconSize, iconSize)); e.Graphics.DrawImage(icon, classic ? 7 : 4, y + (classic ? 2 : 1), iconSize, iconSize); } if (classic) { e.Graphics.DrawString(roles[e.Index], e.Font, Brushes.Black, 36, y + 3); } else { string label = raw.EndsWith(">") && raw.Contains("<") ? raw.Substring(raw.IndexOf("<") + 1, raw.Length - raw.IndexOf("<") - 2) : raw; e.Graphics.DrawString(label, e.Font, Brushes.Black, 42, y); } e.Graphics.DrawLine(Pens.LightGray, rowBounds.X, rowBounds.Bottom - 1, rowBounds.Right, rowBounds.Bottom - 1); };
+        pointers.DrawItem += (_, e) => { if (e.Index < 0) return; string raw = pointers.Items[e.Index].ToString(); var rowBounds = e.Bounds; bool classic = rowBounds.Width < 96; int iconSize = classic ? 22 : 30; int y = rowBounds.Y + 2; using (var icon = new Bitmap(iconSize, iconSize)) { using (Graphics graphics = Graphics.FromImage(icon)) cursors[e.Index].Draw(graphics, new Rectangle(0, 0, iconSize, iconSize)); e.Graphics.DrawImage(icon, classic ? 7 : 4, y + (classic ? 2 : 1), iconSize, iconSize); } if (classic) { e.Graphics.DrawString(roles[e.Index], e.Font, Brushes.Black, 36, y + 3); } else { string label = raw.EndsWith(">") && raw.Contains("<") ? raw.Substring(raw.IndexOf("<") + 1, raw.Length - raw.IndexOf("<") - 2) : raw; e.Graphics.DrawString(label, e.Font, Brushes.Black, 42, y); } e.Graphics.DrawLine(Pens.LightGray, rowBounds.X, rowBounds.Bottom - 1, rowBounds.Right, rowBounds.Bottom - 1); };
         // With no row selected, SelectedIndex is -1, and the preview falls back to the first
         // cursor.
-        preview.Paint += (_, e) => icons[Math.Max(0, pointers.SelectedIndex)].Draw(e.Graphics, new Rectangle(16, 18, 58, 58));
+        preview.Paint += (_, e) => cursors[Math.Max(0, pointers.SelectedIndex)].Draw(e.Graphics, new Rectangle(16, 18, 58, 58));
         pointers.SelectedIndexChanged += (_, _) => preview.Invalidate();
         // Each scheme step rotates the base cursor list by 12 places, taken modulo its 17 entries.
         // Scheme 1 gives offset 12, so row 0 shows the SizeAll cursor. The double modulo keeps the
         // index non-negative when nothing is selected: offset -12 becomes 5.
-        schemes.SelectedIndexChanged += (_, _) => { int offset = schemes.SelectedIndex * 12; for (int index = 0; index < icons.Length; index++) icons[index] = new[] { Cursors.Arrow, Cursors.Help, Cursors.AppStarting, Cursors.WaitCursor, Cursors.Cross, Cursors.IBeam, Cursors.UpArrow, Cursors.No, Cursors.SizeNS, Cursors.SizeWE, Cursors.SizeNWSE, Cursors.SizeNESW, Cursors.SizeAll, Cursors.UpArrow, Cursors.Hand, Cursors.Cross, Cursors.Hand }[((index + offset) % icons.Length + icons.Length) % icons.Length]; preview.Invalidate(); };
+        schemes.SelectedIndexChanged += (_, _) => { int offset = schemes.SelectedIndex * 12; for (int index = 0; index < cursors.Length; index++) cursors[index] = new[] { Cursors.Arrow, Cursors.Help, Cursors.AppStarting, Cursors.WaitCursor, Cursors.Cross, Cursors.IBeam, Cursors.UpArrow, Cursors.No, Cursors.SizeNS, Cursors.SizeWE, Cursors.SizeNWSE, Cursors.SizeNESW, Cursors.SizeAll, Cursors.UpArrow, Cursors.Hand, Cursors.Cross, Cursors.Hand }[((index + offset) % cursors.Length + cursors.Length) % cursors.Length]; preview.Invalidate(); };
         var shadow = new CheckBox { Text = "启用指针阴影(E)", AccessibleName = "启用指针阴影(E)", AutoSize = true, Location = new Point(13, 396), Checked = ReadQualemexSetting("mousePointerShadow") == "开" };
         var reset = new PracticeMailbox.ClassicMailButton { Text = "使用默认值(F)", Bounds = new Rectangle(233, 393, 96, 28) };
         // Choosing "(无)", index 0, fires the scheme handler with offset 0, which puts the cursors
@@ -197,7 +197,7 @@ internal sealed partial class WindowsTaskWindow : Form
         page.Controls.AddRange(new Control[] { group, preview, pointers, shadow, reset, browse });
         // The returned action writes into the caller's dictionary, so the dialog can gather the
         // values of all tabs before one save.
-        return values => { values["mousePointerScheme"] = schemes.SelectedItem.ToString(); values["mousePointerShadow"] = shadow.Checked ? "开" : "关"; };
+        return preferences => { preferences["mousePointerScheme"] = schemes.SelectedItem.ToString(); preferences["mousePointerShadow"] = shadow.Checked ? "开" : "关"; };
     }
     /// <summary>
     /// Stored values are clamped to [min, max]. A missing or unparsable value returns initial,
@@ -208,12 +208,12 @@ internal sealed partial class WindowsTaskWindow : Form
     { var slider = new TrackBar { AccessibleName = name, Bounds = bounds, Minimum = min, Maximum = max, Value = MousePropertyValue(key, initial, min, max) }; parent.Controls.Add(slider); return slider; }
     private void AddMouseDoubleClickTest(GroupBox group, TrackBar speed)
     {
-        var timer = Stopwatch.StartNew(); long previous = -1; bool open = false; Button sample = null;
+        var stopwatch = Stopwatch.StartNew(); long previous = -1; bool open = false; Button sample = null;
         sample = ButtonAt(group, "", new Rectangle(336, 40, 70, 86), Color.White, Color.Black, () =>
         {
             // The allowed gap between two clicks shrinks as the speed rises: 900 ms at speed 0,
             // 200 ms at speed 10.
-            long now = timer.ElapsedMilliseconds; int limit = 900 - speed.Value * 70;
+            long now = stopwatch.ElapsedMilliseconds; int limit = 900 - speed.Value * 70;
             if (previous >= 0 && now - previous <= limit)
             {
                 open = !open;
@@ -253,7 +253,7 @@ internal sealed partial class WindowsTaskWindow : Form
         if (!File.Exists(MousePropertyPreferencesPath)) return;
         // Stored entries overwrite matching keys and leave other keys alone. Unreadable or
         // malformed files are ignored, and the current settings stay as they are.
-        try { var values = json.Deserialize<Dictionary<string, string>>(File.ReadAllText(MousePropertyPreferencesPath)); if (values != null) foreach (var item in values) practiceSettings[item.Key] = item.Value; }
+        try { var stored = json.Deserialize<Dictionary<string, string>>(File.ReadAllText(MousePropertyPreferencesPath)); if (stored != null) foreach (var item in stored) practiceSettings[item.Key] = item.Value; }
         catch (IOException) { }
         catch (UnauthorizedAccessException) { }
         catch (ArgumentException) { }
@@ -304,13 +304,13 @@ internal sealed partial class WindowsTaskWindow : Form
             SaveQualemexSettings(preferences);
         };
     }
-    private NumericUpDown AddMouseScrollNumber(Control owner, string name, string key, Point location)
+    private NumericUpDown AddMouseScrollNumber(Control parent, string name, string key, Point location)
     {
         // Defaults to 3 and clamps to 1–100, because NumericUpDown throws when Value falls outside
         // its range.
         int value; if (!int.TryParse(ReadQualemexSetting(key), out value)) value = 3;
         var number = new NumericUpDown { AccessibleName = name, AutoSize = false, Bounds = new Rectangle(location, new Size(86, 30)), Minimum = 1, Maximum = 100, Value = Math.Max(1, Math.Min(100, value)), TextAlign = HorizontalAlignment.Center };
-        owner.Controls.Add(number);
+        parent.Controls.Add(number);
         return number;
     }
     private static void UseClassicMouseControls(Control parent)

@@ -151,7 +151,7 @@ internal sealed partial class WindowsTaskWindow : Form
 
     Button DisplayLink(Control parent, string text, int x, int y, Action? click = null)
     {
-        var button = ButtonAt(parent, text, new Rectangle(x, y, 460, 30), Color.White, Color.FromArgb(0, 120, 215), click ?? (() => { }));
+        var button = ButtonAt(parent, text, new Rectangle(x, y, 460, 30), Color.White, WindowsBlue, click ?? (() => { }));
         button.Padding = Padding.Empty;
         button.AccessibleName = text;
         return button;
@@ -236,10 +236,10 @@ internal sealed partial class WindowsTaskWindow : Form
         }
         else
         {
-            var hdr = name == "Windows HD Color 设置";
+            var hdColor = name == "Windows HD Color 设置";
             // HD Color pushes every shared row down 130 px to fit its intro text and link.
-            var yOffset = hdr ? 130 : 0;
-            if (hdr)
+            var yOffset = hdColor ? 130 : 0;
+            if (hdColor)
             {
                 // For HD Color, the help panel is rebuilt with a related-settings link above the
                 // usual help.
@@ -252,12 +252,12 @@ internal sealed partial class WindowsTaskWindow : Form
             DisplayCaption(scroll, "选择显示器", 16, yOffset + 12, heading:true);
             DisplayCaption(scroll, "选择一个显示器以查看或更改设置。", 16, yOffset + 56);
             DisplayPick(scroll, "选择显示器", "monitor", 16, yOffset + 80, new[]{"显示 1:"}, "显示 1:");
-            DisplayCaption(scroll, hdr ? "显示功能" : "显示信息", 16, yOffset + 150, heading: true);
-            if (hdr)
+            DisplayCaption(scroll, hdColor ? "显示功能" : "显示信息", 16, yOffset + 150, heading: true);
+            if (hdColor)
             {
-                foreach (var (cap, i) in new[]{"流式传输 HDR 视频", "使用 HDR 游戏和应用", "使用 WCG 应用"}.Select((text,i)=>(text,i)))
+                foreach (var (caption, i) in new[]{"流式传输 HDR 视频", "使用 HDR 游戏和应用", "使用 WCG 应用"}.Select((text,i)=>(text,i)))
                 {
-                    DisplayCaption(scroll, cap, 26, yOffset + 196 + i*26);
+                    DisplayCaption(scroll, caption, 26, yOffset + 196 + i*26);
                     DisplayCaption(scroll, "否", 173, yOffset + 196 + i*26, gray:true);
                 }
                 DisplayCaption(scroll, "下面的预览视频展示了使用当前视频设置时的视频播放效果。将此窗口移动到正在调整的显示器，以实现精准预览。", 16, yOffset + 320, width: 420, gray:true);
@@ -296,11 +296,11 @@ internal sealed partial class WindowsTaskWindow : Form
         DisplayCaption(body, "强度", 12, 148);
         // Unparsable text falls back to 61. The slider value is also clamped to 0–100.
         if (!int.TryParse(DisplayValue("nightStrength", "61"), out var strength)) strength = 61;
-        var value = TextAt(body, strength.ToString(), 490, 174); value.Font = new Font(Font.FontFamily, 14f);
+        var strengthLabel = TextAt(body, strength.ToString(), 490, 174); strengthLabel.Font = new Font(Font.FontFamily, 14f);
         var slider = new DisplayStrengthSlider(0) { Bounds = new Rectangle(12, 171, 438, 31), Value = Math.Max(0, Math.Min(100, strength)), AccessibleName = "强度" };
         // Each slider change updates the number label and saves it. nightStrength has no answer
         // slot, so it is saved but not recorded.
-        slider.ValueChanged += (_,_) => { value.Text = slider.Value.ToString(); SaveDisplayValue("nightStrength", slider.Value.ToString()); };
+        slider.ValueChanged += (_,_) => { strengthLabel.Text = slider.Value.ToString(); SaveDisplayValue("nightStrength", slider.Value.ToString()); };
         body.Controls.Add(slider);
         DisplayCaption(body, "计划", 12, 244, heading: true);DisplayCaption(body, "在指定时间内开启夜间模式", 12, 294);
         var schedule = new Panel { Bounds = new Rectangle(12, 365, 560, 450), BackColor = Color.White };
@@ -319,8 +319,8 @@ internal sealed partial class WindowsTaskWindow : Form
             DisplayCaption(schedule, i == 0 ? "启用" : "关闭", 0, y);
             // Hours and minutes are zero-padded so stored text such as "07" matches an item
             // exactly. The defaults are 21:00 on and 07:00 off.
-            var hour = DisplayPick(schedule, (i==0?"启用":"关闭")+"小时", key + "Hour", 0, y + 27, Enumerable.Range(0,24).Select(n=>n.ToString("00")).ToArray(), i==0?"21":"07"); hour.Width = 123; ((QualemexDateComboBox)hour).HideArrow = true;
-            var minute = DisplayPick(schedule, (i==0?"启用":"关闭")+"分钟", key + "Minute", 121, y + 27, Enumerable.Range(0,60).Select(n=>n.ToString("00")).ToArray(), "00"); minute.Width = 123; ((QualemexDateComboBox)minute).HideArrow = true;
+            var hour = DisplayPick(schedule, (i==0?"启用":"关闭")+"小时", key + "Hour", 0, y + 27, Enumerable.Range(0,24).Select(n=>n.ToString("00")).ToArray(), i==0?"21":"07"); hour.Width = 123; hour.HideArrow = true;
+            var minute = DisplayPick(schedule, (i==0?"启用":"关闭")+"分钟", key + "Minute", 121, y + 27, Enumerable.Range(0,60).Select(n=>n.ToString("00")).ToArray(), "00"); minute.Width = 123; minute.HideArrow = true;
         }
         // The toggle is created after the schedule panel so its callback can refer to the panel.
         // CheckedChanged does not fire for the initial value, so the next line syncs visibility
@@ -352,7 +352,7 @@ internal sealed partial class WindowsTaskWindow : Form
         // state.created.
         var wizard = new WirelessSignIn { frame = frame, state = state, footer = footer, cancel = cancel, area = area, user = user, password = password, connection = connection, remembered = remembered, reveal = reveal, extraOptions = extraOptions, shared = shared };
         Action<int>? show = null;
-        show = wizard.show = wizard.bfh;
+        show = wizard.show = wizard.ShowStep;
 
         // The wizard opens on step 0 and blocks until the dialog closes. The using declaration
         // disposes it afterwards.

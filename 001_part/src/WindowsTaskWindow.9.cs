@@ -71,42 +71,42 @@ internal sealed partial class WindowsTaskWindow : Form {
     }
 
     private void AdapterProperties(Form owner) {
-        using (var f = EditorDialog("以太网 属性", new Size(433, 395))) {
-            TextAt(f, "网络", 15, 16);
-            TextAt(f, "此连接使用下列项目：", 18, 70);
+        using (var dialog = EditorDialog("以太网 属性", new Size(433, 395))) {
+            TextAt(dialog, "网络", 15, 16);
+            TextAt(dialog, "此连接使用下列项目：", 18, 70);
             var protocols = new ListBox { AccessibleName = "网络协议", Bounds = new Rectangle(18, 102, 395, 154) };
-            f.Controls.Add(protocols);
+            dialog.Controls.Add(protocols);
             protocols.Items.AddRange(new[] { "Microsoft 网络客户端", "Internet 协议版本 4 (TCP/IPv4)", "Internet 协议版本 6 (TCP/IPv6)" });
-            var open = ActionAt(f, "属性", 280, 268, delegate {
+            var open = ActionAt(dialog, "属性", 280, 268, delegate {
                 // SelectedItem is non-null here, because the button is enabled only while
                 // SelectedIndex >= 0 and double-click goes through the same check.
                 string item = protocols.SelectedItem.ToString();
                 // Items are matched by substring. The network client item contains neither "IPv4"
                 // nor "IPv6", so it falls to the message.
-                if (item.Contains("IPv4")) ProtocolProperties(f, true);
-                else if (item.Contains("IPv6")) ProtocolProperties(f, false);
+                if (item.Contains("IPv4")) ProtocolProperties(dialog, true);
+                else if (item.Contains("IPv6")) ProtocolProperties(dialog, false);
                 else Info("Microsoft 网络客户端", "已安装 Microsoft 网络客户端属性");
             });
             open.Enabled = false;
             protocols.SelectedIndexChanged += delegate { open.Enabled = protocols.SelectedIndex >= 0; };
             protocols.DoubleClick += delegate { if (open.Enabled) open.PerformClick(); };
             // OK only closes the dialog. Nothing is saved from this dialog.
-            AddDialogButtons(f, "确定", f.Close, "取消");
-            f.ShowDialog(owner);
+            AddDialogButtons(dialog, "确定", dialog.Close, "取消");
+            dialog.ShowDialog(owner);
         }
     }
 
     private void ProtocolProperties(Form owner, bool ipv4) {
         // "4" or "6" fills the title and labels, for example "Internet 协议版本 4 (TCP/IPv4) 属性".
-        string name = ipv4 ? "4" : "6";
-        string adapter = question.environment == "endaddress" ? question.environment : "adapter";
-        using (var f = EditorDialog("Internet 协议版本 " + name + " (TCP/IPv" + name + ") 属性", new Size(470, 460))) {
+        string version = ipv4 ? "4" : "6";
+        string environment = question.environment == "endaddress" ? question.environment : "adapter";
+        using (var dialog = EditorDialog("Internet 协议版本 " + version + " (TCP/IPv" + version + ") 属性", new Size(470, 460))) {
             var tabs = new TabControl { Bounds = new Rectangle(8, 8, 454, 389) };
             var general = new TabPage("常规");
             tabs.TabPages.Add(general);
-            f.Controls.Add(tabs);
-            var auto = new RadioButton { Text = "自动获得 IPv" + name + " 地址", Bounds = new Rectangle(18, 25, 370, 30), Checked = true };
-            var manual = new RadioButton { Text = "使用下面的 IPv" + name + " 地址", Bounds = new Rectangle(18, 60, 370, 30) };
+            dialog.Controls.Add(tabs);
+            var auto = new RadioButton { Text = "自动获得 IPv" + version + " 地址", Bounds = new Rectangle(18, 25, 370, 30), Checked = true };
+            var manual = new RadioButton { Text = "使用下面的 IPv" + version + " 地址", Bounds = new Rectangle(18, 60, 370, 30) };
             general.Controls.Add(auto);
             general.Controls.Add(manual);
             string[] names = { "IP 地址", "子网掩码", "默认网关", "首选 DNS", "备用 DNS", "首选 WINS", "备用 WINS" };
@@ -115,21 +115,21 @@ internal sealed partial class WindowsTaskWindow : Form {
             var boxes = new IPv4AddressBox[names.Length];
             // validation and prefix are created for both versions but shown only for IPv6. For
             // IPv4 the OK handler writes back the value that was loaded here.
-            var validation = new CheckBox { Text = "退出时验证设置", AccessibleName = "退出时验证设置", Bounds = new Rectangle(20, 294, 300, 32), Checked = Setting(adapter, "退出时验证设置", "否") == "是" };
-            var prefix = new TextBox { AccessibleName = "子网前缀长度", Bounds = new Rectangle(176, 146, 211, 28), Text = Setting(adapter, "子网前缀长度", "") };
+            var validation = new CheckBox { Text = "退出时验证设置", AccessibleName = "退出时验证设置", Bounds = new Rectangle(20, 294, 300, 32), Checked = Setting(environment, "退出时验证设置", "否") == "是" };
+            var prefix = new TextBox { AccessibleName = "子网前缀长度", Bounds = new Rectangle(176, 146, 211, 28), Text = Setting(environment, "子网前缀长度", "") };
             RadioButton custom = null;
             if (ipv4) {
                 var alternate = new TabPage("备用配置");
                 tabs.TabPages.Add(alternate);
-                var auto6 = new RadioButton { Text = "自动专用 IP 地址", Bounds = new Rectangle(15, 7, 340, 26), Checked = true };
+                var automaticPrivate = new RadioButton { Text = "自动专用 IP 地址", Bounds = new Rectangle(15, 7, 340, 26), Checked = true };
                 custom = new RadioButton { Text = "用户配置", AccessibleName = "用户配置", Bounds = new Rectangle(15, 38, 330, 26) };
-                alternate.Controls.Add(auto6);
+                alternate.Controls.Add(automaticPrivate);
                 alternate.Controls.Add(custom);
                 for (int index = 0; index < names.Length; index++) {
                     TextAt(alternate, names[index], 20, 81 + index * 37);
                     // Each row is 37 px lower than the last. Labels start at y 81 and boxes at y
                     // 76, so index 6 puts its label at 303 and its box at 298.
-                    boxes[index] = new IPv4AddressBox { AccessibleName = names[index], Text = Setting(adapter, names[index], ""), Bounds = new Rectangle(185, 76 + index * 37, 208, 26) };
+                    boxes[index] = new IPv4AddressBox { AccessibleName = names[index], Text = Setting(environment, names[index], ""), Bounds = new Rectangle(185, 76 + index * 37, 208, 26) };
                     alternate.Controls.Add(boxes[index]);
                 }
                 // Custom configuration is preselected when any saved address is non-empty, which
@@ -142,7 +142,7 @@ internal sealed partial class WindowsTaskWindow : Form {
                 manual.CheckedChanged += delegate { foreach (var box in boxes) box.Enabled = question.environment != "endaddress" || manual.Checked; };
                 TextAt(general, "自动获得 DNS 服务器地址", 25, 158);
             } else {
-                var ip = new TextBox { AccessibleName = "IPv6 地址", Bounds = new Rectangle(176, 108, 211, 28), Text = Setting(adapter, "IPv6 地址", "") };
+                var ip = new TextBox { AccessibleName = "IPv6 地址", Bounds = new Rectangle(176, 108, 211, 28), Text = Setting(environment, "IPv6 地址", "") };
                 TextAt(general, "IPv6 地址", 38, 110);
                 general.Controls.Add(ip);
                 TextAt(general, "子网前缀长度", 38, 148);
@@ -159,19 +159,19 @@ internal sealed partial class WindowsTaskWindow : Form {
                 // so the IPv6 address is left untouched.
                 ip.Tag = "IPv6 地址";
             }
-            AddDialogButtons(f, "确定", delegate {
-                Set(adapter, "退出时验证设置", validation.Checked ? "是" : "否");
+            AddDialogButtons(dialog, "确定", delegate {
+                Set(environment, "退出时验证设置", validation.Checked ? "是" : "否");
                 // The boxes keep their text only when manual or custom is checked. Otherwise every
                 // key is blanked, so on the next open no box has text and 用户配置 starts unchecked.
-                if (ipv4 && names.Length > 0) foreach (var box in boxes) Set(adapter, box.AccessibleName, manual.Checked || (custom != null && custom.Checked) ? box.Text : "");
+                if (ipv4 && names.Length > 0) foreach (var box in boxes) Set(environment, box.AccessibleName, manual.Checked || (custom != null && custom.Checked) ? box.Text : "");
                 var ip = general.Controls.OfType<TextBox>().FirstOrDefault(delegate(TextBox candidate) { return Equals(candidate.Tag, "IPv6 地址"); });
                 // For IPv4 the prefix box is never shown, so this keeps the loaded prefix when
                 // manual is checked and blanks it otherwise.
-                Set(adapter, "子网前缀长度", manual.Checked ? prefix.Text : "");
-                if (ip != null) Set(adapter, "IPv6 地址", manual.Checked ? ip.Text : "");
-                f.Close();
+                Set(environment, "子网前缀长度", manual.Checked ? prefix.Text : "");
+                if (ip != null) Set(environment, "IPv6 地址", manual.Checked ? ip.Text : "");
+                dialog.Close();
             }, "取消");
-            f.ShowDialog(owner);
+            dialog.ShowDialog(owner);
         }
     }
 
@@ -187,29 +187,29 @@ internal sealed partial class WindowsTaskWindow : Form {
         view.Controls.Add(body);
         view.Controls.Add(nav);
         var rail = new Panel { Dock = DockStyle.Top, Height = 103, BackColor = Color.White };
-        var g = new gr { biu = this, view = view, imported = imported, nav = nav, body = body, rail = rail, rows = new List<Button>() };
-        AddQualemexSettingsBack(nav, "返回设置", g.biy);
-        QualemexLauncherRow(nav, "主页", null, "\uE80F", new Rectangle(0, 49, 318, 47), nav.BackColor, Color.Black, g.biy);
+        var navigation = new NetworkNavigation { window = this, view = view, imported = imported, nav = nav, body = body, rail = rail, rows = new List<Button>() };
+        AddQualemexSettingsBack(nav, "返回设置", navigation.ReturnToLauncher);
+        QualemexLauncherRow(nav, "主页", null, "\uE80F", new Rectangle(0, 49, 318, 47), nav.BackColor, Color.Black, navigation.ReturnToLauncher);
         AddQualemexLauncherSearch(nav, new Rectangle(11, 104, 291, 32), new string[0], new Action<string>(delegate { }));
         TextAt(nav, "网络和 Internet", 11, 159).Font = new Font(Font, FontStyle.Bold);
-        AddQualemexSettingsBack(rail, "返回", g.biz);
-        var home = ButtonAt(rail, "\uE80F", new Rectangle(8, 48, 32, 32), Color.White, Color.Black, g.biy);
+        AddQualemexSettingsBack(rail, "返回", navigation.GoBack);
+        var home = ButtonAt(rail, "\uE80F", new Rectangle(8, 48, 32, 32), Color.White, Color.Black, navigation.ReturnToLauncher);
         home.Font = new Font("Segoe MDL2 Assets", 16);
         home.Padding = Padding.Empty;
         home.AccessibleName = "主页";
         Heading(rail, "网络", 54, 47);
-        g.subpageTitle = rail.Controls.OfType<Label>().Last();
-        g.networkPages = QualemexSettings.Pages("qualemex-network");
-        g.ip = QualemexSettings.Pages("qualemex-ethernet").Single(page => page.title == "编辑 IP 设置");
-        g.open = g.OpenPage; g.profile = g.ShowProfile; g.overview = g.profileBack = g.bje; g.status = g.bjd; g.vpnOverview = g.ShowVpn;
-        g.dataUsage = g.ShowDataUsage; g.usageDetails = g.ShowUsageDetailsPage; g.dial = g.ShowDial; g.select = g.bja; g.reset = g.bjb;
-        nav.Disposed += g.bjc;
+        navigation.subpageTitle = rail.Controls.OfType<Label>().Last();
+        navigation.networkPages = QualemexSettings.Pages("qualemex-network");
+        navigation.ipPage = QualemexSettings.Pages("qualemex-ethernet").Single(page => page.title == "编辑 IP 设置");
+        navigation.open = navigation.OpenPage; navigation.profile = navigation.ShowProfile; navigation.overview = navigation.profileBack = navigation.ShowEthernet; navigation.status = navigation.ShowStatus; navigation.vpnOverview = navigation.ShowVpn;
+        navigation.dataUsage = navigation.ShowDataUsage; navigation.usageDetails = navigation.ShowUsageDetailsPage; navigation.dial = navigation.ShowDial; navigation.select = navigation.SelectEntry; navigation.reset = navigation.ResetBody;
+        nav.Disposed += navigation.DisposeRail;
         string[] titles = { "状态", "以太网", "拨号", "VPN", "数据使用量", "代理" };
         string[] icons = { "\uE968", "\uE839", "\uE717", "\uE705", "\uE916", "\uE774" };
         // The array copies the delegate values as they are now, so it has to be built after every
         // page delegate above is assigned. If it were built earlier it would hold nulls.
-        Action[] actions = { g.status, g.overview, g.dial, g.vpnOverview, g.dataUsage, g.ShowProxy };
-        Action ethernet = g.ShowOverviewFromProfile;
+        Action[] actions = { navigation.status, navigation.overview, navigation.dial, navigation.vpnOverview, navigation.dataUsage, navigation.ShowProxy };
+        Action ethernet = navigation.ShowOverviewFromProfile;
         for (int index = 0; index < titles.Length; index++) {
             Action action = actions[index];
             if (index == 1) action = ethernet;
@@ -219,11 +219,11 @@ internal sealed partial class WindowsTaskWindow : Form {
             string name = titles[index];
             // Rows are stacked 48 px apart from y 201. For example, 代理 (index 5) sits at y 441.
             var row = QualemexLauncherRow(nav, name, null, icons[index], new Rectangle(0, 201 + index * 48, 318, 48), nav.BackColor, Color.Black, action);
-            row.Paint += new NavigationMarker { navigation = g, name = name }.Paint;
-            g.rows.Add(row);
+            row.Paint += new NavigationMarker { navigation = navigation, name = name }.Paint;
+            navigation.rows.Add(row);
         }
         // The first page shown depends on the environment.
-        if (question.environment == "qualemex-ethernet") g.overview(); else g.status();
+        if (question.environment == "qualemex-ethernet") navigation.overview(); else navigation.status();
     }
 
     private void AddVpnOverview(Panel content, Action add, Action advanced, Action edit, Action refresh) {

@@ -122,7 +122,7 @@ sealed partial class WindowsTaskWindow
     private void ShowQualemexRegionPage(Panel page, QualemexSettingPage definition, QualemexSettingPage formats, Action openFormats)
     {
         var country = definition.fields.Single(f => f.key == "country");
-        var field = definition.fields.Single(f => f.key == "locale");
+        var localeField = definition.fields.Single(f => f.key == "locale");
         TextAt(page, country.label, 20, 0);
         DisplayCaption(page, "Windows 和应用可能会根据您所在的国家或地区向您提供本地内容。", 20, 66, false, 438);
         DisplayCaption(page, "区域格式", 20, 116);
@@ -140,8 +140,8 @@ sealed partial class WindowsTaskWindow
         bool recommended = ReadQualemexSetting("locale") == null || ReadQualemexSetting("localeRecommended") == "开";
         // Recommended comes first, then the defined options, then the saved locale so it is always
         // in the list. Distinct keeps the first occurrence of each.
-        var options = new[] { RecommendedRegionFormat }.Concat(field.options).Concat(new[] { selected }).Distinct();
-        ComboBox localeChoice = AddRegionPicker(page, field, 185, 435, options, recommended ? RecommendedRegionFormat : selected);
+        var options = new[] { RecommendedRegionFormat }.Concat(localeField.options).Concat(new[] { selected }).Distinct();
+        ComboBox localeChoice = AddRegionPicker(page, localeField, 185, 435, options, recommended ? RecommendedRegionFormat : selected);
         DisplayCaption(page, "区域格式数据", 20, 280);
         DisplayCaption(page, "选择“更改数据格式”以切换此区域支持的日历、日期和时间格式。", 20, 317, false, 438);
         Dictionary<string, Label> previews = new Dictionary<string, Label>();
@@ -202,12 +202,12 @@ sealed partial class WindowsTaskWindow
         }
         content.AutoScrollMinSize = new Size(0, y);
     }
-    private static ComboBox AddRegionPicker(Control owner, QualemexSettingField field, int y, int width, IEnumerable<string> options, string selected)
+    private static ComboBox AddRegionPicker(Control parent, QualemexSettingField field, int y, int width, IEnumerable<string> options, string selected)
     {
         var choice = new QualemexDateComboBox(true, false) { AccessibleName = field.label, Name = "field-" + field.key, Bounds = new Rectangle(20, y, width, 33), ClosedSelectionHeight = 24, SelectionColor = Color.FromArgb(168, 215, 245) };
         choice.Items.AddRange(options.ToArray());
         choice.SelectedItem = selected;
-        owner.Controls.Add(choice);
+        parent.Controls.Add(choice);
         return choice;
     }
     /// <summary>
@@ -370,9 +370,9 @@ sealed partial class WindowsTaskWindow
         position();
         apply.Focus();
     }
-    private Button AddQualemexDateEditorButton(Panel owner, string label, int x, Action action)
+    private Button AddQualemexDateEditorButton(Panel parent, string label, int x, Action action)
     {
-        Button button = ButtonAt(owner, label, new Rectangle(x, 262, 94, 36), WindowsBlue, Color.White, action);
+        Button button = ButtonAt(parent, label, new Rectangle(x, 262, 94, 36), WindowsBlue, Color.White, action);
         button.TextAlign = ContentAlignment.MiddleCenter;
         button.Padding = Padding.Empty;
         button.FlatAppearance.BorderColor = Color.White;
@@ -403,7 +403,7 @@ sealed partial class WindowsTaskWindow
     {
         Clear(view);
         Text = QualemexSettingsTitle;
-        Panel window = new Panel { Dock = DockStyle.Left, Width = 324, BackColor = Color.White };
+        Panel sidebar = new Panel { Dock = DockStyle.Left, Width = 324, BackColor = Color.White };
         Panel chrome = new Panel { Dock = DockStyle.Top, Height = 82, BackColor = Color.White };
         // Does nothing until a return action has been set.
         securityBack = ButtonAt(chrome, "←", new Rectangle(8, 2, 42, 33), chrome.BackColor, Color.Black, () => { if (securityReturn != null) securityReturn(); });
@@ -433,12 +433,12 @@ sealed partial class WindowsTaskWindow
         AddSecurityHelp(help, 318, "", "隐私设置");
         AddSecurityHelp(help, 345, "", "隐私仪表板");
         // Docking is laid out from the last-added control first. So chrome takes the top before
-        // navigation fills the rest, and window takes the left before content fills the view.
-        AddSecurityHelp(help, 372, "", "隐私声明");        window.Controls.Add(navigation);
-        window.Controls.Add(chrome);
+        // navigation fills the rest, and sidebar takes the left before content fills the view.
+        AddSecurityHelp(help, 372, "", "隐私声明");        sidebar.Controls.Add(navigation);
+        sidebar.Controls.Add(chrome);
         content.Controls.Add(help);
         view.Controls.Add(content);
-        view.Controls.Add(window);
+        view.Controls.Add(sidebar);
         EventHandler resize = (_, __) => LayoutQualemexSecurityHelp(content, help);
         content.SizeChanged += resize;
         // The field is cleared only if it still refers to this panel, since a rebuilt view may

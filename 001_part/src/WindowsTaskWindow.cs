@@ -69,8 +69,8 @@ internal sealed partial class WindowsTaskWindow : Form
     private readonly JavaScriptSerializer json;
     private readonly string[] values;
     private bool dirty;
-    private readonly string page;
-    private readonly string group;
+    private readonly string exercisePage;
+    private readonly string exerciseGroup;
     private readonly Dictionary<string, string> practiceSettings;
     private static readonly Dictionary<string, string[][]> Pages = new Dictionary<string, string[][]> {
         { "系统", new string[0][] }, { "设备", new string[0][] }, { "个性化", new string[0][] },
@@ -255,7 +255,7 @@ internal sealed partial class WindowsTaskWindow : Form
             int symbol = 65 + index;
             // The tiles form four columns 251 px apart, with rows 98 px apart starting at 207.
             // Index 13 lands at column 1, row 3, which is (251, 501).
-            Button tile = ButtonAt(hub, "", new Rectangle(index % 4 * 251, 207 + (index / 4) * 98, 250, 85), Color.White, Color.Black, new g { ann = new d { ani = this, view = view, original = original }, name = name, route = route }.ano);
+            Button tile = ButtonAt(hub, "", new Rectangle(index % 4 * 251, 207 + (index / 4) * 98, 250, 85), Color.White, Color.Black, new SettingsLauncherTile { launcher = new SettingsLauncherPage { owner = this, view = view, original = original }, name = name, route = route }.Open);
             tile.AccessibleName = route; tile.FlatAppearance.MouseOverBackColor = Color.White;
             tile.Paint += (sender,e)=>{ e.Graphics.SmoothingMode=SmoothingMode.AntiAlias;
               // When the sprite draws, the text goes to x 92. Otherwise the fallback below uses a
@@ -273,10 +273,10 @@ internal sealed partial class WindowsTaskWindow : Form
         Clear(view);
         Text = QualemexSettingsTitle;
         var sidebar = new Panel{Name="qualemex-update-sidebar", Dock=DockStyle.Left, Width=324, BackColor=ColorTranslator.FromHtml("#E6E6E6"), AutoScroll=true};
-        var page = new Panel{Name="qualemex-update-content", Dock=DockStyle.Fill, BackColor=Color.White, AutoScroll=true};
+        var content = new Panel{Name="qualemex-update-content", Dock=DockStyle.Fill, BackColor=Color.White, AutoScroll=true};
         // The Fill panel is added before the Left-docked sidebar. WinForms docks the last-added
         // control first, so this order lets the content take only the space the sidebar leaves.
-        view.Controls.Add(page); view.Controls.Add(sidebar);
+        view.Controls.Add(content); view.Controls.Add(sidebar);
         AddQualemexSettingsBack(sidebar, "返回设置", delegate { ShowQualemexSettingsLauncher(view, false); });
         QualemexLauncherRow(sidebar, "主页", null, "\uE80F", new Rectangle(0,49,322,43), sidebar.BackColor, Color.Black, delegate { ShowQualemexSettingsLauncher(view, false); });
         // rows is filled by the loop below, after navigate is defined. navigate must not run
@@ -287,7 +287,7 @@ internal sealed partial class WindowsTaskWindow : Form
             selected[0]=key;
             // Only the current row keeps the #CCCCCC background, including on hover. The other
             // rows go back to the sidebar grey.
-            for(int j=0;j<rows.Length;j++){ bool current=QualemexUpdateSections[j]==key; rows[j].BackColor=current?ColorTranslator.FromHtml("#CCCCCC"):Color.FromArgb(230,230,230); rows[j].FlatAppearance.MouseOverBackColor=current?ColorTranslator.FromHtml("#CCCCCC"):Color.FromArgb(220,220,220);} new l{sidebar=sidebar,page=page,rows=rows,aom=this,view=view}.aop(key);};
+            for(int j=0;j<rows.Length;j++){ bool current=QualemexUpdateSections[j]==key; rows[j].BackColor=current?ColorTranslator.FromHtml("#CCCCCC"):Color.FromArgb(230,230,230); rows[j].FlatAppearance.MouseOverBackColor=current?ColorTranslator.FromHtml("#CCCCCC"):Color.FromArgb(220,220,220);} new UpdateLauncherNavigation{sidebar=sidebar,page=content,rows=rows,owner=this,view=view}.ShowSection(key);};
         AddQualemexLauncherSearch(sidebar, new Rectangle(16,103,290,31), QualemexUpdateSections, navigate);
         var heading=new Label{Text="更新和安全", Font=new Font(Font,FontStyle.Bold), AutoSize=true, Location=new Point(15,156)}; sidebar.Controls.Add(heading);
         string[] glyphs={"\uE895","\uE896","\uEA18","\uE74E","\uE90F","\uE777","\uE8D7","\uE707","\uE943","\uE7BE"};
@@ -344,7 +344,7 @@ internal sealed partial class WindowsTaskWindow : Form
         link.LinkClicked += delegate {
             // "获取帮助" shows the support message, and every other link the simulated-link notice.
             if (text == "获取帮助") MessageBox.Show(this, "万威练习环境不会连接 Microsoft 支持。", DeviceSettingsTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
-            else new ab { aox = this, text = text }.aoy(null, null);
+            else new SimulatedLinkNotice { owner = this, text = text }.ShowNotice(null, null);
         };
         panel.Controls.Add(link);
     }
@@ -352,12 +352,12 @@ internal sealed partial class WindowsTaskWindow : Form
     private void ShowQualemexProtectionLauncher(Panel page, Panel view)
     {
         TextAt(page,"Windows 安全中心是查看和管理设备安全性和运行状态的页面。",20,83);
-        Button open=ButtonAt(page,"打开 Windows 安全中心",new Rectangle(20,110,170,31),ColorTranslator.FromHtml("#CCCCCC"),Color.Black, new ac { aoz = this, view = view }.apa); open.Font=new Font(Font.FontFamily,9F); open.Padding=new Padding(4,0,0,0);
+        Button open=ButtonAt(page,"打开 Windows 安全中心",new Rectangle(20,110,170,31),ColorTranslator.FromHtml("#CCCCCC"),Color.Black, new SecurityCenterLink { owner = this, view = view }.OpenHome); open.Font=new Font(Font.FontFamily,9F); open.Padding=new Padding(4,0,0,0);
         var zoneHeading=new Label{Text="保护区域",AutoSize=true,Font=new Font(Font.FontFamily,14F),Location=new Point(20,171)};page.Controls.Add(zoneHeading);
         string[] names={"病毒和威胁防护","帐户保护","防火墙和网络保护","应用和浏览器控制","设备安全性","设备性能和运行状况","家庭选项"};
         string[] details={"建议执行操作。","建议执行操作。","不需要执行操作。","建议执行操作。","不需要执行操作。","设备的运行状况报告。","管理你的家人使用设备的方式。"};
         // The protection rows use sprite symbols 18 to 24, in the same order as names.
-        for(int i=0;i<names.Length;i++){ string item=names[i];QualemexLauncherRow(page,item,details[i],SecurityAreaGlyphs[i],new Rectangle(24,210+i*60,500,57),Color.White,Color.Black, new ad { apb = new ac { aoz = this, view = view }, name = item }.apc,18+i);}
+        for(int i=0;i<names.Length;i++){ string item=names[i];QualemexLauncherRow(page,item,details[i],SecurityAreaGlyphs[i],new Rectangle(24,210+i*60,500,57),Color.White,Color.Black, new SecurityAreaLink { securityCenter = new SecurityCenterLink { owner = this, view = view }, name = item }.Open,18+i);}
     }
 
     private void AddQualemexLauncherSearch(Panel parent, Rectangle bounds, string[] options, Action<string> open)
@@ -380,9 +380,9 @@ internal sealed partial class WindowsTaskWindow : Form
         Button glass=ButtonAt(box,"\uE721",new Rectangle(bounds.Width-31,1,28,bounds.Height-4),Color.White,Color.Gray, find);glass.Font=new Font("Segoe MDL2 Assets",8F);glass.Padding=Padding.Empty;glass.AccessibleName="搜索设置";glass.BringToFront();
     }
 
-    private Button QualemexLauncherRow(Panel parent, string title, string detail, string glyph, Rectangle bounds, Color back, Color icon, Action action, int symbol = -1)
+    private Button QualemexLauncherRow(Panel parent, string title, string detail, string glyph, Rectangle bounds, Color backColor, Color iconColor, Action action, int symbol = -1)
     {
-        Button row=ButtonAt(parent,"",bounds,back, back, action);row.AccessibleName=title;row.FlatAppearance.MouseOverBackColor=Color.FromArgb(220,220,220);
+        Button row=ButtonAt(parent,"",bounds,backColor, backColor, action);row.AccessibleName=title;row.FlatAppearance.MouseOverBackColor=Color.FromArgb(220,220,220);
         // When the sprite draws, its text layout is used and the glyph path below is skipped.
         // Symbol 58 shifts the text to x 60, with its own vertical offsets.
         row.Paint += delegate(object sender,PaintEventArgs e){ if(symbol >= 0){ if(DrawQualemexSettingsSymbol(e.Graphics, symbol, new Rectangle(15,15,30,30))){
@@ -390,7 +390,7 @@ internal sealed partial class WindowsTaskWindow : Form
               // detail moves the title up so both lines fit in the row.
               QualemexText(e.Graphics,title,new Font(Font,FontStyle.Regular),Color.Black,symbol==58?60:53,symbol==58?(detail==null?19:11):(detail==null?18:9),320,28); if(detail!=null)QualemexText(e.Graphics,detail,new Font(Font,FontStyle.Regular),Color.Gray,symbol==58?60:53,symbol==58?29:31,320,22); return;
             }}
-            using(Font iconFont=new Font("Segoe MDL2 Assets",16F)) TextRenderer.DrawText(e.Graphics,glyph,iconFont,new Point(14,12),icon);
+            using(Font iconFont=new Font("Segoe MDL2 Assets",16F)) TextRenderer.DrawText(e.Graphics,glyph,iconFont,new Point(14,12),iconColor);
             using(Font titleFont=new Font(Font,FontStyle.Regular)) TextRenderer.DrawText(e.Graphics,title,titleFont,new Point(53,detail==null?18:9),Color.Black);
             if(detail!=null) using(Font detailFont=new Font(Font,FontStyle.Regular)) TextRenderer.DrawText(e.Graphics,detail,detailFont,new Point(53,31),Color.Gray);
         };

@@ -13,10 +13,10 @@ try{
 // The preferences file is written before the settings, so if that write throws, SaveSettings is
 // skipped. A caught IO or access failure cancels the close, keeping the window open and the
 // answers in memory. Any other exception is not caught here.
-if(bbl.question.wz2026)File.WriteAllText(preferences,bbl.json.Serialize(bbl.bbk.practiceSettings));
-if(bbl.bbk.dirty)bbl.bbk.SaveSettings();
-}catch(IOException error){args.Cancel=true;MessageBox.Show(bbl.bbk,error.Message,"保存设置");}
-catch(UnauthorizedAccessException error){args.Cancel=true;MessageBox.Show(bbl.bbk,error.Message,"保存设置");}
+if(context.question.wz2026)File.WriteAllText(preferences,context.json.Serialize(context.owner.practiceSettings));
+if(context.owner.dirty)context.owner.SaveSettings();
+}catch(IOException error){args.Cancel=true;MessageBox.Show(context.owner,error.Message,"保存设置");}
+catch(UnauthorizedAccessException error){args.Cancel=true;MessageBox.Show(context.owner,error.Message,"保存设置");}
 }}
 
 private sealed class SettingsNavigation{
@@ -181,11 +181,11 @@ WindowsTaskWindow.Clear(content);
 content.AutoScrollMinSize=Size.Empty;
 // The full display view is skipped on the task-scheduler page and when the question's steps begin
 // with a resolution step. Those cases use the generic page below.
-if(state.canonical=="显示"&&window.page!="任务计划程序"&&(window.question.steps.Length<4||window.question.steps[0].label!="分辨率"))window.ShowDisplaySettings(content,view,state.ShowDisplay);
+if(state.canonical=="显示"&&window.exercisePage!="任务计划程序"&&(window.question.steps.Length<4||window.question.steps[0].label!="分辨率"))window.ShowDisplaySettings(content,view,state.ShowDisplay);
 else if(state.canonical=="声音")window.ShowSoundSettings(content,view,state.ShowSound);
 else if(state.canonical=="通知和操作")window.ShowNotificationSettings(content,view,state.ShowCanonical,state.OpenFocusAssist);
 else if(state.canonical=="专注助手")window.ShowFocusSettings(content);
-else if(state.canonical=="电源和睡眠"&&(back!=null||imported||window.page!=state.canonical))window.ShowPowerSettings(content);
+else if(state.canonical=="电源和睡眠"&&(back!=null||imported||window.exercisePage!=state.canonical))window.ShowPowerSettings(content);
 else if(state.canonical=="存储")window.ShowStorageSettings(content,view,state.ShowStorage);
 else if(state.canonical=="平板模式")window.ShowTabletSettings(content);
 else if(state.canonical=="多任务处理")window.ShowMultitaskingSettings(content);
@@ -202,9 +202,9 @@ state.legacy=state.canonical=="平板模式"?"平板电脑":state.canonical=="�
 // Each practice branch returns early. The definition-driven page is built only when none of them
 // applies, or when imported.
 if(!imported){
-if(state.canonical=="显示"&&window.page=="任务计划程序")WindowsTaskWindow.ButtonAt(content,"任务计划程序",new Rectangle(20,76,180,35),Color.White,WindowsTaskWindow.WindowsBlue,state.OpenTaskScheduler);
+if(state.canonical=="显示"&&window.exercisePage=="任务计划程序")WindowsTaskWindow.ButtonAt(content,"任务计划程序",new Rectangle(20,76,180,35),Color.White,WindowsTaskWindow.WindowsBlue,state.OpenTaskScheduler);
 if(window.question.wz2026&&window.ReferencePage(content,"系统",state.legacy))return;
-if(window.group=="系统"&&window.page==state.legacy){window.ShowExercise(content);return;}
+if(window.exerciseGroup=="系统"&&window.exercisePage==state.legacy){window.ShowExercise(content);return;}
 string[] section=WindowsTaskWindow.Pages["系统"].FirstOrDefault(state.MatchesLegacy);
 if(section!=null){window.ShowPracticeSettings(content,"系统",section);return;}
 }

@@ -61,10 +61,10 @@ internal sealed class ScorerModule {
             try { if (!mutex.WaitOne(5000)) return ReadCache(cache); }
             catch (AbandonedMutexException) { }
             try {
-                ScorerModule local = ReadCache(cache);
+                ScorerModule cached = ReadCache(cache);
                 // Only a strictly newer signed version replaces the cache. An equal or older one
                 // is ignored, so the cached version never moves backwards.
-                if (remote == null || remote.Version <= local.Version) return local;
+                if (remote == null || remote.Version <= cached.Version) return cached;
                 try {
                     Directory.CreateDirectory(Path.GetDirectoryName(cache));
                     // The payload is written to a uniquely named sibling first and then swapped
@@ -215,7 +215,7 @@ internal static class ExamApps {
         RegistryHive.CurrentUser, RegistryHive.LocalMachine };
     private static readonly RegistryView[] Views = {
         RegistryView.Registry64, RegistryView.Registry32 };
-    private const string WindowsApps =
+    private const string CurrentVersionKey =
         @"SOFTWARE\Microsoft\Windows\CurrentVersion\";
     [DllImport("Shlwapi.dll", CharSet = CharSet.Unicode)]
     private static extern int AssocQueryString(uint flags, uint value,
@@ -320,7 +320,7 @@ internal static class ExamApps {
             foreach (RegistryView view in Views)
                 using (RegistryKey root = RegistryKey.OpenBaseKey(hive, view))
                 using (RegistryKey app = root.OpenSubKey(
-                        WindowsApps + @"App Paths\" + exe)) {
+                        CurrentVersionKey + @"App Paths\" + exe)) {
                     string path = app == null ? null : Existing(app.GetValue(null) as string);
                     if (path != null) return path;
                 }
@@ -337,7 +337,7 @@ internal static class ExamApps {
             foreach (RegistryView view in Views)
                 using (RegistryKey root = RegistryKey.OpenBaseKey(hive, view))
                 using (RegistryKey uninstall = root.OpenSubKey(
-                        WindowsApps + @"Uninstall")) {
+                        CurrentVersionKey + @"Uninstall")) {
                     if (uninstall == null) continue;
                     foreach (string name in uninstall.GetSubKeyNames())
                         using (RegistryKey item = uninstall.OpenSubKey(name)) {

@@ -7,18 +7,18 @@ using System.Windows.Forms;
 
 internal sealed partial class WindowsTaskWindow : Form
 {
-    private sealed partial class ct
+    private sealed partial class SideRowMarker
     {
         public Button row;
-        public SettingsNavigator awl;
+        public SettingsNavigator navigator;
 
         public void PaintTab(object sender, PaintEventArgs e)
         {
             // The marker bar is drawn only when the row's background differs from the side
             // panel's. Otherwise nothing is painted.
-            if (row.BackColor == awl.side.BackColor) return;
+            if (row.BackColor == navigator.side.BackColor) return;
             // The bar is 4 px wide and covers y 12 to 34 at the left edge of the row.
-            using (SolidBrush b = new SolidBrush(WindowsBlue)) e.Graphics.FillRectangle(b, 0, 12, 4, 22);
+            using (SolidBrush brush = new SolidBrush(WindowsBlue)) e.Graphics.FillRectangle(brush, 0, 12, 4, 22);
         }
     }
 
@@ -30,7 +30,7 @@ internal sealed partial class WindowsTaskWindow : Form
         public void Paint(object sender, PaintEventArgs e)
         {
             Rectangle box = new Rectangle(10, 10, 40, 40);
-            using (SolidBrush b = new SolidBrush(Color.FromArgb(204, 204, 204))) e.Graphics.FillRectangle(b, box);
+            using (SolidBrush brush = new SolidBrush(Color.FromArgb(204, 204, 204))) e.Graphics.FillRectangle(brush, box);
             using (Pen pen = new Pen(Color.FromArgb(68, 68, 68)))
             {
                 // Both strokes cross at (30, 30), the centre of the 10..50 box.
@@ -491,7 +491,7 @@ internal sealed partial class WindowsTaskWindow : Form
         }
     }
 
-    private sealed partial class dn
+    private sealed partial class AddPrinterWizard
     {
         public FormBorder formScope;
         public Panel body;
