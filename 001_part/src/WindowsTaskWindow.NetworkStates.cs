@@ -16,10 +16,10 @@ internal sealed partial class WindowsTaskWindow : Form {
         /// kept in wizard fields rather than controls, so they survive each rebuild.
         /// </summary>
         public void ShowStep(int step) {
-            Button back; Panel stepIcon, choices; WindowsTaskWindow.WirelessSignIn.ModeStep modeStep; LinkLabel noIsp; WindowsTaskWindow.WirelessSignIn.AccountStep accountStep; Panel diagram; Button connectNow; Action pickInternet = null, pickBroadband = null;
-            WindowsTaskWindow.WirelessSignIn.Step state = new WindowsTaskWindow.WirelessSignIn.Step();
+            Button back; Panel stepIcon, choices; ModeStep modeStep; LinkLabel noIsp; AccountStep accountStep; Panel diagram; Button connectNow; Action pickInternet = null, pickBroadband = null;
+            Step state = new Step();
             state.wizard = this; state.frame = frame; state.hostState = this.state; state.step = step;
-            WindowsTaskWindow.Clear(area);
+            Clear(area);
             // The Connect button sits in the footer rather than in area, so clearing area leaves
             // it behind. It is disposed here so it never shows on steps other than 2.
             if (connect != null) { connect.Dispose(); connect = null; }
@@ -27,54 +27,54 @@ internal sealed partial class WindowsTaskWindow : Form {
             // again.
             frame.dialog.AcceptButton = null;
             cancel.Text = state.step == 3 ? "关闭(C)" : "取消"; cancel.AccessibleName = state.step == 3 ? "关闭" : "取消";
-            back = WindowsTaskWindow.ButtonAt(area, "←", new Rectangle(5, 1, 32, 30), Color.White, WindowsTaskWindow.WindowsBlue, new Action(state.Back));
+            back = ButtonAt(area, "←", new Rectangle(5, 1, 32, 30), Color.White, WindowsBlue, state.Back);
             // Back works only on steps 1 and 2. Step 0 has nothing before it, and step 3 comes
             // after the settings have been saved.
             back.Enabled = state.step == 1 || state.step == 2; back.AccessibleName = "上一步"; back.Padding = Padding.Empty;
             stepIcon = new Panel { Bounds = new Rectangle(35, 4, 17, 17) };
-            stepIcon.Paint += new PaintEventHandler(state.PaintIcon);
+            stepIcon.Paint += state.PaintIcon;
             area.Controls.Add(stepIcon);
-            WindowsTaskWindow.TextAt(area, state.step == 0 ? DialWizardTitle : DialInternet, 55, 7);
+            TextAt(area, state.step == 0 ? DialWizardTitle : DialInternet, 55, 7);
             if (state.step == 0) {
                 this.state.window.DialHeading(area, "选择一个连接选项");
                 choices = new Panel { Bounds = new Rectangle(42, 106, 534, 288), BorderStyle = BorderStyle.FixedSingle, BackColor = Color.White };
                 area.Controls.Add(choices);
-                this.state.window.DialRow(choices, DialInternet, "设置宽带或拨号连接，连接到 Internet。", "internet", 0, pickInternet ?? (pickInternet = new Action(state.ChooseInternet)));
+                this.state.window.DialRow(choices, DialInternet, "设置宽带或拨号连接，连接到 Internet。", "internet", 0, pickInternet ?? (pickInternet = state.ChooseInternet));
                 this.state.window.DialRow(choices, "设置新网络", "设置新的路由器和接入点。", "computer", 60, null);
                 this.state.window.DialRow(choices, "连接到工作区", "设置到你的工作区的拨号或 VPN 连接。", "office", 120, null);
             } else if (state.step == 1) {
-                modeStep = new WindowsTaskWindow.WirelessSignIn.ModeStep(); modeStep.step = state; modeStep.wizard = this; modeStep.frame = frame; modeStep.hostState = this.state;
+                modeStep = new ModeStep(); modeStep.step = state; modeStep.wizard = this; modeStep.frame = frame; modeStep.hostState = this.state;
                 this.state.window.DialHeading(area, "你希望如何连接？");
-                this.state.window.DialRow(area, DialBroadband, "使用需要用户名和密码的 DSL 或电缆连接。", "modem", 101, pickBroadband ?? (pickBroadband = new Action(state.ChooseBroadband)), new Rectangle(42, 101, 534, 60)).AccessibleName = "宽带（PPPoE）";
-                modeStep.options = WindowsTaskWindow.DialCheck(area, "显示此计算机设置使用的连接选项(S)", DialShowOptions, 65, 366, extraOptions); modeStep.options.CheckedChanged += new EventHandler(modeStep.OptionsChanged);
+                this.state.window.DialRow(area, DialBroadband, "使用需要用户名和密码的 DSL 或电缆连接。", "modem", 101, pickBroadband ?? (pickBroadband = state.ChooseBroadband), new Rectangle(42, 101, 534, 60)).AccessibleName = "宽带（PPPoE）";
+                modeStep.options = DialCheck(area, "显示此计算机设置使用的连接选项(S)", DialShowOptions, 65, 366, extraOptions); modeStep.options.CheckedChanged += modeStep.OptionsChanged;
             } else if (state.step == 2) {
-                accountStep = new WindowsTaskWindow.WirelessSignIn.AccountStep(); accountStep.step = state; accountStep.wizard = this; accountStep.frame = frame; accountStep.hostState = this.state;
+                accountStep = new AccountStep(); accountStep.step = state; accountStep.wizard = this; accountStep.frame = frame; accountStep.hostState = this.state;
                 this.state.window.DialHeading(area, "键入你的 Internet 服务提供商(ISP)提供的信息");
                 accountStep.account = this.state.window.DialInput(area, "用户名(U):", "用户名", user, 89);
                 // The mask follows the stored reveal flag, so returning to this step restores the
                 // last choice.
                 accountStep.secret = this.state.window.DialInput(area, "密码(P):", "密码", password, 132); accountStep.secret.UseSystemPasswordChar = !reveal;
-                accountStep.readable = WindowsTaskWindow.DialCheck(area, "显示字符(S)", "显示字符", 204, 171, reveal);
-                accountStep.remember = WindowsTaskWindow.DialCheck(area, "记住此密码(R)", "记住此密码", 204, 196, remembered);
+                accountStep.readable = DialCheck(area, "显示字符(S)", "显示字符", 204, 171, reveal);
+                accountStep.remember = DialCheck(area, "记住此密码(R)", "记住此密码", 204, 196, remembered);
                 accountStep.name = this.state.window.DialInput(area, "连接名称(N):", "连接名称", connection, 230); accountStep.shield = new PictureBox { Image = SystemIcons.Shield.ToBitmap(), SizeMode = PictureBoxSizeMode.StretchImage, Bounds = new Rectangle(35, 313, 15, 15) };
                 // ToBitmap returns a new bitmap, and PictureBox does not dispose its Image. The
                 // bitmap is released when the box goes away.
-                accountStep.shield.Disposed += new EventHandler(accountStep.ShieldDisposed);
+                accountStep.shield.Disposed += accountStep.ShieldDisposed;
                 area.Controls.Add(accountStep.shield);
-                accountStep.sharing = WindowsTaskWindow.DialCheck(area, "允许其他人使用此连接(A)", "允许其他人使用此连接", 62, 307, shared);
+                accountStep.sharing = DialCheck(area, "允许其他人使用此连接(A)", "允许其他人使用此连接", 62, 307, shared);
                 this.state.window.DisplayCaption(area, "这个选项允许可以访问这台计算机的人使用此连接。", 78, 331, false, 0, false);
-                noIsp = new LinkLabel { Text = "我没有 ISP", AutoSize = true, LinkColor = WindowsTaskWindow.WindowsBlue, Location = new Point(35, 374) }; area.Controls.Add(noIsp);
+                noIsp = new LinkLabel { Text = "我没有 ISP", AutoSize = true, LinkColor = WindowsBlue, Location = new Point(35, 374) }; area.Controls.Add(noIsp);
                 // Handlers are attached only after the fields have been filled from the wizard
                 // state, so filling them writes nothing back.
-                accountStep.account.TextChanged += new EventHandler(accountStep.AccountChanged); accountStep.secret.TextChanged += new EventHandler(accountStep.SecretChanged); accountStep.name.TextChanged += new EventHandler(accountStep.NameChanged); accountStep.readable.CheckedChanged += new EventHandler(accountStep.ReadableChanged); accountStep.remember.CheckedChanged += new EventHandler(accountStep.RememberChanged); accountStep.sharing.CheckedChanged += new EventHandler(accountStep.SharingChanged);
-                this.connect = WindowsTaskWindow.DialClassicButton(footer, "连接", 450, 12, new Action(accountStep.Connect));
+                accountStep.account.TextChanged += accountStep.AccountChanged; accountStep.secret.TextChanged += accountStep.SecretChanged; accountStep.name.TextChanged += accountStep.NameChanged; accountStep.readable.CheckedChanged += accountStep.ReadableChanged; accountStep.remember.CheckedChanged += accountStep.RememberChanged; accountStep.sharing.CheckedChanged += accountStep.SharingChanged;
+                connect = DialClassicButton(footer, "连接", 450, 12, accountStep.Connect);
                 // Enter on this step runs Connect.
-                this.frame.dialog.AcceptButton = this.connect;
+                frame.dialog.AcceptButton = connect;
             } else {
                 this.state.window.DialHeading(area, "连接已经可用");
                 diagram = new Panel { Bounds = new Rectangle(106, 106, 310, 47) };
-                diagram.Paint += new PaintEventHandler(WindowsTaskWindow.WirelessSignIn.PaintConnectionDiagram); area.Controls.Add(diagram);
-                connectNow = this.state.window.DisplayLink(area, "→  立即连接(N)", 34, 291, new Action(this.frame.dialog.Close));
+                diagram.Paint += PaintConnectionDiagram; area.Controls.Add(diagram);
+                connectNow = this.state.window.DisplayLink(area, "→  立即连接(N)", 34, 291, frame.dialog.Close);
                 connectNow.AccessibleName = "立即连接";
                 connectNow.Font = new Font(this.state.window.Font.FontFamily, 12);
             }
@@ -85,14 +85,14 @@ internal sealed partial class WindowsTaskWindow : Form {
         /// 47-pixel panel.
         /// </summary>
         private static void PaintConnectionDiagram(object sender, PaintEventArgs e) {
-            WindowsTaskWindow.DrawDialIcon(e.Graphics, "computer", 0, 0, 46);
-            WindowsTaskWindow.DrawDialIcon(e.Graphics, "world", 263, 0, 46);
+            DrawDialIcon(e.Graphics, "computer", 0, 0, 46);
+            DrawDialIcon(e.Graphics, "world", 263, 0, 46);
             e.Graphics.DrawLine(Pens.DimGray, 62, 27, 251, 27);
         }
         internal sealed class Step {
-            public WindowsTaskWindow.WirelessSignIn wizard;
-            public WindowsTaskWindow.DialogFrame frame;
-            public WindowsTaskWindow.DialogState hostState;
+            public WirelessSignIn wizard;
+            public DialogFrame frame;
+            public DialogState hostState;
             public int step;
             public Step() {
             }
@@ -101,7 +101,7 @@ internal sealed partial class WindowsTaskWindow : Form {
                 wizard.show.Invoke(step - 1);
             }
             public void PaintIcon(object sender, PaintEventArgs e) {
-                WindowsTaskWindow.DrawDialIcon(e.Graphics, step == 0 ? "computer" : "internet", 0, 0, 16);
+                DrawDialIcon(e.Graphics, step == 0 ? "computer" : "internet", 0, 0, 16);
             }
             public void ChooseInternet() {
                 wizard.show.Invoke(1);
@@ -111,10 +111,10 @@ internal sealed partial class WindowsTaskWindow : Form {
             }
         }
         internal sealed class ModeStep {
-            public WindowsTaskWindow.WirelessSignIn.Step step;
-            public WindowsTaskWindow.WirelessSignIn wizard;
-            public WindowsTaskWindow.DialogFrame frame;
-            public WindowsTaskWindow.DialogState hostState;
+            public Step step;
+            public WirelessSignIn wizard;
+            public DialogFrame frame;
+            public DialogState hostState;
             public CheckBox options;
             public ModeStep() {
             }
@@ -123,10 +123,10 @@ internal sealed partial class WindowsTaskWindow : Form {
             }
         }
         internal sealed class AccountStep {
-            public WindowsTaskWindow.WirelessSignIn.Step step;
-            public WindowsTaskWindow.WirelessSignIn wizard;
-            public WindowsTaskWindow.DialogFrame frame;
-            public WindowsTaskWindow.DialogState hostState;
+            public Step step;
+            public WirelessSignIn wizard;
+            public DialogFrame frame;
+            public DialogState hostState;
             public TextBox account;
             public TextBox secret;
             public CheckBox readable;
@@ -192,10 +192,10 @@ internal sealed partial class WindowsTaskWindow : Form {
         /// is trimmed, and the dialog closes only after the save.
         /// </summary>
         public void Save() {
-            if (string.IsNullOrWhiteSpace(this.connection.Text)) this.connection.Focus();
+            if (string.IsNullOrWhiteSpace(connection.Text)) connection.Focus();
             else {
-                this.owner.SaveQualemexSettings(new Dictionary<string, string> { { "dialName", this.connection.Text.Trim() }, { "dialHost", this.host.Text.Trim() }, { "dialUser", this.user.Text.Trim() }, { "dialPass", this.password.Text }, { "dialRemember", this.remember.Checked ? "开" : "关" } });
-                this.close();
+                owner.SaveQualemexSettings(new Dictionary<string, string> { { "dialName", connection.Text.Trim() }, { "dialHost", host.Text.Trim() }, { "dialUser", user.Text.Trim() }, { "dialPass", password.Text }, { "dialRemember", remember.Checked ? "开" : "关" } });
+                close();
             }
         }
     }
@@ -211,11 +211,11 @@ internal sealed partial class WindowsTaskWindow : Form {
         /// the fields are wider than the client, room is negative and Left becomes 0.
         /// </summary>
         public void Align() {
-            int room = this.scroll.ClientSize.Width - this.fields.Width;
-            this.fields.Left = Math.Max(0, Math.Min(room, room / 2 + 45));
+            int room = scroll.ClientSize.Width - fields.Width;
+            fields.Left = Math.Max(0, Math.Min(room, room / 2 + 45));
         }
         public void ScrollSizeChanged(object sender, EventArgs e) {
-            this.align();
+            align();
         }
     }
     private sealed class BlueRememberState {
@@ -230,17 +230,17 @@ internal sealed partial class WindowsTaskWindow : Form {
         /// fields background.
         /// </summary>
         public void PaintRemember(object sender, PaintEventArgs e) {
-            e.Graphics.Clear(this.fields.BackColor);
+            e.Graphics.Clear(fields.BackColor);
             Rectangle box = new Rectangle(0, 2, 20, 20);
-            if (this.remember.Checked) {
-                using (SolidBrush fill = new SolidBrush(WindowsTaskWindow.WindowsBlue)) e.Graphics.FillRectangle(fill, box);
+            if (remember.Checked) {
+                using (SolidBrush fill = new SolidBrush(WindowsBlue)) e.Graphics.FillRectangle(fill, box);
                 using (Pen tick = new Pen(Color.White, 1.6f)) e.Graphics.DrawLines(tick, new[] { new Point(3, 12), new Point(7, 16), new Point(17, 6) });
             } else {
                 e.Graphics.FillRectangle(Brushes.White, box);
                 ControlPaint.DrawBorder(e.Graphics, box, Color.FromArgb(48, 48, 48), ButtonBorderStyle.Solid);
             }
-            TextRenderer.DrawText(e.Graphics, "记住我的登录信息", this.owner.Font, new Rectangle(29, 0, 310, 24), Color.White, TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
-            if (this.remember.Focused) ControlPaint.DrawFocusRectangle(e.Graphics, this.remember.ClientRectangle);
+            TextRenderer.DrawText(e.Graphics, "记住我的登录信息", owner.Font, new Rectangle(29, 0, 310, 24), Color.White, TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+            if (remember.Focused) ControlPaint.DrawFocusRectangle(e.Graphics, remember.ClientRectangle);
         }
     }
     private sealed class BlueInputState {
@@ -251,26 +251,26 @@ internal sealed partial class WindowsTaskWindow : Form {
         public BlueInputState() {
         }
         public void RepaintFrame(object sender, EventArgs e) {
-            this.frame.Invalidate();
+            frame.Invalidate();
         }
         public void PaintFrame(object sender, PaintEventArgs e) {
             // The border turns blue while anything inside the frame has focus. The focus handlers
             // only invalidate so this repaint can pick up the change.
-            using (Pen border = new Pen(this.frame.ContainsFocus ? WindowsTaskWindow.WindowsBlue : Color.FromArgb(155, 155, 155), 2f)) e.Graphics.DrawRectangle(border, 1, 1, this.width - 2, 30);
+            using (Pen border = new Pen(frame.ContainsFocus ? WindowsBlue : Color.FromArgb(155, 155, 155), 2f)) e.Graphics.DrawRectangle(border, 1, 1, width - 2, 30);
         }
         public void InputGotFocus(object sender, EventArgs e) {
-            this.frame.Invalidate();
+            frame.Invalidate();
         }
         public void InputLostFocus(object sender, EventArgs e) {
-            this.frame.Invalidate();
+            frame.Invalidate();
         }
         public void ClearInput() {
-            this.input.Clear();
-            this.input.Focus();
+            input.Clear();
+            input.Focus();
         }
         public void InputTextChanged(object sender, EventArgs e) {
             // The clear button shows only while there is text.
-            this.clear.Visible = this.input.Text.Length > 0;
+            clear.Visible = input.Text.Length > 0;
         }
     }
     private sealed class ConfirmDialogState {
@@ -278,7 +278,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public ConfirmDialogState() {
         }
         public void Confirm() {
-            this.dialog.DialogResult = DialogResult.OK;
+            dialog.DialogResult = DialogResult.OK;
         }
     }
     private sealed class DialRowState {
@@ -289,9 +289,9 @@ internal sealed partial class WindowsTaskWindow : Form {
         public DialRowState() {
         }
         public void PaintRow(object sender, PaintEventArgs e) {
-            WindowsTaskWindow.DrawDialIcon(e.Graphics, this.symbol, 15, 14, 32);
-            TextRenderer.DrawText(e.Graphics, this.title, this.owner.Font, new Point(61, 13), Color.Black, TextFormatFlags.NoPadding);
-            TextRenderer.DrawText(e.Graphics, this.detail, this.owner.Font, new Point(61, 32), Color.Gray, TextFormatFlags.NoPadding);
+            DrawDialIcon(e.Graphics, symbol, 15, 14, 32);
+            TextRenderer.DrawText(e.Graphics, title, owner.Font, new Point(61, 13), Color.Black, TextFormatFlags.NoPadding);
+            TextRenderer.DrawText(e.Graphics, detail, owner.Font, new Point(61, 32), Color.Gray, TextFormatFlags.NoPadding);
         }
     }
     private sealed class DialButtonState {
@@ -299,7 +299,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public DialButtonState() {
         }
         public void OnClick(object sender, EventArgs e) {
-            this.action();
+            action();
         }
     }
     private sealed class DeliveryState {
@@ -310,11 +310,11 @@ internal sealed partial class WindowsTaskWindow : Form {
         }
         public void ToggleChanged(object sender, EventArgs e) {
             // The source choices can only be changed while the toggle is on.
-            this.sources.Enabled = this.toggle.Checked;
+            sources.Enabled = toggle.Checked;
         }
     }
     private sealed class DeliverySourceState {
-        public WindowsTaskWindow.DeliveryState delivery;
+        public DeliveryState delivery;
         public string label;
         public RadioButton source;
         public DeliverySourceState() {
@@ -322,7 +322,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         public void SourceChanged(object sender, EventArgs e) {
             // CheckedChanged fires on the radio being cleared as well as on the one being set.
             // Only the newly checked source writes, so the stored value is the final choice.
-            if (this.source.Checked) this.delivery.owner.Set(UpdateSettings, "传递优化下载来源", this.label);
+            if (source.Checked) delivery.owner.Set(UpdateSettings, "传递优化下载来源", label);
         }
     }
     private sealed class TroubleshooterListState {
@@ -337,19 +337,19 @@ internal sealed partial class WindowsTaskWindow : Form {
         public void RenderList(int selected) {
             // selected is -1 when no row is open. The list height does not depend on the number of
             // labels: it is 240, plus 58 when one row is open for its button strip.
-            WindowsTaskWindow.Clear(this.list); this.list.Height = 240 + (selected >= 0 ? 58 : 0);
+            Clear(list); list.Height = 240 + (selected >= 0 ? 58 : 0);
             int top = 0;
-            for (int i = 0; i < this.labels.Length; i++) {
+            for (int i = 0; i < labels.Length; i++) {
                 // A closed row is 59 tall. An open row is 118 tall, with a grey background.
-                WindowsTaskWindow.TroubleshooterListState.Row row = new WindowsTaskWindow.TroubleshooterListState.Row(); row.owner = this; row.index = i; row.expanded = i == selected; Panel panel = new Panel { Bounds = new Rectangle(0, top, 454, row.expanded ? 118 : 59), BackColor = row.expanded ? Color.FromArgb(241, 241, 241) : Color.White }; this.list.Controls.Add(panel);
-                Button launcher = this.owner.QualemexLauncherRow(panel, this.labels[i], this.details[i], this.icons[i], new Rectangle(0, 0, 454, 57), panel.BackColor, Color.Black, new Action(row.Toggle), -1);
-                launcher.AccessibleName = "疑难解答：" + this.labels[i];
-                if (row.expanded) WindowsTaskWindow.ButtonAt(panel, "运行疑难解答", new Rectangle(326, 76, 114, 31), Color.FromArgb(204, 204, 204), Color.Black, delegate {});
+                Row row = new Row(); row.owner = this; row.index = i; row.expanded = i == selected; Panel panel = new Panel { Bounds = new Rectangle(0, top, 454, row.expanded ? 118 : 59), BackColor = row.expanded ? Color.FromArgb(241, 241, 241) : Color.White }; list.Controls.Add(panel);
+                Button launcher = owner.QualemexLauncherRow(panel, labels[i], details[i], icons[i], new Rectangle(0, 0, 454, 57), panel.BackColor, Color.Black, row.Toggle, -1);
+                launcher.AccessibleName = "疑难解答：" + labels[i];
+                if (row.expanded) ButtonAt(panel, "运行疑难解答", new Rectangle(326, 76, 114, 31), Color.FromArgb(204, 204, 204), Color.Black, delegate {});
                 top += panel.Height;
             }
         }
         internal sealed class Row {
-            public WindowsTaskWindow.TroubleshooterListState owner;
+            public TroubleshooterListState owner;
             public int index;
             public bool expanded;
             public Row() {
@@ -383,13 +383,13 @@ internal sealed partial class WindowsTaskWindow : Form {
         /// was stored before.
         /// </summary>
         public void Apply(object sender, EventArgs e) {
-            foreach (CheckBox check in this.checks) {
-                if (check.Enabled) this.owner.Set(UpdateSettings, this.title + "/" + check.Text, check.Checked ? "开" : "关");
+            foreach (CheckBox check in checks) {
+                if (check.Enabled) owner.Set(UpdateSettings, title + "/" + check.Text, check.Checked ? "开" : "关");
             }
         }
     }
     private sealed class DeveloperOptionState {
-        public WindowsTaskWindow.DeveloperGroupState group;
+        public DeveloperGroupState group;
         public string caption;
         public string key;
         public DeveloperOptionState() {
@@ -407,9 +407,9 @@ internal sealed partial class WindowsTaskWindow : Form {
         public SideToggleState() {
         }
         public void ToggleChanged(object sender, EventArgs e) {
-            this.owner.Set(UpdateSettings, this.name, this.toggle.Checked ? "开" : "关");
+            owner.Set(UpdateSettings, name, toggle.Checked ? "开" : "关");
             // The toggle is drawn by hand, so it is repainted after the value is stored.
-            this.toggle.Invalidate();
+            toggle.Invalidate();
         }
     }
     private sealed class NetworkConnectionsState {
@@ -418,32 +418,32 @@ internal sealed partial class WindowsTaskWindow : Form {
         public NetworkConnectionsState() {
         }
         public void ShowStatus() {
-            using (Form dialog = this.owner.EditorDialog("以太网 状态", new Size(395, 330))) {
-                WindowsTaskWindow.TextAt(dialog, "连接", 20, 23);
-                WindowsTaskWindow.TextAt(dialog, "IPv4 连接         Internet", 25, 60);
-                WindowsTaskWindow.TextAt(dialog, "媒体状态         已启用", 25, 100);
-                WindowsTaskWindow.ActionAt(dialog, "属性", 22, 211, new Action(delegate() { this.owner.AdapterProperties(dialog); }));
-                WindowsTaskWindow.AddDialogButtons(dialog, "关闭", new Action(dialog.Close), null); dialog.ShowDialog(this.connections);
+            using (Form dialog = owner.EditorDialog("以太网 状态", new Size(395, 330))) {
+                TextAt(dialog, "连接", 20, 23);
+                TextAt(dialog, "IPv4 连接         Internet", 25, 60);
+                TextAt(dialog, "媒体状态         已启用", 25, 100);
+                ActionAt(dialog, "属性", 22, 211, delegate() { owner.AdapterProperties(dialog); });
+                AddDialogButtons(dialog, "关闭", dialog.Close, null); dialog.ShowDialog(connections);
             }
         }
         public void OpenProperties(object sender, EventArgs e) {
-            this.owner.AdapterProperties(this.connections);
+            owner.AdapterProperties(connections);
         }
     }
     private sealed class EthernetMenuState {
-        public WindowsTaskWindow.NetworkConnectionsState connectionsState;
+        public NetworkConnectionsState connectionsState;
         public Action status;
         public ContextMenuStrip menu;
         public EthernetMenuState() {
         }
         public void EthernetClicked(object sender, EventArgs e) {
-            this.status();
+            status();
         }
         public void StatusClicked(object sender, EventArgs e) {
-            this.status();
+            status();
         }
         public void DisposeMenu(object sender, EventArgs e) {
-            this.menu.Dispose();
+            menu.Dispose();
         }
     }
     private sealed class AdapterDialogState {
@@ -452,24 +452,24 @@ internal sealed partial class WindowsTaskWindow : Form {
         }
     }
     private sealed class AdapterProtocolState {
-        public WindowsTaskWindow.AdapterDialogState dialog;
+        public AdapterDialogState dialog;
         public ListBox protocols;
         public Button open;
         public WindowsTaskWindow owner;
         public AdapterProtocolState() {
         }
         public void OpenProtocol() {
-            this.owner.ProtocolProperties(this.dialog.form, this.protocols.SelectedIndex == 1);
+            owner.ProtocolProperties(dialog.form, protocols.SelectedIndex == 1);
         }
         public void SelectionChanged(object sender, EventArgs e) {
             // Row 0 and no selection (-1) cannot be opened. Row 1 opens with the flag true, and
             // any later row opens with it false.
-            this.open.Enabled = this.protocols.SelectedIndex > 0;
+            open.Enabled = protocols.SelectedIndex > 0;
         }
         public void ListDoubleClicked(object sender, EventArgs e) {
             // A double-click honours the same rule as the button, because it only clicks when the
             // button is enabled.
-            if (this.open.Enabled) this.open.PerformClick();
+            if (open.Enabled) open.PerformClick();
         }
     }
     private sealed class ProtocolRequest {
@@ -484,8 +484,8 @@ internal sealed partial class WindowsTaskWindow : Form {
         }
     }
     private sealed class ProtocolFieldsState {
-        public WindowsTaskWindow.ProtocolDialogState dialog;
-        public WindowsTaskWindow.ProtocolRequest request;
+        public ProtocolDialogState dialog;
+        public ProtocolRequest request;
         public TabControl tabs;
         public TabPage general;
         public RadioButton auto;
@@ -499,37 +499,37 @@ internal sealed partial class WindowsTaskWindow : Form {
         }
         public void CustomChanged(object sender, EventArgs e) {
             // The address boxes are editable only while custom is checked.
-            foreach (IPv4AddressBox box in this.boxes) box.Enabled = this.custom.Checked;
+            foreach (IPv4AddressBox box in boxes) box.Enabled = custom.Checked;
         }
         public void Save() {
-            if (this.request.ipv4) {
+            if (request.ipv4) {
                 // A box still showing "…" counts as incomplete. It blocks the save and leaves the
                 // dialog open.
-                if (this.custom.Checked && this.boxes.Any(delegate(IPv4AddressBox b) { return b.Text == "…"; })) { MessageBox.Show(this.dialog.form, "请输入完整的四段地址。"); return; }
+                if (custom.Checked && boxes.Any(delegate(IPv4AddressBox b) { return b.Text == "…"; })) { MessageBox.Show(dialog.form, "请输入完整的四段地址。"); return; }
                 // names and boxes are paired by index, so they must have the same length. Every
                 // address is stored as empty unless both auto and custom are checked.
-                for (int i = 0; i < this.names.Length; i++) this.request.owner.Set("adapter", this.names[i], this.auto.Checked && this.custom.Checked ? this.boxes[i].Text : "");
+                for (int i = 0; i < names.Length; i++) request.owner.Set("adapter", names[i], auto.Checked && custom.Checked ? boxes[i].Text : "");
             } else {
                 int length;
                 // The prefix is checked only in manual mode and only when something is typed. An
                 // empty prefix is accepted and stored as "". "64" passes, while "129" or "abc"
                 // keeps the dialog open.
-                if (this.manual.Checked && this.prefix.Text.Length > 0 && (!int.TryParse(this.prefix.Text, out length) || length < 0 || length > 128)) { MessageBox.Show(this.dialog.form, "前缀长度须在 0 到 128 之间。"); return; }
-                this.request.owner.Set("adapter", "子网前缀长度", this.manual.Checked ? this.prefix.Text.Trim() : "");
-                this.request.owner.Set("adapter", "退出时验证设置", this.validation.Checked ? "是" : "否");
+                if (manual.Checked && prefix.Text.Length > 0 && (!int.TryParse(prefix.Text, out length) || length < 0 || length > 128)) { MessageBox.Show(dialog.form, "前缀长度须在 0 到 128 之间。"); return; }
+                request.owner.Set("adapter", "子网前缀长度", manual.Checked ? prefix.Text.Trim() : "");
+                request.owner.Set("adapter", "退出时验证设置", validation.Checked ? "是" : "否");
                 // Manual mode requires at least one TextBox with a non-null Tag on the general
                 // tab. First throws when there is none.
-                this.request.owner.Set("adapter", "IPv6 地址", this.manual.Checked ? this.general.Controls.OfType<TextBox>().First(delegate(TextBox c) { return c.Tag != null; }).Text.Trim() : "");
+                request.owner.Set("adapter", "IPv6 地址", manual.Checked ? general.Controls.OfType<TextBox>().First(delegate(TextBox c) { return c.Tag != null; }).Text.Trim() : "");
             }
             // Reached only after every check passes. Each early return above leaves the dialog
             // open with nothing marked OK.
-            this.dialog.form.DialogResult = DialogResult.OK;
+            dialog.form.DialogResult = DialogResult.OK;
         }
     }
     private sealed class AlternateTabState {
-        public WindowsTaskWindow.ProtocolFieldsState fields;
-        public WindowsTaskWindow.ProtocolDialogState dialog;
-        public WindowsTaskWindow.ProtocolRequest request;
+        public ProtocolFieldsState fields;
+        public ProtocolDialogState dialog;
+        public ProtocolRequest request;
         public TabPage alternate;
         public AlternateTabState() {
         }
@@ -537,19 +537,19 @@ internal sealed partial class WindowsTaskWindow : Form {
             // The alternate tab is hidden while manual is chosen. The Contains check stops
             // repeated toggles from adding a second copy. A re-added tab goes to the end of the
             // tab row.
-            if (this.fields.manual.Checked) this.fields.tabs.TabPages.Remove(this.alternate); else if (!this.fields.tabs.TabPages.Contains(this.alternate)) this.fields.tabs.TabPages.Add(this.alternate);
+            if (fields.manual.Checked) fields.tabs.TabPages.Remove(alternate); else if (!fields.tabs.TabPages.Contains(alternate)) fields.tabs.TabPages.Add(alternate);
         }
     }
     private sealed class Ipv6FieldState {
-        public WindowsTaskWindow.ProtocolFieldsState fields;
-        public WindowsTaskWindow.ProtocolDialogState dialog;
-        public WindowsTaskWindow.ProtocolRequest request;
+        public ProtocolFieldsState fields;
+        public ProtocolDialogState dialog;
+        public ProtocolRequest request;
         public TextBox ip;
         public Ipv6FieldState() {
         }
         public void ManualChanged(object sender, EventArgs e) {
             // The address box and the prefix box are enabled together, only in manual mode.
-            this.ip.Enabled = this.fields.prefix.Enabled = this.fields.manual.Checked;
+            ip.Enabled = fields.prefix.Enabled = fields.manual.Checked;
         }
     }
     private sealed partial class NetworkNavigation {
@@ -580,42 +580,42 @@ internal sealed partial class WindowsTaskWindow : Form {
         public NetworkNavigation() {
         }
         public void ReturnToLauncher() {
-            this.window.ShowQualemexSettingsLauncher(this.view, this.imported);
+            window.ShowQualemexSettingsLauncher(view, imported);
         }
         public void GoBack() {
             // Pages opened from the top level set this to null, so going back from them does
             // nothing.
-            if (this.returnToOverview != null) this.returnToOverview();
+            if (returnToOverview != null) returnToOverview();
         }
         public void SelectEntry(string name) {
             // Every row is repainted so the previous selection loses its highlight.
-            this.selected = name; foreach (Button row in this.rows) row.Invalidate();
+            selected = name; foreach (Button row in rows) row.Invalidate();
         }
         public void ResetBody(bool showNav) {
             // The shared rail is detached first so it is not among the controls cleared from body
             // and can be shown again.
-            if (this.rail.Parent == this.body) this.body.Controls.Remove(this.rail);
-            this.rail.Visible = true;
-            this.rail.Enabled = true;
-            WindowsTaskWindow.Clear(this.body);
-            this.body.BackColor = Color.White;
-            this.nav.Visible = showNav;
+            if (rail.Parent == body) body.Controls.Remove(rail);
+            rail.Visible = true;
+            rail.Enabled = true;
+            Clear(body);
+            body.BackColor = Color.White;
+            nav.Visible = showNav;
         }
         public void DisposeRail(object sender, EventArgs e) {
-            this.rail.Dispose();
+            rail.Dispose();
         }
         public void ShowStatus() {
-            WindowsTaskWindow.NetworkNavigation.StatusPage page = new WindowsTaskWindow.NetworkNavigation.StatusPage(); page.owner = this;
+            StatusPage page = new StatusPage(); page.owner = this;
             // This is a top-level page, so there is no overview to return to.
-            this.reset(true); this.select("状态"); this.returnToOverview = null;
-            page.content = this.window.SystemPreferencesBody(this.body, "状态", 756); this.window.ShowNetworkStatusPage(page.content, new Action(page.OpenProfile), new Action(page.ShowProperties), new Action(page.OpenAdapters));
+            reset(true); select("状态"); returnToOverview = null;
+            page.content = window.SystemPreferencesBody(body, "状态", 756); window.ShowNetworkStatusPage(page.content, page.OpenProfile, page.ShowProperties, page.OpenAdapters);
         }
         public void ShowEthernet() {
-            this.reset(true); this.select("以太网"); this.returnToOverview = null;
-            Panel content = this.window.SystemPreferencesBody(this.body, "以太网", 420);
+            reset(true); select("以太网"); returnToOverview = null;
+            Panel content = window.SystemPreferencesBody(body, "以太网", 420);
             // Back from the profile page goes to the overview rather than to this page.
-            this.window.QualemexLauncherRow(content, "网络", "已连接", "\uE839", new Rectangle(22, 0, 325, 58), Color.White, Color.Black, delegate { this.profileBack = this.overview; this.profile(); }, -1);
-            this.window.AddEthernetRelated(content);
+            window.QualemexLauncherRow(content, "网络", "已连接", "\uE839", new Rectangle(22, 0, 325, 58), Color.White, Color.Black, delegate { profileBack = overview; profile(); }, -1);
+            window.AddEthernetRelated(content);
         }
     }
 }

@@ -78,8 +78,8 @@ internal sealed partial class WindowsTaskWindow : Form
                 }
                 body.Controls.Add(new TextBox { Bounds = new Rectangle(70, 143, 426, 31), Enabled = false, BorderStyle = BorderStyle.FixedSingle });
                 body.Controls.Add(new PracticeMailbox.ClassicMailButton { Text = "浏览(R)...", Bounds = new Rectangle(506, 143, 84, 31), Enabled = false });
-                WindowsTaskWindow.TextAt(body, "示例\\\\computername\\printername或", 70, 182);
-                WindowsTaskWindow.TextAt(body, "http://computername/printers/printername/.printer", 70, 200);
+                TextAt(body, "示例\\\\computername\\printername或", 70, 182);
+                TextAt(body, "http://computername/printers/printername/.printer", 70, 200);
             }
             else if (stage == 1)
             {
@@ -87,10 +87,10 @@ internal sealed partial class WindowsTaskWindow : Form
                 portChoice.wizard = this;
                 portChoice.context = formScope;
                 owner.PrinterWizardHeading(body, "选择打印机端口");
-                WindowsTaskWindow.TextAt(body, "打印机端口是一种允许你的计算机与打印机交换信息的连接类型。", 34, 50);
+                TextAt(body, "打印机端口是一种允许你的计算机与打印机交换信息的连接类型。", 34, 50);
                 portChoice.existing = new RadioButton { Text = "使用现有的端口(U):", AutoSize = true, Checked = !creatingPort, Location = new Point(34, 96) };
                 createPort = new RadioButton { Text = "创建新端口(C):", AutoSize = true, AccessibleName = "创建新端口", Location = new Point(34, 132), Checked = creatingPort };
-                portChoice.typeLabel = WindowsTaskWindow.TextAt(body, "端口类型:", 70, 166);
+                portChoice.typeLabel = TextAt(body, "端口类型:", 70, 166);
                 portType = new QualemexDateComboBox(true, true) { AccessibleName = "端口类型", Bounds = new Rectangle(207, 161, 380, 25) };
                 portType.Items.AddRange(new[] { "Local Port", "Standard TCP/IP Port" });
                 portType.SelectedItem = newPortType;
@@ -114,8 +114,8 @@ internal sealed partial class WindowsTaskWindow : Form
                 driver.printerIcon = new Panel { Bounds = new Rectangle(34, 48, 32, 32) };
                 driver.printerIcon.Paint += driver.OnIconPaint;
                 body.Controls.Add(driver.printerIcon);
-                WindowsTaskWindow.TextAt(body, "从列表中选择打印机。单击 Windows 更新以查看更多型号。", 86, 48);
-                WindowsTaskWindow.TextAt(body, "若要从安装 CD 安装驱动程序，请单击“从磁盘安装”。", 86, 82);
+                TextAt(body, "从列表中选择打印机。单击 Windows 更新以查看更多型号。", 86, 48);
+                TextAt(body, "若要从安装 CD 安装驱动程序，请单击“从磁盘安装”。", 86, 82);
                 makers = owner.PrinterDriverList(body, "厂商", "厂商", new Rectangle(34, 158, 200, 128));
                 models = owner.PrinterDriverList(body, "打印机", "型号", new Rectangle(239, 158, 352, 128));
                 // The "qualemex-devices" environment leaves out Canon. Every maker listed must be a
@@ -125,7 +125,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 {
                     models.Items.Clear();
                     if (makers.SelectedIndex >= 0)
-                        models.Items.AddRange(WindowsTaskWindow.PrinterModels[makers.Text]);
+                        models.Items.AddRange(PrinterModels[makers.Text]);
                     // The saved model is selected again only when the maker it came from is
                     // chosen. Models from other makers start with no selection.
                     if (makers.Text == maker && model != null)
@@ -137,7 +137,7 @@ internal sealed partial class WindowsTaskWindow : Form
                 // fills the model list and restores the saved model, the same as a user click
                 // would.
                 makers.SelectedItem = maker;
-                WindowsTaskWindow.TextAt(body, "这个驱动程序已经过数字签名。", 61, 299);
+                TextAt(body, "这个驱动程序已经过数字签名。", 61, 299);
                 owner.DisplayLink(body, "告诉我为什么驱动程序签名很重要", 61, 321, null);
                 body.Controls.Add(new PracticeMailbox.ClassicMailButton { Text = "Windows 更新(W)", Bounds = new Rectangle(304, 295, 137, 28) });
                 body.Controls.Add(new PracticeMailbox.ClassicMailButton { Text = "从磁盘安装(H)...", Bounds = new Rectangle(451, 295, 137, 28) });
@@ -145,9 +145,9 @@ internal sealed partial class WindowsTaskWindow : Form
             else if (stage == 3)
             {
                 owner.PrinterWizardHeading(body, "键入打印机名称");
-                WindowsTaskWindow.TextAt(body, "打印机名称(P):", 34, 54);
-                printerName = WindowsTaskWindow.PrinterWizardInput(body, "打印机名称", displayName, new Rectangle(160, 45, 421, 28));
-                WindowsTaskWindow.TextAt(body, $"该打印机将安装 {model} 驱动程序。", 34, 109);
+                TextAt(body, "打印机名称(P):", 34, 54);
+                printerName = PrinterWizardInput(body, "打印机名称", displayName, new Rectangle(160, 45, 421, 28));
+                TextAt(body, $"该打印机将安装 {model} 驱动程序。", 34, 109);
                 printerName.TextChanged += (_, __) => next.Enabled = !string.IsNullOrWhiteSpace(printerName.Text);
                 // TextChanged does not fire for the initial value, so Next is set here from the
                 // name already filled in.
@@ -165,13 +165,13 @@ internal sealed partial class WindowsTaskWindow : Form
                 body.Controls.AddRange(new Control[] { dontShare, sharePrinter });
                 sharing.parameters = new Panel { Bounds = new Rectangle(70, 192, 520, 108) };
                 body.Controls.Add(sharing.parameters);
-                WindowsTaskWindow.TextAt(sharing.parameters, "共享名称(H):", 0, 7);
-                WindowsTaskWindow.TextAt(sharing.parameters, "位置(L):", 0, 46);
-                WindowsTaskWindow.TextAt(sharing.parameters, "注释(C):", 0, 84);
+                TextAt(sharing.parameters, "共享名称(H):", 0, 7);
+                TextAt(sharing.parameters, "位置(L):", 0, 46);
+                TextAt(sharing.parameters, "注释(C):", 0, 84);
                 // If no share name was saved, the display name is offered as the share name.
-                sharedName = WindowsTaskWindow.PrinterWizardInput(sharing.parameters, "共享名称", shareName.Length == 0 ? displayName : shareName, new Rectangle(131, 0, 388, 28));
-                sharedLocation = WindowsTaskWindow.PrinterWizardInput(sharing.parameters, "位置", location, new Rectangle(131, 39, 388, 28));
-                sharedComment = WindowsTaskWindow.PrinterWizardInput(sharing.parameters, "注释", comment, new Rectangle(131, 77, 388, 28));
+                sharedName = PrinterWizardInput(sharing.parameters, "共享名称", shareName.Length == 0 ? displayName : shareName, new Rectangle(131, 0, 388, 28));
+                sharedLocation = PrinterWizardInput(sharing.parameters, "位置", location, new Rectangle(131, 39, 388, 28));
+                sharedComment = PrinterWizardInput(sharing.parameters, "注释", comment, new Rectangle(131, 77, 388, 28));
                 EventHandler preset = (_, __) =>
                 {
                     sharing.parameters.Enabled = sharePrinter.Checked;
@@ -186,7 +186,7 @@ internal sealed partial class WindowsTaskWindow : Form
             else
             {
                 owner.PrinterWizardHeading(body, $"你已经成功添加 {displayName}");
-                WindowsTaskWindow.TextAt(body, "若要检查打印机是否正常工作，或者要查看打印机的疑难解答信息，请打印一张测试页。", 34, 83);
+                TextAt(body, "若要检查打印机是否正常工作，或者要查看打印机的疑难解答信息，请打印一张测试页。", 34, 83);
                 // The default-printer checkbox is not offered in "qualemex-devices". In that case
                 // the "默认打印机" answer stays at the "否" written at stage 4.
                 if (owner.question.environment != "qualemex-devices")
@@ -259,8 +259,8 @@ internal sealed partial class WindowsTaskWindow : Form
 
         internal sealed class PrinterLocateOption
         {
-            public WindowsTaskWindow.AddPrinterWizard wizard;
-            public WindowsTaskWindow.FormBorder context;
+            public AddPrinterWizard wizard;
+            public FormBorder context;
             public bool isManual;
             public RadioButton option;
 
@@ -277,8 +277,8 @@ internal sealed partial class WindowsTaskWindow : Form
 
         internal sealed class PortSelection
         {
-            public WindowsTaskWindow.AddPrinterWizard wizard;
-            public WindowsTaskWindow.FormBorder context;
+            public AddPrinterWizard wizard;
+            public FormBorder context;
             public RadioButton existing;
             public Label typeLabel;
             public Action portFields;
@@ -298,27 +298,27 @@ internal sealed partial class WindowsTaskWindow : Form
 
         internal sealed class DriverSelection
         {
-            public WindowsTaskWindow.AddPrinterWizard wizard;
-            public WindowsTaskWindow.FormBorder context;
+            public AddPrinterWizard wizard;
+            public FormBorder context;
             public Panel printerIcon;
 
             public void OnIconPaint(object sender, PaintEventArgs e)
             {
-                WindowsTaskWindow.DrawQualemexSettingsSymbol(e.Graphics, 41, printerIcon.ClientRectangle);
+                DrawQualemexSettingsSymbol(e.Graphics, 41, printerIcon.ClientRectangle);
             }
         }
 
         internal sealed class SharingOptions
         {
-            public WindowsTaskWindow.AddPrinterWizard wizard;
-            public WindowsTaskWindow.FormBorder context;
+            public AddPrinterWizard wizard;
+            public FormBorder context;
             public Panel parameters;
         }
 
         internal sealed class CompletionOptions
         {
-            public WindowsTaskWindow.AddPrinterWizard wizard;
-            public WindowsTaskWindow.FormBorder context;
+            public AddPrinterWizard wizard;
+            public FormBorder context;
             public CheckBox byDefault;
 
             public void OnDefaultChanged(object sender, EventArgs e)
@@ -378,7 +378,7 @@ internal sealed partial class WindowsTaskWindow : Form
         public Action refresh;
         public QualemexSettingPage desktop;
 
-        public void PaintPreview(object sender, PaintEventArgs e) { WindowsTaskWindow.PaintThemePreview(e.Graphics, preview.ClientRectangle, current, true); }
+        public void PaintPreview(object sender, PaintEventArgs e) { PaintThemePreview(e.Graphics, preview.ClientRectangle, current, true); }
 
         public void OpenBackground() { navigate("背景"); }
 
@@ -393,10 +393,10 @@ internal sealed partial class WindowsTaskWindow : Form
             var dialog = owner.EditorDialog("保存主题", new Size(374, 151));
             try
             {
-                WindowsTaskWindow.TextAt(dialog, "主题名称", 18, 17);
+                TextAt(dialog, "主题名称", 18, 17);
                 var entry = new TextBox { AccessibleName = "主题名称", Bounds = new Rectangle(18, 43, 336, 26) };
                 dialog.Controls.Add(entry);
-                var ok = WindowsTaskWindow.AddDialogButtons(dialog, "保存", () =>
+                var ok = AddDialogButtons(dialog, "保存", () =>
                 {
                     string themeName = entry.Text.Trim();
                     // Blank names are ignored even though the button is disabled for them, so
@@ -421,7 +421,7 @@ internal sealed partial class WindowsTaskWindow : Form
         /// Single requires the desktop page to have exactly one field. Any other count throws
         /// before the dialog opens.
         /// </summary>
-        public void ShowDesktopIcons() { owner.ShowDesktopIconsDialog(System.Linq.Enumerable.Single(desktop.fields).options); }
+        public void ShowDesktopIcons() { owner.ShowDesktopIconsDialog(Enumerable.Single(desktop.fields).options); }
     }
 
     private sealed class ThemeChoice
@@ -461,7 +461,7 @@ internal sealed partial class WindowsTaskWindow : Form
 
         public void Paint(object sender, PaintEventArgs e)
         {
-            WindowsTaskWindow.PaintThemePreview(e.Graphics, new Rectangle(8, 8, 135, 66), preset, false);
+            PaintThemePreview(e.Graphics, new Rectangle(8, 8, 135, 66), preset, false);
             TextRenderer.DrawText(e.Graphics, caption, owner.Font, new Rectangle(8, 78, 139, 17), Color.Black, TextFormatFlags.EndEllipsis | TextFormatFlags.SingleLine);
             TextRenderer.DrawText(e.Graphics, $"{imageCount} 个图像", owner.Font, new Point(8, 95), Color.DimGray);
         }

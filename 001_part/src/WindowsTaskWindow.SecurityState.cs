@@ -26,7 +26,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         }
     }
     sealed class SecurityLinkState {
-        public WindowsTaskWindow.SecurityPageState page;
+        public SecurityPageState page;
         public string name;
         public SecurityLinkState() {
         }
@@ -35,8 +35,8 @@ internal sealed partial class WindowsTaskWindow : Form {
         }
     }
     sealed class SecurityTabState {
-        public WindowsTaskWindow.SecurityLinkState link;
-        public WindowsTaskWindow.SecurityPageState page;
+        public SecurityLinkState link;
+        public SecurityPageState page;
         public string symbol;
         public int referenceSymbol;
         public LinkLabel tab;
@@ -47,11 +47,11 @@ internal sealed partial class WindowsTaskWindow : Form {
         /// </summary>
         public void OnTabPaint(object sender, PaintEventArgs e) {
             if (tab.Tag is bool && (bool)tab.Tag)
-                using (var lineBrush = new SolidBrush(WindowsTaskWindow.WindowsBlue))
+                using (var lineBrush = new SolidBrush(WindowsBlue))
                     e.Graphics.FillRectangle(lineBrush, 0, 9, 4, 23);
             // When the drawn settings symbol succeeds, the font glyph is skipped. The 32 px box is
             // centred vertically, so a 40 px tab gives a top of 4.
-            if (WindowsTaskWindow.DrawQualemexSettingsSymbol(
+            if (DrawQualemexSettingsSymbol(
                 e.Graphics, referenceSymbol,
                 new Rectangle(2, (tab.Height - 32) / 2, 32, 32))) return;
             using (var icon = new Font("Segoe MDL2 Assets", 12f))
@@ -89,16 +89,16 @@ internal sealed partial class WindowsTaskWindow : Form {
             owner.ShowQualemexSecurityOverview(view);
         }
         public void ShowScanOptions() {
-            owner.SecuritySubpage(view, "扫描选项", new Action(delegate() {
+            owner.SecuritySubpage(view, "扫描选项", delegate() {
                 owner.ShowQualemexVirusProtection(view);
-            }), null);
+            }, null);
             // If the saved value matches none of the options, no radio button starts checked.
             var selected = owner.Setting(QualemexSecurityEnvironment, "扫描选项", "快速扫描");
             // options, details and tops are parallel arrays indexed by the same i, so they must
             // stay the same length.
             var options = new[] { "快速扫描", "完全扫描", "自定义扫描", "Windows Defender 脱机版扫描" };
-            WindowsTaskWindow.SecurityText(view, "运行快速、完全、自定义或 Windows Defender 脱机版扫描。", 24, 77);
-            WindowsTaskWindow.SecurityText(view, "当前没有威胁。" + Environment.NewLine + "上次扫描时间:不可用", 24, 128);
+            SecurityText(view, "运行快速、完全、自定义或 Windows Defender 脱机版扫描。", 24, 77);
+            SecurityText(view, "当前没有威胁。" + Environment.NewLine + "上次扫描时间:不可用", 24, 128);
             owner.AddQualemexThreatLinks(view, 175);
             var details = new[] {
                 "检查系统中经常发现威胁的文件夹。",
@@ -132,8 +132,8 @@ internal sealed partial class WindowsTaskWindow : Form {
                 });
             }
             // The status label sits below the scan button. Scanning only sets this text.
-            var status = WindowsTaskWindow.TextAt(view, "", 24, 709);
-            WindowsTaskWindow.ActionAt(view, "立即扫描", 24, 665, delegate() {
+            var status = TextAt(view, "", 24, 709);
+            ActionAt(view, "立即扫描", 24, 665, delegate() {
                 status.Text = "模拟扫描已完成。";
             });
         }
@@ -196,7 +196,7 @@ internal sealed partial class WindowsTaskWindow : Form {
             owner.ShowQualemexProtectedFolders(view);
         }
         public void AddProtectedFolder() {
-            owner.EditQualemexSecurityEntry("添加受保护的文件夹", WindowsTaskWindow.ProtectedFolder, "输入文件夹的完整路径");
+            owner.EditQualemexSecurityEntry("添加受保护的文件夹", ProtectedFolder, "输入文件夹的完整路径");
             // Runs after the edit call returns, so the list shows any entry just saved.
             refresh();
         }
@@ -233,8 +233,8 @@ internal sealed partial class WindowsTaskWindow : Form {
         }
     }
     sealed class ExclusionItemState {
-        public WindowsTaskWindow.ExclusionKindState kindState;
-        public WindowsTaskWindow.ExclusionsState exclusions;
+        public ExclusionKindState kindState;
+        public ExclusionsState exclusions;
         public string label;
         public ExclusionItemState() {
         }
@@ -268,8 +268,8 @@ internal sealed partial class WindowsTaskWindow : Form {
         }
     }
     sealed class EditInputState {
-        public WindowsTaskWindow.EditDialogState dialogState;
-        public WindowsTaskWindow.EditEntryState entry;
+        public EditDialogState dialogState;
+        public EditEntryState entry;
         public TextBox input;
         public Button confirm;
         public EditInputState() {
@@ -313,7 +313,7 @@ internal sealed partial class WindowsTaskWindow : Form {
         }
     }
     sealed class FirewallProfileState {
-        public WindowsTaskWindow.FirewallState firewallState;
+        public FirewallState firewallState;
         public string profile;
         public FirewallProfileState() {
         }

@@ -177,7 +177,7 @@ foreach(Button button in buttons)button.BackColor=(string)button.Tag==state.acti
 // The scroll is reset and the minimum size cleared, so the next page starts at the top without
 // scrollbars left over from the previous one.
 content.AutoScrollPosition=Point.Empty;
-WindowsTaskWindow.Clear(content);
+Clear(content);
 content.AutoScrollMinSize=Size.Empty;
 // The full display view is skipped on the task-scheduler page and when the question's steps begin
 // with a resolution step. Those cases use the generic page below.
@@ -195,17 +195,17 @@ else if(state.canonical=="关于")window.ShowAboutSettings(content,state.ShowSec
 else if(state.canonical=="体验共享")window.ShowSharedExperienceSettings(content);
 else if(state.canonical=="剪贴板")window.ShowClipboardSettings(content);
 else{
-WindowsTaskWindow.Heading(content,state.canonical,20,19);
+Heading(content,state.canonical,20,19);
 // Page sections and the exercise state are keyed by the older titles, so canonical names are
 // mapped back here.
 state.legacy=state.canonical=="平板模式"?"平板电脑":state.canonical=="通知和操作"?"通知":state.canonical;
 // Each practice branch returns early. The definition-driven page is built only when none of them
 // applies, or when imported.
 if(!imported){
-if(state.canonical=="显示"&&window.exercisePage=="任务计划程序")WindowsTaskWindow.ButtonAt(content,"任务计划程序",new Rectangle(20,76,180,35),Color.White,WindowsTaskWindow.WindowsBlue,state.OpenTaskScheduler);
+if(state.canonical=="显示"&&window.exercisePage=="任务计划程序")ButtonAt(content,"任务计划程序",new Rectangle(20,76,180,35),Color.White,WindowsBlue,state.OpenTaskScheduler);
 if(window.question.wz2026&&window.ReferencePage(content,"系统",state.legacy))return;
 if(window.exerciseGroup=="系统"&&window.exercisePage==state.legacy){window.ShowExercise(content);return;}
-string[] section=WindowsTaskWindow.Pages["系统"].FirstOrDefault(state.MatchesLegacy);
+string[] section=Pages["系统"].FirstOrDefault(state.MatchesLegacy);
 if(section!=null){window.ShowPracticeSettings(content,"系统",section);return;}
 }
 QualemexSettingPage definition;
@@ -218,13 +218,13 @@ FlowLayoutPanel flow=QualemexSettings.ControlsFor(definition,640,window.ReadQual
 flow.Padding=new Padding(0,6,14,12);
 flow.Location=new Point(20,0);
 panel.Controls.Add(flow);
-if(state.parent!=null)WindowsTaskWindow.AddSettingsLink(flow,"返回"+state.parent,state.OpenParent);
+if(state.parent!=null)AddSettingsLink(flow,"返回"+state.parent,state.OpenParent);
 // A definition may have no links.
 foreach(string destination in definition.links??new string[0]){
 // The current active page is passed as the parent, so the destination shows a return link and
 // keeps this page highlighted.
 PageLink link=new PageLink{state=state,settings=this,destination=destination};
-WindowsTaskWindow.AddSettingsLink(flow,"打开"+link.destination,link.Open);
+AddSettingsLink(flow,"打开"+link.destination,link.Open);
 }
 }
 }

@@ -6,7 +6,7 @@ internal sealed partial class WindowsTaskWindow : Form
 {
     private sealed partial class LauncherRowPainter
     {
-        public void PaintRow(object sender, System.Windows.Forms.PaintEventArgs e)
+        public void PaintRow(object sender, PaintEventArgs e)
         {
             // With a detail line, the title takes the top 29 px and the icon is centred in a 51 px
             // band, so the icon's top is 51 / 2 - 16 = 9. Without a detail line, both use the full
@@ -14,7 +14,7 @@ internal sealed partial class WindowsTaskWindow : Form
             int textHeight = detail == null ? row.Height : 29;
             // A false return means no symbol was drawn for this entry. The row then falls back to
             // a ring for the Cortana row or a font glyph for every other row.
-            if (!WindowsTaskWindow.DrawQualemexSettingsSymbol(e.Graphics, symbol, new Rectangle(12, (detail == null ? row.Height : 51) / 2 - 16, 32, 32)))
+            if (!DrawQualemexSettingsSymbol(e.Graphics, symbol, new Rectangle(12, (detail == null ? row.Height : 51) / 2 - 16, 32, 32)))
             {
                 if (title == "Cortana")
                 {
@@ -50,7 +50,7 @@ internal sealed partial class WindowsTaskWindow : Form
         /// mode both follow the mode. The accent is the background theme colour when auto is
         /// checked, otherwise the palette entry resolved from the accent name and value tables.
         /// </summary>
-        public void PaintPreview(object sender, System.Windows.Forms.PaintEventArgs args) { string mode = modeChoice.Text; bool darkApps = mode == "自定义" ? app.Text == "深色" : mode == "深色"; bool darkSurface = mode == "自定义" ? surface.Text == "深色" : mode == "深色"; Color accent = auto.Checked ? backgroundTheme : WindowsTaskWindow.PaletteColor(palette.Text, WindowsTaskWindow.AccentNames, WindowsTaskWindow.AccentValues, 0x2367C9); WindowsTaskWindow.PaintColorPreview(args.Graphics, preview.ClientRectangle, accent, darkApps, darkSurface, transparency.Checked, start.Checked, frame.Checked); }
+        public void PaintPreview(object sender, PaintEventArgs args) { string mode = modeChoice.Text; bool darkApps = mode == "自定义" ? app.Text == "深色" : mode == "深色"; bool darkSurface = mode == "自定义" ? surface.Text == "深色" : mode == "深色"; Color accent = auto.Checked ? backgroundTheme : PaletteColor(palette.Text, AccentNames, AccentValues, 0x2367C9); PaintColorPreview(args.Graphics, preview.ClientRectangle, accent, darkApps, darkSurface, transparency.Checked, start.Checked, frame.Checked); }
         public void OpenBackground() { navigate("背景"); }
         /// <summary>
         /// The back button is shown only while the content is at least 630 px wide.
@@ -61,13 +61,13 @@ internal sealed partial class WindowsTaskWindow : Form
         /// </summary>
         public void DetachResize(object sender, EventArgs e) { content.ClientSizeChanged -= position; }
     }
-    private sealed class DateChoice { public ComboBox choice; public WindowsTaskWindow owner; public string key; public System.Windows.Forms.Control preview;
+    private sealed class DateChoice { public ComboBox choice; public WindowsTaskWindow owner; public string key; public Control preview;
         /// <summary>
         /// The value is saved before the preview repaints, so the preview reads the new value.
         /// </summary>
         public void ChoiceChanged(object sender, EventArgs e) { owner.SaveQualemexSetting(key, choice.Text); preview.Invalidate(); }
     }
-    private sealed class DateToggle { public CheckBox choice; public WindowsTaskWindow owner; public string key; public System.Windows.Forms.Control preview;
+    private sealed class DateToggle { public CheckBox choice; public WindowsTaskWindow owner; public string key; public Control preview;
         public void ToggleChanged(object sender, EventArgs e) { owner.SaveQualemexSetting(key, choice.Checked ? "开" : "关"); preview.Invalidate(); }
     }
     private sealed class SettingsNavigator
@@ -84,8 +84,8 @@ internal sealed partial class WindowsTaskWindow : Form
             foreach (Button row in buttons) row.BackColor = row.AccessibleName == selectedPage.title ? Color.FromArgb(204, 204, 204) : side.BackColor;
             // The scroll is reset before the controls are cleared, so the next page starts at the
             // top and keeps no old minimum size.
-            content.AutoScrollPosition = Point.Empty; WindowsTaskWindow.Clear(content); content.AutoScrollMinSize = Size.Empty;
-            WindowsTaskWindow.Clear(heading); WindowsTaskWindow.Heading(heading, page.title, 20, 19);
+            content.AutoScrollPosition = Point.Empty; Clear(content); content.AutoScrollMinSize = Size.Empty;
+            Clear(heading); Heading(heading, page.title, 20, 19);
             if (page.group == "时间和语言" && page.title == "日期和时间")
             {
                 // The date page gets a fixed 668 px scroll height.
@@ -108,16 +108,16 @@ internal sealed partial class WindowsTaskWindow : Form
                 // example 500 gives 456, 300 gives 400 and 900 gives 640.
                 FlowLayoutPanel controls = QualemexSettings.ControlsFor(page, Math.Min(640, Math.Max(400, content.ClientSize.Width - 44)), owner.ReadQualemexSetting, owner.SaveQualemexSettings, context.Refresh, null, false, false, false);
                 controls.Padding = new Padding(0, 6, 14, 12); controls.Location = new Point(20, 0); content.Controls.Add(controls);
-                if (page.title == "锁屏界面") { WindowsTaskWindow.AddSettingsLink(controls, "屏幕超时设置", context.OpenScreenTimeout); WindowsTaskWindow.AddSettingsLink(controls, "屏幕保护程序设置", context.OpenScreenSaver); }
+                if (page.title == "锁屏界面") { AddSettingsLink(controls, "屏幕超时设置", context.OpenScreenTimeout); AddSettingsLink(controls, "屏幕保护程序设置", context.OpenScreenSaver); }
                 // A return link appears only on pages opened with a parent.
-                if (parent != null) WindowsTaskWindow.AddSettingsLink(controls, "返回" + parent.title, context.ReturnToParent);
+                if (parent != null) AddSettingsLink(controls, "返回" + parent.title, context.ReturnToParent);
                 // A page with null links is treated as having none.
                 foreach (string related in page.links ?? new string[0])
                 {
                     // The related page opens with this page as its parent. That gives it a return
                     // link and keeps this page highlighted.
                     RelatedLink link = new RelatedLink { context = context, navigator = this, target = pagesByTitle[related] };
-                    WindowsTaskWindow.AddSettingsLink(controls, "打开" + link.target.title, link.Open);
+                    AddSettingsLink(controls, "打开" + link.target.title, link.Open);
                 }
             }
         }
@@ -133,7 +133,7 @@ internal sealed partial class WindowsTaskWindow : Form
         public void FitButtons(object sender, EventArgs e) { int width = side.ClientSize.Width; foreach (Button row in buttons) if (row.Width != width) row.Width = width; }
         internal sealed class PageContext
         {
-            public WindowsTaskWindow.SettingsNavigator navigator; public QualemexSettingPage current; public QualemexSettingPage parent;
+            public SettingsNavigator navigator; public QualemexSettingPage current; public QualemexSettingPage parent;
             public void OpenRegion() { navigator.navigate(navigator.pagesByTitle["区域"], null); }
             /// <summary>
             /// Language options open with the language page as parent, so they get a way back.
@@ -179,26 +179,26 @@ internal sealed partial class WindowsTaskWindow : Form
             public void ReturnToLauncher() { navigator.owner.ShowQualemexSettingsLauncher(navigator.view, true); }
             internal sealed class ScrollReturn
             {
-                public WindowsTaskWindow.SettingsNavigator.PageContext context; public WindowsTaskWindow.SettingsNavigator navigator; public int offset;
+                public PageContext context; public SettingsNavigator navigator; public int offset;
                 public void Return() { navigator.owner.ShowQualemexSettings(navigator.view, context.current.title, offset); }
             }
         }
         internal sealed class RegionFormatsLink
         {
-            public WindowsTaskWindow.SettingsNavigator.PageContext context; public WindowsTaskWindow.SettingsNavigator navigator; public QualemexSettingPage formats;
+            public PageContext context; public SettingsNavigator navigator; public QualemexSettingPage formats;
             public void Open() { navigator.owner.ShowQualemexRegionFormats(navigator.view, formats); }
         }
         internal sealed class RelatedLink
         {
-            public WindowsTaskWindow.SettingsNavigator.PageContext context; public WindowsTaskWindow.SettingsNavigator navigator; public QualemexSettingPage target;
+            public PageContext context; public SettingsNavigator navigator; public QualemexSettingPage target;
             public void Open() { navigator.navigate(target, context.current); }
         }
     }
     private sealed class SideEntry
     {
-        public WindowsTaskWindow.SettingsNavigator navigator; public QualemexSettingPage page;
+        public SettingsNavigator navigator; public QualemexSettingPage page;
         public void Open() { navigator.navigate(page, null); }
-        public void PaintMarker(object sender, System.Windows.Forms.PaintEventArgs e)
+        public void PaintMarker(object sender, PaintEventArgs e)
         {
             // This compares references, so only the page object stored as selectedPage gets the 4
             // px marker.
@@ -207,7 +207,7 @@ internal sealed partial class WindowsTaskWindow : Form
         }
     }
     private sealed class LinkAction { public Action action;
-        public void Clicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e) { action(); }
+        public void Clicked(object sender, LinkLabelLinkClickedEventArgs e) { action(); }
     }
     private sealed class KeyMatch { public string key;
         public bool Matches(Criterion criterion) { return criterion.key == key; }
@@ -219,7 +219,7 @@ internal sealed partial class WindowsTaskWindow : Form
     {
         public CheckBox master; public CheckBox lockScreen; public CheckBox calls; public CheckBox sound; public Func<bool, string> status; public Button senderTile; public CheckBox senderToggle; public Action sync; public WindowsTaskWindow owner; public Panel view; public Action back;
         public void OpenSender() { owner.ShowNotificationSender(view, back); }
-        public void PaintSender(object s, System.Windows.Forms.PaintEventArgs e)
+        public void PaintSender(object s, PaintEventArgs e)
         {
             using (SolidBrush blue = new SolidBrush(WindowsBlue)) e.Graphics.FillRectangle(blue, 11, 9, 40, 40);
             using (Font glyph = new Font("Segoe MDL2 Assets", 17)) TextRenderer.DrawText(e.Graphics, "\uE713", glyph, new Rectangle(11, 9, 40, 40), Color.White, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
@@ -231,7 +231,7 @@ internal sealed partial class WindowsTaskWindow : Form
         /// </summary>
         public void Sync() { lockScreen.Enabled = calls.Enabled = sound.Enabled = senderToggle.Enabled = master.Checked; senderTile.Invalidate(); }
         public void ToggleChanged(object sender, EventArgs e) { sync(); }
-        public void SenderChanged(object sender, EventArgs e) { this.senderTile.Invalidate(); }
+        public void SenderChanged(object sender, EventArgs e) { senderTile.Invalidate(); }
     }
     private sealed class SenderPage
     {
@@ -245,7 +245,7 @@ internal sealed partial class WindowsTaskWindow : Form
     }
     private sealed class PriorityChoice
     {
-        public WindowsTaskWindow.SenderPage state; public RadioButton radio; public string key;
+        public SenderPage state; public RadioButton radio; public string key;
         public bool IsSelected() { return radio.Checked; }
         /// <summary>
         /// CheckedChanged also fires on the radio being cleared. Saving only the newly checked one
@@ -257,8 +257,8 @@ internal sealed partial class WindowsTaskWindow : Form
         public bool IsSelected() { return box.Checked; }
         public void Changed(object sender, EventArgs e) { owner.SaveQualemexSetting(key, box.Checked ? "开" : "关"); }
     }
-    private sealed class ChoicePainter { public System.Windows.Forms.ButtonBase control; public System.Func<bool> selected; public bool radio;
-        public void Paint(object sender, System.Windows.Forms.PaintEventArgs e)
+    private sealed class ChoicePainter { public ButtonBase control; public Func<bool> selected; public bool radio;
+        public void Paint(object sender, PaintEventArgs e)
         {
             Graphics g = e.Graphics; g.Clear(Color.White);
             // Multi-line text pins the mark 4 px from the top. Single-line text centres the 20 px
@@ -292,7 +292,7 @@ internal sealed partial class WindowsTaskWindow : Form
         }
     }
     private sealed class NotificationPreviewPainter { public bool center;
-        public void Paint(object sender, System.Windows.Forms.PaintEventArgs e)
+        public void Paint(object sender, PaintEventArgs e)
         {
             Graphics g = e.Graphics;
             using (SolidBrush blue = new SolidBrush(Color.FromArgb(0, 77, 135)))
@@ -355,11 +355,11 @@ internal sealed partial class WindowsTaskWindow : Form
         public void TimelineChanged(object sender, EventArgs e) { owner.Set("system", "在时间线中显示建议", timelineToggle.Checked ? "开" : "关"); }
     }
     private sealed class MultitaskingToggle {
-        public WindowsTaskWindow.MultitaskingPage state; public string name; public CheckBox option;
+        public MultitaskingPage state; public string name; public CheckBox option;
         public void Changed(object sender, EventArgs e) { state.owner.Set("system", name, option.Checked ? "开" : "关"); }
     }
     private sealed class MultitaskingChoice {
-        public WindowsTaskWindow.MultitaskingPage state; public string label; public ComboBox choice;
+        public MultitaskingPage state; public string label; public ComboBox choice;
         public void Changed(object sender, EventArgs e) { state.owner.Set("system", label, choice.Text); }
     }
     private sealed class LabelMatch { public string label;
@@ -368,5 +368,5 @@ internal sealed partial class WindowsTaskWindow : Form
     private sealed class LabelFilter { public string label;
         public bool Matches(Criterion criterion) { return criterion.label == label; }
     }
-    private sealed partial class BooleanToggleState { public System.Windows.Forms.CheckBox control; public WindowsTaskWindow owner; public string environment; public string label; public string caption; public string detail; public string icon; public bool stacked; }
+    private sealed partial class BooleanToggleState { public CheckBox control; public WindowsTaskWindow owner; public string environment; public string label; public string caption; public string detail; public string icon; public bool stacked; }
 }
